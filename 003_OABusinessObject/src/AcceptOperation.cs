@@ -62,7 +62,7 @@ namespace OA_BusinessObject
 			set 
 			{ 
 				DateTime _InitDocumentDate=_DocumentDate;
-				if(UpdateAction==ActionTypeENUM.Insert)
+				if(UpdateAction==ActionTypeENUM.ActionType_Addnew)
 				{
 					if(_DocumentDate.Year!=value.Year)
 					{
@@ -580,7 +580,7 @@ namespace OA_BusinessObject
 				if (_Rate!=value)
 				{
 					_Rate=value;
-					ResetPrices(0,GalmeBex.SalePriceChangingReasonENUM.CurrencyRateChange);
+					ResetPrices(0,GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
                }
 			}
 		}
@@ -973,13 +973,13 @@ namespace OA_BusinessObject
 		{
 			_ID=pID;
 			ActiveDatabase =pActiveDataBase;
-			return GetProperties(ActionTypeENUM.Update);			
+			return GetProperties(ActionTypeENUM.ActionType_Update);			
 		}
 		public	bool GetByID(int pID,DataBase pActiveDataBase)
 		{
 			_ID=pID;
 			ActiveDatabase =pActiveDataBase;
-			return GetProperties(ActionTypeENUM.Update);			
+			return GetProperties(ActionTypeENUM.ActionType_Update);			
 		}
 		private bool GetTransactionTypeForAcceptOperation()
 		{
@@ -1231,7 +1231,7 @@ namespace OA_BusinessObject
 		{
 			ActiveDatabase =pActiveDataBase;
 			_ID=pID;
-			if (!GetProperties(ActionTypeENUM.Update,false))
+			if (!GetProperties(ActionTypeENUM.ActionType_Update,false))
 			{
 				return false;
 			}
@@ -1253,7 +1253,7 @@ namespace OA_BusinessObject
 				// Clearing the ID and switching to Insert makes the next Update save a new
 				// document instead of overwriting the source.
 				_ID = 0;
-				UpdateAction = ActionTypeENUM.Insert;
+				UpdateAction = ActionTypeENUM.ActionType_Addnew;
 				return true;
 			}			
 		}
@@ -1263,7 +1263,7 @@ namespace OA_BusinessObject
 			MyOwner.Get(ActiveDatabase);
 
 			//Setting Public Variables: Default Values			
-			if(UpdateAction==ActionTypeENUM.Insert)
+			if(UpdateAction==ActionTypeENUM.ActionType_Addnew)
 			{
 				_ID = 0;
 			}
@@ -1323,7 +1323,7 @@ namespace OA_BusinessObject
 		private bool PrepareNewProperties(bool GetByID)
 		{
 			BOTransaction.AddNew(ActiveDatabase,false);
-			UpdateAction=ActionTypeENUM.Insert;
+			UpdateAction=ActionTypeENUM.ActionType_Addnew;
 			ClearPublicVariables();
 
 			DocumentNumber=GetNewNumericDocumentNumber(_DocumentDate);
@@ -1762,7 +1762,7 @@ namespace OA_BusinessObject
 		{
 			_ID=pID;
 			ActiveDatabase=pActiveDataBase;
-			if (!GetProperties(ActionTypeENUM.Delete))
+			if (!GetProperties(ActionTypeENUM.ActionType_Delete))
 			{
 				return false;
 			}
@@ -1771,7 +1771,7 @@ namespace OA_BusinessObject
 		
 		private bool RealDelete()
 		{
-			UpdateAction = ActionTypeENUM.Delete;	
+			UpdateAction = ActionTypeENUM.ActionType_Delete;	
 			
 			if(!ActiveDatabase.IsActionEnable(UpdateAction,ViewName,TableName,DataTable_)) return false;
 
@@ -1828,15 +1828,15 @@ namespace OA_BusinessObject
 
 		private bool CheckProperties(ActionTypeENUM UpdateAction)
 		{
-			if (ActiveDatabase.EvaluationCopy && UpdateAction!=ActionTypeENUM.Delete)
+			if (ActiveDatabase.EvaluationCopy && UpdateAction!=ActionTypeENUM.ActionType_Delete)
 			{
 				string _HelpStr=MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0"
 								,ActiveDatabase.DBCeConnection,ActiveDatabase.DBConnection,ActiveDatabase.ConnectionTimeout,ActiveDatabase.oCeTrans,ActiveDatabase.oTrans);
 				// In an evaluation copy, a new document is refused once 200 non-opening-balance
 				// transactions exist. Editing is refused only above 200, so the existing documents
 				// stay editable.
-				if ((UpdateAction==ActionTypeENUM.Insert && MyDORVOTRO_Tools.GetIntValue(_HelpStr) >= 200)
-					||(UpdateAction==ActionTypeENUM.Update && MyDORVOTRO_Tools.GetIntValue(_HelpStr) >  200))
+				if ((UpdateAction==ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(_HelpStr) >= 200)
+					||(UpdateAction==ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(_HelpStr) >  200))
 				{
 					ActiveDatabase.ErrorAdd(51205,"","<T>You have reached the maximum number of transactions allowed.</T>"+" (200)"
 						,"",ErrorTypeENUM.ErrorType_Permission

@@ -261,12 +261,12 @@ namespace OA_BusinessObject
             {
                 this.MySaveDataToDatabaseForList[0].WHERE_String =this.ActiveDatabase.GetViewPermission(this.ViewName, Filter_String, -1);
             }
-            if (MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_OpenTable, this.MySaveDataToDatabaseForList, this.WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref this.DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref this.DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
+            if (MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Update, this.MySaveDataToDatabaseForList, this.WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref this.DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref this.DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "ListRefresh", "DORVOTRO_Accounting");
                 this.MySaveDataToDatabaseForList[0].WHERE_String = " 1=2 ";
                 this.MySaveDataToDatabaseForList[0].ORDERBY_String = "";
-                MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_OpenTable, this.MySaveDataToDatabaseForList, this.WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref this.DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref this.DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
+                MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Update, this.MySaveDataToDatabaseForList, this.WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref this.DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref this.DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
 
                 try
                 {
@@ -458,7 +458,7 @@ namespace OA_BusinessObject
 
             DataTable_ = WorkingDataTable[0];
             ParentDataTable_ = WorkingDataTable[1];
-            if (UpdateAction != GalmeBex.ActionTypeENUM.ActionType_Insert && DataTable_.Rows.Count == 0)
+            if (UpdateAction != GalmeBex.ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
@@ -474,19 +474,19 @@ namespace OA_BusinessObject
 
                 if (!System.Enum.IsDefined(typeof(OA_BusinessObject.AccountTypeENUM), MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["Type"].ToString())))
                 {
-                    ActiveDatabase.ErrorAdd(51065, "", "<T>Invalid</T> <T>Type</T> [" + DataTable_.Rows[0]["Type"].ToString() + "].\n<T>Available</T> <T>Value</T> [0,1].\n<T>Account</T>: " + AccountNumber, "", GalmeBex.ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
+                    ActiveDatabase.ErrorAdd(51065, "", "<T>Invalid</T> <T>Type</T> [" + DataTable_.Rows[0]["Type"].ToString() + "].\n<T>Available</T> <T>Value</T> [0,1].\n<T>Account</T>: " + AccountNumber, "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
                     return false;
                 }
 
                 if (!System.Enum.IsDefined(typeof(OA_BusinessObject.AccountCategoryENUM), MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["Category"].ToString())))
                 {
-                    ActiveDatabase.ErrorAdd(51065, "", "<T>Invalid</T> <T>Category</T> [" + DataTable_.Rows[0]["Category"].ToString() + "].\n<T>Available</T> <T>Value</T> [0,1,2].\n<T>Account</T>: " + AccountNumber, "", GalmeBex.ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
+                    ActiveDatabase.ErrorAdd(51065, "", "<T>Invalid</T> <T>Category</T> [" + DataTable_.Rows[0]["Category"].ToString() + "].\n<T>Available</T> <T>Value</T> [0,1,2].\n<T>Account</T>: " + AccountNumber, "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
                     return false;
                 }
 
                 if (!System.Enum.IsDefined(typeof(OA_BusinessObject.AccountWriteOffMethodENUM), MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["WriteOffMethod"].ToString())))
                 {
-                    ActiveDatabase.ErrorAdd(51065, "", "<T>Invalid</T> <T>Write-off method</T> [" + DataTable_.Rows[0]["WriteOffMethod"].ToString() + "].\n<T>Available</T> <T>Value</T> [0,1,2,3].\n<T>Account</T>: " + AccountNumber, "", GalmeBex.ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
+                    ActiveDatabase.ErrorAdd(51065, "", "<T>Invalid</T> <T>Write-off method</T> [" + DataTable_.Rows[0]["WriteOffMethod"].ToString() + "].\n<T>Available</T> <T>Value</T> [0,1,2,3].\n<T>Account</T>: " + AccountNumber, "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
                     return false;
                 }
 
@@ -577,7 +577,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetAccountInfoByID, String ItemOrOrganizationOrPerson_Code, int ItemOrOrganizationOrPersonID)
         {
-            this.UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Insert;
+            this.UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
 
             this.ClearPublicVariablesByParent(GetAccountInfoByID);
 
@@ -695,7 +695,7 @@ namespace OA_BusinessObject
                 MySaveDataToDatabase[4].SQL_SELECT_String = "SELECT * FROM " + CategoryTable + " WHERE " + CategoryTWHERE;
             }
 
-            if (MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Insert, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
+            if (MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
                 return false;
@@ -723,7 +723,7 @@ namespace OA_BusinessObject
                 CategoryDataTable = WorkingDataTable[4];
                 if (this.CategoryDataTable.Rows.Count == 0)
                 {
-                    ActiveDatabase.ErrorAdd(51005, "", "<T>Account</T> " + CategoryTWHERE, "", GalmeBex.ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
+                    ActiveDatabase.ErrorAdd(51005, "", "<T>Account</T> " + CategoryTWHERE, "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
                     return false;
                 }
             }
@@ -821,7 +821,7 @@ namespace OA_BusinessObject
             }
             MyParentSaveDataToDatabase[2].ORDERBY_String = " [OA_AccountsID] DESC";
 
-            if (MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_OpenTable, MyParentSaveDataToDatabase, ParentWorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
+            if (MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Update, MyParentSaveDataToDatabase, ParentWorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
                 return false;
@@ -1361,7 +1361,7 @@ namespace OA_BusinessObject
             }
 
             // test existance of Item or organization
-            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Insert)
+            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
             {
                 if (!this.CheckIemOrDebCredExistance())
                 {
@@ -1486,7 +1486,7 @@ namespace OA_BusinessObject
             // test acoount existance 
             switch (this.UpdateAction)
             {
-                case GalmeBex.ActionTypeENUM.ActionType_Insert:
+                case GalmeBex.ActionTypeENUM.ActionType_Addnew:
                     SQLCommand +="WHERE Account=N'" + this.AccountNumber.Trim().Replace("'", "''") + "'";
                     break;
 

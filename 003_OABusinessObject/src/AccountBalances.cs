@@ -466,7 +466,7 @@ namespace OA_BusinessObject
                         return true;
                     }
 
-                    if (ActiveDatabase.LicenseType == GalmeBex.LicenseCurrencyTypeENUM.LicenseCurrencyType_Two_Currencies)
+                    if (ActiveDatabase.LicenseType == GalmeBex.LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency)
                     {
                         if (MyDORVOTRO_Tools.GetDoubleValue(Dr["Debit equivalent2"].ToString()) != 0)
                         {
@@ -507,7 +507,7 @@ namespace OA_BusinessObject
                         return true;
                     }
 
-                    if (ActiveDatabase.LicenseType == GalmeBex.LicenseCurrencyTypeENUM.LicenseCurrencyType_Two_Currencies)
+                    if (ActiveDatabase.LicenseType == GalmeBex.LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency)
                     {
                         if (MyDORVOTRO_Tools.GetDoubleValue(Dr["Equivalent2"].ToString()) != 0)
                         {

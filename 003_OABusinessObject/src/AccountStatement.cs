@@ -25,7 +25,7 @@ namespace OA_BusinessObject
         public string TableName = "OA_Entries";
         public string IDFieldName = "OA_EntriesID";
         public int AccountType = 0;
-        public AccountCategoryENUM AccountCategory = AccountCategoryENUM.None;
+        public AccountCategoryENUM AccountCategory = AccountCategoryENUM.Financial;
         private GalmeBex.DORVOTRO_Tools.SaveDataToDatabasestruct[] MySaveDataToDatabaseForList;
         private DataTable[] WorkingDataTableForList;
         private SqlDataAdapter DBSqlDataAdapter;

@@ -852,7 +852,7 @@ namespace OA_BusinessObject {
                     return true;
                 }
 
-                if (ActiveDatabase.LicenseType == GalmeBex.LicenseCurrencyTypeENUM.LicenseCurrencyType_NoCurrencyForTheNationalBank) {
+                if (ActiveDatabase.LicenseType == GalmeBex.LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency) {
                     if (MyDORVOTRO_Tools.GetDoubleValue(Dr["Debit equivalent2"].ToString()) != 0) {
                         return true;
                     }

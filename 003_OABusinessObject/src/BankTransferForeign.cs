@@ -79,7 +79,7 @@ namespace OA_BusinessObject
 			} 
 			set
             {
-                if (UpdateAction == ActionTypeENUM.ActionType_Add)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     if (this._DocumentDate.Year != value.Year)
                         this.DocumentNumber = this.GetNewNumericDocumentNumber(value);
@@ -234,7 +234,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Modify);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Modify);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace OA_BusinessObject
         	
             // Outside Add mode, a missing row means the ID does not exist or is filtered out by
             // permission, and the load fails.
-            if ((UpdateAction != ActionTypeENUM.ActionType_Add) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
                 return false;
 
             if (WorkingDataTable[1].Rows.Count > 0)
@@ -418,7 +418,7 @@ namespace OA_BusinessObject
 	        {
 	        	ActiveDatabase = pActiveDataBase;
         		_ID = pID;
-                if (!GetProperties(ActionTypeENUM.ActionType_Modify, false))
+                if (!GetProperties(ActionTypeENUM.ActionType_Update, false))
                     return false;
 
                 // Must come after GetProperties, whose ClearPublicVariables would otherwise run
@@ -429,7 +429,7 @@ namespace OA_BusinessObject
                 Amount = 0;
                 DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
                 _DocumentalConfirm = false;
-	        	UpdateAction = ActionTypeENUM.ActionType_Add;
+	        	UpdateAction = ActionTypeENUM.ActionType_Addnew;
 	        	return true;
 	        }
 		
@@ -439,7 +439,7 @@ namespace OA_BusinessObject
         /// </summary>
         private void ClearPublicVariables()
         {
-            if (UpdateAction == ActionTypeENUM.ActionType_Add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 _ID = 0;
             _DocumentDate = MyTools.GetServerDateTime(ActiveDatabase);
             InitDocumentDate = _DocumentDate;
@@ -493,7 +493,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties(bool GetByID,string pDebitAmountAccount,string pDebitTransferChargesAccount)
         {
             BOTransaction.AddNew(ActiveDatabase, false);
-            UpdateAction = ActionTypeENUM.ActionType_Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
             Owner MYOwner = new Owner();
             MYOwner.Get(ActiveDatabase);
@@ -764,8 +764,8 @@ namespace OA_BusinessObject
             if (!SetProperties()) return false;
 
             // Checks
-            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Modify, ViewName, TableName, DataTable_)) return false;
-            if (!CheckProperties(ActionTypeENUM.ActionType_Modify)) return false;
+            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_)) return false;
+            if (!CheckProperties(ActionTypeENUM.ActionType_Update)) return false;
 
             // Begin transaction
             MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection,
@@ -889,7 +889,7 @@ namespace OA_BusinessObject
     		if ((ActiveDatabase.EvaluationCopy )&& (UpdateAction != ActionTypeENUM.ActionType_Delete))
     		{
     			string Result = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0",ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-    			if (((UpdateAction == ActionTypeENUM.ActionType_Add) && (MyDORVOTRO_Tools.GetIntValue(Result) >= 200))||((UpdateAction == ActionTypeENUM.ActionType_Modify) && (MyDORVOTRO_Tools.GetIntValue(Result) > 200)))
+    			if (((UpdateAction == ActionTypeENUM.ActionType_Addnew) && (MyDORVOTRO_Tools.GetIntValue(Result) >= 200))||((UpdateAction == ActionTypeENUM.ActionType_Update) && (MyDORVOTRO_Tools.GetIntValue(Result) > 200)))
     			{
     				ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties");
                     return false;

@@ -131,7 +131,7 @@ namespace OA_BusinessObject
 			// Get and GetByID are identical. Both load with UpdateAction set to Update.
 			ActiveDatabase = pActiveDataBase;
 
-			return GetProperties(ActionTypeENUM.Update);
+			return GetProperties(ActionTypeENUM.ActionType_Update);
 		}
 		//===========================================================
 		public bool GetByID(Int32 pID, DataBase pActiveDataBase)
@@ -140,7 +140,7 @@ namespace OA_BusinessObject
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
 
-			return GetProperties(ActionTypeENUM.Update);
+			return GetProperties(ActionTypeENUM.ActionType_Update);
 		}
 
 		//===========================================================
@@ -198,7 +198,7 @@ namespace OA_BusinessObject
 		private void ClearPublicVariables()
 		{
 			// Only a New record resets the ID to 0. A loaded record keeps its ID across the clear.
-			if (UpdateAction == ActionTypeENUM.New)
+			if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
 				_ID = 0;
 
 			Code = "";
@@ -209,7 +209,7 @@ namespace OA_BusinessObject
 		private bool PrepareNewProperties(bool GetByID)
 		{
 			//Prepare a new record.
-			UpdateAction = ActionTypeENUM.New;
+			UpdateAction = ActionTypeENUM.ActionType_Addnew;
 			ClearPublicVariables();
 
 			MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -302,7 +302,7 @@ namespace OA_BusinessObject
 
 			// Reloads the stored row so the permission check sees current values. A missing ID
 			// returns false before any transaction starts.
-			if (!GetProperties(ActionTypeENUM.Delete))
+			if (!GetProperties(ActionTypeENUM.ActionType_Delete))
 				return false;
 
 			return RealDelete();
@@ -310,7 +310,7 @@ namespace OA_BusinessObject
 		//-----------------------------------------------------------
 		private bool RealDelete()
 		{
-			UpdateAction = ActionTypeENUM.Delete;
+			UpdateAction = ActionTypeENUM.ActionType_Delete;
 			if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
 				return false;
 

@@ -88,7 +88,7 @@ namespace OA_BusinessObject
             { 
                 get { return _DocumentDate; }
                 set {
-                    if (UpdateAction == ActionTypeENUM.AddAction)
+                    if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                     {
                         if (_DocumentDate.Year != value.Year)
                         {
@@ -182,20 +182,20 @@ namespace OA_BusinessObject
                     }
                     else
                     {                        
-                        MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, Filter_String, ((int)PermissionCheckENUM.View));
+                        MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, Filter_String, -1);
                         
                     }
 
-                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.ReadAction), MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.ActionType_Update), MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
                     {
                         ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand,
                                                         ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name,
-                                                        MethodBase.GetCurrentMethod().Name, "DORVOTRO_Accounting", (int)LocalErrors.Err_Administrate_CanNotGetData);
+                                                        MethodBase.GetCurrentMethod().Name, "DORVOTRO_Accounting", 0);
                         //Clear filter
                         MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
                         MySaveDataToDatabaseForList[0].ORDERBY_String = "";
 
-                        MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.ReadAction), MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
+                        MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.ActionType_Update), MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
 
                         try
                         {
@@ -223,7 +223,7 @@ namespace OA_BusinessObject
                     
                     _ID = pID;
                     ActiveDatabase = pActiveDataBase;
-                    return GetProperties(ActionTypeENUM.UpdateAction);
+                    return GetProperties(ActionTypeENUM.ActionType_Update);
                 }
                 [ComVisible(false)]
                 public bool GetByID(int pID,DataBase pActiveDataBase)
@@ -231,7 +231,7 @@ namespace OA_BusinessObject
                     _ID = pID;
                     ActiveDatabase = pActiveDataBase;
                     
-                    return GetProperties(ActionTypeENUM.UpdateAction);
+                    return GetProperties(ActionTypeENUM.ActionType_Update);
                 }
                 private bool GetTransactionTypeForBanktransfer()
                 {
@@ -289,7 +289,7 @@ namespace OA_BusinessObject
                     MySaveDataToDatabase[2].TableIsNotForUpdate = true;
 
                     //DBReadData:
-                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.UpdateAction), MySaveDataToDatabase, WorkingDataTable,
+                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.ActionType_Update), MySaveDataToDatabase, WorkingDataTable,
                                                            ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
                     {
                         ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand,
@@ -302,7 +302,7 @@ namespace OA_BusinessObject
 
                     DataTable_ = WorkingDataTable[0];
 
-                    if (UpdateAction != ActionTypeENUM.AddAction && DataTable_.Rows.Count == 0)
+                    if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
                     {
                         return false;
                     }
@@ -389,7 +389,7 @@ namespace OA_BusinessObject
                 {
                     ActiveDatabase = pActiveDataBase;
                     _ID = pID;
-                    if (!GetProperties(ActionTypeENUM.UpdateAction, false))
+                    if (!GetProperties(ActionTypeENUM.ActionType_Update, false))
                     {
                         return false;
                     }
@@ -403,7 +403,7 @@ namespace OA_BusinessObject
                     Amount = 0;
                     DocumentNumber = this.GetNewNumericDocumentNumber(_DocumentDate);
                     _DocumentalConfirm = false;
-                    this.UpdateAction = ActionTypeENUM.AddAction;
+                    this.UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
                     return true;
                 }
@@ -411,7 +411,7 @@ namespace OA_BusinessObject
 
                 private void ClearPublicVariables()
                 {
-                    if (UpdateAction == ActionTypeENUM.AddAction)
+                    if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                     {
                         _ID = 0;
                     }
@@ -463,7 +463,7 @@ namespace OA_BusinessObject
                     //zadava zadavkite na ucharda  , v konstruktora na BO-TO
                     BOTransaction.AddNew(ActiveDatabase, false);
                    
-                    UpdateAction = ActionTypeENUM.AddAction;
+                    UpdateAction = ActionTypeENUM.ActionType_Addnew;
                     
 
                     ClearPublicVariables();
@@ -506,7 +506,7 @@ namespace OA_BusinessObject
                                                           
 
                     //DBReadData:
-                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.AddAction), MySaveDataToDatabase, WorkingDataTable,
+                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(((int)ActionTypeENUM.ActionType_Addnew), MySaveDataToDatabase, WorkingDataTable,
                                                            ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
                     {
                         ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand,
@@ -740,13 +740,13 @@ namespace OA_BusinessObject
                     {
                         return false;
                     }
-                    if(!ActiveDatabase.IsActionEnable(ActionTypeENUM.UpdateAction,ViewName, TableName, DataTable_))
+                    if(!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update,ViewName, TableName, DataTable_))
                     {
                         return false;
                     }
 
 
-                    if(!CheckProperties(ActionTypeENUM.UpdateAction))
+                    if(!CheckProperties(ActionTypeENUM.ActionType_Update))
                     {
                         return false;
                     }
@@ -768,7 +768,7 @@ namespace OA_BusinessObject
 
                     bool Tmp_OK;
                     
-                    Tmp_OK = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)ActionTypeENUM.UpdateAction, ref _ID, -1, "Comment", MySaveDataToDatabase, WorkingDataTable,
+                    Tmp_OK = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)ActionTypeENUM.ActionType_Update, ref _ID, -1, "Comment", MySaveDataToDatabase, WorkingDataTable,
                                                                       ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);
                     if (!Tmp_OK)
                     {
@@ -793,11 +793,11 @@ namespace OA_BusinessObject
                 }
                 private bool RealDelete()
                 {                    
-                    if (!GetProperties(ActionTypeENUM.DeleteAction,false))
+                    if (!GetProperties(ActionTypeENUM.ActionType_Delete,false))
                     {
                         return false;
                     }
-                    UpdateAction = ActionTypeENUM.DeleteAction;
+                    UpdateAction = ActionTypeENUM.ActionType_Delete;
 
                     if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                     {
@@ -816,7 +816,7 @@ namespace OA_BusinessObject
 
                     bool Tmp_OK;
 
-                    Tmp_OK = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)ActionTypeENUM.DeleteAction, ref _ID, -1, "", MySaveDataToDatabase, WorkingDataTable,
+                    Tmp_OK = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)ActionTypeENUM.ActionType_Delete, ref _ID, -1, "", MySaveDataToDatabase, WorkingDataTable,
                                                                       ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);
                     if (!Tmp_OK)
                     {
@@ -861,14 +861,14 @@ namespace OA_BusinessObject
 
                 private bool CheckProperties(ActionTypeENUM UpdateAction)
                 {
-                        if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.DeleteAction)
+                        if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
                         {
                             var Tmp_TransactionsCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0",ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
 
-                            if (((UpdateAction == ActionTypeENUM.AddAction) &
+                            if (((UpdateAction == ActionTypeENUM.ActionType_Addnew) &
                                 (MyDORVOTRO_Tools.GetIntValue(Tmp_TransactionsCount) >= 200))
                                 ||
-                                ((UpdateAction == ActionTypeENUM.UpdateAction) &
+                                ((UpdateAction == ActionTypeENUM.ActionType_Update) &
                                 (MyDORVOTRO_Tools.GetIntValue(Tmp_TransactionsCount) > 200)))
                             {
                                 ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "",

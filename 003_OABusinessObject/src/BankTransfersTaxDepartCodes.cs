@@ -143,7 +143,7 @@ namespace OA_BusinessObject
             //
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return (GetProperties(GalmeBex.ActionTypeENUM.enm_Action_GetByID));
+            return (GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update));
         }
         /// <summary>
         /// Does the same as Get.
@@ -152,7 +152,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return (GetProperties(GalmeBex.ActionTypeENUM.enm_Action_GetByID));
+            return (GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update));
         }
 
         private DataTable DataTable_ = new DataTable();
@@ -237,7 +237,7 @@ namespace OA_BusinessObject
         /// </summary>
         private void ClearPublicVariables()
         {
-            if (UpdateAction == GalmeBex.ActionTypeENUM.enm_Action_New)
+            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -253,7 +253,7 @@ namespace OA_BusinessObject
             // Populate properties with default values from a newly created record in the data source
             //
 
-            UpdateAction = GalmeBex.ActionTypeENUM.enm_Action_New;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new GalmeBex.DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -336,7 +336,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(GalmeBex.ActionTypeENUM.enm_Action_DeleteByID))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
@@ -348,7 +348,7 @@ namespace OA_BusinessObject
         }
         private bool RealDelete()
         {
-            UpdateAction = GalmeBex.ActionTypeENUM.enm_Action_DeleteByID;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Delete;
             // This rights check sees the row as loaded, since nothing is copied from the public
             // fields before a delete.
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;

@@ -132,7 +132,7 @@ namespace OA_BusinessObject
             //
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return (GetProperties(GalmeBex.ActionTypeENUM.enm_Action_GetByID));
+            return (GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update));
         }
         /// <summary>
         /// Does the same as Get.
@@ -141,7 +141,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return (GetProperties(GalmeBex.ActionTypeENUM.enm_Action_GetByID));
+            return (GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update));
         }
 
         private DataTable DataTable_ = new DataTable();
@@ -225,7 +225,7 @@ namespace OA_BusinessObject
         /// </summary>
         private void ClearPublicVariables()
         {
-            if (UpdateAction == GalmeBex.ActionTypeENUM.enm_Action_New)
+            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -241,7 +241,7 @@ namespace OA_BusinessObject
             // Populate properties with default values from a newly created record in the data source
             //
 
-            UpdateAction = GalmeBex.ActionTypeENUM.enm_Action_New;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new GalmeBex.DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -317,7 +317,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(GalmeBex.ActionTypeENUM.enm_Action_DeleteByID))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
@@ -329,7 +329,7 @@ namespace OA_BusinessObject
         }
         private bool RealDelete()
         {
-            UpdateAction = GalmeBex.ActionTypeENUM.enm_Action_DeleteByID;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Delete;
             // Rights are checked against the row as loaded, without copying the public fields back
             // into it.
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;

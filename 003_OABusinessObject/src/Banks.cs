@@ -126,21 +126,21 @@ namespace OA_BusinessObject
         {
             Code = pCode;
             ActiveDatabase = pActiveDataBase;
-            return (GetProperties(ActionTypeENUM.SELECT_Properties, false));
+            return (GetProperties(ActionTypeENUM.ActionType_Update, false));
         }
 
         public bool Get(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return (GetProperties(ActionTypeENUM.SELECT_Properties, true));
+            return (GetProperties(ActionTypeENUM.ActionType_Update, true));
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return (GetProperties(ActionTypeENUM.SELECT_Properties, true));
+            return (GetProperties(ActionTypeENUM.ActionType_Update, true));
         }
 
         public int ID
@@ -182,7 +182,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
             // A lookup that finds no row fails, except when an empty table is asked for (new
             // record preparation), where zero rows is the expected result.
-            if ((UpdateAction != ActionTypeENUM.SELECT_EmptyTable) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Update) && (DataTable_.Rows.Count == 0))
                 return (false);
             if (DataTable_.Rows.Count > 0)
             {
@@ -215,7 +215,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.SELECT_EmptyTable;
+            UpdateAction = ActionTypeENUM.ActionType_Update;
 
             //Clear Public Variable
             ClearPublicVariables(GetByID);
@@ -298,7 +298,7 @@ namespace OA_BusinessObject
             // The row is loaded first so the permission check and delete work on the stored
             // record; a code or id that matches nothing returns false without touching the
             // database.
-            if (!GetProperties(ActionTypeENUM.DELETE, false)) return (false);
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false)) return (false);
             return (RealDelete());
         }
 
@@ -306,7 +306,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.DELETE, true)) return (false);
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true)) return (false);
             return (RealDelete());
         }
 
@@ -314,7 +314,7 @@ namespace OA_BusinessObject
         {
             // The action is set again here because the delete permission and save call both depend
             // on it.
-            UpdateAction = ActionTypeENUM.DELETE;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return (false);
 

@@ -154,7 +154,7 @@ namespace OA_BusinessObject
 			// table is unreadable or no row has the ID.
 			ActiveDatabase = pActiveDataBase;
 
-			return GetProperties(ActionTypeENUM.Update, true);
+			return GetProperties(ActionTypeENUM.ActionType_Update, true);
 		}
 		//===========================================================
 		public bool GetByID(Int32 pID, DataBase pActiveDataBase)
@@ -163,7 +163,7 @@ namespace OA_BusinessObject
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
 
-			return GetProperties(ActionTypeENUM.Update, true);
+			return GetProperties(ActionTypeENUM.ActionType_Update, true);
 		}
 
 		//===========================================================
@@ -197,7 +197,7 @@ namespace OA_BusinessObject
 
 			DataTable_ = WorkingDataTable[0];
 			// For New an empty result is accepted; for any other action zero rows means false.
-			if (pUpdateAction == ActionTypeENUM.New)
+			if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
 			{
 				//  no matter if records exist or not
 			}
@@ -242,7 +242,7 @@ namespace OA_BusinessObject
 		private bool PrepareNewProperties(bool GetByID)
 		{
 			//Prepare a new record.
-			UpdateAction = ActionTypeENUM.New;
+			UpdateAction = ActionTypeENUM.ActionType_Addnew;
 			ClearPublicVariables(GetByID);
 
 			MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -331,7 +331,7 @@ namespace OA_BusinessObject
 
 			// Delete reloads the stored record so the permission check and the save see current
 			// values. A missing ID returns false before any transaction starts.
-			if (!GetProperties(ActionTypeENUM.Delete, true))
+			if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
 				return false;
 
 			return RealDelete();
@@ -339,7 +339,7 @@ namespace OA_BusinessObject
 		//-----------------------------------------------------------
 		private bool RealDelete()
 		{
-			UpdateAction = ActionTypeENUM.Delete;
+			UpdateAction = ActionTypeENUM.ActionType_Delete;
 			if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
 				return false;
 

@@ -78,7 +78,7 @@ namespace OA_BusinessObject
             get { return _DocumentDate; }
             set
             {
-                if (this.UpdateAction == ActionTypeENUM.UpdateActionTypeADD)
+                if (this.UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     // On a new order the number is recalculated only when the year changes, so a
                     // hand-edited number survives date edits within the same year. Because this
@@ -209,7 +209,7 @@ namespace OA_BusinessObject
         {
             this._ID = pID;
             this.ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.UpdateActionTypeUPDATE);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
 
@@ -217,7 +217,7 @@ namespace OA_BusinessObject
         {
             this._ID = pID;
             this.ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.UpdateActionTypeUPDATE);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
 
@@ -265,7 +265,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
             // For anything but ADD, an id with no row counts as a failed load. An ADD reads the
             // empty "= 0" row set on purpose.
-            if (UpdateAction != ActionTypeENUM.UpdateActionTypeADD && DataTable_.Rows.Count == 0) return false;
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0) return false;
 
 
             // DocumentalConfirm is read through the separate read-only select at index 1, so it is
@@ -331,7 +331,7 @@ namespace OA_BusinessObject
 
             // This loads the source without its entries. Everything except id, date, amount,
             // number and confirmation flag is copied from the source.
-            if (!GetProperties(ActionTypeENUM.UpdateActionTypeUPDATE, false)) return false;
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, false)) return false;
 
             this.BOTransaction.AddNew(this.ActiveDatabase, false);
             this._ID = 0;
@@ -344,14 +344,14 @@ namespace OA_BusinessObject
 
             // Setting ADD here makes Update insert a new row, and makes the DocumentDate setter
             // compare years against the new date rather than the source date.
-            this.UpdateAction = ActionTypeENUM.UpdateActionTypeADD;
+            this.UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
 
 
         private void ClearPublicVariables()
         {
-            if (UpdateAction == ActionTypeENUM.UpdateActionTypeADD)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 _ID = 0;
             // New and reloaded objects start from the server date, not the local clock. The
             // initial date is set to the same value so the DocumentDate setter sees no year change
@@ -379,7 +379,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties()
         {
             this.BOTransaction.AddNew(this.ActiveDatabase, false);
-            UpdateAction = ActionTypeENUM.UpdateActionTypeADD;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
 
             ClearPublicVariables();
@@ -644,7 +644,7 @@ namespace OA_BusinessObject
             this.ActiveDatabase = pActiveDataBase;
             // The record is loaded first so that the permission check in RealDelete sees the
             // actual row.
-            if (!GetProperties(ActionTypeENUM.UpdateActionTypeDELETE)) return false;
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete)) return false;
 
             return RealDelete();
         }
@@ -653,7 +653,7 @@ namespace OA_BusinessObject
 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.UpdateActionTypeDELETE;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;
 
             this.MyDORVOTRO_Tools.DB_BeginTransaction(ref this.IsExternalDBTransaction, this.ActiveDatabase.isDBCompactEdition, this.ActiveDatabase.DBCeConnection, this.ActiveDatabase.DBConnection, ref this.ActiveDatabase.oCeTrans, ref this.ActiveDatabase.oTrans, this.ActiveDatabase.CommandTimeout);
@@ -711,15 +711,15 @@ namespace OA_BusinessObject
 
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.UpdateActionTypeDELETE)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string cnt = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
                 // The evaluation cap is 200 transactions, counting only rows with
                 // IsStartBalance=0. ADD is refused once 200 already exist, so the new one would be
                 // the 201st. UPDATE is refused only above 200, so the 200th record stays editable.
                 // DELETE is never checked here.
-                if ((UpdateAction == ActionTypeENUM.UpdateActionTypeADD && MyDORVOTRO_Tools.GetIntValue(cnt) >= 200) ||
-                    (UpdateAction == ActionTypeENUM.UpdateActionTypeUPDATE && MyDORVOTRO_Tools.GetIntValue(cnt) > 200))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(cnt) >= 200) ||
+                    (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(cnt) > 200))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
                     return false;

@@ -105,7 +105,7 @@ namespace OA_BusinessObject
                 // A new order is renumbered only when the year changes, because numbers restart
                 // each year. Moving a date from 5 March to 20 March keeps the number; moving it
                 // into the next year asks for the next free number in that year.
-                if (UpdateAction == ActionTypeENUM.Insert)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     if (_DocumentDate.Year != value.Year)
                     {
@@ -245,14 +245,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         private bool GetProperties(ActionTypeENUM pUpdateAction, bool GetBOTransaction = true)
@@ -307,7 +307,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
 
             // Missing rows fail only for update and delete. An insert works on an empty table.
-            if ((UpdateAction != ActionTypeENUM.Insert) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
             {
                 return false;
             }
@@ -388,7 +388,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
 
             _ID = pID;
-            if (!GetProperties(ActionTypeENUM.Update, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, false))
             {
                 return false;
             }
@@ -402,7 +402,7 @@ namespace OA_BusinessObject
             // date.
             DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             _DocumentalConfirm = false;
-            UpdateAction = ActionTypeENUM.Insert;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
 
@@ -411,7 +411,7 @@ namespace OA_BusinessObject
         /// </summary>
         private void ClearPublicVariables()
         {
-            if (UpdateAction == ActionTypeENUM.Insert)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -449,7 +449,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties()
         {
             BOTransaction.AddNew(ActiveDatabase, false);
-            UpdateAction = ActionTypeENUM.Insert;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables();
 
@@ -755,7 +755,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            if (!GetProperties(ActionTypeENUM.Delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
@@ -765,7 +765,7 @@ namespace OA_BusinessObject
 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
@@ -828,7 +828,7 @@ namespace OA_BusinessObject
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
             //Evaluation copy
-            if (ActiveDatabase.EvaluationCopy && (UpdateAction != ActionTypeENUM.Delete))
+            if (ActiveDatabase.EvaluationCopy && (UpdateAction != ActionTypeENUM.ActionType_Delete))
             {
                 // Only rows with IsStartBalance=0 count toward the evaluation limit.
                 string RecordsCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection,
@@ -836,8 +836,8 @@ namespace OA_BusinessObject
                 // Insert is refused once 200 transactions without a start balance already exist,
                 // so the 200th can still be added. Update is refused only above 200, so existing
                 // records stay editable at exactly 200. Delete is never limited.
-                if ((UpdateAction == ActionTypeENUM.Insert && (MyDORVOTRO_Tools.GetIntValue(RecordsCount) >= 200)) ||
-                    (UpdateAction == ActionTypeENUM.Update &&
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && (MyDORVOTRO_Tools.GetIntValue(RecordsCount) >= 200)) ||
+                    (UpdateAction == ActionTypeENUM.ActionType_Update &&
                      (MyDORVOTRO_Tools.GetIntValue(RecordsCount) > 200)))
                 {
                     ActiveDatabase.ErrorAdd(51205, "",

@@ -130,20 +130,20 @@ namespace OA_BusinessObject
         {
             Account = pAccount;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.View, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.View, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         
         public bool Get(int pOA_AccountsID, DataBase pActiveDataBase)
         {
             OA_AccountsID = pOA_AccountsID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.View, false, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false, true);
         }
 
         
@@ -182,7 +182,7 @@ namespace OA_BusinessObject
             }
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
             //**********************************************************************
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.View, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,
                 ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
@@ -191,7 +191,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
             // Only an Add may go on with no row found. View and Delete report false when nothing
             // matches.
-            if (UpdateAction != ActionTypeENUM.Add)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
             {
                 if (DataTable_.Rows.Count == 0)
                 {
@@ -238,7 +238,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             // AddNew passes true, so Account is cleared and any earlier _ID is kept until Update
             // sets it again.
             ClearPublicVariables(GetByID);
@@ -252,7 +252,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
             //**********************************************************************
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.Add, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,
                 ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
@@ -314,7 +314,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // The record is loaded first. A missing or unreadable row ends the delete with false
             // before any transaction begins.
-            if (!GetProperties(ActionTypeENUM.Delete, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
             {
                 return false;
             }
@@ -327,7 +327,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // Deletes the cash-flow row found by the linked account id. If several match, only the
             // first one is loaded.
-            if (!GetProperties(ActionTypeENUM.Delete, false, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false, true))
             {
                 return false;
             }
@@ -338,7 +338,7 @@ namespace OA_BusinessObject
         {
             // The action is set again here, because the permission check and the save both depend
             // on it.
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;

@@ -193,7 +193,7 @@ namespace OA_BusinessObject
 
             // A missing row is a failure for update and delete, but not when preparing a new
             // record.
-            if (UpdateAction != ActionTypeENUM.ActionType_AddNew && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
@@ -269,7 +269,7 @@ namespace OA_BusinessObject
         // فراخوانی مشخصات اولیه برای ایجاد یک سطر جدید در بانک اطلاعاتی
         private bool PrepareNewProperties(bool GetAccountInfoByID)
         {
-            UpdateAction = ActionTypeENUM.ActionType_AddNew;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables(GetAccountInfoByID);
 

@@ -161,21 +161,21 @@ namespace OA_BusinessObject
         {
             Name = pName;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         public bool Get(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         private DORVOTRO_Tools.SaveDataToDatabasestruct[] MySaveDataToDatabase;
@@ -208,7 +208,7 @@ namespace OA_BusinessObject
                 return false;
             }
             DataTable_ = WorkingDataTable[0];
-            if (UpdateAction != ActionTypeENUM.Create && DataTable_.Rows.Count == 0) return false;
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0) return false;
 
             if(DataTable_.Rows.Count > 0)
             {
@@ -239,7 +239,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.Create;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(GetByID);
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -304,7 +304,7 @@ namespace OA_BusinessObject
         {
             Name = pName;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete, false)) return false;
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false)) return false;
             return RealDelete();
         }
 
@@ -312,13 +312,13 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete, true)) return false;
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true)) return false;
             return RealDelete();
         }
 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;
 
@@ -355,7 +355,7 @@ namespace OA_BusinessObject
 
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (UpdateAction == ActionTypeENUM.Delete) return true;
+            if (UpdateAction == ActionTypeENUM.ActionType_Delete) return true;
 
             string DuplicateID = MyDORVOTRO_Tools.GetValue("SELECT [OA_CityID] FROM [OA_City]" +
              " WHERE [Name]=N'" + (Name.Replace("'", "''")) + "' AND " + IDFieldName + "<>" + ID.ToString(), ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);

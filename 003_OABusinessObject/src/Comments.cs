@@ -102,20 +102,20 @@ namespace OA_BusinessObject
 		}
 		public string Comment = "";
 
-		public ActionTypeENUM UpdateAction = ActionTypeENUM.Void_0;
+		public ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
 		public bool Get(int pID, DataBase pActiveDataBase)
 		{
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
-			return GetProperties(ActionTypeENUM.Read_1);
+			return GetProperties(ActionTypeENUM.ActionType_Update);
 		}
 
 		public bool GetByID(int pID, DataBase pActiveDataBase)
 		{
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
-			return GetProperties(ActionTypeENUM.Read_1);
+			return GetProperties(ActionTypeENUM.ActionType_Update);
 		}
 
 		private bool GetProperties(ActionTypeENUM pUpdateAction)
@@ -144,7 +144,7 @@ namespace OA_BusinessObject
 
 			DataTable_ = WorkingDataTable[0];
 
-			if ((UpdateAction != ActionTypeENUM.Void_0) && (DataTable_.Rows.Count == 0))
+			if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
 			{ return false; }
 
 			_ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
@@ -162,7 +162,7 @@ namespace OA_BusinessObject
 
 		private bool PrepareNewProperties(bool GetAccountInfoByID = true)
 		{
-			UpdateAction = ActionTypeENUM.Void_0;
+			UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
 			ClearPublicVariables();
 
@@ -188,7 +188,7 @@ namespace OA_BusinessObject
 
 		private void ClearPublicVariables()
 		{
-			if (UpdateAction == ActionTypeENUM.Void_0)
+			if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
 			{ _ID = 0; }
 
 			Comment = "";
@@ -231,8 +231,8 @@ namespace OA_BusinessObject
 		{
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
-			if (!GetProperties(ActionTypeENUM.Delete_2)) { return false; }
-			UpdateAction = ActionTypeENUM.Delete_2;
+			if (!GetProperties(ActionTypeENUM.ActionType_Delete)) { return false; }
+			UpdateAction = ActionTypeENUM.ActionType_Delete;
 
 			if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) { return false; }
 

@@ -15,7 +15,7 @@ namespace OA_BusinessObject
     public class CostCentre
     {
         DataBase ActiveDatabase = null;     // As DataBase		
-        public ActionTypeENUM UpdateAction = ActionTypeENUM.NONE; //Define if Add new or update
+        public ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_Addnew; //Define if Add new or update
 
         #region Public variables
 
@@ -293,21 +293,21 @@ namespace OA_BusinessObject
         {
             CostCentreName = pCostCentreName;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, GetValueByID: false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, GetValueByID: false);
         } // End function Get
 
         public bool Get(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, GetValueByID: true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, GetValueByID: true);
         } // End function Get
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, GetValueByID: true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, GetValueByID: true);
         } // End function GetByID
 
         private bool GetProperties(ActionTypeENUM pUpdateAction, bool GetValueByID)
@@ -377,7 +377,7 @@ namespace OA_BusinessObject
             ParentDataTable_ = WorkingDataTable[1];
             // Update and Delete need an existing row to work on, so an empty result fails here.
             // With NONE, an empty result is allowed to fall through with cleared properties.
-            if (UpdateAction != ActionTypeENUM.NONE && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false; // NO record for update
             }
@@ -481,7 +481,7 @@ namespace OA_BusinessObject
         {
             // NONE marks an insert. GetProperties uses it to accept an empty result, and Update
             // passes it to the permission check and the save routine.
-            UpdateAction = ActionTypeENUM.NONE;  // Insert new record         
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;  // Insert new record         
             ClearPublicVariables(GetByID);  // Set to blank, keeping read only properties
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2];
@@ -639,11 +639,11 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // The record is loaded first so that DataTable_ and MySaveDataToDatabase describe the
             // row being deleted. The save call below deletes using this setup.
-            if (!GetProperties(ActionTypeENUM.Delete, GetValueByID: true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, GetValueByID: true))
             { //we should have only one record!
                 return false;
             }
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             // Check for deleting
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
@@ -682,7 +682,7 @@ namespace OA_BusinessObject
 
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (UpdateAction != ActionTypeENUM.Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 // Name must be unique
                 string IDString = MyDORVOTRO_Tools.GetValue("SELECT [OA_CostCentreID] FROM [OA_CostCentre] WHERE [Name]=N'" +
@@ -704,7 +704,7 @@ namespace OA_BusinessObject
             {
                 return false;
             }
-            if (UpdateAction == ActionTypeENUM.Update)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
                 // Check for parent ID (New parent can not be a descendant)
                 if (!CheckParentInProgeny())

@@ -131,14 +131,14 @@ namespace OA_BusinessObject
         {
             Name = pName;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Select, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         public bool Get(Int32 pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Select, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         /// <summary>
         /// This is the same lookup as Get with an ID.
@@ -147,7 +147,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Select, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         public int ID
         {
@@ -326,7 +326,7 @@ namespace OA_BusinessObject
         {
             Name = pName;
             ActiveDatabase = pActiveDataBase;
-            if (GetProperties(ActionTypeENUM.Delete, false) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, false) == false)
             {
                 return false;
             }
@@ -338,7 +338,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (GetProperties(ActionTypeENUM.Delete, true) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, true) == false)
             {
                 return false;
             }
@@ -349,7 +349,7 @@ namespace OA_BusinessObject
         {
             // The action is forced to Delete, so the rights check and the save treat the loaded
             // row as a deletion.
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;
@@ -378,7 +378,7 @@ namespace OA_BusinessObject
 
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (UpdateAction != ActionTypeENUM.Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 // 1) Check Name ============================================
                 string LocalCheckValue = MyDORVOTRO_Tools.GetValue("SELECT [OA_CostCentreGroupID] FROM [OA_CostCentreGroup] WHERE [Name]=N'" + Name.Replace("'", "''") + "' AND " + IDFieldName + "<>" + ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);

@@ -202,7 +202,7 @@ namespace OA_BusinessObject
                                                                          ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans,
                                                                          ActiveDatabase.CommandTimeout))
             {
-                ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, StringLibrary.LibraryString[17, Convert.ToInt16(ActiveDatabase.CurrentUILanguage)],
+                ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!",
                                                                   MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error,
                                                                   Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location),
                                                                   this.GetType().Name, System.Reflection.MethodInfo.GetCurrentMethod().Name, "DORVOTRO_Accounting");
@@ -286,7 +286,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Edit);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         // ---------------------------------------------------------------------
@@ -300,7 +300,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Edit);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }        
 
         // ---------------------------------------------------------------------
@@ -369,12 +369,12 @@ namespace OA_BusinessObject
 
             // For an edit or delete, a missing record fails only when a nonzero ID was asked for.
             // With ID 0 the call succeeds with an empty table.
-            if (UpdateAction != ActionTypeENUM.ActionType_NewEntry && DataTable_.Rows.Count == 0 && _ID != 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0 && _ID != 0)
             {
                 return false;
             }
 
-            if (UpdateAction == ActionTypeENUM.ActionType_Edit && DataTable_.Rows.Count != 0)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update && DataTable_.Rows.Count != 0)
             {
                 // Fields are copied from the row only for an edit. A delete loads the row but
                 // leaves the fields cleared.
@@ -396,7 +396,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // ID 0 makes the load return no driver row, so the action starts from an empty record.
             _ID = 0;
-            return GetProperties(ActionTypeENUM.ActionType_NewEntry);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew);
         }
 
         //**************** GET FUNCTIONS end   ************************

@@ -134,20 +134,20 @@ namespace OA_BusinessObject
         {
             CostUnitName = pCostUnitName;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         public bool Get(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         private bool GetProperties(ActionTypeENUM pUpdateAction, bool GetValueByID)
         {
@@ -199,7 +199,7 @@ namespace OA_BusinessObject
             ParentDataTable_ = WorkingDataTable[1];
 
             // Edit and Delete need an existing row. Only Add may go on with an empty result.
-            if (UpdateAction != ActionTypeENUM.Add && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
@@ -265,7 +265,7 @@ namespace OA_BusinessObject
         }
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(GetByID);
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2]; //First one is this working database, and other is parent which not for update
@@ -401,11 +401,11 @@ namespace OA_BusinessObject
                 return false;
             }
             // Loads the row by ID. An unknown ID ends the deletion here with no error recorded.
-            if (GetProperties(ActionTypeENUM.Delete, true) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, true) == false)
             {
                 return false;
             }
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_) == false)
             {
                 return false;
@@ -445,7 +445,7 @@ namespace OA_BusinessObject
                 return false;
             }
 
-            if (UpdateAction == ActionTypeENUM.Delete)
+            if (UpdateAction == ActionTypeENUM.ActionType_Delete)
             {
                 string IDFound = MyDORVOTRO_Tools.GetValue("SELECT [OA_CostUnitID] FROM [OA_CostUnit] WHERE [Name]=N'" + CostUnitName.Replace("'", "''") + "' AND " + IDFieldName + "<>" + ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
     
@@ -461,7 +461,7 @@ namespace OA_BusinessObject
             {
                 return false;
             }
-            if ((UpdateAction == ActionTypeENUM.Edit) && (CheckParentInProgeny() == false))
+            if ((UpdateAction == ActionTypeENUM.ActionType_Update) && (CheckParentInProgeny() == false))
             {
                 return false;
             }

@@ -131,21 +131,21 @@ namespace OA_BusinessObject
         {
             Name = pName;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_GetStructureForView, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         public bool Get(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_GetStructureForView, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_GetStructureForView, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
 
@@ -176,7 +176,7 @@ namespace OA_BusinessObject
                 return false;
             }
             DataTable_ = WorkingDataTable[0];
-            if ((UpdateAction != ActionTypeENUM.ActionType_None) && DataTable_.Rows.Count == 0)
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && DataTable_.Rows.Count == 0)
                 return false;
             if (DataTable_.Rows.Count > 0)
             {
@@ -208,7 +208,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.ActionType_None;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(GetByID);
 
 
@@ -281,7 +281,7 @@ namespace OA_BusinessObject
         {
             Name = pName;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.ActionType_LogDBDelete, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false))
                 return false;
             return RealDelete();
         }
@@ -290,14 +290,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.ActionType_LogDBDelete, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
                 return false;
             return RealDelete();
         }
 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.ActionType_LogDBDelete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
 
@@ -340,7 +340,7 @@ namespace OA_BusinessObject
 
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (UpdateAction != ActionTypeENUM.ActionType_LogDBDelete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string OA_CountryID = "";
                 OA_CountryID = MyDORVOTRO_Tools.GetValue("SELECT [OA_CountryID] FROM [OA_Country] WHERE [Name]=N'" + Name.Replace("'", "''") + "' AND " + IDFieldName + "<>" + ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);

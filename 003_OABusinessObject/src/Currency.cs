@@ -252,7 +252,7 @@ namespace OA_BusinessObject
             Currency_ = pCurrency;
             ActiveDatabase = pActiveDataBase;
           
-            return GetProperties(ActionTypeENUM.ActionType_Normal, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
 		///
@@ -270,7 +270,7 @@ namespace OA_BusinessObject
             Currency_ = pCurrency;
             ActiveDatabase = pActiveDataBase;
           
-            return GetProperties(ActionTypeENUM.ActionType_Normal, false, RateDate);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false, RateDate);
         }
 		
 		///
@@ -286,7 +286,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Normal, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
 
@@ -294,7 +294,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Normal, true, RateDate);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true, RateDate);
         }
 
 
@@ -365,7 +365,7 @@ namespace OA_BusinessObject
             }
             DataTable_ = WorkingDataTableForCurrency[0];
 		    //  Check record
-		    if (UpdateAction != ActionTypeENUM.ActionType_AddNew & DataTable_.Rows.Count == 0) {
+		    if (UpdateAction != ActionTypeENUM.ActionType_Addnew & DataTable_.Rows.Count == 0) {
 			    //Error. Empty dataset
 			    return false;
 		    }
@@ -438,7 +438,7 @@ namespace OA_BusinessObject
     /// <returns>Returns a boolean value showing the success of the function.</returns>
     ///
     private bool PrepareNewProperties(Boolean GetAccountInfoByID) {
-          UpdateAction = ActionTypeENUM.ActionType_AddNew;
+          UpdateAction = ActionTypeENUM.ActionType_Addnew;
           ClearPublicVariables(GetAccountInfoByID);
 
           MySaveDataToDatabaseForCurrency = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -510,7 +510,7 @@ namespace OA_BusinessObject
 
                 if (SaveRate)
                 {
-                    int RateUpdateAction = ActionTypeENUM.ActionType_Modify.GetHashCode();
+                    int RateUpdateAction = ActionTypeENUM.ActionType_Update.GetHashCode();
                     bool res = PrepareRateforSave(ref RateUpdateAction);
                     // The rate save runs in the same transaction as the currency, so a failure
                     // here also rolls back the currency change.
@@ -541,7 +541,7 @@ namespace OA_BusinessObject
                 _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString());
                 if (SaveRate)
                 {
-                    int RateUpdateAction = ActionTypeENUM.ActionType_Modify.GetHashCode();
+                    int RateUpdateAction = ActionTypeENUM.ActionType_Update.GetHashCode();
                     bool res = PrepareRateforSave(ref RateUpdateAction);
                     if (res)
                         res = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase(RateUpdateAction, ref OA_RatesID, -1, "Comment", ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, MySaveDataToDatabaseForRate, WorkingDataTableForRate, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);
@@ -717,10 +717,10 @@ namespace OA_BusinessObject
                 Rowupdate["BuyRate"] = RateBuy;
                 // RateUpdateAction becomes AddNew only when no row exists for the date. Otherwise
                 // the found row is modified in place.
-                RateUpdateAction = ActionTypeENUM.ActionType_Modify.GetHashCode();
+                RateUpdateAction = ActionTypeENUM.ActionType_Update.GetHashCode();
                 if (OA_RatesID == 0)
                     {   
-                    RateUpdateAction = ActionTypeENUM.ActionType_AddNew.GetHashCode();
+                    RateUpdateAction = ActionTypeENUM.ActionType_Addnew.GetHashCode();
                     RateTable_.Rows.Add(Rowupdate);
                   } 
 
@@ -936,7 +936,7 @@ namespace OA_BusinessObject
         /// 
         private bool CheckProperties( ActionTypeENUM UpdateAction, bool SaveRate)
         {
-            if (UpdateAction == ActionTypeENUM.ActionType_AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
 
                 // Only AddNew checks for a duplicate code. A Modify that changes Currency to an

@@ -116,7 +116,7 @@ namespace OA_BusinessObject
             RateDate = pRateDate.Date;
             ActiveDatabase = pActiveDataBase;
 
-            if (GetProperties(GalmeBex.ActionTypeENUM.Get, false))
+            if (GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update, false))
             {
                 return Rate;
             }
@@ -167,7 +167,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(GalmeBex.ActionTypeENUM.Get, true);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update, true);
         }
         /// <summary>
         /// Зареждане на детайлна информация
@@ -178,7 +178,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(GalmeBex.ActionTypeENUM.Get, true);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update, true);
         }
         private bool GetProperties(GalmeBex.ActionTypeENUM pUpdateAction, bool GetnfoByID)
         {
@@ -221,7 +221,7 @@ namespace OA_BusinessObject
                 return false;
             }
             DataTable_ = WorkingDataTable[0];
-            if (UpdateAction != GalmeBex.ActionTypeENUM.AddNew && DataTable_.Rows.Count == 0)
+            if (UpdateAction != GalmeBex.ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
                 return false;
 
             if (DataTable_.Rows.Count >= 0)
@@ -289,7 +289,7 @@ namespace OA_BusinessObject
         /// <returns> Вярно или Невярно</returns>
         bool PrepareNewProperties(bool GetAccountInfoByID)
         {
-            UpdateAction = GalmeBex.ActionTypeENUM.AddNew;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(GetAccountInfoByID);
             RateDate = DateTime.Now.Date;
 
@@ -391,10 +391,10 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(GalmeBex.ActionTypeENUM.Delete, true))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Delete, true))
                 return false;
 
-            UpdateAction = GalmeBex.ActionTypeENUM.Delete;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;

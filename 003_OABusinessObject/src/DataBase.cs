@@ -98,6 +98,57 @@ namespace OA_BusinessObject
         public string ErrorDescroption = "";
         public bool DatabaseConnection(string pSQLServer, bool pUseWindowsAuthentication, string pDatabaseUserName, string pDatabaseUserPassword, string pDatabaseName, int pConnectionTimeout, int pCommandTimeout, string pOA_UserName, string OA_UserPassword, bool ReadTaskNames = false, bool SaveError = true, bool pCompareDataBaseAndSystemVersions = false, bool pCheckAnswer = false, string pAnswer = "")
         {
+            CreateErrorDataset();
+            if (!lDatabaseConnection(ref DBConnection, pSQLServer, pUseWindowsAuthentication, pDatabaseUserName, pDatabaseUserPassword, pDatabaseName, pConnectionTimeout))
+                return false;
+            _SQLServer = pSQLServer;
+            _UseWindowsAuthentication = pUseWindowsAuthentication;
+            _DatabaseUserName = pDatabaseUserName;
+            _DatabaseUserPassword = pDatabaseUserPassword;
+            _ConnectionTimeout = pConnectionTimeout;
+            _CommandTimeout = pCommandTimeout;
+
+            MyDataTable.Clear();
+            MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_UsersID],[Password],[OA_Users].[OA_DepartmentsID],[OA_Users].[Question],[OA_Users].[Answer],[OA_Departments].[ParentID] FROM [OA_Departments] RIGHT JOIN [OA_Users] ON [OA_Departments].[OA_DepartmentsID]=[OA_Users].[OA_DepartmentsID] WHERE [UserName]=N'" + pOA_UserName.Replace("'", "''") + "' AND ([Disable] IS NULL OR [Disable]=0)", MyDataTable, DBConnection, CommandTimeout, oTrans);
+            _ForgetPasswordQuestion = 0;
+            if (MyDataTable.Rows.Count == 0)
+                MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_UsersID],[Password],[OA_Users].[OA_DepartmentsID],[OA_Departments].[ParentID] FROM [OA_Departments] RIGHT JOIN [OA_Users] ON [OA_Departments].[OA_DepartmentsID]=[OA_Users].[OA_DepartmentsID] WHERE [UserName]=N'" + pOA_UserName.Replace("'", "''") + "' AND ([Disable] IS NULL OR [Disable]=0)", MyDataTable, DBConnection, CommandTimeout, oTrans);
+            else
+                _ForgetPasswordQuestion = MyDORVOTRO_Tools.GetIntValue(MyDataTable.Rows[0]["Question"].ToString());
+
+            if (!CheckUserAndPassword(OA_UserPassword, SaveError, pCheckAnswer, pAnswer)) return false;
+
+            _OA_UserName = pOA_UserName;
+            if (OwnerApp != "") _DatabaseName = pDatabaseName.Replace(OwnerApp, "");
+
+            //Setting the properties.
+
+            SetProperties();
+
+            MyDORVOTRO_Tools.GetParentAncestryIDs(ref _DepartmentAncestryIDs, "OA_Departments", "OA_DepartmentsID", _OA_DepartmentsID.ToString(), DBConnection, null, CommandTimeout);
+            MyDORVOTRO_Tools.GetProgeny(ref _DepartmentProgenyIDs, "OA_Departments", "OA_DepartmentsID", _OA_DepartmentsID.ToString(), DBConnection, null, CommandTimeout);
+            if (!GetParameters()) return false;
+            if (pCompareDataBaseAndSystemVersions)
+            {
+                if (!CompareDataBaseAndSystemVersions()) return false;
+            }
+            //System VariableS
+            if (ReadTaskNames)
+            {
+                ReadTaskMenu();
+            }
+            fillSystemVariables();
+            if (MakeActionLog)
+                MakeLog("LogIn", OA_UsersID);
+
+            ReadViewPrmissions();
+            ReadTablePrmissions();
+
+            _CanChangeOperationPeriod = true;
+            if (_DepartmentParentID != 0)
+            {
+                _CanChangeOperationPeriod = MyDORVOTRO_Tools.GetBooleanValue(MyDORVOTRO_Tools.GetValue("CanChangeOperationPeriod", "OA_OperPeriods", "OA_UsersID=" + _OA_UsersID, DBConnection, CommandTimeout, oTrans));
+            }
 
             return true;
         }//End of DatabaseConnection
@@ -598,13 +649,13 @@ namespace OA_BusinessObject
         {
             switch (LicenseType)
             {
-                case LicenseCurrencyTypeENUM.LicenseCurrencyType_Single:
+                case LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency:
                     RealDeleteNotLicencedMenu("7524e966-3bc1-498c-8c8a-93773e4a650e");
                     RealDeleteNotLicencedMenu("67adfbe6-f807-4c75-92b9-d7e72957bec2");
                     RealDeleteNotLicencedMenu("1cb5aae9-c155-4cb9-ba36-19ef4d9c4179");
                     RealDeleteNotLicencedMenu("74738995-f266-4713-bc59-18bfaae583cf");
                     break;
-                case LicenseCurrencyTypeENUM.LicenseCurrencyType_Dual:
+                case LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency:
                     RealDeleteNotLicencedMenu("74738995-f266-4713-bc59-18bfaae583cf");
                     break;
             }
@@ -796,7 +847,7 @@ namespace OA_BusinessObject
             }
             else
             {
-                ErrorDescriptions Err = new GalmeBex.ErrorDescriptions();
+                ErrorDescriptions Err = new ErrorDescriptions();
                 string ErrDescription = Err.GetErrorDescription(ErrorNumber);
                 ErrorDataTable.Rows.Add(ErrorNumber, (ErrDescription == "" ? Description : ErrDescription), Comment, Command, ErrorType, Source, Class, EntryPoint, ResourceDLL_ForTranslation, ErrorPointer);
             }
@@ -1136,7 +1187,7 @@ namespace OA_BusinessObject
                 }
             }
          }//End of SetViewPermissionForStruct
-        public string GetViewPermission(string ViewName, string Current_WHERE, int UpdateAction = -1)
+        public string GetViewPermission(string ViewName, string Current_WHERE = "", int UpdateAction = -1)
         {
             if (ViewPermissions.Rows.Count == 0)
             {
@@ -1245,13 +1296,13 @@ namespace OA_BusinessObject
             }
             switch (UpdateAction)
             {
-                case ActionTypeENUM.Insert:
+                case ActionTypeENUM.ActionType_Addnew:
                     IsActionEnable = CheckInserUpdateDelete(TablePermisionResult, "DenyInsert", UpdateAction, ViewName, TableName);
                     break;
-                case ActionTypeENUM.Update:
+                case ActionTypeENUM.ActionType_Update:
                     IsActionEnable = CheckInserUpdateDelete(TablePermisionResult, "DenyUpdate", UpdateAction, ViewName, TableName);
                     break;
-                case ActionTypeENUM.Delete:
+                case ActionTypeENUM.ActionType_Delete:
                     IsActionEnable = CheckInserUpdateDelete(TablePermisionResult, "DenyDelete", UpdateAction, ViewName, TableName);
                     break;
             }
@@ -1263,13 +1314,13 @@ namespace OA_BusinessObject
             {
                 switch (UpdateAction)
                 {
-                    case ActionTypeENUM.Insert:
+                    case ActionTypeENUM.ActionType_Addnew:
                         IsActionEnable = CheckInserUpdateDeleteCondition(TablePermisionResult, UpdateAction, "XML_InsertCondition", TableName, SourceDT);
                         break;
-                    case ActionTypeENUM.Update:
+                    case ActionTypeENUM.ActionType_Update:
                         IsActionEnable = CheckInserUpdateDeleteCondition(TablePermisionResult, UpdateAction, "XML_UpdateCondition", TableName, SourceDT);
                         break;
-                    case ActionTypeENUM.Delete:
+                    case ActionTypeENUM.ActionType_Delete:
                         IsActionEnable = CheckInserUpdateDeleteCondition(TablePermisionResult, UpdateAction, "XML_DeleteCondition", TableName, SourceDT);
                         break;
                 }
@@ -1330,11 +1381,11 @@ namespace OA_BusinessObject
         {
             switch (UpdateAction)
             {
-                case ActionTypeENUM.Insert:
+                case ActionTypeENUM.ActionType_Addnew:
                     return "<T>Deny insert!</T>";
-                case ActionTypeENUM.Update:
+                case ActionTypeENUM.ActionType_Update:
                     return "<T>Deny update!</T>";
-                case ActionTypeENUM.Delete:
+                case ActionTypeENUM.ActionType_Delete:
                     return "<T>Deny delete!</T>";
             }
             return "";
@@ -1378,7 +1429,7 @@ namespace OA_BusinessObject
             }
             return true;
         }//End of CheckInserUpdateDelete
-        public bool IsTableReadable(string TableName,string ViewName)
+        public bool IsTableReadable(string TableName,string ViewName = "")
         {
             if (_UserIsAdministrator)
             {

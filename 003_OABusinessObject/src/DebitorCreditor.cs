@@ -176,7 +176,7 @@ namespace OA_BusinessObject
             }
 
             #region [Return Data from Database]
-            if (MyDORVOTRO_Tools.ReadDataFromDatabase((Int32)ActionTypeENUM.Select, MySaveDataToDatabaseForList, WorkingDataTableForList,
+            if (MyDORVOTRO_Tools.ReadDataFromDatabase((Int32)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList,
                 ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                 ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
             {
@@ -186,7 +186,7 @@ namespace OA_BusinessObject
                     "DORVOTRO_Accounting");
                 MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
                 MySaveDataToDatabaseForList[0].ORDERBY_String = "";
-                MyDORVOTRO_Tools.ReadDataFromDatabase((Int32)ActionTypeENUM.Select, MySaveDataToDatabaseForList, WorkingDataTableForList,
+                MyDORVOTRO_Tools.ReadDataFromDatabase((Int32)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList,
                     ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                     ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
                 try
@@ -238,7 +238,7 @@ namespace OA_BusinessObject
         {
             Code = pCode;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
         /// <summary>
         /// Get from Database by ID
@@ -249,7 +249,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         /// <summary>
         /// Get from Database by ID
@@ -260,7 +260,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         /// <summary>
         /// [Service Funtion] Get from Database
@@ -381,7 +381,7 @@ namespace OA_BusinessObject
                 MySaveDataToDatabase[8].TableIsNotForUpdate = true;
             }
             MySaveDataToDatabase[9].TableIsNotForUpdate = true;
-            if (pUpdateAction == ActionTypeENUM.Insert)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MySaveDataToDatabase[9].TableName = TableName;
                 MySaveDataToDatabase[9].ID_FieldName = IDFieldName;
@@ -423,7 +423,7 @@ namespace OA_BusinessObject
             #endregion
             #endregion
             #region [Dimensionate 1 record DataTables]
-            if (UpdateAction != ActionTypeENUM.Insert && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
                 return false;
             #endregion
 
@@ -472,7 +472,7 @@ namespace OA_BusinessObject
                 Comment = DataTable_.Rows[0]["Comment"].ToString().Trim();
                 VATType = (VATTypeENUM)MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["VATType"].ToString());
             }
-            if (UpdateAction == ActionTypeENUM.Insert)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 if (WorkingDataTable[9].Rows.Count > 0)
                 {
@@ -490,7 +490,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             _ID = 0;
             Code = "";
-            return GetProperties(ActionTypeENUM.Insert, false);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew, false);
         }
         /// <summary>
         /// [Service Funtion] 
@@ -649,7 +649,7 @@ namespace OA_BusinessObject
             MyTmpSaveDataToDatabase[3].ID_FieldName = MySaveDataToDatabase[7].ID_FieldName;
             MyTmpSaveDataToDatabase[3].WHERE_String = "[OA_DebitorCreditorID]=" + _ID;
             
-            if (MyDORVOTRO_Tools.ReadDataFromDatabase((Int32)ActionTypeENUM.Update, MyTmpSaveDataToDatabase, WorkingTmpDataTable,
+            if (MyDORVOTRO_Tools.ReadDataFromDatabase((Int32)ActionTypeENUM.ActionType_Update, MyTmpSaveDataToDatabase, WorkingTmpDataTable,
                 ActiveDatabase.DBCeConnection,  ActiveDatabase.oCeTrans,
                 ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
             {
@@ -687,7 +687,7 @@ namespace OA_BusinessObject
         {
             Code = pCode;
             ActiveDatabase = pActiveDataBase;
-            if (GetProperties(ActionTypeENUM.Delete, false) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, false) == false)
                 return false;
             return RealDelete();
         }
@@ -699,7 +699,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (GetProperties(ActionTypeENUM.Delete, true) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, true) == false)
                 return false;
             return RealDelete();
         }
@@ -708,7 +708,7 @@ namespace OA_BusinessObject
         /// </summary>
         private Boolean RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_) == false)
                 return false;
 
@@ -745,11 +745,11 @@ namespace OA_BusinessObject
         /// </summary>
         private Boolean CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 String _CurCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM " + TableName, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((UpdateAction == ActionTypeENUM.Insert && MyDORVOTRO_Tools.GetIntValue(_CurCount) >= 30) ||
-                    (UpdateAction == ActionTypeENUM.Update && MyDORVOTRO_Tools.GetIntValue(_CurCount) > 30))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(_CurCount) >= 30) ||
+                    (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(_CurCount) > 30))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of Debitor/Creditor allowed.</T> (30)",
                         "", ErrorTypeENUM.ErrorType_Permission,
@@ -760,7 +760,7 @@ namespace OA_BusinessObject
             }
 
             String pIsPerson = "";
-            if (UpdateAction != ActionTypeENUM.Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 if (Code.Trim() == "")
                 {

@@ -395,7 +395,7 @@ namespace OA_BusinessObject
                     return true;
 
 
-                if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.MultipleCurrencies)
+                if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency)
                 {
                     if (MyDORVOTRO_Tools.GetDoubleValue(Dr["Debit equivalent2"].ToString(), 8) != 0)
                         return true;

@@ -154,21 +154,21 @@ namespace OA_BusinessObject
             Name = pName;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(GalmeBex.ActionTypeENUM.Get, false);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update, false);
         }
         public bool Get(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(GalmeBex.ActionTypeENUM.Get, true);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update, true);
         }
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(GalmeBex.ActionTypeENUM.Get, true);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update, true);
         }
         /// <summary>
         /// Loads one group by ID or by name into DataTable_. When GetValueByID is true, Name is
@@ -217,7 +217,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
 
             // A missing record fails for every action except AddNew.
-            if (UpdateAction != GalmeBex.ActionTypeENUM.AddNew && DataTable_.Rows.Count == 0)
+            if (UpdateAction != GalmeBex.ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
@@ -252,7 +252,7 @@ namespace OA_BusinessObject
         }
         private bool PrepareNewProperties(bool GetAccountInfoByID)
         {
-            UpdateAction = GalmeBex.ActionTypeENUM.AddNew;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(GetAccountInfoByID);
 
             MySaveDataToDatabase = new GalmeBex.DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -350,13 +350,13 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            if (!GetProperties(GalmeBex.ActionTypeENUM.Delete, true))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Delete, true))
             {
                 return false;
             }
 
             //*********Delete Scripts******************
-            UpdateAction = GalmeBex.ActionTypeENUM.Delete;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {

@@ -180,7 +180,7 @@ public class Departments
     {
         DepartmentName = pDepartmentName;
         ActiveDatabase = pActiveDataBase;
-        return GetProperties(ActionTypeENUM.ActType_Modify, false);
+        return GetProperties(ActionTypeENUM.ActionType_Update, false);
     }
 
 
@@ -191,14 +191,14 @@ public class Departments
     {
         this._ID = pID;
         ActiveDatabase = pActiveDataBase;
-        return GetProperties(ActionTypeENUM.ActType_Modify, true);
+        return GetProperties(ActionTypeENUM.ActionType_Update, true);
     }
 
     public bool GetByID(Int32 pID, DataBase pActiveDataBase)
     {
         this._ID = pID;
         ActiveDatabase = pActiveDataBase;
-        return GetProperties(ActionTypeENUM.ActType_Modify, true);
+        return GetProperties(ActionTypeENUM.ActionType_Update, true);
     }
     /// <summary>
     /// مشخصات نوشته موجودیت را می خواند
@@ -265,7 +265,7 @@ public class Departments
         DataTable_ = WorkingDataTable[0];
         ParentDataTable_ = WorkingDataTable[1];
 
-        if (UpdateAction != ActionTypeENUM.ActType_Add && DataTable_.Rows.Count == 0)
+        if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
         {
             return false;
         }
@@ -352,7 +352,7 @@ public class Departments
     ///************************************
     private bool PrepareNewProperties(bool GetAccountInfoByID)
     {
-        UpdateAction = ActionTypeENUM.ActType_Add;
+        UpdateAction = ActionTypeENUM.ActionType_Addnew;
         ClearPublicVariables(GetAccountInfoByID);
         //*************************
         MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1 + 1];
@@ -409,7 +409,7 @@ public class Departments
 
         // Only new departments with no given sequence number are auto-numbered: one more than the
         // largest sibling number. Example: siblings 1, 2 and 5 give 6; no siblings gives 0+1 = 1.
-        if (UpdateAction == ActionTypeENUM.ActType_Add && SequenceNumber == 0)
+        if (UpdateAction == ActionTypeENUM.ActionType_Addnew && SequenceNumber == 0)
         {
             // Runs before the transaction begins, so two simultaneous adds under one parent can
             // receive the same number.
@@ -475,7 +475,7 @@ public class Departments
     public bool UpdateTreeStructure(DataTable pDatatable)
     {
         //*************************
-        if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActType_Modify, ViewName, TableName, DataTable_))
+        if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_))
         {
             return false;
         }
@@ -496,11 +496,11 @@ public class Departments
         _ID = pID;
         ActiveDatabase = pActiveDataBase;
         //*************************
-        if (!GetProperties(ActionTypeENUM.ActType_Delete, true))
+        if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
         {
             return false;
         }
-        UpdateAction = ActionTypeENUM.ActType_Delete;
+        UpdateAction = ActionTypeENUM.ActionType_Delete;
         
         //*************************
         if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))

@@ -181,13 +181,13 @@ namespace OA_BusinessObject
             // _ID must be set before GetProperties, which builds its WHERE clause from it.
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         public bool Get_DiaryDedicatedDays(DataBase pActiveDataBase)
         {
             ActiveDatabase = pActiveDataBase;
-            return GetProperties_DiaryDedicatedDays(ActionTypeENUM.Edit);
+            return GetProperties_DiaryDedicatedDays(ActionTypeENUM.ActionType_Update);
         }
 
         private bool GetProperties(GalmeBex.ActionTypeENUM pUpdateAction)
@@ -206,7 +206,7 @@ namespace OA_BusinessObject
 
             MySaveDataToDatabase[0].TableName = TableName;
             MySaveDataToDatabase[0].ID_FieldName = IDFieldName;
-            if (pUpdateAction == ActionTypeENUM.AddNew)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             }
@@ -232,7 +232,7 @@ namespace OA_BusinessObject
             DiaryDataTable = WorkingDataTable[0];
 
 
-            if (pUpdateAction != ActionTypeENUM.AddNew)
+            if (pUpdateAction != ActionTypeENUM.ActionType_Addnew)
             {
                 if (DiaryDataTable.Rows.Count != 0)
                 {
@@ -278,11 +278,11 @@ namespace OA_BusinessObject
 
             DiaryDedicatedDays_MySaveDataToDatabase[0].TableName = DiaryDedicatedDays_TableName;
             DiaryDedicatedDays_MySaveDataToDatabase[0].ID_FieldName = DiaryDedicatedDays_IDFieldName;
-            if (pUpdateAction == ActionTypeENUM.AddNew) //AddNew
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew) //AddNew
             {
                 DiaryDedicatedDays_MySaveDataToDatabase[0].WHERE_String = "WHERE " + DiaryDedicatedDays_IDFieldName + " = 0";
             }
-            else if (pUpdateAction == ActionTypeENUM.Delete) //Delete
+            else if (pUpdateAction == ActionTypeENUM.ActionType_Delete) //Delete
             {
                 // Only Delete reads a single dedicated day by its ID. Any other action except
                 // AddNew sends an empty WHERE, which reads every row, and only the first row is
@@ -304,7 +304,7 @@ namespace OA_BusinessObject
             }
 
             DiaryDedicatedDaysDataTable = DiaryDedicatedDays_WorkingDataTable[0];
-            if (pUpdateAction != ActionTypeENUM.AddNew)
+            if (pUpdateAction != ActionTypeENUM.ActionType_Addnew)
             {
                 if (DiaryDedicatedDaysDataTable.Rows.Count != 0)
                 {
@@ -326,13 +326,13 @@ namespace OA_BusinessObject
         public bool AddNew(DataBase pActiveDataBase)
         {
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.AddNew);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew);
         }
 
         public bool AddNew_DiaryDedicatedDays(DataBase pActiveDataBase)
         {
             ActiveDatabase = pActiveDataBase;
-            return GetProperties_DiaryDedicatedDays(ActionTypeENUM.AddNew);
+            return GetProperties_DiaryDedicatedDays(ActionTypeENUM.ActionType_Addnew);
         }
 
 
@@ -341,7 +341,7 @@ namespace OA_BusinessObject
         {
             // The ID is reset only for AddNew. Edit and Delete set _ID before this call and need
             // it kept for the WHERE clause.
-            if (UpdateAction == ActionTypeENUM.AddNew) { _ID = 0; }
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew) { _ID = 0; }
             DiaryDate = DateTime.Parse(MyTools.GetServerDateTime(ActiveDatabase).ToString("yyyy-MM-dd")); 
             Done = false;
             Task = "";
@@ -350,7 +350,7 @@ namespace OA_BusinessObject
         private void ClearPublicVariables_DiaryDedicatedDays()
         {
 
-            if (UpdateAction == ActionTypeENUM.AddNew) { _IDDiaryDedicatedDays = 0; }
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew) { _IDDiaryDedicatedDays = 0; }
             // This default uses the local machine clock with its time of day, not the server date
             // that ClearPublicVariables uses.
             DiaryDedicatedDaysDate = DateTime.Now; 
@@ -465,7 +465,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // The row is loaded first so that IsActionEnable in RealDelete can check it. If it
             // cannot be read, nothing is deleted.
-            if (!GetProperties(ActionTypeENUM.Delete)) { return false; }
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete)) { return false; }
             return RealDelete();
         }
 
@@ -473,7 +473,7 @@ namespace OA_BusinessObject
         {
             _IDDiaryDedicatedDays = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties_DiaryDedicatedDays(ActionTypeENUM.Delete)) { return false; }
+            if (!GetProperties_DiaryDedicatedDays(ActionTypeENUM.ActionType_Delete)) { return false; }
             return RealDelete_DiaryDedicatedDays();
         }
 
@@ -481,7 +481,7 @@ namespace OA_BusinessObject
         {
             // Set again here so the permission check and the save both run as Delete, whatever
             // action was set before.
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DiaryDataTable)) { return false; }
 
             MyDORVOTRO_Tools.DB_BeginTransaction(ref this.IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
@@ -517,7 +517,7 @@ namespace OA_BusinessObject
 
         private bool RealDelete_DiaryDedicatedDays()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, DiaryDedicatedDays_ViewName, DiaryDedicatedDays_TableName, DiaryDedicatedDaysDataTable)) { return false; }
             MyDORVOTRO_Tools.DB_BeginTransaction(ref this.IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
             bool Result = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase(UpdateAction.GetHashCode(), ref _IDDiaryDedicatedDays, -1, "", DiaryDedicatedDays_MySaveDataToDatabase, DiaryDedicatedDays_WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);

@@ -195,7 +195,7 @@ namespace OA_BusinessObject
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
             }
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.Action_List,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Update,
                 MySaveDataToDatabaseForList, WorkingDataTableForList,
                 ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                 ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
@@ -210,7 +210,7 @@ namespace OA_BusinessObject
                 // callers can still get an empty table with the right columns.
                 MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
 
-                MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.Action_List,
+                MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Update,
                     MySaveDataToDatabaseForList, WorkingDataTableForList,
                     ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                     ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
@@ -266,7 +266,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase; // share DB with other classes
 
-            return GetProperties(GalmeBex.ActionTypeENUM.Action_Edit);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update);
         } //public bool GetProperties(int pID, DataBase pActiveDataBase)
         //-------------------------------------------------------------------------------------------------
         public bool GetByID(int pID, DataBase pActiveDataBase)
@@ -274,7 +274,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase; // share DB with other classes
 
-            return GetProperties(GalmeBex.ActionTypeENUM.Action_Edit);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update);
         } //public bool GetProperties(int pID, DataBase pActiveDataBase)
         //-------------------------------------------------------------------------------------------------
         private bool GetProperties(GalmeBex.ActionTypeENUM pUpdateAction)
@@ -320,7 +320,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[4].SQL_SELECT_String = @"SELECT [Year],[Month] FROM [OA_SalaryParameters]";
             MySaveDataToDatabase[4].TableIsNotForUpdate = true;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.Action_Edit,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Update,
                 MySaveDataToDatabase, WorkingDataTable,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
@@ -436,11 +436,11 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
             this._ID = pID;
-            if (!GetProperties(GalmeBex.ActionTypeENUM.Action_Edit))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update))
                 return false;
 
             this._ID = 0;
-            this.UpdateAction = GalmeBex.ActionTypeENUM.Action_Add;
+            this.UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
 
             return true;
         }//public bool Duplicate(DataBase pActiveDataBase, int pID)
@@ -450,7 +450,7 @@ namespace OA_BusinessObject
         {
             // The ID is kept unless in add mode, so GetProperties can still read the record
             // selected by Get, Delete or Duplicate.
-            if (this.UpdateAction == GalmeBex.ActionTypeENUM.Action_Add)
+            if (this.UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
                 _ID = 0;
             OA_DebitorCreditorID = 0;
             OA_EmployeeDepartmentID = 0;
@@ -497,7 +497,7 @@ namespace OA_BusinessObject
             // this class.
             BOTransaction.AddNew(ActiveDatabase, false);
 
-            UpdateAction = GalmeBex.ActionTypeENUM.Action_Add;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables();
 
@@ -538,7 +538,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[5].SQL_SELECT_String = @"SELECT [Year],[Month] FROM [OA_SalaryParameters]";
             MySaveDataToDatabase[5].TableIsNotForUpdate = true;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.Action_Add,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Addnew,
                 MySaveDataToDatabase, WorkingDataTable,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
@@ -786,7 +786,7 @@ namespace OA_BusinessObject
             if (!SetProperties())
                 return false;
 
-            if (!ActiveDatabase.IsActionEnable(GalmeBex.ActionTypeENUM.Action_Edit, ViewName, TableName, DataTable_))
+            if (!ActiveDatabase.IsActionEnable(GalmeBex.ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_))
                 return false;
             if (!CheckProperties(UpdateAction))
                 return false;
@@ -813,7 +813,7 @@ namespace OA_BusinessObject
 
             // A newly added employee also gets its month rows from Salary inside the same
             // transaction, so a failure there rolls back the new employee row too.
-            if(l_res && UpdateAction == GalmeBex.ActionTypeENUM.Action_Add)
+            if(l_res && UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
                 l_res = SetEmployeeAccureds();
 
             if (!l_res)
@@ -854,7 +854,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase; // share DB with other classes
 
-            if (!GetProperties(GalmeBex.ActionTypeENUM.Action_Delete))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Delete))
                 return false;
 
             return RealDelete();
@@ -864,7 +864,7 @@ namespace OA_BusinessObject
         private bool RealDelete()
         {
 
-            UpdateAction = GalmeBex.ActionTypeENUM.Action_Delete;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
@@ -936,7 +936,7 @@ namespace OA_BusinessObject
                                     ActiveDatabase.ConnectionTimeout,
                                     ActiveDatabase.oCeTrans,
                                     ActiveDatabase.oTrans);
-            if (UpdateAction == GalmeBex.ActionTypeENUM.Action_Add)
+            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
             {
                 // On add, WorkingDataTable index 3 is the view of accruals built by
                 // PrepareNewProperties; on edit, index 2 is the view from GetProperties. The two

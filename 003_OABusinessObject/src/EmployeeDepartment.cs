@@ -158,14 +158,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         public bool Get(string pName, DataBase pActiveDataBase)
         {
             Name = pName;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         private bool GetProperties(ActionTypeENUM pUpdateAction, bool GetValueByID)
@@ -187,7 +187,7 @@ namespace OA_BusinessObject
             // для таблицы
             MySaveDataToDatabase[0].TableName = TableName;
             MySaveDataToDatabase[0].ID_FieldName = IDFieldName;
-            if (pUpdateAction == ActionTypeENUM.AddNew)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             }
@@ -219,7 +219,7 @@ namespace OA_BusinessObject
             // для ParentEmployeeDepartment
             MySaveDataToDatabase[3].TableName = TableName;
             MySaveDataToDatabase[3].ID_FieldName = IDFieldName;
-            if (pUpdateAction == ActionTypeENUM.AddNew)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MySaveDataToDatabase[3].WHERE_String = "WHERE " + IDFieldName + "=" + ParentID;
             }
@@ -243,12 +243,12 @@ namespace OA_BusinessObject
             ParentDataTable_ = WorkingDataTable[3];
             EmployeePositionTitleDataTable = WorkingDataTable[1];
             EmployeePositionTitleView = WorkingDataTable[2];
-            if ((UpdateAction != ActionTypeENUM.AddNew) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
                 return false;
 
 
             // у нового не можем проставить значения
-            if (pUpdateAction != ActionTypeENUM.AddNew)
+            if (pUpdateAction != ActionTypeENUM.ActionType_Addnew)
                 if (DataTable_.Rows.Count != 0)
                 {
                     _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
@@ -282,13 +282,13 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             ParentID = pParentID;
 
-            return GetProperties(ActionTypeENUM.AddNew, true);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew, true);
         }
 
         private void ClearPublicVariables(bool GetValueByID)
         {
             // сбрасываем данные, если вновь-создаваемая запись
-            if (UpdateAction == ActionTypeENUM.AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -362,7 +362,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabaseTMP[0].ID_FieldName = MySaveDataToDatabase[1].ID_FieldName;
             MySaveDataToDatabaseTMP[0].WHERE_String = "[OA_EmployeeDepartmentID]=" + _ID;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.Update, MySaveDataToDatabaseTMP, WorkingDataTableTMP,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseTMP, WorkingDataTableTMP,
                                         ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,
                                         ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
@@ -394,7 +394,7 @@ namespace OA_BusinessObject
             //Get the record properties
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!(GetProperties(ActionTypeENUM.RealDelete, true)))
+            if (!(GetProperties(ActionTypeENUM.ActionType_Delete, true)))
             {
                 return false;
             }
@@ -404,7 +404,7 @@ namespace OA_BusinessObject
 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.RealDelete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             //Check properties permissions check
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))

@@ -269,7 +269,7 @@ namespace OA_BusinessObject
                 " AND [ViewOA_Entries].[Transaction date]<" + MyDORVOTRO_Tools.SQLDateTime(pDPCCstruct.DiapazonEndDate, ActiveDatabase.isDBCompactEdition) +
                 (ReadStartBalanceRecords ? "" : " AND [ViewOA_Entries].[Is start balance]=0") + 
 
-                ((ActiveDatabase.LicenseType!=LicenseCurrencyTypeENUM.LicenseCurrencyType_Single)&&(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "") && (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "0") && (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "-1") ? " AND [ViewOA_Entries].[OA_CurrenciesID] IN (" + SafeIDList(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs)) + ")" : "") +
+                ((ActiveDatabase.LicenseType!=LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency)&&(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "") && (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "0") && (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "-1") ? " AND [ViewOA_Entries].[OA_CurrenciesID] IN (" + SafeIDList(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs)) + ")" : "") +
 
                 ((MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CostCentreIDs) != "") ? "AND [ViewOA_Entries].[OA_CostCentreID] IN (" + SafeIDList(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CostCentreIDs)) + ")" : "") +
 

@@ -170,25 +170,25 @@ namespace OA_BusinessObject
         {
             InventoryNumber = pInventoryNumber;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, false, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false, true);
         }
         public Boolean GetByCode(String pCode, DataBase pActiveDataBase)
         {
             Code = pCode;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, false, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false, false);
         }
         public Boolean Get(Int32 pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         public Boolean GetByID(Int32 pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         private DORVOTRO_Tools.SaveDataToDatabasestruct[] MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[3];
         private DataTable[] WorkingDataTable = new DataTable[3];
@@ -366,7 +366,7 @@ namespace OA_BusinessObject
             }
             SalePrice = MyDORVOTRO_Tools.GetDoubleValue(DataView.Rows[0]["Sale price"].ToString().Trim(), 8);
             OA_CurrenciesID = MyDORVOTRO_Tools.GetIntValue(DataView.Rows[0]["OA_CurrenciesID"].ToString().Trim());
-            if (UpdateAction == ActionTypeENUM.Add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _OA_CostCentreID = MyDORVOTRO_Tools.GetIntValue(DataCostCentre_.Rows[0]["OA_CostCentreID"].ToString().Trim());
                 _CostCentre = DataCostCentre_.Rows[0]["Name"].ToString().Trim();
@@ -391,12 +391,12 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
             _ID = pID;            
-            if (!GetProperties(ActionTypeENUM.Edit, true, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, true, false))
             {
                 return false;
             }
             _ID = 0;
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
         private void ClearPublicVariables(Boolean GetValueByID = true, bool GetInfoByInventoryNumber = false)
@@ -479,7 +479,7 @@ namespace OA_BusinessObject
         }
         private Boolean PrepareNewProperties(Boolean GetByID)
         {                        
-           UpdateAction = ActionTypeENUM.Add;
+           UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(true, false);
             MyDORVOTRO_Tools.SaveDataToDatabasestructClear(MySaveDataToDatabase);
             MySaveDataToDatabase[0].TableName = TableName;
@@ -637,7 +637,7 @@ namespace OA_BusinessObject
                     if (Close == IsCloseDateNULL) MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_Accounts] SET [Close] =" + (!IsCloseDateNULL ? " 1 " : " 0 ") + "WHERE [OA_AccountsID]=" + OA_AccountsID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, ActiveDatabase.OA_UsersID, GetType().Name, "OA_Accounts", OA_AccountsID);
                 }
             }
-            if ((UpdateAction == ActionTypeENUM.Edit) && (OA_StockUnitsIDChanged == 1))
+            if ((UpdateAction == ActionTypeENUM.ActionType_Update) && (OA_StockUnitsIDChanged == 1))
             {
                 
                 MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_Entries] SET [OA_StockUnitsID] =" + _OA_StockUnitsID + "WHERE [OA_AccountsID] IN (SELECT [OA_AccountsID] FROM [OA_Accounts] WHERE [OA_ItemsID]=" + _ID + ") AND [OA_StockUnitsID]=" + PrevOA_StockUnitsID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, ActiveDatabase.OA_UsersID, GetType().Name, "OA_Entries", 0);
@@ -652,7 +652,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete, true, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true, false))
             {
                 return false;
             }
@@ -660,7 +660,7 @@ namespace OA_BusinessObject
         }
         private Boolean RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;
@@ -685,11 +685,11 @@ namespace OA_BusinessObject
 
         private Boolean CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 String db_numRecords = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Items", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if (((UpdateAction == ActionTypeENUM.Add) && ((MyDORVOTRO_Tools.GetIntValue(db_numRecords) >= 30)) )
-                    || ((UpdateAction == ActionTypeENUM.Edit) && (MyDORVOTRO_Tools.GetIntValue(db_numRecords) > 30) ))
+                if (((UpdateAction == ActionTypeENUM.ActionType_Addnew) && ((MyDORVOTRO_Tools.GetIntValue(db_numRecords) >= 30)) )
+                    || ((UpdateAction == ActionTypeENUM.ActionType_Update) && (MyDORVOTRO_Tools.GetIntValue(db_numRecords) > 30) ))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of items allowed.</T> (30)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                     return false;
@@ -703,7 +703,7 @@ namespace OA_BusinessObject
             if (InventoryNumber.Trim() != "")
             {
                 DataTable checkDataTable = new DataTable();
-                MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_ItemsID],[Code],[Name] FROM [OA_Items] WHERE [InventoryNumber]=N'" + InventoryNumber.Trim().Replace("'", "''") + "'" + ((UpdateAction == ActionTypeENUM.Edit)? " AND [OA_ItemsID]<>" + ID.ToString() : ""), checkDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
+                MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_ItemsID],[Code],[Name] FROM [OA_Items] WHERE [InventoryNumber]=N'" + InventoryNumber.Trim().Replace("'", "''") + "'" + ((UpdateAction == ActionTypeENUM.ActionType_Update)? " AND [OA_ItemsID]<>" + ID.ToString() : ""), checkDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
                 if (checkDataTable.Rows.Count != 0)
                 {
                     ActiveDatabase.ErrorAdd(51230, "", "<T>Inventory number</T>[" + InventoryNumber + "]\nOA_ItemsID [" + checkDataTable.Rows[0]["OA_ItemsID"].ToString() + "]\n[" + checkDataTable.Rows[0]["Code"].ToString() + "] " + checkDataTable.Rows[0]["Name"].ToString(), "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);

@@ -143,7 +143,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.ActionType_GetByID, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.ActionType_GetByID, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -245,18 +245,18 @@ namespace OA_BusinessObject
 
             //20201113
             if (!MyDORVOTRO_Tools.SaveOneToManyDataToDatabase(UpdateAction.GetHashCode(), ref _ID,
-                                        BaseClassID: -1,
-                                        BaseClassTypeName: "Name",
-                                        MySaveDataToDatabase: MySaveDataToDatabase,
+                                        ParentID_Or_MinusOne: -1,
+                                        DefaultFieldName: "Name",
+                                        DataStruct: MySaveDataToDatabase,
                                         WorkingDataTable: WorkingDataTable,
                                         DBCeConnection: ActiveDatabase.DBCeConnection,
                                         oCeTrans: ActiveDatabase.oCeTrans,
                                         DBConnection: ActiveDatabase.DBConnection,
                                         oTrans: ActiveDatabase.oTrans,
                                         CommandTimeout: ActiveDatabase.CommandTimeout,
-                                        MakeActionLog: ActiveDatabase.MakeActionLog,
+                                        pMakeLog: ActiveDatabase.MakeActionLog,
                                         OA_UsersID: ActiveDatabase.OA_UsersID,
-                                        ActionObjectTypeName: this.GetType().Name))
+                                        ActionSource: this.GetType().Name))
             {
                 // The rollback happens before the error is logged, so the error record is not
                 // written inside the transaction being undone.

@@ -238,8 +238,8 @@ namespace OA_BusinessObject
                 }
             }
 
-            // The closing row carries the final running balances and the movement totals. SortType
-            // Footer and "Final" mark it as the totals row.
+            // The closing row carries the final running balances and the movement totals. SortType 2
+            // and "Final" mark it as the totals row.
             DataRow DR = tableOut.NewRow();
 
             if (DebitBalance > 0)
@@ -279,7 +279,7 @@ namespace OA_BusinessObject
             DR["Correspondent account"] = "Final";
             DR["Delay"] = false;
             DR["Documental confirm"] = false;
-            DR["SortType"] = (int)EntrySortTypeENUM.Footer;
+            DR["SortType"] = 2;
             tableOut.Rows.Add(DR);
 
             return tableOut;

@@ -294,7 +294,7 @@ namespace OA_BusinessObject
         {
             InventoryNumber = pInventoryNumber;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Action_Read, false, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false, true);
         }
         /// <summary>
         /// Retrieving data from a database by predetermined <see cref="OA_BusinessObject.Item"/> reference key
@@ -325,7 +325,7 @@ namespace OA_BusinessObject
         {
             Code = pCode;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Action_Read, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
         /// <summary>
         /// Retrieving <see cref="OA_BusinessObject.Item"/> data from a database by column reference key.
@@ -353,7 +353,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Action_Read, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Action_Read, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -578,7 +578,7 @@ namespace OA_BusinessObject
             //Если ADD - получим максимальный OA_ItemsID для нумерации кодов
             MySaveDataToDatabase[6].TableIsNotForUpdate = true;//запретим обновлять
             //если происходит добавление - установим дополнительный шестой запрос
-            if (pUpdateAction == ActionTypeENUM.Action_New)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MySaveDataToDatabase[6].TableName = TableName;
                 MySaveDataToDatabase[6].ID_FieldName = IDFieldName;
@@ -621,11 +621,11 @@ namespace OA_BusinessObject
 
 
             //если запись не найдена и это не добавление
-            if (UpdateAction != ActionTypeENUM.Action_New && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
-            if (UpdateAction == ActionTypeENUM.Action_Read && DataTable_.Rows.Count != 0)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update && DataTable_.Rows.Count != 0)
             {
                 //Разбор результата выборки основного запроса
 
@@ -696,7 +696,7 @@ namespace OA_BusinessObject
             }
             else
             {
-                if (UpdateAction == ActionTypeENUM.Action_New)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     //Установка дефолтных реквизитов для новой номенклатуры
 
@@ -833,7 +833,7 @@ namespace OA_BusinessObject
             Code = "";
             InventoryNumber = "";
             //Заполнение свойств класса значениями по-умолчанию
-            return GetProperties(ActionTypeENUM.Action_New, true);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew, true);
         }
       
         /// <summary>
@@ -848,12 +848,12 @@ namespace OA_BusinessObject
             //Присвоим переменным значения свойств
             _ID = pID;
             //Заполнение свойств класса значениями из запроса + Установка UpdateAction в Action_New
-            if (!GetProperties(ActionTypeENUM.Action_Read, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, true))
             {
                 return false;
             }
             _ID = 0;
-            UpdateAction = ActionTypeENUM.Action_New;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
         /// <summary>
@@ -1141,7 +1141,7 @@ namespace OA_BusinessObject
                }
                 }
             }
-            if (UpdateAction == ActionTypeENUM.Action_Edit)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
                 if (this.OA_StockUnitsIDChanged)
                 {
@@ -1173,7 +1173,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabaseForList_[0].TableName = MySaveDataToDatabase[1].TableName;
             MySaveDataToDatabaseForList_[0].ID_FieldName = MySaveDataToDatabase[1].ID_FieldName;
             MySaveDataToDatabaseForList_[0].WHERE_String = "[OA_ItemsID]=" + _ID.ToString();
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase(ActionTypeENUM.Action_Edit.GetHashCode(),
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase(ActionTypeENUM.ActionType_Update.GetHashCode(),
                                         MySaveDataToDatabaseForList_,
                                         WorkingDataTableForList_,
                                         ActiveDatabase.DBCeConnection,
@@ -1237,7 +1237,7 @@ namespace OA_BusinessObject
         {
             Code = pCode;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Action_Delete, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false))
             {
                 return false;
             }
@@ -1248,7 +1248,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Action_Delete, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
             {
                 return false;
             }
@@ -1263,7 +1263,7 @@ namespace OA_BusinessObject
         private bool RealDelete()
         {
          
-            UpdateAction = ActionTypeENUM.Action_Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
@@ -1376,7 +1376,7 @@ namespace OA_BusinessObject
 
             //проверим на количество записей в режиме Demo
             string ItemsSoursceCount;
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Action_Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 ItemsSoursceCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Items",
                                     ActiveDatabase.DBCeConnection,
@@ -1384,8 +1384,8 @@ namespace OA_BusinessObject
             ActiveDatabase.ConnectionTimeout,
             ActiveDatabase.oCeTrans,
             ActiveDatabase.oTrans);
-                if ((UpdateAction == ActionTypeENUM.Action_New && MyDORVOTRO_Tools.GetIntValue(ItemsSoursceCount) >= 30) ||
-                    (UpdateAction == ActionTypeENUM.Action_Edit && MyDORVOTRO_Tools.GetIntValue(ItemsSoursceCount) > 30))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(ItemsSoursceCount) >= 30) ||
+                    (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(ItemsSoursceCount) > 30))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of items allowed.</T>" + " (30)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
                     return false;
@@ -1394,7 +1394,7 @@ namespace OA_BusinessObject
 
             //проверим на обязательные поля
             string MyOA_ItemsId;
-            if (UpdateAction != ActionTypeENUM.Action_Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 if (MyDORVOTRO_Tools.GetStringValue(Code) == "")
                 {
@@ -1451,7 +1451,7 @@ namespace OA_BusinessObject
 
                 MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_ItemsID],[Code],[Name] FROM [OA_Items] WHERE [InventoryNumber]=N'" +
                     InventoryNumber.Trim().Replace("'", "''") + "'" +
-                    (UpdateAction == ActionTypeENUM.Action_Edit ? " AND [OA_ItemsID]<>" + ID.ToString() : ""),
+                    (UpdateAction == ActionTypeENUM.ActionType_Update ? " AND [OA_ItemsID]<>" + ID.ToString() : ""),
                                    SubTable0,
                                     ActiveDatabase.DBCeConnection,
                                     ActiveDatabase.DBConnection,

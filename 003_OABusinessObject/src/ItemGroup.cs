@@ -90,7 +90,7 @@ namespace OA_BusinessObject
             else
                 MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, Filter_String);
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.List, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "ListRefresh", "DORVOTRO_Accounting");
                 
@@ -98,7 +98,7 @@ namespace OA_BusinessObject
                 // no sort, so the caller still gets the view's columns.
                 MySaveDataToDatabaseForList[0].WHERE_String = "1=2";    // در صورت خطا تمامی رکوردها فیلتر می شود
                 MySaveDataToDatabaseForList[0].ORDERBY_String = "";     // و مرتب سازی حذف می شود 
-                MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.List, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
+                MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
                 try
                 {
                     // If that second read also failed, the exception is swallowed and
@@ -137,14 +137,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Get);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         public bool GetByID(Int32 pID, DataBase pActiveDataBase)
         {
             this._ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Get);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].ID_FieldName = IDFieldName;
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.Get, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
                 return false;
@@ -176,7 +176,7 @@ namespace OA_BusinessObject
 
             // In Add mode an empty result is accepted. In every other mode, a missing row means
             // the id was not found, and the method returns false before reading any fields.
-            if (UpdateAction != ActionTypeENUM.Add && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
                 return false;
 
             // The id is read back from the row, so _ID reflects the stored value rather than the
@@ -198,7 +198,7 @@ namespace OA_BusinessObject
         {
             // Only Add resets the id. Get and Delete set _ID before this runs, and it must survive
             // to build the WHERE clause on the next lines.
-            if (UpdateAction == ActionTypeENUM.Add) _ID = 0;
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew) _ID = 0;
             Name = "";
         }
 
@@ -208,7 +208,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool PrepareNewProperties(bool GetAccountInfoByID)
         {
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -220,7 +220,7 @@ namespace OA_BusinessObject
             // and the save write the new row into.
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.Add, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
                 return false;
@@ -299,10 +299,10 @@ namespace OA_BusinessObject
             // GetProperties loads the row and fills MySaveDataToDatabase and WorkingDataTable,
             // which the delete save below works on. It returns false if the id does not exist or
             // cannot be read.
-            if (!GetProperties(ActionTypeENUM.Delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
                 return false;
 
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
 

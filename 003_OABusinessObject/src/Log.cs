@@ -154,7 +154,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.Load);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
 
@@ -248,7 +248,7 @@ namespace OA_BusinessObject
         {
             // The ID is reset only for a new record. Load and Delete must keep the ID that was set
             // just before GetProperties is called.
-            if (UpdateAction == ActionTypeENUM.AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -363,12 +363,12 @@ namespace OA_BusinessObject
 
             // Load the record first. The permission check and the delete both work on the loaded
             // row and its read description.
-            if (!GetProperties(ActionTypeENUM.Delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
                 return false;
             
             // GetProperties already set Delete. It is set again so the check below does not depend
             // on that side effect.
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, this.ViewName, this.TableName, DataTable_))
             {
                 return false;

@@ -53,7 +53,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             Name = pName;
 
-            return GetProperties(ActionTypeENUM.Properties, "");
+            return GetProperties(ActionTypeENUM.ActionType_Update, "");
         }
 
         private bool GetProperties(ActionTypeENUM pUpdateAction, string Password = "")

@@ -207,7 +207,7 @@ namespace OA_BusinessObject
             this.ActiveDatabase = pActiveDataBase;
             Name = pName;
 
-            return GetProperties(ActionTypeENUM.ActionTypUpdate, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace OA_BusinessObject
         {
             this._ID = pID;
             this.ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionTypUpdate, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary> 
@@ -297,7 +297,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
             ParentDataTable_ = WorkingDataTable[1];
 
-            if (UpdateAction != ActionTypeENUM.ActionTypAdd)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
             {
                 //if macro not exists in database send message and return
                 if (DataTable_.Rows.Count == 0)
@@ -384,7 +384,7 @@ namespace OA_BusinessObject
         /// <returns></returns> 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.ActionTypAdd;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables();
 
@@ -456,13 +456,13 @@ namespace OA_BusinessObject
         /// </summary>
         private void ClearPublicVariables()
         {
-            if (UpdateAction == ActionTypeENUM.ActionTypAdd)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
             Comment = "";
             SequenceNumber = 0;        // maksimalus iraso numeris auga kai AddNew
-            if (UpdateAction == ActionTypeENUM.ActionTypAdd)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 
                 // A new macro is placed after all existing ones. For example, if
@@ -481,7 +481,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             this.ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.ActionTypDelete, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
             {
                 return false;
             }
@@ -497,7 +497,7 @@ namespace OA_BusinessObject
             {
                 return false;
             }
-            this.UpdateAction = ActionTypeENUM.ActionTypDelete;
+            this.UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!this.ActiveDatabase.IsActionEnable(this.UpdateAction, this.ViewName, this.TableName, DataTable_)) { return false; }
 
@@ -549,7 +549,7 @@ namespace OA_BusinessObject
 
             MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, this.ActiveDatabase.isDBCompactEdition, this.ActiveDatabase.DBCeConnection, this.ActiveDatabase.DBConnection, ref this.ActiveDatabase.oCeTrans, ref this.ActiveDatabase.oTrans, this.ActiveDatabase.CommandTimeout);
             this.ActiveDatabase.SetViewPermissionForStruct(this.UpdateAction.GetHashCode(), this.MySaveDataToDatabase);
-            if (UpdateAction == ActionTypeENUM.ActionTypAdd)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 if (EnableAddNewIfMacroExists)
                 {
@@ -654,7 +654,7 @@ namespace OA_BusinessObject
         {
             // Checks update rights against the currently loaded row, so a macro must be loaded
             // before this is called.
-            if (!this.ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionTypUpdate, ViewName, TableName, DataTable_)) { return false; }
+            if (!this.ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_)) { return false; }
             if (!MyDORVOTRO_Tools.SaveTreeStructure(pDatatable, TableName, IDFieldName, ActiveDatabase.DBCeConnection, null, ActiveDatabase.DBConnection, null, ActiveDatabase.CommandTimeout, ActiveDatabase.OA_UsersID, GetType().Name, false))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Error!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "UpdateTreeStructure", "DORVOTRO_Accounting", 0);
@@ -707,7 +707,7 @@ namespace OA_BusinessObject
                 return false;
             }
             if (!CheckParent()) { return false; }
-            if (UpdateAction == ActionTypeENUM.ActionTypUpdate)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
                 // The descendant check runs only for updates and only on the Compact edition. A
                 // new record has no descendants.

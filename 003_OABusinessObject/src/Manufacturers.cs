@@ -115,7 +115,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.ActionType_Read);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.ActionType_Read);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         private bool GetProperties(ActionTypeENUM pUpdateAction)
@@ -148,7 +148,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Read, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting", 0);
                 return false;
@@ -156,7 +156,7 @@ namespace OA_BusinessObject
 
             DataTable_ = WorkingDataTable[0];
 
-            if (UpdateAction != ActionTypeENUM.ActionType_Add)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
             {
                 if (DataTable_.Rows.Count == 0)
                 {
@@ -183,7 +183,7 @@ namespace OA_BusinessObject
 
         private void ClearPublicVariables()
         {
-            if (UpdateAction == ActionTypeENUM.ActionType_Add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -193,7 +193,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetAccountInfoByID)
         {
-            UpdateAction = ActionTypeENUM.ActionType_Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables();
 
@@ -205,7 +205,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Add, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting", 0);
                 return false;

@@ -195,7 +195,7 @@ namespace OA_BusinessObject
                 // BOM rows are ordered by design ID, so the rows of each design come together.
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);                
             }
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int) GalmeBex.ActionTypeENUM.Read, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int) GalmeBex.ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                     ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "ListRefresh", "DORVOTRO_Accounting");
@@ -204,7 +204,7 @@ namespace OA_BusinessObject
                 // The method still returns false.
                 MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
                 MySaveDataToDatabaseForList[0].ORDERBY_String = "";
-                MyDORVOTRO_Tools.ReadDataFromDatabase((int) GalmeBex.ActionTypeENUM.Read, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
+                MyDORVOTRO_Tools.ReadDataFromDatabase((int) GalmeBex.ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
                 try
                 {
                     ListDataTable = WorkingDataTableForList[0];
@@ -252,14 +252,14 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.Read);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
             
-            return GetProperties(ActionTypeENUM.Read);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
         private bool GetProperties(ActionTypeENUM pUpdateAction)
         {
@@ -306,13 +306,13 @@ namespace OA_BusinessObject
 
             // Outside Create, a missing row counts as failure only for a nonzero ID. With ID 0 the
             // method still returns true, with empty defaults.
-            if (UpdateAction != ActionTypeENUM.Create && DataTable_.Rows.Count == 0 && _ID != 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0 && _ID != 0)
             {
                 return false;
             }
             // Only Read copies stored values. Create keeps the defaults from ClearPublicVariables,
             // such as Quantity 1.
-            if (UpdateAction == ActionTypeENUM.Read && DataTable_.Rows.Count != 0)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update && DataTable_.Rows.Count != 0)
             {
                 _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
                 _OA_ItemsID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["OA_ItemsID"].ToString().Trim());
@@ -328,7 +328,7 @@ namespace OA_BusinessObject
 
             _ID = 0;
 
-            return GetProperties(GalmeBex.ActionTypeENUM.Create);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Addnew);
         }
         private void ClearPublicVariables()
         {
@@ -463,7 +463,7 @@ namespace OA_BusinessObject
 
             // Loads the header and BOM rows under the Delete action, so the save below removes the
             // design together with its rows.
-            if (!GetProperties(ActionTypeENUM.Delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
@@ -472,7 +472,7 @@ namespace OA_BusinessObject
         }
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;

@@ -461,7 +461,7 @@ namespace OA_BusinessObject
             {
                 OA_CostCentreID = pOA_CostCentreID;
             }
-            return GetProperties(ActionTypeENUM.ActionType_AddNew, OA_ManufacturingDesignID);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew, OA_ManufacturingDesignID);
         }
 
         public bool AddNew(DataBase pActiveDataBase, int OA_ManufacturingExecutionOrderID
@@ -474,7 +474,7 @@ namespace OA_BusinessObject
             {
                 CostCentreName = pCostCentre;
             }
-            return GetProperties(ActionTypeENUM.ActionType_AddNew, OA_ManufacturingDesignID);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew, OA_ManufacturingDesignID);
         }
 
         public bool Get(int pID, DataBase pActiveDataBase)
@@ -504,7 +504,7 @@ namespace OA_BusinessObject
                 return false;
             }
 
-            if (pUpdateAction == ActionTypeENUM.ActionType_AddNew)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 if (OA_ManufacturingDesignID != 0)
                 {
@@ -545,7 +545,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[3].ID_FieldName = "OA_ParametersID";           
             MySaveDataToDatabase[3].TableIsNotForUpdate = true;
 
-            if (pUpdateAction == ActionTypeENUM.ActionType_AddNew)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 // Order ID 0 reuses the order from this user's most recent execution. Order ID -1
                 // creates a new order first, before the save transaction starts.
@@ -624,7 +624,7 @@ namespace OA_BusinessObject
             ManufacturingExecutionBOMView.RowDeleted += new DataRowChangeEventHandler(OnRowDeleting);
 
             // An update or delete of a nonzero ID that finds no row fails.
-            if (UpdateAction != ActionTypeENUM.ActionType_AddNew && DataTable_.Rows.Count == 0 && _ID!=0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0 && _ID!=0)
             {
                 return false;
             }
@@ -654,7 +654,7 @@ namespace OA_BusinessObject
             }
 
             //Jeżeli nowe
-            if (UpdateAction == ActionTypeENUM.ActionType_AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 if (_OA_CostCentreID == 0)
                 {
@@ -813,7 +813,7 @@ namespace OA_BusinessObject
             DataTable_.Rows[0]["Delay"] = 0;
             DataTable_.Rows[0]["IsStartBalance"] = 0;
 
-            if (UpdateAction == ActionTypeENUM.ActionType_AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 DataTable_.Rows[0]["OA_UsersID"] = ActiveDatabase.OA_UsersID;
                 DataTable_.Rows[0]["OA_DepartmentsID"] = ActiveDatabase.OA_DepartmentsID;
@@ -923,7 +923,7 @@ namespace OA_BusinessObject
 
                     // In an evaluation copy, adding is blocked at 200 non-opening transactions.
                     // Updating is blocked only when there are more than 200.
-                    if (((UpdateAction == ActionTypeENUM.ActionType_AddNew)
+                    if (((UpdateAction == ActionTypeENUM.ActionType_Addnew)
                         && (TransactionCount >= 200))
                         || ((UpdateAction == ActionTypeENUM.ActionType_Update
                         && TransactionCount > 200)))
@@ -2098,7 +2098,7 @@ namespace OA_BusinessObject
                              // Stock materials are credited by quantity on the item's own
                              // sub-account. Services are credited by amount on their plain
                              // account.
-                             if (MyDORVOTRO_Tools.GetIntValue(Maretials[i]["ItemType"].ToString()) != (int)ItemTypeENUM.ItemType_Service)
+                             if (MyDORVOTRO_Tools.GetIntValue(Maretials[i]["ItemType"].ToString()) != (int)ItemTypeENUM.Service)
                              {
                                  int OA_AccountsIDAssigendToItem = MyAccount.GetItemAccountByParent(
                                      Maretials[i]["Account"].ToString()
@@ -2125,7 +2125,7 @@ namespace OA_BusinessObject
                              }
 
 
-                             if (MyDORVOTRO_Tools.GetIntValue(Maretials[i]["ItemType"].ToString()) == (int)ItemTypeENUM.ItemType_Service)
+                             if (MyDORVOTRO_Tools.GetIntValue(Maretials[i]["ItemType"].ToString()) == (int)ItemTypeENUM.Service)
                              {
                                  if (!MyAccount.Get(Maretials[i]["Account"].ToString(),ActiveDatabase))
                                  {
@@ -2249,7 +2249,7 @@ namespace OA_BusinessObject
 
         private bool CheckMaterialInfo(DataRow Maretials)
         {
-            if (MyDORVOTRO_Tools.GetIntValue(Maretials["ItemType"].ToString()) != (int)ItemTypeENUM.ItemType_Service)
+            if (MyDORVOTRO_Tools.GetIntValue(Maretials["ItemType"].ToString()) != (int)ItemTypeENUM.Service)
             {
                 if (MyDORVOTRO_Tools.GetIntValue(Maretials["OA_ItemsID"].ToString()) == 0)
                 {

@@ -157,7 +157,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Load);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         // get one ManufacturingExecutionOrder
@@ -165,7 +165,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Load);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         //GetProperties is called from Public Get(pID,pActiveDataBase) or from Public Delete() routines
@@ -204,7 +204,7 @@ namespace OA_BusinessObject
             //*****************
             //*****************
             //If Action is not "New" (Load or Delete) number of records must be 1
-            if (UpdateAction != ActionTypeENUM.New && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
@@ -241,7 +241,7 @@ namespace OA_BusinessObject
         private void ClearPublicVariables()
         {
             // when creating a new record
-            if (UpdateAction == ActionTypeENUM.New)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -256,7 +256,7 @@ namespace OA_BusinessObject
         //PrepareNewProperties is called from Public AddNew(pActiveDataBase) routine
         private bool PrepareNewProperties()
         {
-            UpdateAction = ActionTypeENUM.New;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
             // Proposes the next number after the current maximum. For example, existing numbers up
             // to 17 give 18. Update can recompute it at save time.
@@ -432,14 +432,14 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // Delete loads the record first so the row and struct arrays used by the delete and
             // its permission check describe this ID.
-            if (!GetProperties(ActionTypeENUM.Delete)) { return false; }
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete)) { return false; }
             return RealDelete();
         }
 
         // Delete 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction
                 , ViewName
                 , TableName

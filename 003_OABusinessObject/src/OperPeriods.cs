@@ -370,7 +370,7 @@ namespace OA_BusinessObject
             
             //-----------
             
-           return  GetProperties(ActionTypeENUM.update);
+           return  GetProperties(ActionTypeENUM.ActionType_Update);
 
         } // function
 
@@ -475,7 +475,7 @@ namespace OA_BusinessObject
         private void ClearPublicVariables()
         {
             // _ID is only reset for an add, so an update keeps the ID set by Get or Delete.
-            if (UpdateAction == ActionTypeENUM.add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             } // if
@@ -500,7 +500,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetAccountInfoByID)
         {
-            UpdateAction = ActionTypeENUM.add;            
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;            
             ClearPublicVariables();
 
             // If the department or user already has a period, the existing row is loaded for
@@ -511,7 +511,7 @@ namespace OA_BusinessObject
             // existing row was found.
             if (ID != 0)
             {
-                GetProperties(ActionTypeENUM.update);
+                GetProperties(ActionTypeENUM.ActionType_Update);
                 return true;
             } // if
 
@@ -703,13 +703,13 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            if (!GetProperties(ActionTypeENUM.delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
             // GetProperties sets UpdateAction to the value passed in; it is set again here so the
             // permission check below sees delete.
-            UpdateAction = ActionTypeENUM.delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName))
             {
@@ -751,12 +751,12 @@ namespace OA_BusinessObject
 
                 if (ActiveDatabase.isDBCompactEdition)
                 {
-                    TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout);
+                    TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
                 } // if
 
                 if (!ActiveDatabase.isDBCompactEdition)
                 {
-                    TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout);
+                    TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oTrans);
                 } // if
 
             } else
@@ -767,12 +767,12 @@ namespace OA_BusinessObject
 
                     if (ActiveDatabase.isDBCompactEdition)
                     {
-                        TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout);
+                        TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
                     } // if
 
                     if (!ActiveDatabase.isDBCompactEdition)
                     {
-                        TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout);
+                        TmpValue = MyDORVOTRO_Tools.GetValue(SQLStr, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oTrans);
                     } // if
                 } // if
 
@@ -782,7 +782,7 @@ namespace OA_BusinessObject
             // values.
             if (TmpValue != "")
             {
-                UpdateAction = ActionTypeENUM.update;
+                UpdateAction = ActionTypeENUM.ActionType_Update;
                 _ID = MyDORVOTRO_Tools.GetIntValue(TmpValue);
             }
 

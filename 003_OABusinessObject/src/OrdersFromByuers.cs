@@ -193,7 +193,7 @@ namespace OA_BusinessObject
                 if (_OwnerVATType != value)
                 {
                     _OwnerVATType = value;
-                    ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.GeneralVATTypeChanged);
+                    ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_SellerVATType);
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace OA_BusinessObject
             {
                 DateTime PrevDocumentDate = _DocumentDate;
 
-                if (UpdateAction == GalmeBex.ActionTypeENUM.InsertDataToDatabase)
+                if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
                 {
                     if (_DocumentDate.Year != value.Year)
                     {
@@ -269,7 +269,7 @@ namespace OA_BusinessObject
                     GetCurrencyRate(_Currency);
                     if ((PrevRate != _Rate) || (ExistsItemInDiffCurrency()))
                     {
-                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.RateChanged);
+                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
                     }
                 }
             }
@@ -346,7 +346,7 @@ namespace OA_BusinessObject
                                       
                     if ((PrevOA_CurrenciesID != _OA_CurrenciesID) || (PrevRate != _Rate) || (ExistsItemInDiffCurrency()))
                     {
-                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.CurrencyChanged);
+                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_Currrency);
                     }
                 }
                 else if (value != 0)
@@ -382,7 +382,7 @@ namespace OA_BusinessObject
                                         
                     if ((PrevCurrency != _Currency) || (PrevRate != _Rate) || (ExistsItemInDiffCurrency()))
                     {
-                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.CurrencyChanged);
+                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_Currrency);
                     }
                 }
                 else if (value.Trim() != "")
@@ -407,7 +407,7 @@ namespace OA_BusinessObject
                 {
                     _Rate = value;
 
-                    ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.RateChanged);
+                    ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
 
                 }
             }
@@ -430,7 +430,7 @@ namespace OA_BusinessObject
                     GetCurrencyRate(_Currency);
                     if (PrevRate != _Rate)
                     {
-                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.RateChanged);
+                        ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
                     }
                 }
             }
@@ -627,25 +627,25 @@ namespace OA_BusinessObject
                 {
                     if (OA_SalePriceTypesID != _OA_SalePriceTypesID)
                     {
-                        ResetPrices(OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.CostCentrePriceTypeForBuyer);
+                        ResetPrices(OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_NoBuyerGetCostCentrePrice);
                         return;
                     }
                 }
                 else if (OA_SalePriceTypesID != _OA_SalePriceTypesID)
                 {
-                    ResetPrices(OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.CostCentrePriceTypeForBuyer);
+                    ResetPrices(OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_NoBuyerGetCostCentrePrice);
                     return;
                 }
             }
             else if (_OA_SalePriceTypesID != pOA_SalePriceTypesID)
             {
-                ResetPrices(pOA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.BuyerChanged);
+                ResetPrices(pOA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_BuyerOrReceiver);
                 return;
             }
 
             if (VATTypeCganged)
             {
-                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.DebitorCreditorVATTypeChanged);
+                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_BuyerVATType);
             }
         }
 
@@ -768,7 +768,7 @@ namespace OA_BusinessObject
                 {
                     if (_OA_SalePriceTypesID != OA_SalePriceTypesID)
                     {
-                        ResetPrices(OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.BuyerChanged);
+                        ResetPrices(OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_BuyerOrReceiver);
                     }
                     return;
                 }
@@ -776,7 +776,7 @@ namespace OA_BusinessObject
 
             if (_OA_SalePriceTypesID != pOA_SalePriceTypesID)
             {
-                ResetPrices(pOA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.CostCentreChanged);
+                ResetPrices(pOA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_CostCentre);
             }
         }
 
@@ -827,7 +827,7 @@ namespace OA_BusinessObject
                     _OA_SalePriceTypesID = 0;
                     _SalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.SalePriceTypeChanged);
+                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
             }
         }
 
@@ -853,7 +853,7 @@ namespace OA_BusinessObject
                     _OA_SalePriceTypesID = 0;
                     _SalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.SalePriceTypeChanged);
+                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
             }
         }
 
@@ -1015,14 +1015,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(GalmeBex.ActionTypeENUM.UpdateDataInDatabase);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update);
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(GalmeBex.ActionTypeENUM.UpdateDataInDatabase);
+            return GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update);
         }
 
         private bool GetTransactionTypeForOrdersFromByuers()
@@ -1230,7 +1230,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             _ID = pID;
 
-            if (!GetProperties(GalmeBex.ActionTypeENUM.UpdateDataInDatabase, GetTransactionLinks: false))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Update, GetTransactionLinks: false))
             {
                 return false;
             }
@@ -1239,7 +1239,7 @@ namespace OA_BusinessObject
             DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             _ID = 0;
             //ID will be automatically set on successful Update
-            UpdateAction = GalmeBex.ActionTypeENUM.InsertDataToDatabase;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
 
             return true;
 
@@ -1255,7 +1255,7 @@ namespace OA_BusinessObject
         {
             MyOwner.Get(ActiveDatabase);
 
-            if (UpdateAction == GalmeBex.ActionTypeENUM.InsertDataToDatabase)
+            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -1306,7 +1306,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties(bool GetByID = true)
         {
 
-            UpdateAction = GalmeBex.ActionTypeENUM.InsertDataToDatabase;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables();
 
@@ -1540,7 +1540,7 @@ namespace OA_BusinessObject
                 DataTable_.Rows[0]["DueDate"] = DueDate;
             }
 
-            if (UpdateAction == GalmeBex.ActionTypeENUM.InsertDataToDatabase)
+            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
             {
                 DataTable_.Rows[0]["OA_UsersID"] = ActiveDatabase.OA_UsersID;
                 DataTable_.Rows[0]["OA_DepartmentsID"] = ActiveDatabase.OA_DepartmentsID;
@@ -1574,7 +1574,7 @@ namespace OA_BusinessObject
                 DataTable_.Rows[0]["LastUpdateDate"] = DBNull.Value;
             }
 
-            if (UpdateAction == GalmeBex.ActionTypeENUM.InsertDataToDatabase)
+            if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
             {
                 if (ActiveDatabase.SetTransactionCreateAndLastUpdateDateTime)
                 {
@@ -1654,7 +1654,7 @@ namespace OA_BusinessObject
                 return false;
             }
 
-            if (!GetProperties(GalmeBex.ActionTypeENUM.DeleteDataFromDatabase))
+            if (!GetProperties(GalmeBex.ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
@@ -1670,7 +1670,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool RealDelete()
         {
-            UpdateAction = GalmeBex.ActionTypeENUM.DeleteDataFromDatabase;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Delete;
 
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
@@ -1682,7 +1682,7 @@ namespace OA_BusinessObject
 
             ActiveDatabase.SetViewPermissionForStruct((int)UpdateAction, MySaveDataToDatabase);
 
-            if (!MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)GalmeBex.ActionTypeENUM.DeleteDataFromDatabase, ref _ID, -1, "Code", MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, 
+            if (!MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)GalmeBex.ActionTypeENUM.ActionType_Delete, ref _ID, -1, "Code", MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, 
                 ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name))
             {
                 MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
@@ -1738,12 +1738,12 @@ namespace OA_BusinessObject
             // The evaluation limit counts all non-opening-balance transactions of any type. An
             // insert is refused once 200 exist. An update is refused only above 200, so the 200th
             // document can still be edited.
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != GalmeBex.ActionTypeENUM.DeleteDataFromDatabase)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != GalmeBex.ActionTypeENUM.ActionType_Delete)
             {
                 string TransactionsCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection,
                     ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((UpdateAction == GalmeBex.ActionTypeENUM.InsertDataToDatabase && MyDORVOTRO_Tools.GetIntValue(TransactionsCount) >= 200) ||
-                    (UpdateAction == GalmeBex.ActionTypeENUM.UpdateDataInDatabase && MyDORVOTRO_Tools.GetIntValue(TransactionsCount) > 200))
+                if ((UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(TransactionsCount) >= 200) ||
+                    (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(TransactionsCount) > 200))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "",
                         ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
@@ -1754,10 +1754,10 @@ namespace OA_BusinessObject
 
             switch (_DebitorCreditorVATType)
             {
-                case (int)GalmeBex.VATTypeENUM.VAT_Exempt:
-                case (int)GalmeBex.VATTypeENUM.VAT_Rate_0:
-                case (int)GalmeBex.VATTypeENUM.VAT_Rate_20:
-                case (int)GalmeBex.VATTypeENUM.VAT_Rate_18:
+                case (int)VATTypeENUM.Undefined:
+                case (int)VATTypeENUM.ZeroRate:
+                case (int)VATTypeENUM.Untaxed:
+                case (int)VATTypeENUM.Standard:
                     {
                         break;
                     }
@@ -1771,10 +1771,10 @@ namespace OA_BusinessObject
 
             switch (_OwnerVATType)
             {
-                case (int)GalmeBex.VATTypeENUM.VAT_Exempt:
-                case (int)GalmeBex.VATTypeENUM.VAT_Rate_0:
-                case (int)GalmeBex.VATTypeENUM.VAT_Rate_20:
-                case (int)GalmeBex.VATTypeENUM.VAT_Rate_18:
+                case (int)VATTypeENUM.Undefined:
+                case (int)VATTypeENUM.ZeroRate:
+                case (int)VATTypeENUM.Untaxed:
+                case (int)VATTypeENUM.Standard:
                     {
                         break;
                     }
@@ -1843,8 +1843,8 @@ namespace OA_BusinessObject
         /// </summary>
         private int GenerateVATRate(int OwnerVATType, int ItemVATType, int DebitorCreditorVATType)
         {
-            if ((OwnerVATType != (int)GalmeBex.VATTypeENUM.VAT_Rate_18) || (ItemVATType != (int)GalmeBex.VATTypeENUM.VAT_Rate_18) ||
-                (DebitorCreditorVATType != (int)GalmeBex.VATTypeENUM.VAT_Exempt && DebitorCreditorVATType != (int)GalmeBex.VATTypeENUM.VAT_Rate_18))
+            if ((OwnerVATType != (int)VATTypeENUM.Standard) || (ItemVATType != (int)VATTypeENUM.Standard) ||
+                (DebitorCreditorVATType != (int)VATTypeENUM.Undefined && DebitorCreditorVATType != (int)VATTypeENUM.Standard))
             {
                 return 0;
             }
@@ -1864,8 +1864,8 @@ namespace OA_BusinessObject
                 return Price;
             }
  
-            if ((OwnerVATType != (int)GalmeBex.VATTypeENUM.VAT_Rate_18) || (ItemVATType != (int)GalmeBex.VATTypeENUM.VAT_Rate_18) ||
-                (DebitorCreditorVATType != (int)GalmeBex.VATTypeENUM.VAT_Rate_0 && DebitorCreditorVATType != (int)GalmeBex.VATTypeENUM.VAT_Rate_20))
+            if ((OwnerVATType != (int)VATTypeENUM.Standard) || (ItemVATType != (int)VATTypeENUM.Standard) ||
+                (DebitorCreditorVATType != (int)VATTypeENUM.ZeroRate && DebitorCreditorVATType != (int)VATTypeENUM.Untaxed))
             {
                 return Price;
             }

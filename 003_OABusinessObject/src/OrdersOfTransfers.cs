@@ -29,11 +29,13 @@ namespace OA_BusinessObject
 
     }
 
+#if DUPLICATE_OF_BeforeOrdersOfTransferResetPricesEvent
     /// <summary>
     /// Raised by ResetPrices before the item prices are recalculated. It is raised only when there
     /// is a subscriber and the document has at least one item line.
     /// </summary>
     public delegate void BeforeOrdersOfTransferResetPricesEventHandler(Object sender, BeforeOrdersOfTransferResetPricesEventArgs e);
+#endif
  
     /// <summary>
     /// Business object for one transfer document between cost centres. The header lives in
@@ -352,7 +354,7 @@ namespace OA_BusinessObject
             // next year gets the next free number, and moved back it is No. 15 again.
             set
             {
-                if (UpdateAction == ActionTypeENUM.AddNew)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     if (_DocumentDate.Year != value.Year)
                     {
@@ -483,7 +485,7 @@ namespace OA_BusinessObject
         {
             if (_OA_SalePriceTypesID != pOA_SalePriceTypesID)
             {
-                ResetPrices(pOA_SalePriceTypesID, SalePriceChangingReasonENUM.ChangeCostCentre);
+                ResetPrices(pOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_CostCentre);
             }
         }
 
@@ -511,7 +513,7 @@ namespace OA_BusinessObject
                     _OA_SalePriceTypesID = 0;
                     _SalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ChangeSalePriceType);
+                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
             }
         }
         public string SalePriceType
@@ -533,7 +535,7 @@ namespace OA_BusinessObject
                     _OA_SalePriceTypesID = 0;
                     _SalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ChangeSalePriceType);
+                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
             }
         }
 
@@ -716,7 +718,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         ///<summary>
@@ -727,7 +729,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         private DORVOTRO_Tools.SaveDataToDatabasestruct[] MySaveDataToDatabase;
@@ -896,14 +898,14 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
             _ID = pID;
-            if (!GetProperties(ActionTypeENUM.Edit, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, false))
             {
                 return false;
             }
             _DocumentDate = MyTools.GetServerDateTime(ActiveDatabase);
             DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             _ID = 0;
-            UpdateAction = ActionTypeENUM.AddNew;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
 
@@ -915,7 +917,7 @@ namespace OA_BusinessObject
         private void ClearPublicVariables()
         {
             MyOwner.Get(ActiveDatabase);
-            if (UpdateAction == ActionTypeENUM.AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -937,7 +939,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.AddNew;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables();
             // The number is taken for the server date just read, before the tables are loaded.
@@ -1066,7 +1068,7 @@ namespace OA_BusinessObject
                 DataTable_.Rows[0]["OA_SalePriceTypesID"] = _OA_SalePriceTypesID;
             }
 
-            if (UpdateAction == ActionTypeENUM.AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 DataTable_.Rows[0]["OA_UsersID"] = ActiveDatabase.OA_UsersID;
                 DataTable_.Rows[0]["OA_DepartmentsID"] = ActiveDatabase.OA_DepartmentsID;
@@ -1100,7 +1102,7 @@ namespace OA_BusinessObject
                 DataTable_.Rows[0]["LastUpdateDate"] = DBNull.Value;
             }
 
-            if (UpdateAction == ActionTypeENUM.AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 if (ActiveDatabase.SetTransactionCreateAndLastUpdateDateTime)
                 {
@@ -1174,7 +1176,7 @@ namespace OA_BusinessObject
                 ActiveDatabase.ErrorAdd(51214, "", "You can not use this object.", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "ListRefresh", "DORVOTRO_Accounting", 0);
                 return false;
             }
-            if (!GetProperties(ActionTypeENUM.Delete)) return false;
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete)) return false;
             return RealDelete();
         }
 
@@ -1184,12 +1186,12 @@ namespace OA_BusinessObject
         /// </summary>
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) { return false; }
 
             MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
             ActiveDatabase.SetViewPermissionForStruct((int)UpdateAction, MySaveDataToDatabase);
-            bool flg = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)ActionTypeENUM.Delete, ref _ID, -1, "Code", MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);
+            bool flg = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase((int)ActionTypeENUM.ActionType_Delete, ref _ID, -1, "Code", MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);
             if (!flg)
             {
                 MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
@@ -1226,11 +1228,11 @@ namespace OA_BusinessObject
             }
             // Evaluation copies allow 200 non-opening transactions. An insert is refused at 200
             // because it would make 201, while an edit is still allowed at 200.
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string NumberOfTransaction = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if (((UpdateAction == ActionTypeENUM.AddNew) && (MyDORVOTRO_Tools.GetIntValue(NumberOfTransaction) >= 200)) ||
-                    ((UpdateAction == ActionTypeENUM.Edit) && (MyDORVOTRO_Tools.GetIntValue(NumberOfTransaction) > 200)))
+                if (((UpdateAction == ActionTypeENUM.ActionType_Addnew) && (MyDORVOTRO_Tools.GetIntValue(NumberOfTransaction) >= 200)) ||
+                    ((UpdateAction == ActionTypeENUM.ActionType_Update) && (MyDORVOTRO_Tools.GetIntValue(NumberOfTransaction) > 200)))
                 {
                     ActiveDatabase.ErrorAdd(51205, "",
                                             "<T>You have reached the maximum number of transactions allowed.</T> (200)",
@@ -1238,7 +1240,7 @@ namespace OA_BusinessObject
                     return false;
                 }
             }
-            if (UpdateAction != ActionTypeENUM.Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 // The source cost centre is required. The destination cost centre may stay empty.
                 if (_OA_CostCentreID < 1)

@@ -91,7 +91,7 @@ namespace OA_BusinessObject
 			set
 			{
 				// Only if Document date year is different than initial year
-				if (UpdateAction == ActionTypeENUM.Add)
+				if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
 				{
 					// (_DocumentDate.Year != value.Year) - If we select a different year in date, we should calculate the new document number
 					if (_DocumentDate.Year != value.Year)
@@ -697,13 +697,13 @@ namespace OA_BusinessObject
 		{
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
-			return GetProperties(ActionTypeENUM.Edit, true);
+			return GetProperties(ActionTypeENUM.ActionType_Update, true);
 		}
 		public bool GetByID(int pID, DataBase pActiveDataBase)
 		{
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
-			return GetProperties(ActionTypeENUM.Edit, true);
+			return GetProperties(ActionTypeENUM.ActionType_Update, true);
 		}
 
 		private bool GetTransactionTypeForOrdersToSupplyers()
@@ -753,7 +753,7 @@ namespace OA_BusinessObject
 			MySaveDataToDatabase[3].WHERE_String = "WHERE " + IDFieldName + " = " + _ID.ToString();
 			MySaveDataToDatabase[3].TableIsNotForUpdate = true;
 			
-			if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.Edit, MySaveDataToDatabase, WorkingDataTable,
+			if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable,
 				ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
 			{
 				ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error,
@@ -873,18 +873,18 @@ namespace OA_BusinessObject
 		{
 			ActiveDatabase = pActiveDataBase;
 			_ID = pID;
-			if (!GetProperties(ActionTypeENUM.Edit, false)) return false;
+			if (!GetProperties(ActionTypeENUM.ActionType_Update, false)) return false;
 			_DocumentDate = MyTools.GetServerDateTime(ActiveDatabase).Date;
 			DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
 			_ID = 0;
-			UpdateAction = ActionTypeENUM.Add;
+			UpdateAction = ActionTypeENUM.ActionType_Addnew;
 			return true;
 		}
 
 		void ClearPublicVariables()
 		{
 			MyOwner.Get(ActiveDatabase);
-			if (UpdateAction == ActionTypeENUM.Add) _ID = 0;
+			if (UpdateAction == ActionTypeENUM.ActionType_Addnew) _ID = 0;
 			_DocumentDate = MyTools.GetServerDateTime(ActiveDatabase).Date;
 			InitDocumentDate = _DocumentDate;
 			Receiver = MyOwner.Name;
@@ -930,7 +930,7 @@ namespace OA_BusinessObject
 
 		bool PrepareNewProperties(Boolean GetByID)
 		{
-			UpdateAction = ActionTypeENUM.Add;
+			UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
 			ClearPublicVariables();
 
@@ -1084,7 +1084,7 @@ namespace OA_BusinessObject
 			else DataTable_.Rows[0]["DueDate"] = DueDate;
 			
 
-			if (UpdateAction == GalmeBex.ActionTypeENUM.Add)
+			if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew)
 			{
 				DataTable_.Rows[0]["OA_UsersID"] = ActiveDatabase.OA_UsersID;
 
@@ -1117,7 +1117,7 @@ namespace OA_BusinessObject
 			}
 
 
-			if (UpdateAction == GalmeBex.ActionTypeENUM.Add) // Insert SQL string section
+			if (UpdateAction == GalmeBex.ActionTypeENUM.ActionType_Addnew) // Insert SQL string section
 			{
 				// Set Create and LastUpdate date and time
 				if (ActiveDatabase.SetTransactionCreateAndLastUpdateDateTime)
@@ -1185,14 +1185,14 @@ namespace OA_BusinessObject
 				return false;
 			}
 
-			if (!GetProperties(ActionTypeENUM.Delete)) return false;
+			if (!GetProperties(ActionTypeENUM.ActionType_Delete)) return false;
 
 			return RealDelete();
 		}
 
 		private bool RealDelete()
 		{
-			UpdateAction = ActionTypeENUM.Delete;
+			UpdateAction = ActionTypeENUM.ActionType_Delete;
 
 			if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;
 
@@ -1239,12 +1239,12 @@ namespace OA_BusinessObject
 			}
 
 			// Check license for 200 accounting entries only
-			if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+			if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
 			{
 				string DocumentCnt_string = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
 
-				if ((UpdateAction == ActionTypeENUM.Add && MyDORVOTRO_Tools.GetIntValue(DocumentCnt_string) >= 200) ||
-				(UpdateAction == ActionTypeENUM.Edit && MyDORVOTRO_Tools.GetIntValue(DocumentCnt_string) > 200))
+				if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(DocumentCnt_string) >= 200) ||
+				(UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(DocumentCnt_string) > 200))
 				{
 					ActiveDatabase.ErrorAdd(51205, "", "<T>"+"You have reached the maximum number of transactions allowed."+"</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
 					return false;

@@ -175,21 +175,21 @@ namespace OA_BusinessObject
         {
             Code = pCodeNumber;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Select, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         public bool Get(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Select, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Select, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         private bool GetProperties(ActionTypeENUM pUpdateAction, bool GetnfoByID)
@@ -281,7 +281,7 @@ namespace OA_BusinessObject
                 MySaveDataToDatabase[6].TableIsNotForUpdate = true;
             }
             MySaveDataToDatabase[7].TableIsNotForUpdate = true;
-            if (pUpdateAction == ActionTypeENUM.Add)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MySaveDataToDatabase[7].TableName = TableName;
                 MySaveDataToDatabase[7].ID_FieldName = IDFieldName;
@@ -307,7 +307,7 @@ namespace OA_BusinessObject
             OrganizationBankAccountsView.ColumnChanging += new DataColumnChangeEventHandler(OnColumnBankAccountsChanging);
             OrganizationAddressesView.ColumnChanging += new DataColumnChangeEventHandler(OnColumnAddressChanging);
 
-            if (UpdateAction != ActionTypeENUM.Add && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
@@ -340,7 +340,7 @@ namespace OA_BusinessObject
                 VATType = (VATTypeENUM)MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["VATType"].ToString());
             }
 
-            if (UpdateAction == ActionTypeENUM.Add && WorkingDataTable[7].Rows.Count > 0)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew && WorkingDataTable[7].Rows.Count > 0)
                 Code = (MyDORVOTRO_Tools.GetIntValue(WorkingDataTable[7].Rows[0][0].ToString()) + 1).ToString();
 
             return true;
@@ -350,17 +350,17 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
             _ID = 0;
-            return GetProperties(ActionTypeENUM.Add, true);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew, true);
         }
 
         public bool Duplicate(DataBase pActiveDataBase, int pID)
         {
             ActiveDatabase = pActiveDataBase;
             _ID = pID;
-            if (!GetProperties(ActionTypeENUM.Select, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, true))
                 return false;
             _ID = 0;
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
 
@@ -507,7 +507,7 @@ namespace OA_BusinessObject
         {
             Code = pCodeNumber;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false))
                 return false;
 
             return RealDelete();
@@ -517,7 +517,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
                 return false;
 
             return RealDelete();
@@ -525,7 +525,7 @@ namespace OA_BusinessObject
 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
@@ -555,11 +555,11 @@ namespace OA_BusinessObject
 
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string lCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_DebitorCreditor", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((UpdateAction == ActionTypeENUM.Add && MyDORVOTRO_Tools.GetIntValue(lCount) >= 30) ||
-                    (UpdateAction == ActionTypeENUM.Select && MyDORVOTRO_Tools.GetIntValue(lCount) > 30))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(lCount) >= 30) ||
+                    (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(lCount) > 30))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of Debitor/Creditor allowed.</T> (30)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                     return false;
@@ -570,7 +570,7 @@ namespace OA_BusinessObject
                 ActiveDatabase.ErrorAdd(51218, "", "VATType=" + (int)VATType + ". <T>Valid values</T>: <T>Undefined</T> = -1, <T>Standard</T> = 0, <T>ZeroRate</T> = 1, <T>Untaxed</T> = 2", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                 return false;
             }
-            if (UpdateAction != ActionTypeENUM.Delete && Code.Trim() == "")
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete && Code.Trim() == "")
             {
                 ActiveDatabase.ErrorAdd(51137, "", "<T>Name</T>[" + Name + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                 return false;

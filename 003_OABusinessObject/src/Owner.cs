@@ -71,7 +71,7 @@ namespace OA_BusinessObject
             // There is only one owner record. Its ID is always 1.
             _ID = 1;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Select);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
         #endregion "Get section"
 
@@ -142,7 +142,7 @@ namespace OA_BusinessObject
             #endregion
 
             // For Insert, the fields keep the defaults from ClearPublicVariables.
-            if (pUpdateAction != ActionTypeENUM.Insert) //За всяка операция, освен Insert, може да има запис след Get, който може да се вземе.
+            if (pUpdateAction != ActionTypeENUM.ActionType_Addnew) //За всяка операция, освен Insert, може да има запис след Get, който може да се вземе.
                 if (DataTable_.Rows.Count > 0)
                 {
                     _ID = 1;
@@ -265,7 +265,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabaseForViews[2].ID_FieldName = MySaveDataToDatabase[5].ID_FieldName;
             MySaveDataToDatabaseForViews[2].WHERE_String = MySaveDataToDatabase[5].WHERE_String;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.Select, MySaveDataToDatabaseForViews, MyWorkingDataTableForViews, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForViews, MyWorkingDataTableForViews, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DORVOTRO_Accounting", 0);
                 return false;
@@ -309,7 +309,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (UpdateAction != ActionTypeENUM.Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 if (Code.Trim() == "")
                 {

@@ -80,7 +80,7 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.ActionType_Select);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>

@@ -203,7 +203,7 @@ namespace OA_BusinessObject
         {
             Code = pCodeNumber;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace OA_BusinessObject
             }
 
             MySaveDataToDatabase[9].TableIsNotForUpdate = true;
-            if (pUpdateAction == ActionTypeENUM.Add)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MySaveDataToDatabase[9].TableName = TableName;
                 MySaveDataToDatabase[9].ID_FieldName = IDFieldName;
@@ -387,7 +387,7 @@ namespace OA_BusinessObject
             PersonAddressesView.ColumnChanging += new System.Data.DataColumnChangeEventHandler(OnColumnChanging);
 
             //WorkingDataTable[9] is database MAX ID value
-            if ((UpdateAction != ActionTypeENUM.Add) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
             {
                 return false;
             }
@@ -425,7 +425,7 @@ namespace OA_BusinessObject
             }
 
             //If AddNew
-            if (UpdateAction == ActionTypeENUM.Add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 if (WorkingDataTable[9].Rows.Count > 0)
                 {
@@ -442,7 +442,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             _ID = 0;
             Code = "";
-            return GetProperties(ActionTypeENUM.Add, true);
+            return GetProperties(ActionTypeENUM.ActionType_Addnew, true);
         }
 
         public bool Duplicate(DataBase pActiveDataBase, int pID)
@@ -450,13 +450,13 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
 	        _ID = pID;
 
-            if (!GetProperties(ActionTypeENUM.Update, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, true))
 	        {
 		        return false;
 	        }
 
             _ID = 0;
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
         
@@ -670,7 +670,7 @@ namespace OA_BusinessObject
         {
             Code = pCodeNumber;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false))
             {
                 return false;
             }
@@ -682,7 +682,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
             {
                 return false;
             }
@@ -696,7 +696,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             //Checking action permission
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
@@ -732,18 +732,18 @@ namespace OA_BusinessObject
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
             //Check copy version restrictions
-            if ((ActiveDatabase.EvaluationCopy == true) && (UpdateAction != ActionTypeENUM.Delete))
+            if ((ActiveDatabase.EvaluationCopy == true) && (UpdateAction != ActionTypeENUM.ActionType_Delete))
             {
                 string RecordCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_DebitorCreditor", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((((UpdateAction == ActionTypeENUM.Add) && (MyDORVOTRO_Tools.GetIntValue(RecordCount) >= 30)))
-                    || (((UpdateAction == ActionTypeENUM.Update) && (MyDORVOTRO_Tools.GetIntValue(RecordCount) > 30))))
+                if ((((UpdateAction == ActionTypeENUM.ActionType_Addnew) && (MyDORVOTRO_Tools.GetIntValue(RecordCount) >= 30)))
+                    || (((UpdateAction == ActionTypeENUM.ActionType_Update) && (MyDORVOTRO_Tools.GetIntValue(RecordCount) > 30))))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of Debitor/Creditor allowed.</T> (30)", "", ErrorTypeENUM.ErrorType_Permission, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                     return false;
                 }
             }
 
-            if (UpdateAction != ActionTypeENUM.Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 //Checks code
                 if (Code.Trim() == "")

@@ -36,7 +36,7 @@ namespace OA_BusinessObject
                 if (_OwnerVATType != value)
                 {
                     _OwnerVATType = value;
-                    ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.OwnerVATTypeChanged);
+                    ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SellerVATType);
                 }
             }
         }
@@ -115,14 +115,14 @@ namespace OA_BusinessObject
                 {
                     if (this.OA_SalePriceTypesID != RecieverOA_SalePriceTypesID)
                     {
-                        ResetPrices(RecieverOA_SalePriceTypesID, SalePriceChangingReasonENUM.ConstractorOA_SalePriceTypesIDChanged);
+                        ResetPrices(RecieverOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
                     }
                     return;
                 }
             }
             if (this.OA_SalePriceTypesID != pOA_SalePriceTypesID)
             {
-                ResetPrices(pOA_SalePriceTypesID, SalePriceChangingReasonENUM.CostCentreChanged);
+                ResetPrices(pOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_CostCentre);
             }
         }
         /// <summary>
@@ -140,7 +140,7 @@ namespace OA_BusinessObject
             set
             {
                 DateTime InitValue = _DocumentDate;
-                if (UpdateAction == ActionTypeENUM.Insert)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     if (_DocumentDate.Year != value.Year)
                     {
@@ -167,7 +167,7 @@ namespace OA_BusinessObject
                     GetCurrencyRate(_Currency);
                     if (Rate != _Rate || ExistsItemInDiffCurrency())
                     {
-                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.RateChanged);
+                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
                     }
                 }
             }
@@ -211,7 +211,7 @@ namespace OA_BusinessObject
                     _OA_SalePriceTypesID = 0;
                     _SalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.SalePriceTypeChanged);
+                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
             }
         }
         public string SalePriceType
@@ -234,7 +234,7 @@ namespace OA_BusinessObject
                     _OA_SalePriceTypesID = 0;
                     _SalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.SalePriceTypeChanged);
+                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
             }
         }
         public double Rate
@@ -248,7 +248,7 @@ namespace OA_BusinessObject
                 if (_Rate != value)
                 {
                     _Rate = value;
-                    ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.RateChanged);
+                    ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
                 }
             }
         }
@@ -358,24 +358,24 @@ namespace OA_BusinessObject
                     // which can set it to 0 or to a closed type.
                     if (this.OA_SalePriceTypesID != CostCentreOA_SalePriceTypesID)
                     {
-                        ResetPrices(CostCentreOA_SalePriceTypesID, SalePriceChangingReasonENUM.ConstractorOA_SalePriceTypesIDEmpty);
+                        ResetPrices(CostCentreOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_NoBuyerGetCostCentrePrice);
                         return;
                     }
                 }
                 else if (this.OA_SalePriceTypesID != CostCentreOA_SalePriceTypesID)
                 {
-                    ResetPrices(CostCentreOA_SalePriceTypesID, SalePriceChangingReasonENUM.ConstractorOA_SalePriceTypesIDEmpty);
+                    ResetPrices(CostCentreOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_NoBuyerGetCostCentrePrice);
                     return;
                 }
             }
             else if (this.OA_SalePriceTypesID != pOA_SalePriceTypesID)
             {
-                ResetPrices(pOA_SalePriceTypesID, SalePriceChangingReasonENUM.ConstractorOA_SalePriceTypesIDChanged);
+                ResetPrices(pOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
                 return;
             }
             if (VATTypeCganged)
             {
-                ResetPrices(this._OA_SalePriceTypesID, SalePriceChangingReasonENUM.ConstractorVATTypeChanged);
+                ResetPrices(this._OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_BuyerVATType);
             }
         }
         public string ReceiverName
@@ -471,7 +471,7 @@ namespace OA_BusinessObject
                     // unchanged but some lines were priced in another currency.
                     if (initValue != _OA_CurrenciesID || initRate != _Rate || ExistsItemInDiffCurrency())
                     {
-                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.CurrenciesIDChanged); ;
+                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_Currrency); ;
                     }
                 }
                 else
@@ -506,7 +506,7 @@ namespace OA_BusinessObject
                     _Currency = value;
                     if (initValue != _Currency || initRate != _Rate || ExistsItemInDiffCurrency())
                     {
-                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.CurrenciesIDChanged); ;
+                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_Currrency); ;
                     }
                 }
                 else
@@ -588,7 +588,7 @@ namespace OA_BusinessObject
                     GetCurrencyRate(_Currency);
                     if (Rate != _Rate)
                     {
-                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.RateChanged);
+                        ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
                     }
                 }
             }
@@ -782,7 +782,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             this.ActiveDatabase = pActiveDataBase;
-            return this.GetProperties(ActionTypeENUM.Update);
+            return this.GetProperties(ActionTypeENUM.ActionType_Update);
         }
         private bool GetTransactionTypeForBanktransfer()
         {
@@ -955,7 +955,7 @@ namespace OA_BusinessObject
         {
             this.ActiveDatabase = pActiveDataBase;
             _ID = pID;
-            if (!this.GetProperties(ActionTypeENUM.Update, false))
+            if (!this.GetProperties(ActionTypeENUM.ActionType_Update, false))
             {
                 return false;
             }
@@ -963,7 +963,7 @@ namespace OA_BusinessObject
             this.Amount= 0;
             this._DocumentDate = MyTools.GetServerDateTime(this.ActiveDatabase).Date;
             this.DocumentNumber = this.GetNewNumericDocumentNumber(this._DocumentDate);
-            this.UpdateAction = ActionTypeENUM.Insert;
+            this.UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
         /// <summary>
@@ -975,7 +975,7 @@ namespace OA_BusinessObject
         {
             MyOwner.Get(ActiveDatabase);
 
-            if (this.UpdateAction == ActionTypeENUM.Insert)
+            if (this.UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 this._ID = 0;
             }
@@ -1036,7 +1036,7 @@ namespace OA_BusinessObject
             {
                 return false;
             }
-            UpdateAction = ActionTypeENUM.Insert;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             this.DocumentNumber = this.GetNewNumericDocumentNumber(this._DocumentDate);
@@ -1246,7 +1246,7 @@ namespace OA_BusinessObject
             this.DataTable_.Rows[0]["IsRateFixed"] = this._IsRateFixed;
 
 
-            if (this.UpdateAction == ActionTypeENUM.Insert)
+            if (this.UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 this.DataTable_.Rows[0]["OA_UsersID"] = ActiveDatabase.OA_UsersID;
                 this.DataTable_.Rows[0]["OA_DepartmentsID"] = ActiveDatabase.OA_DepartmentsID;
@@ -1321,7 +1321,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             this.ActiveDatabase = pActiveDataBase;
-            if (!this.GetProperties(ActionTypeENUM.Delete, true))
+            if (!this.GetProperties(ActionTypeENUM.ActionType_Delete, true))
             {
                 return false;
             }
@@ -1338,7 +1338,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;
@@ -1377,10 +1377,10 @@ namespace OA_BusinessObject
                     return false;
                 }
             }
-            if (this.ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (this.ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string Count = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((UpdateAction == ActionTypeENUM.Insert && MyDORVOTRO_Tools.GetIntValue(Count) >= 200) || (UpdateAction == ActionTypeENUM.Update && MyDORVOTRO_Tools.GetIntValue(Count) > 200))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(Count) >= 200) || (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(Count) > 200))
                 {
                     this.ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                     return false;

@@ -471,11 +471,11 @@ private bool GetInitValues(string AccountNumber, DPCCstruct pDPCCstruct)
 {
     switch (WriteOffMethod)
     {
-        case (int)DORVOTRO_Tools.WriteOffMethodENUM.FIFO:
+        case (int)AccountWriteOffMethodENUM.FIFO:
             return GetFIFOPropertiesInvoicesAndEntries(lOA_AccountsID, AccountNumber, pDPCCstruct);
-        case (int)DORVOTRO_Tools.WriteOffMethodENUM.LIFO:
+        case (int)AccountWriteOffMethodENUM.LIFO:
             return GetLIFOPropertiesInvoicesAndEntries(lOA_AccountsID, AccountNumber, pDPCCstruct);            
-        case (int)DORVOTRO_Tools.WriteOffMethodENUM.AVARAGE:
+        case (int)AccountWriteOffMethodENUM.Avarage:
             return GetAvaragePropertiesBalancesAndEntries(lOA_AccountsID, AccountNumber, pDPCCstruct);
     }
     return true;
@@ -1118,8 +1118,8 @@ private bool ReCalculateWriteOffValues()
             //Помещение проводки в список Invoices
             switch (WriteOffMethod)
             {
-                case (int)DORVOTRO_Tools.WriteOffMethodENUM.FIFO:
-                case (int)DORVOTRO_Tools.WriteOffMethodENUM.LIFO:
+                case (int)AccountWriteOffMethodENUM.FIFO:
+                case (int)AccountWriteOffMethodENUM.LIFO:
                     AddNewInvoiceOrExpence(i);
                 break;
             }
@@ -1374,14 +1374,14 @@ private bool CalculateWriteOffValue(int EntriesIndex, ref double PrevEntryEquiva
     double Equivalent2 = 0;
     switch (WriteOffMethod)
     {
-        case (int)DORVOTRO_Tools.WriteOffMethodENUM.FIFO:
+        case (int)AccountWriteOffMethodENUM.FIFO:
             CurrentStock = MyDORVOTRO_Tools.GetDoubleValue(EntriesInPeriod.Rows[EntriesIndex]["Stock"].ToString(), 8);
             if (!GetFIFOBalanceByGroup(EntriesIndex, ref CurrentStock, ref CurrentEquivalent, ref CurrentEquivalent2)) 
                 return false;
             Equivalent = CurrentEquivalent;
             Equivalent2 = CurrentEquivalent2;
             break;
-        case (int)DORVOTRO_Tools.WriteOffMethodENUM.LIFO:
+        case (int)AccountWriteOffMethodENUM.LIFO:
             CurrentStock = MyDORVOTRO_Tools.GetDoubleValue(EntriesInPeriod.Rows[EntriesIndex]["Stock"].ToString(), 8);
             int WriOffOA_TransactionsID = MyDORVOTRO_Tools.GetIntValue(EntriesInPeriod.Rows[EntriesIndex]["OA_TransactionsID"].ToString());
             DateTime WrieOffDate = MyDORVOTRO_Tools.GetDateTimeValue((DateTime)EntriesInPeriod.Rows[EntriesIndex]["TransactionDate"],true);
@@ -1390,7 +1390,7 @@ private bool CalculateWriteOffValue(int EntriesIndex, ref double PrevEntryEquiva
             Equivalent = CurrentEquivalent;
             Equivalent2 = CurrentEquivalent2;
             break;
-        case (int)DORVOTRO_Tools.WriteOffMethodENUM.AVARAGE:
+        case (int)AccountWriteOffMethodENUM.Avarage:
             GetAVARAGEBalanceByGroup(EntriesIndex, ref CurrentStock, ref CurrentEquivalent, ref CurrentEquivalent2);
             //Равновесие между через проводку меняется всегда
             if (CurrentStock != 0)

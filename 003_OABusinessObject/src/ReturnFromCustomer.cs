@@ -135,7 +135,7 @@ namespace OA_BusinessObject
             {
                 System.DateTime PrevDate = _DocumentDate;
 
-                if (UpdateAction == ActionTypeENUM.Append)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     if (_DocumentDate.Year != value.Year) 
                     {
@@ -167,7 +167,7 @@ namespace OA_BusinessObject
                 }
                 if (DocumentDateHasBeenChanged) 
                 {
-                    SetNewPrimeCosts(PrimeCostChangingReasonENUM.NEWDOCUMENTDATE);
+                    SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_DocumentDate);
                 }
             }
         }
@@ -410,7 +410,7 @@ namespace OA_BusinessObject
                     _CostCentreName = dt.Rows[0]["Name"].ToString();
                     if (CostCentreHasBeenChenged)
                     {
-                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.COSTCENTRE);
+                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_CostCentre);
                     }
                 }
                 else
@@ -443,7 +443,7 @@ namespace OA_BusinessObject
                     _CostCentreName = value;
                     if (CostCentreHasBeenChenged)
                     {
-                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.COSTCENTRE);
+                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_CostCentre);
                     }
                 }
                 else
@@ -492,7 +492,7 @@ namespace OA_BusinessObject
                     }
                     if (CurrencyHasbeenChanged)
                     {
-                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.CURRENCY);
+                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_Currrency);
                     }
                 }
                 else
@@ -534,7 +534,7 @@ namespace OA_BusinessObject
                     _Currency = value;
                     if (CurrencyHasbeenChanged)
                     {
-                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.CURRENCY);
+                        SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_Currrency);
                     }
                 }
                 else
@@ -1018,7 +1018,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>Public variables are filled with data from database. DORVOTRO_Tools.SaveDataToDatabase Return value.</summary>
@@ -1026,7 +1026,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>Get ReturnFromCustomer Operation Transaction type ID.</summary>
@@ -1211,7 +1211,7 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
             _ID = pID;
-            if (!GetProperties(ActionTypeENUM.Update, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update, false))
             {
                 return false;
             }
@@ -1227,7 +1227,7 @@ namespace OA_BusinessObject
             RS_TaxDocument_ID = 0;
             RS_TaxDocument_Number = "";
             _ID = 0;
-            UpdateAction = ActionTypeENUM.Append;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
 
@@ -1237,7 +1237,7 @@ namespace OA_BusinessObject
             //Owner object inicialization and geting owner information from the database.		   
             MyOwner.Get(ActiveDatabase);
             // Assigning initial values of public variables.
-            if (UpdateAction == ActionTypeENUM.Append)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -1298,7 +1298,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties(bool GetByID)
         {
             BOTransaction.AddNew(ActiveDatabase, false);
-            UpdateAction = ActionTypeENUM.Append;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
             DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
 
@@ -1798,7 +1798,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
@@ -1808,7 +1808,7 @@ namespace OA_BusinessObject
         /// <summary>Delete record from the database.</summary>
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;
@@ -1899,10 +1899,10 @@ namespace OA_BusinessObject
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
             // Test version only for DORVOTRO123.
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string IntCnt = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((UpdateAction == ActionTypeENUM.Append && MyDORVOTRO_Tools.GetIntValue(IntCnt) >= 200) || (UpdateAction == ActionTypeENUM.Update && MyDORVOTRO_Tools.GetIntValue(IntCnt) > 200))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(IntCnt) >= 200) || (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(IntCnt) > 200))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                     return false;

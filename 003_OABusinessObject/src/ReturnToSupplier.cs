@@ -129,7 +129,7 @@ namespace OA_BusinessObject
             set
             {
                 DateTime PrevDocumentDate = _DocumentDate;
-                if (UpdateAction == ActionTypeENUM.New)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 {
                     if (_DocumentDate.Year != value.Year)
                     {
@@ -909,14 +909,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
         //---------------------------------------------------------------------------------------------
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
         //---------------------------------------------------------------------------------------------
         private bool GetTransactionTypeForReturnToSupplierOperation()
@@ -1098,7 +1098,7 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
             _ID = pID;
-            if (!GetProperties(ActionTypeENUM.Update,false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update,false))
                 return false;
 
             BOTransaction.AddNew(ActiveDatabase,false);
@@ -1115,7 +1115,7 @@ namespace OA_BusinessObject
 
 
             _ID = 0;
-            UpdateAction = ActionTypeENUM.New;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
         private void ClearPublicVariables()
@@ -1123,7 +1123,7 @@ namespace OA_BusinessObject
             MyOwner.Get(ActiveDatabase);
 
             
-            if (UpdateAction == ActionTypeENUM.New)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 _ID = 0;
             _DocumentDate = MyTools.GetServerDateTime(ActiveDatabase);
             InitDocumentDate = _DocumentDate;
@@ -1174,7 +1174,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties(bool GetByID)
         {
             BOTransaction.AddNew(ActiveDatabase,false);
-            UpdateAction = ActionTypeENUM.New;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
             DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             MyDORVOTRO_Tools.SaveDataToDatabasestructClear(MySaveDataToDatabase);
@@ -1540,13 +1540,13 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
                 return false;
             return RealDelete();
         }
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
@@ -1606,10 +1606,10 @@ namespace OA_BusinessObject
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
             if (ActiveDatabase.EvaluationCopy)
-                if (UpdateAction != ActionTypeENUM.Delete)
+                if (UpdateAction != ActionTypeENUM.ActionType_Delete)
                 {
                     string TransactionCount = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                    if ((UpdateAction == ActionTypeENUM.New && MyDORVOTRO_Tools.GetIntValue(TransactionCount) >= 200) || (UpdateAction == ActionTypeENUM.Update && MyDORVOTRO_Tools.GetIntValue(TransactionCount) > 200))
+                    if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(TransactionCount) >= 200) || (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(TransactionCount) > 200))
                     {
                         ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                         return false;

@@ -268,11 +268,11 @@ namespace OA_BusinessObject
             SetProperties();
 
             //Test user permissions
-            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.Update, ViewName, TableName, DataTable_))
+            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_))
                 return false;
 
             //If "Testing" is on, false
-            if (!CheckPropertiesSalaryPeriod(ActionTypeENUM.Update))
+            if (!CheckPropertiesSalaryPeriod(ActionTypeENUM.ActionType_Update))
                 return false;
 
             //Start or join transaction
@@ -570,7 +570,7 @@ namespace OA_BusinessObject
             ExistsSalaryResultInArchive = 0;
 
             //Check field property
-            bool DataExists = MyDORVOTRO_Tools.GetBooleanValue(MyDORVOTRO_Tools.GetValue("[RepeatableField]", "[OA_SalaryAccruedFields]", "WHERE [Name]=N'" + SQLText(ColumnName) + "'", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout));
+            bool DataExists = MyDORVOTRO_Tools.GetBooleanValue(MyDORVOTRO_Tools.GetValue("[RepeatableField]", "[OA_SalaryAccruedFields]", "WHERE [Name]=N'" + SQLText(ColumnName) + "'", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans));
             if (pCurrentRowForMonth <= (12 - 1) && DataExists)
             {
                 ExistsSalaryResultInArchive = MyDORVOTRO_Tools.GetIntValue(MyDORVOTRO_Tools.GetValue("SELECT Top(1) " +
@@ -578,7 +578,7 @@ namespace OA_BusinessObject
                                                                 "  FROM [OA_SalaryResults] " +
                                                                 "  WHERE OA_EmployeeID = " + EmployeeID + " AND Year = '" + Year + "'" +
                                                                 "    AND Month > " + (pCurrentRowForMonth + 1) +
-                                                                " ORDER BY [Month]", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout));
+                                                                " ORDER BY [Month]", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans));
                 int LastRowToFill = ExistsSalaryResultInArchive == 0 ? 12 : ExistsSalaryResultInArchive - 1;
 
                 try
@@ -598,7 +598,7 @@ namespace OA_BusinessObject
         public bool UpdateEmployeeYearAccrueds()
         {
             //Test user permissions
-            ActionTypeENUM UpdateAction = ActionTypeENUM.Create;
+            ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_Addnew;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, "ViewOA_SalaryAccrueds", "OA_SalaryAccrueds", DataTableEmployeeAccrueds))
                 return false;
 
@@ -752,7 +752,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabaseEAR[0].TableIsNotForUpdate = !SaveAccrueds;
 
             //Test user permissions
-            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.Update, ViewName, TableName, DataTable_))
+            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_))
                 return false;
 
             //Start or join transaction

@@ -165,7 +165,7 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.ActionType_Edit);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
             
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Edit, MySaveDataToDatabase,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase,
                 WorkingDataTable,
             ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans,
                 ActiveDatabase.CommandTimeout))
@@ -201,7 +201,7 @@ namespace OA_BusinessObject
 
             DataTable_ = WorkingDataTable[0];
 
-            if ((UpdateAction != ActionTypeENUM.ActionType_Add) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
                 return false;
 
             if (DataTable_.Rows.Count > 0)
@@ -248,7 +248,7 @@ namespace OA_BusinessObject
         /// <returns></returns>
         private bool PrepareNewProperties()
         {
-            UpdateAction = ActionTypeENUM.ActionType_Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -258,7 +258,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Add, MySaveDataToDatabase,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase,
                 WorkingDataTable,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans,
                 ActiveDatabase.CommandTimeout))
@@ -307,7 +307,7 @@ namespace OA_BusinessObject
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
 
-            if (!CheckProperties(ActionTypeENUM.ActionType_Edit))
+            if (!CheckProperties(ActionTypeENUM.ActionType_Update))
                 return false;
           
             MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection,
@@ -423,7 +423,7 @@ namespace OA_BusinessObject
         /// <returns></returns>
         private bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (UpdateAction == ActionTypeENUM.ActionType_Edit)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update)
                 if (IsDefault)
                 {
                     string CurrentName = MyDORVOTRO_Tools.GetValue("Name", "OA_SalaryAccounts", "OA_SalaryAccountsID=" + ID, ActiveDatabase.DBCeConnection,
@@ -566,7 +566,7 @@ namespace OA_BusinessObject
             _OA_SalaryDepartmentAccountsID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetDepartmentAccountProperties(ActionTypeENUM.ActionType_Edit);
+            return GetDepartmentAccountProperties(ActionTypeENUM.ActionType_Update);
         }
 
         DataTable DataTableDA_ = new DataTable();
@@ -588,7 +588,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabaseDA[0].ID_FieldName = IDDepartmentFieldName;
             MySaveDataToDatabaseDA[0].WHERE_String = "WHERE " + IDDepartmentFieldName + " = " + _OA_SalaryDepartmentAccountsID;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Edit, MySaveDataToDatabaseDA, WorkingDataTableDA,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseDA, WorkingDataTableDA,
             ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans,
                 ActiveDatabase.CommandTimeout))
             {
@@ -601,7 +601,7 @@ namespace OA_BusinessObject
 
             DataTableDA_ = WorkingDataTableDA[0];
 
-            if ((UpdateAction != ActionTypeENUM.ActionType_Add) && (WorkingDataTableDA[0].Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (WorkingDataTableDA[0].Rows.Count == 0))
             {
                 ActiveDatabase.ErrorAdd(51051, "", IDDepartmentFieldName + " = " + _OA_SalaryDepartmentAccountsID, "",
                     ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location),
@@ -650,7 +650,7 @@ namespace OA_BusinessObject
         /// <returns></returns>
         private bool PrepareNewPropertiesDepartmentAccounts()
         {
-            UpdateActionDepartmentAccount = ActionTypeENUM.ActionType_Add;
+            UpdateActionDepartmentAccount = ActionTypeENUM.ActionType_Addnew;
             ClearDepartmentAccountsPublicVariables();
 
 
@@ -661,7 +661,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabaseDA[0].WHERE_String = "WHERE [OA_SalaryDepartmentAccountsID] = 0";
             MySaveDataToDatabaseDA[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Add, MySaveDataToDatabaseDA,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabaseDA,
                 WorkingDataTableDA,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans,
                 ActiveDatabase.CommandTimeout))

@@ -249,7 +249,7 @@ using GalmeBex;
              
             // Loads by name. ClearPublicVariables then resets the ID, since the ID comes from the
             // row found.
-            return GetProperties(ActionTypeENUM.Change, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         public bool Get
@@ -263,7 +263,7 @@ using GalmeBex;
             
             // Loads by ID. ClearPublicVariables then resets Name, since Name comes from the row
             // found.
-            return GetProperties(ActionTypeENUM.Change, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         public bool GetByID
@@ -275,7 +275,7 @@ using GalmeBex;
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            return GetProperties(ActionTypeENUM.Change, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         private DORVOTRO_Tools.SaveDataToDatabasestruct[] MySaveDataToDatabase;
@@ -352,7 +352,7 @@ using GalmeBex;
 
 
             // An empty result is accepted only for Add, where there is no existing row to load.
-            if (UpdateAction != ActionTypeENUM.Add && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             {
                 return false;
             }
@@ -396,7 +396,7 @@ using GalmeBex;
 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables(GetByID);
 
@@ -549,7 +549,7 @@ using GalmeBex;
             Name = pCode;
             ActiveDatabase = pActiveDataBase;
 
-            if (!GetProperties(ActionTypeENUM.Delete, false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, false))
             {
                 return false;
             }
@@ -565,7 +565,7 @@ using GalmeBex;
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            if (!GetProperties(ActionTypeENUM.Delete,true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete,true))
             {
                 return false;
             }
@@ -579,7 +579,7 @@ using GalmeBex;
         /// </summary>
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
 
                 if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))

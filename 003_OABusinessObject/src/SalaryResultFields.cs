@@ -193,7 +193,7 @@ namespace OA_BusinessObject
             Name = pName;
 
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Preview,false);
+            return GetProperties(ActionTypeENUM.ActionType_Update,false);
         }
         /// <summary>
         /// 根据id获取各属性
@@ -205,7 +205,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Preview,true);
+            return GetProperties(ActionTypeENUM.ActionType_Update,true);
         }
         /// <summary>
         /// 显式的根据id获取各属性，id是SalaryResultFields的ID
@@ -217,7 +217,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Preview,true);
+            return GetProperties(ActionTypeENUM.ActionType_Update,true);
         }
         /// <summary>
         ///  通过数据表缓存从数据库检索信息
@@ -255,7 +255,7 @@ namespace OA_BusinessObject
 
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.Preview,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update,
                 MySaveDataToDatabase, WorkingDataTable,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,
                 ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
@@ -271,7 +271,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
             // An empty result is a failure except when adding, where the empty table serves as the
             // template for the new row.
-            if (UpdateAction != ActionTypeENUM.AddNew && DataTable_.Rows.Count == 0) return false;
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0) return false;
 
             if (DataTable_.Rows.Count > 0)
             {
@@ -315,7 +315,7 @@ namespace OA_BusinessObject
         private Boolean PrepareNewProperties(bool GetByID)
         {
 
-            UpdateAction = ActionTypeENUM.AddNew;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables(GetByID);
 
@@ -331,7 +331,7 @@ namespace OA_BusinessObject
             //What make sure record is a empty record
             this.MySaveDataToDatabase[0].ViewForPermission = this.ViewName;
             //调用函数获取数据:
-            if (!this.MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.AddNew,
+            if (!this.MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew,
                 this.MySaveDataToDatabase, this.WorkingDataTable,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,
                 ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
@@ -411,7 +411,7 @@ namespace OA_BusinessObject
         {
             Name = pCode;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete,false))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete,false))
                 return false;
             return RealDelete();
         }
@@ -419,7 +419,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete,true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete,true))
                 return false;
             return RealDelete();
         }
@@ -430,7 +430,7 @@ namespace OA_BusinessObject
         /// </summary>
         private Boolean RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
 

@@ -22,7 +22,7 @@ namespace OA_BusinessObject
 
         private DORVOTRO_Tools MyDORVOTRO_Tools = new DORVOTRO_Tools();
 
-        public ActionTypeENUM UpdateAction = ActionTypeENUM.ListMode;
+        public ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
         private DataTable DataTable_ = new DataTable();
         private DataTable DataTableForCheckProps = new DataTable();
@@ -127,14 +127,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.EditMode);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         public Boolean GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.EditMode);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
 
         private Boolean GetProperties(ActionTypeENUM pUpdateAction)
@@ -162,7 +162,7 @@ namespace OA_BusinessObject
             // SetProperties edits and Update saves.
             MySaveDataToDatabase[1].TableIsNotForUpdate = true; //Assume view is readonly 
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.EditMode, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection,
                                             ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting");
@@ -174,7 +174,7 @@ namespace OA_BusinessObject
             // GetProperties is only called here with EditMode or Delete, so a missing table row
             // always fails the load. The ListMode branch lets a caller accept an empty table
             // result.
-            if (UpdateAction != ActionTypeENUM.ListMode)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
                 if (DataTable_.Rows.Count == 0)
                     return false;
 
@@ -200,7 +200,7 @@ namespace OA_BusinessObject
         {
             // ID is cleared only for ListMode (new record). Get, GetByID and Delete set _ID just
             // before this, and that value must survive to build the WHERE clause.
-            if (UpdateAction == ActionTypeENUM.ListMode) _ID = 0;
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew) _ID = 0;
             Description = "";
             IsClosed = false;
         }
@@ -209,7 +209,7 @@ namespace OA_BusinessObject
         {
             // ListMode is used as the new-record mode: Update saves with it, and CheckProperties
             // runs the duplicate check only for it.
-            UpdateAction = ActionTypeENUM.ListMode;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -222,7 +222,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ListMode, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection,
                                             ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
@@ -318,10 +318,10 @@ namespace OA_BusinessObject
 
             // The record is read first so the action check and the saved history see the row being
             // deleted. If it is missing, nothing is deleted.
-            if (!GetProperties(ActionTypeENUM.Delete)) //We need read record for check "IsActionEnable" and for save history
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete)) //We need read record for check "IsActionEnable" and for save history
                 return false;
 
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
 
@@ -362,7 +362,7 @@ namespace OA_BusinessObject
 
             // The duplicate check runs only for a new record (ListMode). Quotes are doubled so a
             // name like O'Brien stays inside the literal, and N'' keeps Unicode text.
-            if (UpdateAction == ActionTypeENUM.ListMode && Description != "")
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew && Description != "")
             {
                 //Check if record is alredy exists
                 string ExistsValue = MyDORVOTRO_Tools.GetValue("OA_SalePriceTypesID", "OA_SalePriceTypes", "Description=N'" + Description.Replace("'", "''") + "'",

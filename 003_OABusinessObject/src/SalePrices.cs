@@ -455,7 +455,7 @@ namespace OA_BusinessObject
             // up by its Description, and it stays 0 if no type has that Description.
             if (WorkingDataTable[0].Rows.Count == 0)
             {
-                UpdateAction = ActionTypeENUM.Add;
+                UpdateAction = ActionTypeENUM.ActionType_Addnew;
                 if (WorkingDataTable[1].Rows.Count != 0)
                 {
                     // The type ID is read from the first column of the first matching row.
@@ -471,7 +471,7 @@ namespace OA_BusinessObject
                 SalePrice = MyDORVOTRO_Tools.GetDoubleValue(WorkingDataTable[0].Rows[0]["Sale price"].ToString(),8);
                 _OA_CurrenciesID = MyDORVOTRO_Tools.GetIntValue(WorkingDataTable[0].Rows[0]["OA_CurrenciesID"].ToString());
                 _Currency = MyDORVOTRO_Tools.GetStringValue(WorkingDataTable[0].Rows[0]["Currency"].ToString());
-                UpdateAction = ActionTypeENUM.Update;
+                UpdateAction = ActionTypeENUM.ActionType_Update;
             }
             return true;
         }
@@ -529,7 +529,7 @@ namespace OA_BusinessObject
             // rights are checked against the item view and table, not against the sale price view.
             if (SalePrice == 0 && _OA_CurrenciesID==0)
             {
-                if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.Delete, ViewName, TableName, DataTable_))
+                if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Delete, ViewName, TableName, DataTable_))
                     return false;
                 MyDORVOTRO_Tools.RunSQLCommand("DELETE [OA_SalePrices] WHERE [OA_SalePricesID]=" + _ID,
                             ActiveDatabase.DBCeConnection,
@@ -548,7 +548,7 @@ namespace OA_BusinessObject
                 return false; 
 
             // A currency ID of 0 is written as NULL. SQLNumber formats the price for the SQL text.
-            if (UpdateAction == ActionTypeENUM.Add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 MyDORVOTRO_Tools.RunSQLCommand("INSERT INTO [OA_SalePrices] (OA_ItemsID,OA_SalePriceTypesID,SalePrice,OA_CurrenciesID) "+
                         "VALUES(" + OA_ItemsID + "," + OA_SalePriceTypesID + "," + MyDORVOTRO_Tools.SQLNumber(SalePrice.ToString()) +","+(_OA_CurrenciesID==0?"NULL":_OA_CurrenciesID.ToString())+")",
@@ -561,7 +561,7 @@ namespace OA_BusinessObject
                         ActiveDatabase.OA_UsersID,
                         "BO_SalePrices", "OA_SalePrices", this.OA_ItemsID);
             }
-            else if (UpdateAction == ActionTypeENUM.Update)
+            else if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
                  MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_SalePrices] Set SalePrice = "+MyDORVOTRO_Tools.SQLNumber(SalePrice.ToString())+",OA_CurrenciesID = "+(_OA_CurrenciesID==0?"NULL":_OA_CurrenciesID.ToString())+" WHERE [OA_SalePricesID]=" + _ID,
                         ActiveDatabase.DBCeConnection,

@@ -235,13 +235,13 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Update);
+            return GetProperties(ActionTypeENUM.ActionType_Update);
         }
         private bool GetProperties(ActionTypeENUM pUpdateAction)
         {
@@ -310,12 +310,12 @@ namespace OA_BusinessObject
         {
             ActiveDatabase = pActiveDataBase;
             _ID = pID;
-            if (!GetProperties(ActionTypeENUM.Update))
+            if (!GetProperties(ActionTypeENUM.ActionType_Update))
             {
                 return false;
             }
             _ID = 0;
-            UpdateAction = ActionTypeENUM.AddNew;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             return true;
         }
         
@@ -324,7 +324,7 @@ namespace OA_BusinessObject
 
         private void ClearPublicVariables()
         {
-            if (UpdateAction == ActionTypeENUM.AddNew)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -347,7 +347,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.AddNew;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[4];
             WorkingDataTable = new DataTable[4];
@@ -473,7 +473,7 @@ namespace OA_BusinessObject
                 ActiveDatabase.ErrorAdd( MyDORVOTRO_Tools.ErrorNumber, "Error!", RecordVisualizer() + MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "Update", "DORVOTRO_Administrate");
                 return false;
             }
-            if (UpdateAction == ActionTypeENUM.Update && OA_StockUnitsIDChanged)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update && OA_StockUnitsIDChanged)
             {
                 MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_Entries] SET [OA_StockUnitsID] =" + _OA_StockUnitsID.ToString() + " WHERE [OA_AccountsID] IN (SELECT [OA_AccountsID] FROM [OA_Accounts] WHERE [OA_ItemsID]=" + _ID.ToString() + ") AND [OA_StockUnitsID]=" + PrevOA_StockUnitsID.ToString(), ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, ActiveDatabase.OA_UsersID, GetType().Name, "OA_Entries");
             }
@@ -486,7 +486,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.Delete))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete))
             {
                 return false;
             }
@@ -495,7 +495,7 @@ namespace OA_BusinessObject
 
         private bool RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;
@@ -520,10 +520,10 @@ namespace OA_BusinessObject
 
         bool CheckProperties(ActionTypeENUM UpdateAction)
         {
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string CountOA_Items = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Items", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((UpdateAction == ActionTypeENUM.AddNew & MyDORVOTRO_Tools.GetIntValue(CountOA_Items) >= 30) || (UpdateAction == ActionTypeENUM.Update & MyDORVOTRO_Tools.GetIntValue(CountOA_Items) > 30))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew & MyDORVOTRO_Tools.GetIntValue(CountOA_Items) >= 30) || (UpdateAction == ActionTypeENUM.ActionType_Update & MyDORVOTRO_Tools.GetIntValue(CountOA_Items) > 30))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of items allowed.</T> (30)", "", ErrorTypeENUM.ErrorType_Permission, System.IO.Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
                     return false;

@@ -30,6 +30,54 @@ namespace OA_BusinessObject
         private Owner MyOwner = new Owner();
         private Tools MyTools = new Tools();
 
+        // Document state read by the other SupplyOperation files, in the shape of OrdersFromByuers and AcceptOperation.
+        private const int VATRate = 18;
+        private DataBase ActiveDatabase;
+        private int _ID;
+        private bool _DocumentalConfirm;
+        private bool IsExternalDBTransaction;
+        private bool ResetingFlag;
+        private DataTable ItemDT;
+        private DateTime _DocumentDate;
+        public DateTime DocumentDate { get { return _DocumentDate; } }
+        public string DocumentComment;
+        public int DocumentNumber;
+        private DateTime _DueDate;
+        public bool IsDueDateNULL;
+        public DateTime DueDate { get { return _DueDate; } }
+        private double _Rate;
+        private bool _IsRateFixed;
+        private int _OA_CurrenciesID;
+        private int _OA_SalePriceTypesID;
+        private string _SalePriceType;
+        public SalePriceChangingReasonENUM SalePriceChangingLastReason;
+        private int _OwnerVATType;
+        private int _DebitorCreditorVATType;
+        public int OwnerVATType { get { return _OwnerVATType; } }
+        public int DebitorCreditorVATType { get { return _DebitorCreditorVATType; } }
+        private int _BuyerID;
+        public int BuyerID { get { return _BuyerID; } }
+        private int _OA_CostCentreID;
+        public int OA_CostCentreID { get { return _OA_CostCentreID; } }
+        private double _Amount;
+        private double _VAT;
+        private double _Excise;
+        private int _OA_ParentForBuyerAccountsID;
+        private int _OA_IncomesAccountForSupplyID;
+        private int _OA_IncomesAccountForZeroVATID;
+        private int _OA_IncomesAccountForUntaxedID;
+        private int _OA_ExpenseAccountForFreeSupplyID;
+        private int _OA_ExpenseAccountForFixedAssetWriteOffID;
+        public int OA_ExpenseForWriteOffAccountsID;
+        public int OA_PayableVATAccountsID;
+        public int OA_PayableExciseAccountsID;
+        public event TotalsChange TotalsChangedEvent;
+        public event BeforeSupplyResetPricesEventHandler BeforeSupplyResetPrices;
+        protected virtual void OnBeforeSupplyResetPrices(BeforeSupplyResetPricesEventArgs e)
+        {
+            if (BeforeSupplyResetPrices != null) BeforeSupplyResetPrices(this, e);
+        }
+
         private string TransactionsID_AndManagerialEntryIndexMessage(DataRow CurrentRow, string PrefixString = "")
         {
             var i = CurrentRow.Table.Rows.IndexOf(CurrentRow) + 1;
@@ -46,9 +94,9 @@ namespace OA_BusinessObject
         public void ResetPrices(int NewOA_SalePriceTypesID, SalePriceChangingReasonENUM pSalePriceChangingReason)
         {
             int intValue;
-            // The cancel event is raised only when u is set and there are item rows; with no rows,
+            // The cancel event is raised only when BeforeSupplyResetPrices is set and there are item rows; with no rows,
             // the price type changes without asking.
-            if (u != null && ItemsView.Rows.Count != 0)
+            if (BeforeSupplyResetPrices != null && ItemsView.Rows.Count != 0)
             {
                 var args = new BeforeSupplyResetPricesEventArgs(false, pSalePriceChangingReason);
                 OnBeforeSupplyResetPrices(args);
@@ -143,6 +191,27 @@ namespace OA_BusinessObject
             // which is the rate kept.
             this._Rate = MyCurrency.GetRate(NewValue, this._DocumentDate, ActiveDatabase);
             this._Rate = MyCurrency.CurrencyRate;
+        }
+
+        // Release_AssetsInformation as ReturnToSupplier and WriteOffOperation hold it; RealDelete calls it.
+        private bool Release_AssetsInformation()
+        {
+            if (!BOTransaction.HasEntries)
+            {
+                return true;
+            }
+            for (int i = 0; i < ItemsDataTable.Rows.Count; i++)
+            {
+                if (ItemsDataTable.Rows[i]["ItemType"].ToString() == "1")
+                {
+                    if (!MyFixedAssets.GetByID(MyDORVOTRO_Tools.GetIntValue(ItemsDataTable.Rows[i]["OA_ItemsID"].ToString()), ActiveDatabase))
+                        return false;
+                    MyFixedAssets.IsCloseDateNULL = true;
+                    if (!MyFixedAssets.Update())
+                        return false;
+                }
+            }
+            return true;
         }
 
         private bool IsSalePriceTypeClosed(int pOA_SalePriceTypesID)

@@ -21,7 +21,7 @@ namespace OA_BusinessObject
         //END MORIS GENERATED CODE
         private bool RealDelete()
         {           
-            ActionTypeENUM UpdateAction = ActionTypeENUM.actDelete;
+            ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (ActiveDatabase.IsActionEnable((UpdateAction), ViewName, TableName, DataTable_) == false)
             {
                 return (false);
@@ -83,14 +83,14 @@ namespace OA_BusinessObject
                         this.GetType().Name, "ListRefresh", "DORVOTRO_Accounting");
                 return (false);
             }
-            if ((ActiveDatabase.EvaluationCopy == true) && (UpdateAction != ActionTypeENUM.actDelete))
+            if ((ActiveDatabase.EvaluationCopy == true) && (UpdateAction != ActionTypeENUM.ActionType_Delete))
             {
                 string Count = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
                 // An evaluation copy is limited to 200 non-opening-balance transactions. Adding is
                 // refused once 200 exist, and updating is refused only above 200, so an existing
                 // transaction can still be edited at the limit. Deletes are never blocked.
-                if (((UpdateAction == ActionTypeENUM.actAdd) && (MyDORVOTRO_Tools.GetIntValue(Count) >= 200))
-                    || ((UpdateAction == ActionTypeENUM.actUpdate) && (MyDORVOTRO_Tools.GetIntValue(Count) > 200)))
+                if (((UpdateAction == ActionTypeENUM.ActionType_Addnew) && (MyDORVOTRO_Tools.GetIntValue(Count) >= 200))
+                    || ((UpdateAction == ActionTypeENUM.ActionType_Update) && (MyDORVOTRO_Tools.GetIntValue(Count) > 200)))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)",
                             "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location),
@@ -159,13 +159,13 @@ namespace OA_BusinessObject
         private void RiseTotalsEvent()
         {
             // Totals are recalculated only when a listener is attached.
-            if (this.v != null)
+            if (this.TotalsChangedEvent != null)
             {
                 // Pending changes are accepted before summing. Rows removed before this call are
                 // then dropped from ItemsView, so they no longer reach the totals.
                 ItemsView.AcceptChanges();
                 CalculateTotals();
-                this.v(_Amount, _VAT, _Excise);
+                this.TotalsChangedEvent(_Amount, _VAT, _Excise);
             }
         }
         private void OnRowDelete(object sender, DataRowChangeEventArgs args)

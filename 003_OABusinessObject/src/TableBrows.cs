@@ -65,7 +65,7 @@ namespace OA_BusinessObject
       {
         _ID = pID;
         ActiveDatabase = pActiveDataBase;
-        return GetProperties(ActionTypeENUM.ACTIONTYPE_SEARCH);
+        return GetProperties(ActionTypeENUM.ActionType_Update);
       }
 
       private bool GetProperties(ActionTypeENUM pUpdateAction)
@@ -106,7 +106,7 @@ namespace OA_BusinessObject
 
       private void ClearPublicVariables()
       {
-        if (UpdateAction == ActionTypeENUM.ACTIONTYPE_NEW)
+        if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
         {
           _ID = 0;
         }
@@ -115,7 +115,7 @@ namespace OA_BusinessObject
       }
       private bool PrepareNewProperties(bool GetAccountInfoByID)
       {
-        UpdateAction = ActionTypeENUM.ACTIONTYPE_NEW;
+        UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
         ClearPublicVariables();
 
@@ -142,12 +142,12 @@ namespace OA_BusinessObject
         _ID = pID;
         ActiveDatabase = pActiveDataBase;
 
-        if (!GetProperties(ActionTypeENUM.ACTIONTYPE_DELETE))
+        if (!GetProperties(ActionTypeENUM.ActionType_Delete))
         {
           return false;
         }
 
-        UpdateAction = ActionTypeENUM.ACTIONTYPE_DELETE;
+        UpdateAction = ActionTypeENUM.ActionType_Delete;
 
         if (!ActiveDatabase.IsActionEnable(UpdateAction, this.ViewName, this.TableName))
         {

@@ -218,7 +218,7 @@ namespace OA_BusinessObject
             {
                 return true;
             }
-            return GetProperties(ActionTypeENUM.UpdateRecord, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace OA_BusinessObject
             }
             DataTable_ = WorkingDataTable[0];
             ParentDataTable_ = WorkingDataTable[1];
-            if ((UpdateAction != ActionTypeENUM.AddNewRecord) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
             {
                 ActiveDatabase.ErrorAdd(51051, "", GetValueByID ? IDFieldName + " = " + _ID : "[GUID]=" + MyDORVOTRO_Tools.GetStringValue(ParentGUID), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DORVOTRO_Accounting");
                 return false;
@@ -377,7 +377,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.AddNewRecord;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2];
@@ -446,7 +446,7 @@ namespace OA_BusinessObject
         /// </summary>
         private void ClearPublicVariables()
         {
-            if (UpdateAction == ActionTypeENUM.AddNewRecord)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -517,7 +517,7 @@ namespace OA_BusinessObject
         /// </summary>
         public bool UpdateTreeStructure(DataTable pDatatable)
         {
-            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.UpdateRecord, ViewName, TableName, DataTable_))
+            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_))
             {
                 return false;
             }
@@ -540,7 +540,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.DeleteRecord, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
             {
                 return false;
             }
@@ -577,7 +577,7 @@ namespace OA_BusinessObject
             {
                 return false;
             }
-            UpdateAction = ActionTypeENUM.DeleteRecord;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
                 return false;
@@ -643,7 +643,7 @@ namespace OA_BusinessObject
 
             // A new entry with no sequence number goes after its last sibling. For example,
             // siblings numbered 1, 2 and 5 give 6.
-            if (UpdateAction == ActionTypeENUM.AddNewRecord && SequenceNumber == 0)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew && SequenceNumber == 0)
             {
                 string LastSequence = MyDORVOTRO_Tools.GetValue("SELECT MAX([SequenceNumber]) FROM [OA_TaskMenu] WHERE [ParentID]=" + ParentID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
                 int iLastSequence = MyDORVOTRO_Tools.GetIntValue(LastSequence);
@@ -664,7 +664,7 @@ namespace OA_BusinessObject
 
             // Only existing records can have descendants, so the cycle check is skipped for new
             // entries.
-            if (UpdateAction == ActionTypeENUM.UpdateRecord)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
                 if (!CheckParentInProgeny()) { return false; }
             }

@@ -5,7 +5,6 @@ using System.Reflection;
 using GalmeBex;
 using static GalmeBex.DORVOTRO_Tools;
 
-using static OA_BusinessObject.BusinessRules;
 
 
 using System.Data.SqlClient;
@@ -104,7 +103,7 @@ namespace OA_BusinessObject
 
             // Entry actions stamp the time only when the current transaction is not delayed; other
             // actions stamp it unless both the previous and current transactions are delayed.
-            if (UpdateAction == ActionTypeENUM.ActionType_Entries)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 if (!TransactionDelay)
                 {
@@ -160,11 +159,11 @@ namespace OA_BusinessObject
                                                 " FROM [OA_Entries] WHERE [OA_TransactionsID]=" + _ID.ToString();
             // Update and cancel attach the audit query to different structure entries, 1 and 7;
             // other actions leave both unchanged.
-            if (UpdateAction == ActionTypeENUM.ActionType_Transaction_Update)
+            if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
                 MySaveDataToDatabase[1].SQL_SELECT_String = SQL_String_To_Find;
             }
-            if (UpdateAction == ActionTypeENUM.ActionType_Transaction_CancelEntry)
+            if (UpdateAction == ActionTypeENUM.ActionType_Delete)
             {
                 MySaveDataToDatabase[7].SQL_SELECT_String = SQL_String_To_Find;
             }
@@ -181,13 +180,13 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
 
-            if (GetProperties(ActionTypeENUM.ActionType_Transaction_CancelEntry, true, true, true) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, true, true, true) == false)
             {
                 return false;
             }
             // The action is set after GetProperties, which is called with the cancel action
             // directly.
-            UpdateAction = ActionTypeENUM.ActionType_Transaction_CancelEntry;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_) == false)
             {
                 return false;
@@ -293,7 +292,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool DetectItemInEntries(ActionTypeENUM pUpdateAction)
         {
-            if (pUpdateAction == ActionTypeENUM.ActionType_Entries)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 foreach (DataRow CurrRow in EntriesListView.Rows)
                 {

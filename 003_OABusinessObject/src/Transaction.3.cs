@@ -20,21 +20,21 @@ namespace OA_BusinessObject
         {
             // A delayed transaction, or one without entries, affects no balances, so nothing is
             // checked.
-            if (pUpdateAction == ActionTypeENUM.eNothing && _TransactionDelay)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew && _TransactionDelay)
                 return true;
-            if (pUpdateAction == ActionTypeENUM.eNothing && EntriesListView.Rows.Count == 0)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew && EntriesListView.Rows.Count == 0)
                 return true;
 
             // Delayed both before and after the edit, so stock and balances are untouched.
-            if (pUpdateAction == ActionTypeENUM.eUpdate && PreviousTransactionDelay && _TransactionDelay)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Update && PreviousTransactionDelay && _TransactionDelay)
                 return true;
-            if (pUpdateAction == ActionTypeENUM.eUpdate && !_PreviouseTransactionHasEntries && EntriesListView.Rows.Count == 0)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Update && !_PreviouseTransactionHasEntries && EntriesListView.Rows.Count == 0)
                 return true;
             // Deleting a delayed transaction, or one that had no entries, changes nothing that is
             // checked here.
-            if (pUpdateAction == ActionTypeENUM.eDelete && PreviousTransactionDelay)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Delete && PreviousTransactionDelay)
                 return true;
-            if (pUpdateAction == ActionTypeENUM.eDelete && !_PreviouseTransactionHasEntries)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Delete && !_PreviouseTransactionHasEntries)
                 return true;            
 
             // All queries below read rows already written for _ID. This stage runs after the
@@ -119,7 +119,7 @@ namespace OA_BusinessObject
             }
                       
             
-            if (pUpdateAction == ActionTypeENUM.eNothing) //т.е. "запись безо всяких дополнений" или "правка";
+            if (pUpdateAction == ActionTypeENUM.ActionType_Addnew) //т.е. "запись безо всяких дополнений" или "правка";
             {
                 GalmeBex.DORVOTRO_Tools.SaveDataToDatabasestruct[] SaveDataToEntriesUpdate;
                 DataTable[] DataTableArray;     
@@ -203,7 +203,7 @@ namespace OA_BusinessObject
                 }
             }
 
-            if (pUpdateAction == ActionTypeENUM.eUpdate)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Update)
             {                
                 if (!_TransactionDelay)
                 {
@@ -319,7 +319,7 @@ namespace OA_BusinessObject
                 }
             }                        
 
-            if (pUpdateAction == ActionTypeENUM.eDelete)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Delete)
             {
                 GalmeBex.DORVOTRO_Tools.SaveDataToDatabasestruct[] SaveDataToEntriesUpdate = new GalmeBex.DORVOTRO_Tools.SaveDataToDatabasestruct[5];
                 DataTable[] DataTableArray = new DataTable[5];
@@ -413,7 +413,7 @@ namespace OA_BusinessObject
                 }
                 // On delete a non-leaf account is allowed. It is reported only when the account
                 // still appears in EntriesListView.
-                if (!MyDORVOTRO_Tools.GetBooleanValue(CurrDisbalanceDT.Rows[i]["Leaf"].ToString()) && pUpdateAction != ActionTypeENUM.eDelete)
+                if (!MyDORVOTRO_Tools.GetBooleanValue(CurrDisbalanceDT.Rows[i]["Leaf"].ToString()) && pUpdateAction != ActionTypeENUM.ActionType_Delete)
                 {
                     int TabControlRowIndex = MyDORVOTRO_Tools.FindInDataTable(EntriesListView, "OA_AccountsID", CurrDisbalanceDT.Rows[i]["OA_AccountsID"].ToString(), 0, false);
                     if (TabControlRowIndex != -1)

@@ -128,10 +128,10 @@ namespace OA_BusinessObject
         /// </summary>
         private bool CheckLimits()
         {
-            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.Delete)
+            if (ActiveDatabase.EvaluationCopy && UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string Result = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-                if ((UpdateAction == ActionTypeENUM.New && MyDORVOTRO_Tools.GetIntValue(Result) >= 200) || (UpdateAction == ActionTypeENUM.Modify && MyDORVOTRO_Tools.GetIntValue(Result) > 200))
+                if ((UpdateAction == ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(Result) >= 200) || (UpdateAction == ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(Result) > 200))
                 {
                     ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                     return false;
@@ -143,7 +143,7 @@ namespace OA_BusinessObject
         {
             // Start-balance transactions can be changed only through their own business object;
             // this reads row 0, so DataTable_ must hold a row.
-            if (UpdateAction != ActionTypeENUM.New && MyDORVOTRO_Tools.GetBooleanValue(DataTable_.Rows[0]["IsStartBalance"].ToString()))//start ballance transaction update delete 
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetBooleanValue(DataTable_.Rows[0]["IsStartBalance"].ToString()))//start ballance transaction update delete 
             {
                 ActiveDatabase.ErrorAdd(51037, "", "<T>You can update/delete start balance by start balance business object.</T>" + TransactionMessage(), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
                 return false;
@@ -151,7 +151,7 @@ namespace OA_BusinessObject
             // Documental confirmation is checked only for non-delayed updates and deletes.
             if (_TransactionDelay == false)
             {
-                if (UpdateAction != ActionTypeENUM.New && CheckDocumentalConfirm() == false)
+                if (UpdateAction != ActionTypeENUM.ActionType_Addnew && CheckDocumentalConfirm() == false)
                 {
                     return false;
                 }
@@ -290,7 +290,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool DetectLicense(DataRow DR, int i)
         {
-            if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.NationalCurrency)
+            if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency)
                 if (ActiveDatabase.RegisterCurrenciesID != MyDORVOTRO_Tools.GetIntValue(DR["OA_CurrenciesID"].ToString()))
                 {
                     ActiveDatabase.ErrorAdd(51117, "", "<T>Only registration currency is allowed.</T>" + "\n<T>Register currency</T> [" + ActiveDatabase.RegisterCurrency + "] <T>Entry currency</T> [" + MyDORVOTRO_Tools.GetStringValue(DR["Currency"].ToString()) + "] " + TransactionMessage() + "\n<T>Entry sequence number</T>= " + (i + 1).ToString(), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CorrectDisbalanceAndCheckProperties", "DORVOTRO_Accounting", 0);
@@ -415,7 +415,7 @@ namespace OA_BusinessObject
             if (MainDebitMustBeExists == 2 && MyDORVOTRO_Tools.GetDoubleValue(DR["Debit equivalent"].ToString(), 8) != 0)
             {
                 ActiveDatabase.ErrorAdd(51050, "", "<T>Debit main entry discarded in case debit equivalent value exists non main entry.</T>" + "\n" +
-                    (UpdateAction == ActionTypeENUM.New ? "<T>New transaction</T>" : ("OA_TransactionsID= " + _ID + "\n<T>Entry sequence number</T>=" + MTBE_value_show)), "",
+                    (UpdateAction == ActionTypeENUM.ActionType_Addnew ? "<T>New transaction</T>" : ("OA_TransactionsID= " + _ID + "\n<T>Entry sequence number</T>=" + MTBE_value_show)), "",
                     ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckDebitCreditExistance", "DORVOTRO_Accounting", 0);
                 return false;
             }
@@ -563,7 +563,7 @@ namespace OA_BusinessObject
             {
                 if (MyDORVOTRO_Tools.GetIntValue(DR["Action in case disbalance"].ToString()) == 0)
                 {
-                    if (!isDiffCurrency && ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.NationalCurrency)
+                    if (!isDiffCurrency && ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency)
                     {
                         SetNominalValues(DR);
                     }

@@ -224,7 +224,7 @@ namespace OA_BusinessObject
 
 
                 //Удаление всех строк или установка признаков в поле [FieldBoolean]
-                if (UpdateAction == ActionTypeENUM.Create)
+                if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
                 { EntriesDataTable.Clear(); }
                 else
 				{ 
@@ -248,7 +248,7 @@ namespace OA_BusinessObject
 
                 AddEntryDR = false;
                 int Index = -1;
-				if (UpdateAction != ActionTypeENUM.Create)
+				if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
 				{
 					// An ID of zero or less marks an entry not yet stored, so it always becomes a
 					// new row.
@@ -265,13 +265,13 @@ namespace OA_BusinessObject
                 // each main entry carries over to the entries after it.
                 SetEntryOneRow(DR, SelectDR_Entry, i, ref ActionInCaseDisbalanceInMainEntry);
 
-                if (UpdateAction != ActionTypeENUM.Create) { DR["FieldBoolean"] = true; }
+                if (UpdateAction != ActionTypeENUM.ActionType_Addnew) { DR["FieldBoolean"] = true; }
                 if (AddEntryDR ) { EntriesDataTable.Rows.Add(DR); }
 
 
                 }
 		//Удаление отсутствующих проводок
-		if (UpdateAction != ActionTypeENUM.Create)
+		if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
 		{ 
 			AddEntryDR = false;
             // Deleting from the end keeps the indexes of rows still to be checked valid.

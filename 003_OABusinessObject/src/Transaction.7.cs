@@ -27,11 +27,11 @@ namespace OA_BusinessObject
 
 			// Single and double currency licences allow only the default cost unit. The error code
 			// differs by licence type.
-			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.SingleCurrency || ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.DoubleCurrency)
+			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency || ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency)
 			{
 				if(MyDORVOTRO_Tools.GetIntValue(NewValue) != ActiveDatabase.OA_CostUnitID)
 				{
-					ActiveDatabase.ErrorAdd(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.SingleCurrency?51192:51193, "", "<T>You can use only first cost unit.</T>[" + ActiveDatabase.OA_CostUnitID.ToString() + "]" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName( System.Reflection.Assembly.GetExecutingAssembly().Location),  GetType().Name, "SetOA_CostUnitID", "DORVOTRO_Accounting");
+					ActiveDatabase.ErrorAdd(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency?51192:51193, "", "<T>You can use only first cost unit.</T>[" + ActiveDatabase.OA_CostUnitID.ToString() + "]" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName( System.Reflection.Assembly.GetExecutingAssembly().Location),  GetType().Name, "SetOA_CostUnitID", "DORVOTRO_Accounting");
 					return false;
 				}
 			}
@@ -270,7 +270,7 @@ namespace OA_BusinessObject
 		
 		private bool SingleCurrencyLicenseAnalizer(DataRow CurrentRow, string PropertyName)
 		{
-			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.SingleCurrency)
+			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency)
 			{
 				return false;
 			}
@@ -279,7 +279,7 @@ namespace OA_BusinessObject
 
 		private bool MultyCurrencyLicenseAnalizer(DataRow CurrentRow, string PropertyName)
 		{
-			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.DoubleCurrency)
+			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency)
 			{
 				return false;
 			}
@@ -297,7 +297,7 @@ namespace OA_BusinessObject
 				return false;
 			}
 
-			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.SingleCurrency && NewValue != ActiveDatabase.RegisterCurrency)
+			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency && NewValue != ActiveDatabase.RegisterCurrency)
 			{
 				return false;
 			}
@@ -370,7 +370,7 @@ namespace OA_BusinessObject
 
 			// The licence check comes after the lookup, so an unknown ID is reported even under a
 			// single currency licence.
-			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.SingleCurrency && int.Parse(NewValue) != ActiveDatabase.RegisterCurrenciesID)
+			if(ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency && int.Parse(NewValue) != ActiveDatabase.RegisterCurrenciesID)
 			{
 				return false;
 			}

@@ -5,7 +5,6 @@ using System;
 using GalmeBex;
 using System.IO;
 using System.Reflection;
-using OA_Const;
 #endregion
 
 namespace OA_BusinessObject
@@ -83,7 +82,7 @@ namespace OA_BusinessObject
                         }
                         // With a single register currency, the amounts and equivalents are written
                         // as computed, and no rate is involved.
-                        if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.OnlyOneRegisterCurrency)
+                        if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency)
                         {
                             if (lNewEntryDebit != 0)
                             {
@@ -186,9 +185,9 @@ namespace OA_BusinessObject
         {
             if ((NewValue == "0") || (NewValue == ""))
                 return true;
-            if (MyDORVOTRO_Tools.GetIntValue(CurrentRow["Account type"].ToString()) != (int)CusAccountType.Active)
+            if (MyDORVOTRO_Tools.GetIntValue(CurrentRow["Account type"].ToString()) != (int)AccountTypeENUM.Active)
             {
-                ActiveDatabase.ErrorAdd((int)OA_BusinessObjectErrorENUM.StockMaintenanceDisableForPassiveTypeAccounts, "", "<T>Stock maintenance disable for passive type accounts.</T>" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckStockAccont", "DORVOTRO_Accounting", 0);
+                ActiveDatabase.ErrorAdd(51049, "", "<T>Stock maintenance disable for passive type accounts.</T>" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckStockAccont", "DORVOTRO_Accounting", 0);
                 return false;
             }
             if (MyDORVOTRO_Tools.GetIntValue(CurrentRow["OA_ItemsID"].ToString()) <= 0)
@@ -197,7 +196,7 @@ namespace OA_BusinessObject
                 // error message.
                 if ((NewValue.Trim() == "0") || (NewValue.Trim() == ""))
                     return false;
-                ActiveDatabase.ErrorAdd((int)OA_BusinessObjectErrorENUM.AccountIsNotAItemMaintanance, "", "[" + fieldName + "] <T>Account</T> [" + CurrentRow["Account"].ToString() + "] <T>is not a item maintanance!</T>" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckStockAccont", "DORVOTRO_Accounting", 0);
+                ActiveDatabase.ErrorAdd(51027, "", "[" + fieldName + "] <T>Account</T> [" + CurrentRow["Account"].ToString() + "] <T>is not a item maintanance!</T>" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckStockAccont", "DORVOTRO_Accounting", 0);
                 return false;
             }
             return true;
@@ -212,7 +211,7 @@ namespace OA_BusinessObject
                 return true;
             if (MyDORVOTRO_Tools.GetIntValue(CurrentRow["OA_CostCentreID"].ToString()) == 0)
             {
-                ActiveDatabase.ErrorAdd((int)OA_BusinessObjectErrorENUM.StockMaintenanceRequiresCostCentre, "", "<T>Stock maintenance requires cost centre.</T>" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, CallerName, "DORVOTRO_Accounting", 0);
+                ActiveDatabase.ErrorAdd(51030, "", "<T>Stock maintenance requires cost centre.</T>" + TransactionsID_AndEntryIndexMessage(CurrentRow), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, CallerName, "DORVOTRO_Accounting", 0);
                 return false;
             }
             return true;
@@ -223,7 +222,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool PostUpdateActionStageIII(ActionTypeENUM pUpdateAction)
         {
-            if (pUpdateAction == ActionTypeENUM.Delete)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Delete)
             {
                 MyDORVOTRO_Tools.RunSQLCommand("DELETE [OA_TransactionLinks] WHERE [OA_TransactionsIDLink]=" + _ID.ToString() + " OR [OA_TransactionsID]=" + _ID.ToString(),
                             ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, false, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
@@ -249,7 +248,7 @@ namespace OA_BusinessObject
             // because SetCMITR only sets flags to 1 and never clears them. Without this reset,
             // stale flags from the previous save would remain. The reset has to stay ahead of the
             // statements that SetCMITR adds.
-            if (pUpdateAction == ActionTypeENUM.Update)
+            if (pUpdateAction == ActionTypeENUM.ActionType_Update)
             {
                 lSQLCommands.Rows.Add(new object[] {
                     "UPDATE [OA_Entries] SET " + 
@@ -514,8 +513,8 @@ namespace OA_BusinessObject
             if (MyDORVOTRO_Tools.GetIntValue(CurrentRow["OA_ItemsID"].ToString()) == 0)
                 return true;
 
-            if (((MyDORVOTRO_Tools.GetIntValue(CurrentRow["Amount calculation type"].ToString()) == (int)CusAmountCalculationType.InDebit) && (pIsReverseEntry == false)) ||
-                ((MyDORVOTRO_Tools.GetIntValue(CurrentRow["Amount calculation type"].ToString()) == (int)CusAmountCalculationType.InCredit) && (pIsReverseEntry == true)))
+            if (((MyDORVOTRO_Tools.GetIntValue(CurrentRow["Amount calculation type"].ToString()) == (int)AmountCalculationTypeENUM.DebitAmountCalculation) && (pIsReverseEntry == false)) ||
+                ((MyDORVOTRO_Tools.GetIntValue(CurrentRow["Amount calculation type"].ToString()) == (int)AmountCalculationTypeENUM.CreditAmountCalculation) && (pIsReverseEntry == true)))
             {
                 if (pStockValue == 0)
                     return true;
@@ -631,7 +630,7 @@ namespace OA_BusinessObject
         {
             if (MyDORVOTRO_Tools.GetIntValue(CurrentRow["OA_ItemsID"].ToString()) == 0)
                 return true;
-            if ((MyDORVOTRO_Tools.GetIntValue(CurrentRow["Amount calculation type"].ToString()) == (int)CusAmountCalculationType.InCredit))
+            if ((MyDORVOTRO_Tools.GetIntValue(CurrentRow["Amount calculation type"].ToString()) == (int)AmountCalculationTypeENUM.CreditAmountCalculation))
             {
                 if (pStockValue == 0)
                     return true;

@@ -300,7 +300,7 @@ namespace OA_BusinessObject
     {
       _ID = pID;
       ActiveDatabase = pActiveDataBase;
-      return GetProperties(ActionTypeENUM.Read, true);
+      return GetProperties(ActionTypeENUM.ActionType_Update, true);
     }
     /// <summary>
     /// GetProperties
@@ -332,7 +332,7 @@ namespace OA_BusinessObject
 
       MySaveDataToDatabase[0].TableName = TableName;
 
-      if (pUpdateAction == ActionTypeENUM.Duplicate)
+      if (pUpdateAction == ActionTypeENUM.ActionType_Delete)
       {
         MySaveDataToDatabase[0].SQL_SELECT_String = "";
       }
@@ -377,7 +377,7 @@ namespace OA_BusinessObject
       MySaveDataToDatabase[8].TableName = "OA_ManagerialEntries";
       MySaveDataToDatabase[8].ID_FieldName = "OA_ManagerialEntriesID";
 
-      if (pUpdateAction == ActionTypeENUM.Duplicate)
+      if (pUpdateAction == ActionTypeENUM.ActionType_Delete)
       {
         MySaveDataToDatabase[8].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
       }
@@ -390,7 +390,7 @@ namespace OA_BusinessObject
       MySaveDataToDatabase[9].TableName = "OA_InvoiceExpensesItems";
       MySaveDataToDatabase[9].ID_FieldName = "OA_InvoiceExpensesItemsID";
 
-      if (pUpdateAction == ActionTypeENUM.Duplicate)
+      if (pUpdateAction == ActionTypeENUM.ActionType_Delete)
       {
         MySaveDataToDatabase[9].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
       }
@@ -424,7 +424,7 @@ namespace OA_BusinessObject
       EntriesListView.TableNewRow += OnTableNewRow;
       EntriesListView.RowDeleted += OnRowDeleting;
 
-      if (UpdateAction != ActionTypeENUM.Add)
+      if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
       {
         if (DataTable_.Rows.Count == 0)
         {
@@ -469,7 +469,7 @@ namespace OA_BusinessObject
 
       FillCurrencyList();
 
-      if (UpdateAction == ActionTypeENUM.Add)
+      if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
       {
         if (CreateFirstEntry)
         {
@@ -551,7 +551,7 @@ namespace OA_BusinessObject
     {
       ActiveDatabase = pActiveDataBase;
       _ID = 0;
-      return GetProperties(ActionTypeENUM.Add, true, CreateFirstEntry);
+      return GetProperties(ActionTypeENUM.ActionType_Addnew, true, CreateFirstEntry);
     }
     /// <summary>
     /// Duplicate
@@ -562,7 +562,7 @@ namespace OA_BusinessObject
       ActiveDatabase = pActiveDataBase;
       _ID = pID;
 
-      if (!GetProperties(ActionTypeENUM.Read, true, true, false))
+      if (!GetProperties(ActionTypeENUM.ActionType_Update, true, true, false))
       {
         return false;
       }
@@ -572,7 +572,7 @@ namespace OA_BusinessObject
       _TransactionType = "";
       _TransactionTypeGUID = "";
       _TransactionDocumentalConfirm = false;
-      UpdateAction = ActionTypeENUM.Add;
+      UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
       if (SetNullValues)    //  Да занулим ли всички коректни числа в записите!
       {
@@ -647,7 +647,7 @@ namespace OA_BusinessObject
     /// </summary>
     private void SetProperties()
     {
-      if (UpdateAction != ActionTypeENUM.Add && PreviousTransactionDocumentalConfirm)
+      if (UpdateAction != ActionTypeENUM.ActionType_Addnew && PreviousTransactionDocumentalConfirm)
       {
         DataTable_.Rows[0]["DocumentalConfirm"] = _TransactionDocumentalConfirm;   //  Само това е възможно да се извърши след прикачване на документа !!!
       }
@@ -669,7 +669,7 @@ namespace OA_BusinessObject
           DataTable_.Rows[0]["OA_TransactionTypesID"] = _OA_TransactionTypesID;
         }
 
-        if (UpdateAction == ActionTypeENUM.Add)
+        if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
         {
           DataTable_.Rows[0]["OA_UsersID"] = ActiveDatabase.OA_UsersID;
           DataTable_.Rows[0]["OA_DepartmentsID"] = ActiveDatabase.OA_DepartmentsID;
@@ -734,7 +734,7 @@ namespace OA_BusinessObject
           }
         }
 
-        if (UpdateAction == ActionTypeENUM.Add)
+        if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
         {
           if (ActiveDatabase.SetTransactionCreateAndLastUpdateDateTime)  //  Записваме датата и часа на създаване / промяна от програмата, ТОЧНО СЕГА !!!
           {

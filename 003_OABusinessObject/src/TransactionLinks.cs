@@ -136,7 +136,7 @@ namespace OA_BusinessObject
 
       if (ActiveDatabase.ErrorsCount() != 0) return false;
 
-      if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.Update, "", TableName, DataTable_)) return false;
+      if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, "", TableName, DataTable_)) return false;
 
       MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
 
@@ -175,7 +175,7 @@ namespace OA_BusinessObject
           int Index = MyDORVOTRO_Tools.FindInDataTable(RelatedTransactions, "OA_TransactionsID", dr["OA_TransactionsIDLink"].ToString(), 0, false);
           if (Index == -1)
           {
-            if (!Modified && !ActiveDatabase.IsActionEnable(ActionTypeENUM.Delete, "", TableName, DataTable_))
+            if (!Modified && !ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Delete, "", TableName, DataTable_))
               return true;
             Modified = true;
             dr.Delete();
@@ -190,7 +190,7 @@ namespace OA_BusinessObject
         DataRow[] drFind = DataTable_.Select("OA_TransactionsID=" + _ID + " AND OA_TransactionsIDLink=" + MyDORVOTRO_Tools.GetIntValue(dr["OA_TransactionsID"].ToString()));
         if (drFind.Length == 0)
         {
-          if (!Modified && !ActiveDatabase.IsActionEnable(ActionTypeENUM.Insert, "", TableName, DataTable_))
+          if (!Modified && !ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Addnew, "", TableName, DataTable_))
             return true;
           Modified = true;
 

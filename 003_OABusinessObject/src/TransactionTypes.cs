@@ -129,7 +129,7 @@ namespace OA_BusinessObject
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
 			
-			return GetProperties(ActionTypeENUM.Brwose, true);
+			return GetProperties(ActionTypeENUM.ActionType_Update, true);
 		}
 		
 		public bool Get(string pGUID, DataBase pActiveDataBase)
@@ -137,7 +137,7 @@ namespace OA_BusinessObject
 			GUID = pGUID;
 			ActiveDatabase = pActiveDataBase;
 			
-			return GetProperties(ActionTypeENUM.Brwose, false);
+			return GetProperties(ActionTypeENUM.ActionType_Update, false);
 		}
 		
         public bool GetByGUID(string pGUID, DataBase pActiveDataBase)
@@ -145,7 +145,7 @@ namespace OA_BusinessObject
             GUID = pGUID;
 			ActiveDatabase = pActiveDataBase;
 			
-			return GetProperties(ActionTypeENUM.Brwose, false);
+			return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 		
 		private bool GetProperties(ActionTypeENUM pUpdateAction, bool GetValueByID)
@@ -175,7 +175,7 @@ namespace OA_BusinessObject
 			}
 			MySaveDataToDatabase[0].ViewForPermission =ViewName;
 			
-			if(MyDORVOTRO_Tools.ReadDataFromDatabase(ActionTypeENUM.Brwose.GetHashCode(), MySaveDataToDatabase,WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
+			if(MyDORVOTRO_Tools.ReadDataFromDatabase(ActionTypeENUM.ActionType_Update.GetHashCode(), MySaveDataToDatabase,WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
 			{
 				ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "GetProperties", "DORVOTRO_Accounting", 0);
 				return false;
@@ -183,7 +183,7 @@ namespace OA_BusinessObject
 			
 			DataTable_ = WorkingDataTable[0];
 
-		    if(UpdateAction != ActionTypeENUM.Insert && DataTable_.Rows.Count == 0) 
+		    if(UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0) 
 			{
 				return false;
 			}
@@ -220,7 +220,7 @@ namespace OA_BusinessObject
 		//vymaže aktuálne nastavene hodnoty
 		private void ClearPublicVariables()
 		{
-			if(UpdateAction == ActionTypeENUM.Insert )
+			if(UpdateAction == ActionTypeENUM.ActionType_Addnew )
 			{
 				_ID = 0;
 			}
@@ -232,7 +232,7 @@ namespace OA_BusinessObject
 		//Pripravý 
 		private bool PrepareNewProperties(bool GetAccountInfoByID)
 		{
-			UpdateAction = ActionTypeENUM.Insert;
+			UpdateAction = ActionTypeENUM.ActionType_Addnew;
 			ClearPublicVariables();
 			GUID = System.Guid.NewGuid().ToString().ToUpper();
 			
@@ -312,7 +312,7 @@ namespace OA_BusinessObject
 		{
 			GUID = pGUID;
 			ActiveDatabase = pActiveDataBase;
-			if(GetProperties(ActionTypeENUM.Delete, false) == false)
+			if(GetProperties(ActionTypeENUM.ActionType_Delete, false) == false)
 			{
 				return false;
 			}
@@ -324,7 +324,7 @@ namespace OA_BusinessObject
 		{
 			_ID = pID;
 			ActiveDatabase = pActiveDataBase;
-			if(GetProperties(ActionTypeENUM.Delete, true) == false)
+			if(GetProperties(ActionTypeENUM.ActionType_Delete, true) == false)
 			{
 				return false;
 			}
@@ -333,9 +333,9 @@ namespace OA_BusinessObject
 		
 		private bool RealDelete()
 		{
-			UpdateAction = ActionTypeENUM.Delete;
+			UpdateAction = ActionTypeENUM.ActionType_Delete;
 			//mazanie záznamov z tejto dátovej tabuľky nie je povolené
-			if(UpdateAction == ActionTypeENUM.Delete)
+			if(UpdateAction == ActionTypeENUM.ActionType_Delete)
 			{
 			ActiveDatabase.ErrorAdd(51114, "", "<T>Table</T> [<T>" + TableName + "</T>]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "DeleteAction", "DorvotroAccountingDemo", 0);
 			return false;
@@ -370,7 +370,7 @@ namespace OA_BusinessObject
 		{
 
 			//Kontrola duplikovaných záznamov v tabuľke
-			if(UpdateAction != ActionTypeENUM.Delete)
+			if(UpdateAction != ActionTypeENUM.ActionType_Delete)
 			{
 				String UpdateDuplicities = MyDORVOTRO_Tools.GetValue("SELECT [OA_TransactionTypesID] FROM [OA_TransactionTypes] WHERE [GUID]=N'" + (GUID ?? "").Replace("'", "''") + "' AND " + IDFieldName + "<>" + ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
 				if(UpdateDuplicities != "")

@@ -27,7 +27,7 @@ namespace OA_BusinessObject
         /// it to Get. Changing it by hand before Update changes which action is permission-checked
         /// and saved.
         /// </summary>
-        public ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_New;
+        public ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
         private DORVOTRO_Tools MyDORVOTRO_Tools = new DORVOTRO_Tools();
 
@@ -171,14 +171,14 @@ namespace OA_BusinessObject
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
             // Get and GetByID behave the same. Both read one row by ID with the Get action.
-            return GetProperties(ActionTypeENUM.ActionType_Get, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Get, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -209,14 +209,14 @@ namespace OA_BusinessObject
             if (GetValueByID) MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Get, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DORVOTRO_Accounting", 0);
                 return false;
             }
 
             DataTable_ = WorkingDataTable[0];
-            if (UpdateAction != ActionTypeENUM.ActionType_New)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
             {
                 // For Get and Delete, no matching row means the ID does not exist or is not
                 // visible. The fields stay at their cleared values.
@@ -260,7 +260,7 @@ namespace OA_BusinessObject
         {
             // Only New clears the ID. Get and Delete have already stored the ID they look up, and
             // clearing it would build the WHERE text with 0.
-            if (UpdateAction == ActionTypeENUM.ActionType_New)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -277,7 +277,7 @@ namespace OA_BusinessObject
         {
             // New is set before the clear so that _ID is reset to 0. Update then inserts instead
             // of overwriting an earlier record.
-            UpdateAction = ActionTypeENUM.ActionType_New;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -291,7 +291,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_New, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting", 0);
                 return false;

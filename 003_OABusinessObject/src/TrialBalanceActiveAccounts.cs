@@ -128,13 +128,13 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         public Boolean GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.Edit, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         /// <summary>
         /// Resets the public fields before reading, so a failed or empty read leaves them at zero
@@ -172,7 +172,7 @@ namespace OA_BusinessObject
 
 
             // Edit and Delete need an existing row; Add may go on with an empty table.
-            if (UpdateAction != ActionTypeENUM.Add && DataTable_.Rows.Count == 0)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
             { return false; }
             // Row count is never negative, so this block always runs; it is reached with no rows
             // only when UpdateAction is Add.
@@ -200,7 +200,7 @@ namespace OA_BusinessObject
         {
             // The ID is cleared only for Add, so a record loaded for Edit or Delete keeps the
             // requested ID even when other fields are reset.
-            if (UpdateAction == ActionTypeENUM.Add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             { _ID = 0; }
             OA_AccountsID = 0;
 
@@ -211,7 +211,7 @@ namespace OA_BusinessObject
         // PrepareNewProperties ---------------------
         private Boolean PrepareNewProperties(Boolean GetByID)
         {
-            UpdateAction = ActionTypeENUM.Add;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -272,7 +272,7 @@ namespace OA_BusinessObject
 
             // On insert, every Type 0 row at or after the new position moves down one first. For
             // example, inserting at 3 into 1,2,3,4 makes the old 3 and 4 into 4 and 5.
-            if (UpdateAction == ActionTypeENUM.Add)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 //بروز رسانی قبل از تغییر ردیف ها
                 MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_TrialBalanceAccounts] SET [SequenceNumber]=[SequenceNumber]+1 WHERE [Type]=0 AND [SequenceNumber]>=" + SequenceNumber.ToString(), ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, ActiveDatabase.OA_UsersID, GetType().Name, TableName, 0);
@@ -310,7 +310,7 @@ namespace OA_BusinessObject
         {
             // Checks Edit permission against DataTable_, so a record must already have been
             // loaded.
-            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.Edit, ViewName, TableName, DataTable_))
+            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_))
             {
                 return false;
             }
@@ -333,7 +333,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (GetProperties(ActionTypeENUM.Delete, true) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, true) == false)
             { return false; }
             return RealDelete();
         }
@@ -345,7 +345,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (GetProperties(ActionTypeENUM.Delete, true) == false)
+            if (GetProperties(ActionTypeENUM.ActionType_Delete, true) == false)
             { return false; }
             return RealDelete();
         }
@@ -355,7 +355,7 @@ namespace OA_BusinessObject
         /// </summary>
         private Boolean RealDelete()
         {
-            UpdateAction = ActionTypeENUM.Delete;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             { return false; }
             // >>>>>>>>>>>>>>>>>>> Start transaction >>>>>>>>>>>>>>>>>>>>>
@@ -401,7 +401,7 @@ namespace OA_BusinessObject
                 System.Data.DataTable MyDataTableForCheckProps = new System.Data.DataTable();
                 // Doubling single quotes keeps the title inside the N'...' literal. On Edit the
                 // record's own ID is excluded so it does not match itself.
-                MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_TrialBalanceAccountsID],[Comment1] FROM [OA_TrialBalanceAccounts] WHERE [Comment1]=N'" + Comment1.Replace("'", "''") + "' AND [Type]=0" + (UpdateAction == ActionTypeENUM.Edit ? " AND [OA_TrialBalanceAccountsID]<>" + ID.ToString() : ""), MyDataTableForCheckProps, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
+                MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_TrialBalanceAccountsID],[Comment1] FROM [OA_TrialBalanceAccounts] WHERE [Comment1]=N'" + Comment1.Replace("'", "''") + "' AND [Type]=0" + (UpdateAction == ActionTypeENUM.ActionType_Update ? " AND [OA_TrialBalanceAccountsID]<>" + ID.ToString() : ""), MyDataTableForCheckProps, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
                 if (MyDataTableForCheckProps.Rows.Count != 0)
                 {
                     // Reports error 51233 with the clashing title and the ID of the existing row.

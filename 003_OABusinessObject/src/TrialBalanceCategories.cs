@@ -25,7 +25,7 @@ namespace OA_BusinessObject
         /// Update uses this to choose between insert and update. AddNew sets it to New and Get sets
         /// it to Get. Changing it by hand changes which action is checked and saved.
         /// </summary>
-        public ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_New;
+        public ActionTypeENUM UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
         private DORVOTRO_Tools MyDORVOTRO_Tools = new DORVOTRO_Tools();
 
@@ -162,14 +162,14 @@ namespace OA_BusinessObject
             // other than New and the WHERE text is built from it.
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Get, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Get, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -197,14 +197,14 @@ namespace OA_BusinessObject
             if (GetValueByID) MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Get, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DORVOTRO_Accounting", 0);
                 return false;
             }
 
             DataTable_ = WorkingDataTable[0];
-            if (UpdateAction != ActionTypeENUM.ActionType_New)
+            if (UpdateAction != ActionTypeENUM.ActionType_Addnew)
             {
                 // For Get and Delete, no row means the ID does not exist or is not visible. The
                 // fields stay cleared.
@@ -246,7 +246,7 @@ namespace OA_BusinessObject
         {
             // Only New resets the ID. Get and Delete need the ID they were given to build the
             // WHERE text.
-            if (UpdateAction == ActionTypeENUM.ActionType_New)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -263,7 +263,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties(bool GetByID)
         {
             // New is set before the clear so that _ID is 0 and Update inserts.
-            UpdateAction = ActionTypeENUM.ActionType_New;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
@@ -276,7 +276,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = 0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_New, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "PrepareNewProperties", "DORVOTRO_Administrate", 0);
                 return false;

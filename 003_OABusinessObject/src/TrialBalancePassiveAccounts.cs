@@ -86,7 +86,7 @@ namespace OA_BusinessObject
                 MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
             else
                 MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, Filter_String);
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.RefreshData, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection,
                 ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "ListRefresh", "DORVOTRO_Accounting", 0);
@@ -96,7 +96,7 @@ namespace OA_BusinessObject
                 // reports failure.
                 MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
                 MySaveDataToDatabaseForList[0].ORDERBY_String = "";
-                MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.RefreshData, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection,
+                MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection,
                     ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
 
                 try { ListDataTable = WorkingDataTableForList[0]; }     catch
@@ -130,14 +130,14 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.EditRecord, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         // GetByID
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.EditRecord, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
         // GetProperties
         private bool GetProperties(ActionTypeENUM pUpdateAction, bool GetValueByID)
@@ -159,7 +159,7 @@ namespace OA_BusinessObject
             if (GetValueByID) MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = " + _ID;
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.EditRecord, MySaveDataToDatabase, WorkingDataTable,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand,
@@ -171,7 +171,7 @@ namespace OA_BusinessObject
 
             // Editing and deleting need an existing row. A missing ID ends here with false and no
             // error entry.
-            if ((UpdateAction != ActionTypeENUM.NewRecord) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
                 return false;
 
             if (DataTable_.Rows.Count >= 0)
@@ -201,7 +201,7 @@ namespace OA_BusinessObject
         {
             // Get and Delete set _ID before loading, so it is reset only when preparing a new
             // record.
-            if (UpdateAction == ActionTypeENUM.NewRecord) 
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew) 
                 _ID = 0;
 
             OA_AccountsID = 0;
@@ -213,7 +213,7 @@ namespace OA_BusinessObject
         // PrepareNewProperties
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.NewRecord;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables();
 
@@ -226,7 +226,7 @@ namespace OA_BusinessObject
             // new record.
             MySaveDataToDatabase[0].WHERE_String = "WHERE " + IDFieldName + " = " + "0";
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.NewRecord, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection,
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection,
                 ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection,
                 ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
@@ -271,7 +271,7 @@ namespace OA_BusinessObject
             MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection,
                 ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
 
-            if (UpdateAction == ActionTypeENUM.NewRecord)
+            if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
                 // A new line takes the slot given by SequenceNumber, so every line of this side at
                 // or after that slot moves down by one before the row is saved. For example, with
@@ -317,7 +317,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // Delete loads the row first, both for the permission check on its data and for the
             // sequence number used in renumbering.
-            if (!GetProperties(ActionTypeENUM.DeleteRecord, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
                 return false;
             return RealDelete();
         }
@@ -326,7 +326,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            if (!GetProperties(ActionTypeENUM.DeleteRecord, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
                 return false;
             return RealDelete();
         }
@@ -334,7 +334,7 @@ namespace OA_BusinessObject
         private bool RealDelete()
         {
             // This forces the delete action even if UpdateAction was changed after loading.
-            UpdateAction = ActionTypeENUM.DeleteRecord;
+            UpdateAction = ActionTypeENUM.ActionType_Delete;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
@@ -387,7 +387,7 @@ namespace OA_BusinessObject
                 // literal, and N'' keeps Unicode text. When editing, the record's own row is
                 // excluded so saving it unchanged does not count as a duplicate.
                 MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_TrialBalanceAccountsID],[Comment1] FROM [OA_TrialBalanceAccounts] WHERE [Comment1]=N'" + Comment1.Replace("'", "''")
-                    + "' AND [Type]=1" + (UpdateAction == ActionTypeENUM.EditRecord ? " AND [OA_TrialBalanceAccountsID]<>" + ID.ToString() : ""),
+                    + "' AND [Type]=1" + (UpdateAction == ActionTypeENUM.ActionType_Update ? " AND [OA_TrialBalanceAccountsID]<>" + ID.ToString() : ""),
                     oDatatable, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
                 if (oDatatable.Rows.Count>0)
                 {

@@ -1055,7 +1055,7 @@ namespace OA_BusinessObject
                     return true;
                 }
 
-                if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseCurrencyType_2)
+                if (ActiveDatabase.LicenseType == LicenseCurrencyTypeENUM.LicenseTypeENUM_DualRegisterCurrency)
                 {
                     if (MyDORVOTRO_Tools.GetDoubleValue(Dr["Debit equivalent2"].ToString(),8) != 0)
                     {

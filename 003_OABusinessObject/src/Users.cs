@@ -193,7 +193,7 @@ namespace OA_BusinessObject
                 {
                     UserName = pUserName;
                     ActiveDatabase = pActiveDataBase;
-                    return GetProperties(ActionTypeENUM.Action_Update, false);
+                    return GetProperties(ActionTypeENUM.ActionType_Update, false);
                 }
 
                 /// <summary>
@@ -206,7 +206,7 @@ namespace OA_BusinessObject
                 {
                     _ID = pID;
                     ActiveDatabase = pActiveDataBase;
-                    return GetProperties(ActionTypeENUM.Action_Update, true);
+                    return GetProperties(ActionTypeENUM.ActionType_Update, true);
                 }
 
                 /// <summary>
@@ -219,7 +219,7 @@ namespace OA_BusinessObject
                 {
                     _ID = pID;
                     ActiveDatabase = pActiveDataBase;
-                    return GetProperties(ActionTypeENUM.Action_Update, true);
+                    return GetProperties(ActionTypeENUM.ActionType_Update, true);
                 }
 
                 /// <summary>
@@ -272,7 +272,7 @@ namespace OA_BusinessObject
                     }
 
                     DataTable_ = WorkingDataTable[0];
-                    if(UpdateAction != ActionTypeENUM.Action_AddNew && DataTable_.Rows.Count == 0)
+                    if(UpdateAction != ActionTypeENUM.ActionType_Addnew && DataTable_.Rows.Count == 0)
                         return false;
 
                     if (DataTable_.Rows.Count >= 0)
@@ -353,7 +353,7 @@ namespace OA_BusinessObject
                 /// <returns></returns>
                 private bool PrepareNewProperties(bool GetAccountInfoByID)
                 {
-                    UpdateAction = ActionTypeENUM.Action_AddNew;
+                    UpdateAction = ActionTypeENUM.ActionType_Addnew;
                     // Get Values
                     ClearPublicVariables(GetAccountInfoByID);
 
@@ -398,7 +398,7 @@ namespace OA_BusinessObject
                     DataTable_.Rows[0]["Comment"] = Comment;
                     if (ActiveDatabase.OA_UsersID == _ID ||
                       ActiveDatabase.UserIsAdministrator ||
-                      UpdateAction == ActionTypeENUM.Action_AddNew)
+                      UpdateAction == ActionTypeENUM.ActionType_Addnew)
                     {
                       byte[] oPassword = MyDORVOTRO_Tools.EncreptPassword(Password);
                       if (MyDORVOTRO_Tools.ErrorNumber != 0)
@@ -508,7 +508,7 @@ namespace OA_BusinessObject
                 {
                     UserName = pUserName;
                     ActiveDatabase = pActiveDataBase;
-                    if (GetProperties(ActionTypeENUM.Action_Delete, false) == false)
+                    if (GetProperties(ActionTypeENUM.ActionType_Delete, false) == false)
                         return false;
                     return RealDelete();
                 }
@@ -523,7 +523,7 @@ namespace OA_BusinessObject
                 {
                     _ID = pID;
                     ActiveDatabase = pActiveDataBase;
-                    if (GetProperties(ActionTypeENUM.Action_Delete, true) == false)
+                    if (GetProperties(ActionTypeENUM.ActionType_Delete, true) == false)
                         return false;
                     return RealDelete();
                 }
@@ -534,7 +534,7 @@ namespace OA_BusinessObject
                 /// <returns></returns>
                 private bool RealDelete()
                 {
-                    UpdateAction = ActionTypeENUM.Action_Delete;
+                    UpdateAction = ActionTypeENUM.ActionType_Delete;
                     if (ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_) == false)
                         return false;
 
@@ -580,7 +580,7 @@ namespace OA_BusinessObject
                 /// <returns></returns>
                 private bool CheckProperties(ActionTypeENUM UpdateAction)
                 {
-                    if (UpdateAction == ActionTypeENUM.Action_Update)
+                    if (UpdateAction == ActionTypeENUM.ActionType_Update)
                     {
                         if (ActiveDatabase.DepartmentParentID != 0 &&
                           ActiveDatabase.OA_UsersID != _ID && Password != "")
@@ -602,8 +602,8 @@ namespace OA_BusinessObject
                         }
                     }
 
-                    if (UpdateAction == ActionTypeENUM.Action_AddNew ||
-                        UpdateAction == ActionTypeENUM.Action_Update)
+                    if (UpdateAction == ActionTypeENUM.ActionType_Addnew ||
+                        UpdateAction == ActionTypeENUM.ActionType_Update)
                     {
                         if (ConfirmPassword != Password)
                         {
@@ -614,7 +614,7 @@ namespace OA_BusinessObject
                         }
                     }
 
-                    if (UpdateAction == ActionTypeENUM.Action_Update)
+                    if (UpdateAction == ActionTypeENUM.ActionType_Update)
                     {
                       bool OldDisableProperties = MyDORVOTRO_Tools.GetBooleanValue(MyDORVOTRO_Tools.GetValue("Disable", "OA_Users", "OA_UsersID=" + _ID,
                     ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans));
@@ -628,7 +628,7 @@ namespace OA_BusinessObject
                       }
                     }
 
-                    if (UpdateAction == ActionTypeENUM.Action_AddNew &&
+                    if (UpdateAction == ActionTypeENUM.ActionType_Addnew &&
                         ActiveDatabase.DepartmentParentID == OA_DepartmentsID)
                     {
                         ActiveDatabase.ErrorAdd(51083, "", "<T>You can add new user in child department(s).</T>", "", ErrorTypeENUM.ErrorType_Error,
@@ -637,7 +637,7 @@ namespace OA_BusinessObject
                         return false;
                     }
 
-                    if (UpdateAction == ActionTypeENUM.Action_Delete)
+                    if (UpdateAction == ActionTypeENUM.ActionType_Delete)
                     {
                         if (ActiveDatabase.OA_UsersID == _ID)
                         {

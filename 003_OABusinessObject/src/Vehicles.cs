@@ -178,7 +178,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // Both overloads end in GetProperties. The flag tells it whether to look up by _ID or
             // by Number.
-            return GetProperties(ActionTypeENUM.ACTION_READ, false);
+            return GetProperties(ActionTypeENUM.ActionType_Update, false);
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace OA_BusinessObject
             // The id is set before GetProperties, which keeps it when clearing the other fields.
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ACTION_READ, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace OA_BusinessObject
         {
             _ID = pID;
             ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ACTION_READ, true);
+            return GetProperties(ActionTypeENUM.ActionType_Update, true);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
             //Get data from database
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)CRUDENUM.CRUDENUM_READ, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Update, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DORVOTRO_Accounting");
                 return false;
@@ -284,7 +284,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool PrepareNewProperties(bool GetAccountInfoByID)
         {
-            UpdateAction = GalmeBex.ActionTypeENUM.ACTION_INSERT;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Addnew;
             // With true, Number is cleared and _ID keeps its current value.
             ClearPublicVariables(GetAccountInfoByID);
 
@@ -298,7 +298,7 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[0].ViewForPermission = ViewName;
 
             //Get data from database
-            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)CRUDENUM.CRUDENUM_CREATE, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
+            if (!MyDORVOTRO_Tools.ReadDataFromDatabase((int)ActionTypeENUM.ActionType_Addnew, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "PrepareNewProperties", "DORVOTRO_Accounting");
                 return false;
@@ -393,9 +393,9 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             // The row is loaded first, so the permission check and the delete both work on the
             // stored record. An id that is not found still passes this step with an empty table.
-            if (!GetProperties(ActionTypeENUM.ACTION_DELETE, true))
+            if (!GetProperties(ActionTypeENUM.ActionType_Delete, true))
                 return false;
-            UpdateAction = GalmeBex.ActionTypeENUM.ACTION_DELETE;
+            UpdateAction = GalmeBex.ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
 

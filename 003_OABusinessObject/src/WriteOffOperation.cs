@@ -15,7 +15,7 @@ namespace OA_BusinessObject
 	public class WriteOffOperation
 	{
 		private DataBase ActiveDatabase;
-		public ActionTypeENUM UpdateAction=ActionTypeENUM.AddNew;
+		public ActionTypeENUM UpdateAction=ActionTypeENUM.ActionType_Addnew;
 
 //==========variables=====================================//
 
@@ -57,7 +57,7 @@ namespace OA_BusinessObject
 			get {return _DocumentDate;}
 			set
 			{
-				if (UpdateAction==ActionTypeENUM.AddNew) 
+				if (UpdateAction==ActionTypeENUM.ActionType_Addnew) 
 				{
 					if (_DocumentDate.Year!=value.Year)
 					{ DocumentNumber=GetNewNumericDocumentNumber(value);}
@@ -306,7 +306,7 @@ namespace OA_BusinessObject
 		{
 			_ID=pID;
             ActiveDatabase = pActiveDataBase;
-			return GetProperties(ActionTypeENUM.EditExisting);
+			return GetProperties(ActionTypeENUM.ActionType_Update);
 		}
 
 //-----------------------------------------------------------------------		
@@ -314,7 +314,7 @@ namespace OA_BusinessObject
 		{
 			_ID=pID;
             ActiveDatabase = pActiveDataBase;
-			return GetProperties(ActionTypeENUM.EditExisting);
+			return GetProperties(ActionTypeENUM.ActionType_Update);
 		}
 
 //-----------------------------------------------------------------------		
@@ -448,7 +448,7 @@ namespace OA_BusinessObject
 		{
 			ActiveDatabase=pActiveDataBase;
 			_ID=pID;
-			if (!GetProperties(ActionTypeENUM.EditExisting, false))
+			if (!GetProperties(ActionTypeENUM.ActionType_Update, false))
 			{
 				return false;
 			}
@@ -458,7 +458,7 @@ namespace OA_BusinessObject
 
 			_ID=0;
 			_DocumentalConfirm=false;
-			UpdateAction=ActionTypeENUM.AddNew;
+			UpdateAction=ActionTypeENUM.ActionType_Addnew;
 			return true;
 		}
 
@@ -466,7 +466,7 @@ namespace OA_BusinessObject
         private void ClearPublicVariables()
         {
             MyOwner.Get(ActiveDatabase);
-            if (UpdateAction==ActionTypeENUM.AddNew)
+            if (UpdateAction==ActionTypeENUM.ActionType_Addnew)
             {
                 _ID = 0;
             }
@@ -488,7 +488,7 @@ namespace OA_BusinessObject
         private bool PrepareNewProperties(bool GetByID)
         {
 			BOTransaction.AddNew(ActiveDatabase);
-			UpdateAction=ActionTypeENUM.AddNew;
+			UpdateAction=ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables();
 			DocumentNumber=GetNewNumericDocumentNumber(_DocumentDate);
 
@@ -790,7 +790,7 @@ namespace OA_BusinessObject
 		{
 			_ID=pID;
 			ActiveDatabase=pActiveDataBase;
-			if (!GetProperties(ActionTypeENUM.DeleteExisting))
+			if (!GetProperties(ActionTypeENUM.ActionType_Delete))
 			{
 				return false;
 			}
@@ -800,7 +800,7 @@ namespace OA_BusinessObject
 //----------------------------------
 		private bool RealDelete()
 		{
-			UpdateAction=ActionTypeENUM.DeleteExisting;
+			UpdateAction=ActionTypeENUM.ActionType_Delete;
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) { return false; }
 			MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ref ActiveDatabase.oCeTrans , ref ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
 
@@ -846,16 +846,16 @@ namespace OA_BusinessObject
 //----------------------------------
 		private bool CheckProperties(ActionTypeENUM UpdateAction)
 		{
-			if (ActiveDatabase.EvaluationCopy && UpdateAction!=ActionTypeENUM.DeleteExisting)
+			if (ActiveDatabase.EvaluationCopy && UpdateAction!=ActionTypeENUM.ActionType_Delete)
 			{
 				string TransactionsCount=MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans , ActiveDatabase.oTrans);
-				if ((UpdateAction==ActionTypeENUM.AddNew && MyDORVOTRO_Tools.GetIntValue(TransactionsCount)>=200) || (UpdateAction==ActionTypeENUM.EditExisting && MyDORVOTRO_Tools.GetIntValue(TransactionsCount)>200))
+				if ((UpdateAction==ActionTypeENUM.ActionType_Addnew && MyDORVOTRO_Tools.GetIntValue(TransactionsCount)>=200) || (UpdateAction==ActionTypeENUM.ActionType_Update && MyDORVOTRO_Tools.GetIntValue(TransactionsCount)>200))
 				{
 					ActiveDatabase.ErrorAdd(51205, "", "<T>You have reached the maximum number of transactions allowed.</T> (200)", "", ErrorTypeENUM.ErrorType_Permission, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
 					return false;
 				}
 			}
-			if (UpdateAction!=ActionTypeENUM.DeleteExisting && _OA_CostCentreID<1)
+			if (UpdateAction!=ActionTypeENUM.ActionType_Delete && _OA_CostCentreID<1)
 			{
 				ActiveDatabase.ErrorAdd(51174, "", "["+_OA_CostCentreID.ToString()+"] "+TransactionsID_AndMessage(), "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
 				return false;

@@ -169,7 +169,7 @@ namespace GalmeBex
                 {
                     ErrorCommand = CommandText;
                     ErrorNumber = 51109;
-                    ErrorDescription = AnalizwError(ErrorNumber, Ex.Message, "");
+                    ErrorDescription = AnalizwError(ErrorNumber, Ex.Message, "", null, null, null, 0);
                     return false;
                 }
             }
@@ -244,7 +244,7 @@ namespace GalmeBex
                 {
                     ErrorCommand = CommandText;
                     ErrorNumber = 51109;
-                    ErrorDescription = AnalizwError(ErrorNumber, Ex.Message, "");
+                    ErrorDescription = AnalizwError(ErrorNumber, Ex.Message, "", null, null, null, 0);
                     return false;
                 }
             }

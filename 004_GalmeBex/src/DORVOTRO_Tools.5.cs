@@ -258,7 +258,7 @@ namespace GalmeBex
                                 logDataSet.Tables.Add(WorkingDataTable[i].Copy());
                         }
 
-                        if (c != null)
+                        if (BeforeUpdateDataBase != null)
                         {
                             var args = new BeforeUpdateDataBaseArgs(false, UpdateAction, dbTables);
                             OnBeforeUpdateDataBase(args);
@@ -346,7 +346,7 @@ namespace GalmeBex
                             }
                         }
 
-                        if (c != null)
+                        if (BeforeUpdateDataBase != null)
                         {
                             var args = new BeforeUpdateDataBaseArgs(false, UpdateAction, dbTables);
                             OnBeforeUpdateDataBase(args);

@@ -707,12 +707,12 @@ namespace GalmeBex
             this.cleareErrorProps();
 
             //-------------------------------------
-            this.ErrorNumber = this.HASP_Tools.ErrorNumber;
-            this.ErrorDescription = this.HASP_Tools.ErrorDescription;
-            this.ErrorCommand = this.HASP_Tools.ErrorCommand;
+            this.ErrorNumber = HASP_Tools.ErrorNumber;
+            this.ErrorDescription = HASP_Tools.ErrorDescription;
+            this.ErrorCommand = HASP_Tools.ErrorCommand;
             //-------------------------------------
 
-            this.HASP_Tools.HASP_LogOut();
+            HASP_Tools.HASP_LogOut();
         }
 
         public bool HASP_Detect(bool HASP_IsLocal, string HASP_IPAddress)
@@ -722,11 +722,11 @@ namespace GalmeBex
             this.cleareErrorProps();
 
             //-------------------------------------
-            bool _Result = this.HASP_Tools.HASP_Detect(HASP_IsLocal, HASP_IPAddress);
+            bool _Result = HASP_Tools.HASP_Detect(HASP_IsLocal, HASP_IPAddress);
             //-------------------------------------
-            this.ErrorNumber = this.HASP_Tools.ErrorNumber;
-            this.ErrorDescription = this.HASP_Tools.ErrorDescription;
-            this.ErrorCommand = this.HASP_Tools.ErrorCommand;
+            this.ErrorNumber = HASP_Tools.ErrorNumber;
+            this.ErrorDescription = HASP_Tools.ErrorDescription;
+            this.ErrorCommand = HASP_Tools.ErrorCommand;
             //-------------------------------------
             return _Result;
         }
@@ -737,11 +737,11 @@ namespace GalmeBex
 
             this.cleareErrorProps();
             //-------------------------------------
-            bool _Result = this.HASP_Tools.HASP_Users(ref HASP_Users, ref ActiveUsersCount);
+            bool _Result = HASP_Tools.HASP_Users(ref HASP_Users, ref ActiveUsersCount);
             //-------------------------------------
-            this.ErrorNumber = this.HASP_Tools.ErrorNumber;
-            this.ErrorDescription = this.HASP_Tools.ErrorDescription;
-            this.ErrorCommand = this.HASP_Tools.ErrorCommand;
+            this.ErrorNumber = HASP_Tools.ErrorNumber;
+            this.ErrorDescription = HASP_Tools.ErrorDescription;
+            this.ErrorCommand = HASP_Tools.ErrorCommand;
             //-------------------------------------
             return _Result;
         }
@@ -767,14 +767,14 @@ namespace GalmeBex
 
             if (GetFromHASP)
             {
-                _result = this.HASP_Tools.GetHASP_MEMO(HASPIsLocal, HASP_IPAddress, ref ResultDateTime, ref Resultint,
+                _result = HASP_Tools.GetHASP_MEMO(HASPIsLocal, HASP_IPAddress, ref ResultDateTime, ref Resultint,
                                                        ref LicenseType, ref Manufacturing, ref Programming, ref ManagerialAccounting, ref CreateTablesAndViews);
             }
 
             //-------------------------------------
-            this.ErrorNumber = this.HASP_Tools.ErrorNumber;
-            this.ErrorDescription = this.HASP_Tools.ErrorDescription;
-            this.ErrorCommand = this.HASP_Tools.ErrorCommand;
+            this.ErrorNumber = HASP_Tools.ErrorNumber;
+            this.ErrorDescription = HASP_Tools.ErrorDescription;
+            this.ErrorCommand = HASP_Tools.ErrorCommand;
             //-------------------------------------
             return _result;
         }
@@ -801,11 +801,11 @@ namespace GalmeBex
 
             this.cleareErrorProps();
             //-------------------------------------
-            bool _Result = this.HASP_Tools.SaveHASPLicenseToFile(PathFile);
+            bool _Result = HASP_Tools.SaveHASPLicenseToFile(PathFile);
             //-------------------------------------
-            this.ErrorNumber = this.HASP_Tools.ErrorNumber;
-            this.ErrorDescription = this.HASP_Tools.ErrorDescription;
-            this.ErrorCommand = this.HASP_Tools.ErrorCommand;
+            this.ErrorNumber = HASP_Tools.ErrorNumber;
+            this.ErrorDescription = HASP_Tools.ErrorDescription;
+            this.ErrorCommand = HASP_Tools.ErrorCommand;
             //-------------------------------------
             return _Result;
         }
@@ -817,11 +817,11 @@ namespace GalmeBex
 
             this.cleareErrorProps();
             //-------------------------------------
-            bool _Result = this.HASP_Tools.ReadHASPLicenseFromFile(PathFile);
+            bool _Result = HASP_Tools.ReadHASPLicenseFromFile(PathFile);
             //-------------------------------------
-            this.ErrorNumber = this.HASP_Tools.ErrorNumber;
-            this.ErrorDescription = this.HASP_Tools.ErrorDescription;
-            this.ErrorCommand = this.HASP_Tools.ErrorCommand;
+            this.ErrorNumber = HASP_Tools.ErrorNumber;
+            this.ErrorDescription = HASP_Tools.ErrorDescription;
+            this.ErrorCommand = HASP_Tools.ErrorCommand;
             //-------------------------------------
             return _Result;
         }

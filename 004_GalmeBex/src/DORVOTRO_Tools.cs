@@ -272,7 +272,7 @@ namespace GalmeBex
                 LocalDatabaseCeConnection.Dispose();
                 return false;
             }
-            int UsersCount = int.Parse(GetValue(" COUNT(*) ", "[OA_Users]", "", LocalDatabaseCeConnection).ToString());
+            int UsersCount = int.Parse(GetValue(" COUNT(*) ", "[OA_Users]", "", LocalDatabaseCeConnection, 0, null).ToString());
             // More than one user row always requires a password, whichever user was passed.
             if (UsersCount > 1)
             {
@@ -281,7 +281,7 @@ namespace GalmeBex
                 return false;
             }
             //Закодированное слово пароля
-            byte[] PasswordBinary = GetValueBinary("[Password]", "[OA_Users]", "[UserName]=N'" + (User ?? "").Replace("'", "''") + "'", LocalDatabaseCeConnection);
+            byte[] PasswordBinary = GetValueBinary("[Password]", "[OA_Users]", "[UserName]=N'" + (User ?? "").Replace("'", "''") + "'", LocalDatabaseCeConnection, 0, null);
             // The password may be skipped in three cases: no row for the user, an empty stored
             // value, or a value that decrypts to "". Only a non-empty decrypted password returns
             // false.
@@ -333,9 +333,9 @@ namespace GalmeBex
             // ShowUser is an optional column. When it exists, only rows with a non-null, non-zero
             // value are listed. Older databases without it list every enabled user.
             if (DBTableFieldExists("OA_Users", "ShowUser", LocalDatabaseCeConnection, null))
-                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE ([Disable] IS NULL OR [Disable]=0) AND ([ShowUser] IS NOT NULL AND [ShowUser]<>0)", UsersDT, LocalDatabaseCeConnection);
+                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE ([Disable] IS NULL OR [Disable]=0) AND ([ShowUser] IS NOT NULL AND [ShowUser]<>0)", UsersDT, LocalDatabaseCeConnection, 0, null);
             else
-                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE ([Disable] IS NULL OR [Disable]=0) ", UsersDT, LocalDatabaseCeConnection);// это пользователи базы
+                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE ([Disable] IS NULL OR [Disable]=0) ", UsersDT, LocalDatabaseCeConnection, 0, null);// это пользователи базы
             LocalDatabaseCeConnection.Close();
             LocalDatabaseCeConnection.Dispose();
             return true;
@@ -348,7 +348,7 @@ namespace GalmeBex
         {
             // Функция определяет существует ли заданное поле в таблице
             int ColumCount = GetIntValue(GetValue("SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE table_name = '" + TableName +
-                "' AND column_name = '" + FieldName + "'", DBCeConnection, DBConnection));
+                "' AND column_name = '" + FieldName + "'", DBCeConnection, DBConnection, 0, null, null));
             if (ColumCount != 0)
             {
                 return true;
@@ -375,9 +375,9 @@ namespace GalmeBex
                 return false;
             }
             if (DBTableFieldExists("OA_Users", "ShowUser", null, DBConnection))
-                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE ([Disable] IS NULL OR [Disable]=0) AND ([ShowUser] IS NOT NULL AND [ShowUser]<>0)", UsersDT, DBConnection);
+                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE ([Disable] IS NULL OR [Disable]=0) AND ([ShowUser] IS NOT NULL AND [ShowUser]<>0)", UsersDT, DBConnection, ConnectionTimeout, null);
             else
-                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE [Disable] IS NULL OR [Disable]=0", UsersDT, DBConnection);// это пользователи базы
+                FillDataTableFromDatabase("SELECT [UserName] FROM [OA_Users] WHERE [Disable] IS NULL OR [Disable]=0", UsersDT, DBConnection, ConnectionTimeout, null);// это пользователи базы
             DBConnection.Close();
             DBConnection.Dispose();
             return true;
@@ -498,7 +498,7 @@ namespace GalmeBex
                 // message". ErrorNumber is 51107 whenever at least one error is present.
                 foreach (System.Data.SqlClient.SqlError de in dataError)
                 {
-                    ErrorDescription = ErrorDescription + AnalizwError(de.Number, de.Message, DatabaseName) + "[" + de.Number + "] " + de.Message;
+                    ErrorDescription = ErrorDescription + AnalizwError(de.Number, de.Message, DatabaseName, null, null, null, 0) + "[" + de.Number + "] " + de.Message;
                     ErrorNumber = 51107;
                 }
                 return false;

@@ -69,7 +69,7 @@ namespace GalmeBex
           }
         }
 
-        if (c != null)
+        if (BeforeUpdateDataBase != null)
         {
           BeforeUpdateDataBaseArgs BUDBParams;
           // The handler receives the freshly read temporary tables before the working data is
@@ -196,7 +196,7 @@ namespace GalmeBex
             DataBldr[i] = new SqlCeCommandBuilder(DataAdptrs[i]);
           }
         }
-        if (c != null)
+        if (BeforeUpdateDataBase != null)
         {
           BeforeUpdateDataBaseArgs BUDBParams;
           BUDBParams = new BeforeUpdateDataBaseArgs(false, -1, TempDataTable);

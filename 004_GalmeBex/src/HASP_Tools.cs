@@ -325,7 +325,7 @@ private static string vendorCode = "HASP_VENDOR_CODE_PLACEHOLDER";
             }
             string Answer = "";
             TCP_Tools TCP = new TCP_Tools();
-            HASP_Tools.HaspExists = TCP.TCPClient(sHASP_IPAddress, sPortNumber, "OA5" + RemoteID, out Answer);
+            HASP_Tools.HaspExists = TCP.TCPClient(sHASP_IPAddress, sPortNumber, "OA5" + RemoteID, ref Answer);
             AnswerAnaize(Answer);
         }
 
@@ -711,7 +711,7 @@ private static string vendorCode = "HASP_VENDOR_CODE_PLACEHOLDER";
             if (PortNumber == 0) PortNumber = ReadParametersFile();
 
             TCP_Tools TCP = new TCP_Tools();
-            if (!TCP.TCPClient(HASP_IPAddress, PortNumber, Coommand, out Answer, InfoForUpdate))
+            if (!TCP.TCPClient(HASP_IPAddress, PortNumber, Coommand, ref Answer, InfoForUpdate))
             {
                 HASP_Tools.ErrorDescription = TCP.ErrorString;
                 if (TCP.ErrorString != "")
