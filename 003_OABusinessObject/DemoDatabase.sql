@@ -19,8 +19,6 @@
 -- its system options. The evaluation-copy limits (200 transactions, 30 items, 30
 -- debitors/creditors) stay in force: no rows are seeded that count against them.
 
-PRAGMA foreign_keys = OFF;
-
 -- Users, departments, permissions, operation periods, log --------------------------------------
 
 CREATE TABLE [OA_Departments] (
@@ -556,18 +554,18 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [T].[OA_TransactionsID],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Amount],[C].[Currency],[T].[OA_CurrenciesID],[TT].[Name] AS [Transaction type],[T].[OA_TransactionTypesID],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[T].[HasEntries] AS [Has entries],[U].[UserName] AS [User],[T].[OA_UsersID],[T].[OA_DepartmentsID],[T].[CreateDate] AS [Create date],[T].[LastUpdateDate] AS [Last update date] FROM [OA_Transactions] AS [T] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID] LEFT JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] LEFT JOIN [OA_Users] AS [U] ON [U].[OA_UsersID]=[T].[OA_UsersID]'),
 ('ViewOA_TransactionEntries','OA_Entries','Transaction entries',
  'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[MainEntry] AS [Main entry],[E].[MainEntryID],[A].[Account],[E].[OA_AccountsID],[A].[Name] AS [Account name],[A].[Close] AS [Account close],[A].[Leaf] AS [Account leaf],[A].[Type] AS [Account type],[A].[Category] AS [Account category],[A].[Nonbalance] AS [Account nonbalance],[A].[WriteOffMethod] AS [Account writeOff method],[A].[OA_ItemsID],[I].[ItemType] AS [Item type],[A].[OA_DebitorCreditorID],[D].[IsPerson] AS [Is person],[C].[Currency],[E].[OA_CurrenciesID],[E].[Rate],[E].[Rate2],[E].[IsRateFixed] AS [Is rate fixed],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR ([E].[IsReverseEntry]<>1 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR ([E].[IsReverseEntry]<>1 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR ([E].[IsReverseEntry]<>1 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR ([E].[IsReverseEntry]<>1 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR ([E].[IsReverseEntry]<>1 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR ([E].[IsReverseEntry]<>1 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Quantity]<0) OR ([E].[IsReverseEntry]<>1 AND [E].[Quantity]>0) THEN [E].[Quantity] ELSE 0 END AS [Debit quantity],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Quantity]>0) OR ([E].[IsReverseEntry]<>1 AND [E].[Quantity]<0) THEN -[E].[Quantity] ELSE 0 END AS [Credit quantity],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR ([E].[IsReverseEntry]<>1 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR ([E].[IsReverseEntry]<>1 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[StockAvailable]<0) OR ([E].[IsReverseEntry]<>1 AND [E].[StockAvailable]>0) THEN [E].[StockAvailable] ELSE 0 END AS [Debit stock available],'
- || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[StockAvailable]>0) OR ([E].[IsReverseEntry]<>1 AND [E].[StockAvailable]<0) THEN -[E].[StockAvailable] ELSE 0 END AS [Credit stock available],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Quantity]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Quantity]>0) THEN [E].[Quantity] ELSE 0 END AS [Debit quantity],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Quantity]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Quantity]<0) THEN -[E].[Quantity] ELSE 0 END AS [Credit quantity],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[StockAvailable]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[StockAvailable]>0) THEN [E].[StockAvailable] ELSE 0 END AS [Debit stock available],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[StockAvailable]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[StockAvailable]<0) THEN -[E].[StockAvailable] ELSE 0 END AS [Credit stock available],'
  || '[E].[IsReverseEntry] AS [Is reverse entry],[E].[OA_StockUnitsID],[S].[Unit],[SR].[Unit] AS [Register unit],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[E].[StockRegisterRate] AS [Stock register rate],[E].[AmountCalculationType] AS [Amount calculation type],[E].[ActionInCaseDisbalance] AS [Action in case disbalance],[E].[Memorial],[E].[Comment],[CC].[Name] AS [Cost centre],[E].[OA_CostCentreID],[CC].[OA_CostCentreGroupID],[CU].[Name] AS [Cost unit],[E].[OA_CostUnitID],[CF].[Abridgment] AS [Cash flow],[E].[OA_CashflowCategoriesID],[E].[RelatedOA_EntriesID] AS [Related OA_EntriesID],[E].[RelatedOA_TransactionsID] AS [Related OA_TransactionsID],[RT].[DocumentNumber] AS [Related document number],[E].[RelatedSequenceNumber] AS [Related sequence number],[E].[OA_SalaryResultsID] '
  || 'FROM [OA_Entries] AS [E] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_DebitorCreditor] AS [D] ON [D].[OA_DebitorCreditorID]=[A].[OA_DebitorCreditorID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[E].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[E].[OA_CostCentreID] LEFT JOIN [OA_CostUnit] AS [CU] ON [CU].[OA_CostUnitID]=[E].[OA_CostUnitID] LEFT JOIN [OA_CashflowCategories] AS [CF] ON [CF].[OA_CashflowCategoriesID]=[E].[OA_CashflowCategoriesID] LEFT JOIN [OA_Transactions] AS [RT] ON [RT].[OA_TransactionsID]=[E].[RelatedOA_TransactionsID]'),
 ('ViewOA_DebitorCreditors','OA_DebitorCreditor','Debitors/creditors',

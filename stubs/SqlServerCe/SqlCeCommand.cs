@@ -66,7 +66,7 @@ namespace System.Data.SqlServerCe
             using (var cmd = Build())
             {
                 try { return cmd.ExecuteNonQuery(); }
-                catch (SqliteException e) { throw SqlCeException.From(e); }
+                catch (SqliteException e) { throw SqlCeException.From(e, connection.Inner); }
             }
         }
 
@@ -81,7 +81,7 @@ namespace System.Data.SqlServerCe
         {
             var cmd = Build();
             try { return new SqlCeDataReader(cmd, cmd.ExecuteReader(behavior)); }
-            catch (SqliteException e) { cmd.Dispose(); throw SqlCeException.From(e); }
+            catch (SqliteException e) { cmd.Dispose(); throw SqlCeException.From(e, connection.Inner); }
         }
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return ExecuteReader(behavior); }
     }

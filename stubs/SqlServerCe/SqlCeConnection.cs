@@ -63,6 +63,7 @@ namespace System.Data.SqlServerCe
                 throw new SqlCeException(25046, "The database file cannot be found. Check the path to the database. [ Data Source = " + DataSource + " ]", new[] { DataSource });
             try
             {
+                SqlCeSql.Register();
                 Inner = new SqliteConnection("Data Source=" + file + ";Version=3;Pooling=False;FailIfMissing=True");
                 Inner.Open();
                 SqlCeSql.Prepare(Inner);

@@ -56,20 +56,25 @@ namespace System.Data.SqlServerCe
         public override string Source { get { return errors[0].Source; } }
 
         // Reads an SQLite error as the SQL Server Compact error it stands for.
-        internal static SqlCeException From(Exception e)
+        internal static SqlCeException From(Exception e, SqliteConnection connection = null)
         {
             var se = e as SqliteException;
-            string msg = e.Message ?? "";
+            // Mono.Data.Sqlite puts the kind of error on a first line and SQLite's text on the last.
+            string msg = (e.Message ?? "").Trim();
+            if (se != null && msg.IndexOf('\n') != -1) msg = msg.Substring(msg.LastIndexOf('\n') + 1).Trim();
             Match m;
             if (se != null && se.ErrorCode == SQLiteErrorCode.Constraint)
             {
                 // UNIQUE constraint failed: T.a, T.b  -> 25016 (duplicate value), parameters {table, index}
-                m = Regex.Match(msg, @"UNIQUE constraint failed: (\w+)\.(\w+)");
+                m = Regex.Match(msg, @"UNIQUE constraint failed: ([^\s.]+)\.");
                 if (m.Success)
-                    return new SqlCeException(25016, "A duplicate value cannot be inserted into a unique index. [ Table name = " + m.Groups[1].Value + ",Constraint name = " + UniqueIndexName(m.Groups[1].Value, msg) + " ]",
-                        new[] { m.Groups[1].Value, UniqueIndexName(m.Groups[1].Value, msg), "" }, e);
+                {
+                    string table = m.Groups[1].Value, index = UniqueIndexName(connection, table, msg);
+                    return new SqlCeException(25016, "A duplicate value cannot be inserted into a unique index. [ Table name = " + table + ",Constraint name = " + index + " ]",
+                        new[] { table, index, "" }, e);
+                }
                 if (msg.IndexOf("FOREIGN KEY", StringComparison.OrdinalIgnoreCase) != -1)
-                    return new SqlCeException(25025, "A foreign key value cannot be inserted because a corresponding primary key value does not exist. [ " + msg + " ]", new[] { "", "", "" }, e);
+                    return new SqlCeException(25025, "The foreign key constraint is violated: a key value that another table refers to, or a reference without its key. [ " + msg + " ]", new[] { "", "", "" }, e);
                 m = Regex.Match(msg, @"NOT NULL constraint failed: (\w+)\.(\w+)");
                 if (m.Success)
                     return new SqlCeException(25005, "The column cannot contain null values. [ Column name = " + m.Groups[2].Value + ",Table name = " + m.Groups[1].Value + " ]",
@@ -85,11 +90,36 @@ namespace System.Data.SqlServerCe
             return new SqlCeException(se != null ? 25000 + (int)se.ErrorCode : 25000, msg, new[] { "", "", "" }, e);
         }
 
-        // The name of a UNIQUE index that covers the named columns (for ErrorParameters[1]).
-        internal static Func<string, string, string> UniqueIndexResolver;
-        private static string UniqueIndexName(string table, string msg)
+        // The name of the unique index over the columns the SQLite message names (for ErrorParameters[1]).
+        private static string UniqueIndexName(SqliteConnection connection, string table, string msg)
         {
-            return UniqueIndexResolver != null ? UniqueIndexResolver(table, msg) : "";
+            var columns = new List<string>();
+            foreach (Match c in Regex.Matches(msg, Regex.Escape(table) + @"\.(\w+)")) columns.Add(c.Groups[1].Value.ToLowerInvariant());
+            columns.Sort();
+            if (connection == null) return "";
+            try
+            {
+                var found = new Dictionary<string, List<string>>();
+                using (var cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT INDEX_NAME, COLUMN_NAME FROM temp.[INFORMATION_SCHEMA_INDEXES] WHERE TABLE_NAME = @t AND [UNIQUE] = 1";
+                    cmd.Parameters.Add(new SqliteParameter("@t", table));
+                    using (var r = cmd.ExecuteReader())
+                        while (r.Read())
+                        {
+                            List<string> list;
+                            if (!found.TryGetValue(r.GetString(0), out list)) found[r.GetString(0)] = list = new List<string>();
+                            list.Add(r.GetString(1).ToLowerInvariant());
+                        }
+                }
+                foreach (var pair in found)
+                {
+                    pair.Value.Sort();
+                    if (string.Join(",", pair.Value) == string.Join(",", columns)) return pair.Key;
+                }
+            }
+            catch (SqliteException) { }
+            return "";
         }
     }
 }
