@@ -404,13 +404,13 @@ namespace GalmeBex
             {
                 // A name with no directory part becomes CurrentDirectory\Data\<name>.sdf. A name
                 // with a directory is used as given, without adding an extension.
-                if (Path.GetDirectoryName(DatabaseName) == "")// Файл без пути
+                if (Path.GetDirectoryName(System.Data.SqlServerCe.SqlCeConnection.MapPath(DatabaseName)) == "")// Файл без пути
                     LocalFullName = Directory.GetCurrentDirectory() + @"\Data\" + DatabaseName + ".sdf";
                 else
                     LocalFullName = DatabaseName;
                 // A missing file is reported as 51105, with the full path as the description,
                 // before any connection is built.
-                if (!File.Exists(LocalFullName))
+                if (!File.Exists(System.Data.SqlServerCe.SqlCeConnection.MapPath(LocalFullName)))
                 {
                     ErrorNumber = 51105;
                     ErrorDescription = LocalFullName;

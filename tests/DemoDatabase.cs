@@ -1,0 +1,50 @@
+// Test helper: a fresh demo database made from 003_OABusinessObject/DemoDatabase.sql in a temporary
+// folder that SQLCE_ROOT points at, so that the program's own path (c:\...\Default.sdf) opens it.
+using System;
+using System.IO;
+using Mono.Data.Sqlite;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace OA.Tests
+{
+    public sealed class DemoDatabase : IDisposable
+    {
+        public const string Path_ = @"c:\DORVOTRO Accounting 7.0 demo\Data\Default.sdf";
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "oa-demo-" + Guid.NewGuid().ToString("N"));
+        public readonly string File_;
+
+        public DemoDatabase()
+        {
+            string dir = Path.Combine(Root, "c", "DORVOTRO Accounting 7.0 demo", "Data");
+            Directory.CreateDirectory(dir);
+            File_ = Path.Combine(dir, "Default.sdf");
+            string sql = File.ReadAllText(Path.Combine(RepoRoot(), "003_OABusinessObject", "DemoDatabase.sql"));
+            using (var c = new SqliteConnection("Data Source=" + File_ + ";Version=3"))
+            {
+                c.Open();
+                using (var cmd = new SqliteCommand(sql, c)) cmd.ExecuteNonQuery();
+            }
+            Environment.SetEnvironmentVariable("SQLCE_ROOT", Root);
+        }
+
+        // Reads one value straight from the SQLite file, beside the code under test.
+        public object Scalar(string sql)
+        {
+            using (var c = new SqliteConnection("Data Source=" + File_ + ";Version=3"))
+            {
+                c.Open();
+                using (var cmd = new SqliteCommand(sql, c)) return cmd.ExecuteScalar();
+            }
+        }
+
+        static string RepoRoot()
+        {
+            string d = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(d, "OA.sln"))) d = Path.GetDirectoryName(d);
+            return d;
+        }
+
+        public void Dispose() { if (Environment.GetEnvironmentVariable("OA_KEEP") != null) return; try { Directory.Delete(Root, true); } catch (IOException) { } }
+    }
+}
