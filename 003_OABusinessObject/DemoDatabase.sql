@@ -633,3 +633,25 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 (4,1,NULL,'Incomes account for free accept',''),
 (5,1,NULL,'Payed excise account',''),
 (6,1,NULL,'Always reflect information in accounting entries after performing a managerial operation','True');
+
+-- Database session, administration, recalculation (B1, B15, B16) -------------------------------
+
+
+
+-- Accounts, transactions, accounting reports (B2, B3, B4) ---------------------------------------
+
+
+
+-- Items and stock documents (B5, B6) ------------------------------------------------------------
+
+
+
+-- Orders and manufacturing (B7, B8) -------------------------------------------------------------
+
+
+
+-- Parties, cash and bank, currencies (B9, B10, B11) ---------------------------------------------
+
+
+
+-- Staff and payroll, fixed assets, cost accounting (B12, B13, B14) ------------------------------
