@@ -36,7 +36,10 @@ CREATE TABLE [OA_Users] (
   [OA_DepartmentsID] int,
   [Question] int,
   [Answer] image,
-  [Disable] bit
+  [Disable] bit,
+  [ShowUser] bit,
+  [NeedsChange] bit,
+  [Comment] nvarchar(255)
 );
 
 CREATE TABLE [OA_ViewPermissions] (
@@ -162,7 +165,9 @@ CREATE TABLE [OA_SystemOptions] (
   [ParentID] int,
   [SectionName] nvarchar(100),
   [KeyName] nvarchar(255),
-  [ValueString] nvarchar(255)
+  [ValueString] nvarchar(255),
+  [OA_UsersID] int,
+  [Level] int
 );
 
 CREATE TABLE [OA_Views] (
@@ -635,6 +640,114 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 (6,1,NULL,'Always reflect information in accounting entries after performing a managerial operation','True');
 
 -- Database session, administration, recalculation (B1, B15, B16) -------------------------------
+
+-- Task menu (DataBase.ReadTaskMenu, TaskMenu) and macros (Macros, Macro); entries disabled for a
+-- user or department (OA_MenuDesable, OA_MacroDesable, written by Permissions).
+CREATE TABLE [OA_TaskMenu] (
+  [OA_TaskMenuID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [ParentID] int,
+  [MenuText] nvarchar(255),
+  [DLL] nvarchar(255),
+  [FormName] nvarchar(255),
+  [ViewName] nvarchar(100),
+  [SequenceNumber] int,
+  [GUID] nvarchar(50),
+  [Image] image,
+  [Level] int,
+  [Leaf] bit,
+  [OA_StylesID] int,
+  [OA_MacrosID] int,
+  [IsDefault] bit,
+  [FormOptionType] int
+);
+
+CREATE TABLE [OA_Macros] (
+  [OA_MacrosID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [ParentID] int,
+  [Name] nvarchar(255),
+  [Comment] ntext,
+  [MacroType] int,
+  [SequenceNumber] int,
+  [RunAtSystemStartup] bit,
+  [Hide] bit,
+  [IsDefault] bit,
+  [MacroCode] image,
+  [Level] int,
+  [Leaf] bit
+);
+
+CREATE TABLE [OA_MenuDesable] (
+  [OA_MenuDesableID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_UsersID] int,
+  [OA_DepartmentsID] int,
+  [OA_TaskMenuID] int,
+  [GUID] nvarchar(50)
+);
+
+CREATE TABLE [OA_MacroDesable] (
+  [OA_MacroDesableID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_UsersID] int,
+  [OA_DepartmentsID] int,
+  [OA_MacrosID] int
+);
+
+-- Comments, diary, binary documents.
+CREATE TABLE [OA_Comments] (
+  [OA_CommentsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_UsersID] int,
+  [Comment] ntext
+);
+
+CREATE TABLE [OA_Diary] (
+  [OA_DiaryID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Date] datetime,
+  [Done] bit,
+  [Task] ntext,
+  [OA_UsersID] int
+);
+
+CREATE TABLE [OA_DiaryDedicatedDays] (
+  [OA_DiaryDedicatedDaysID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Date] datetime
+);
+
+CREATE TABLE [OA_BinaryDocuments] (
+  [OA_BinaryDocumentsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Comment] nvarchar(255),
+  [Type] nvarchar(50),
+  [OA_DebitorCreditorID] int,
+  [OA_ItemsID] int,
+  [OA_TransactionsID] int,
+  [Image] image
+);
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_Users','OA_Users','Users',
+ 'SELECT [U].[OA_UsersID],[U].[UserName],[U].[OA_DepartmentsID],[D].[Name] AS [Department],[U].[Disable],[U].[ShowUser],[U].[Comment] FROM [OA_Users] AS [U] LEFT JOIN [OA_Departments] AS [D] ON [D].[OA_DepartmentsID]=[U].[OA_DepartmentsID]'),
+('ViewOA_Departments','OA_Departments','Departments',
+ 'SELECT [OA_DepartmentsID],[ParentID],[Name],[Leaf],[Level] FROM [OA_Departments]'),
+('ViewOA_OperPeriods','OA_OperPeriods','Operation periods',
+ 'SELECT [OA_OperPeriodsID],[OA_UsersID],[OA_DepartmentsID],[Type],[DateFrom],[DateTo],[ProgPeriodSQLStart],[ProgPeriodSQLEnd],[CanChangeOperationPeriod],[Comment] FROM [OA_OperPeriods]'),
+('ViewOA_Parameters','OA_Parameters','Parameters',
+ 'SELECT [P].[OA_ParametersID],[C1].[Currency] AS [Register currency],[C1].[Name] AS [Register currency name],[C1].[Image] AS [Register currency image],[C2].[Currency] AS [Register currency2],[C2].[Name] AS [Register currency name2],[C2].[Image] AS [Register currency image2],[CC].[Name] AS [Cost centre],[CU].[Name] AS [Cost unit] FROM [OA_Parameters] AS [P] LEFT JOIN [OA_Currencies] AS [C1] ON [C1].[OA_CurrenciesID]=[P].[RegisterCurrenciesID] LEFT JOIN [OA_Currencies] AS [C2] ON [C2].[OA_CurrenciesID]=[P].[RegisterCurrenciesID2] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[P].[OA_CostCentreID] LEFT JOIN [OA_CostUnit] AS [CU] ON [CU].[OA_CostUnitID]=[P].[OA_CostUnitID]'),
+('ViewOA_Log','OA_Log','Log',
+ 'SELECT [L].[OA_LogID],[L].[Date],[L].[Action],[U].[UserName] AS [User],[L].[OA_UsersID],[L].[ActionSource] AS [Action source],[L].[TableName] AS [Table name],[L].[RecordID] AS [Record ID],[L].[Comment] FROM [OA_Log] AS [L] LEFT JOIN [OA_Users] AS [U] ON [U].[OA_UsersID]=[L].[OA_UsersID]'),
+('ViewOA_TaskMenu','OA_TaskMenu','Task menu',
+ 'SELECT [T].[OA_TaskMenuID],[T].[ParentID],[T].[MenuText],[T].[DLL],[T].[FormName],[T].[ViewName],[T].[SequenceNumber],[T].[GUID],[T].[Level],[T].[Leaf],[T].[OA_MacrosID],[M].[Name] AS [Macro],[T].[IsDefault] FROM [OA_TaskMenu] AS [T] LEFT JOIN [OA_Macros] AS [M] ON [M].[OA_MacrosID]=[T].[OA_MacrosID]'),
+('ViewOA_Macros','OA_Macros','Macros',
+ 'SELECT [OA_MacrosID],[ParentID],[Name],[Comment],[MacroType],[SequenceNumber],[RunAtSystemStartup],[Hide],[IsDefault],[Level],[Leaf] FROM [OA_Macros]'),
+('ViewOA_Comments','OA_Comments','Comments',
+ 'SELECT [OA_CommentsID],[OA_UsersID],[Comment] FROM [OA_Comments]'),
+('ViewOA_Diary','OA_Diary','Diary',
+ 'SELECT [OA_DiaryID],[Date],[Done],[Task],[OA_UsersID] FROM [OA_Diary]'),
+('ViewOA_DiaryDedicatedDays','OA_DiaryDedicatedDays','Diary dedicated days',
+ 'SELECT [OA_DiaryDedicatedDaysID],[Date] FROM [OA_DiaryDedicatedDays]'),
+('ViewOA_BinaryDocuments','OA_BinaryDocuments','Binary documents',
+ 'SELECT [OA_BinaryDocumentsID],[Comment],[Type],[OA_DebitorCreditorID],[OA_ItemsID],[OA_TransactionsID] FROM [OA_BinaryDocuments]');
+
+-- A child department: Users.CheckProperties adds users only below the administrators' own.
+INSERT INTO [OA_Departments] ([OA_DepartmentsID],[ParentID],[Name],[Leaf],[Level]) VALUES (2,1,'Accountants',1,1);
+UPDATE [OA_Departments] SET [Leaf]=0 WHERE [OA_DepartmentsID]=1;
 
 
 
