@@ -54,5 +54,81 @@ namespace OA.Tests
                 Assert.Equal(51017, refused.ErrorNumber(0));
             }
         }
+        [Fact]
+        public void B15_UsersOperPeriodsParametersLogMenuAndMacros()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+
+                Users user = new Users();
+                Assert.True(user.AddNew(db), Errors(db));
+                user.UserName = "clerk";
+                user.Password = user.ConfirmPassword = "pw";
+                user.OA_DepartmentsID = 2;
+                Assert.True(user.Update(), Errors(db));
+                Assert.True(user.Get("clerk", db), Errors(db));
+                Assert.Equal("pw", user.Password);
+                user.Comment = "Cash desk";
+                Assert.True(user.Update(), Errors(db));
+                Assert.Equal("Cash desk", demo.Scalar("SELECT Comment FROM OA_Users WHERE UserName='clerk'"));
+                Assert.Equal(2, user.GetDataTable(db).Rows.Count);
+
+                OperPeriods period = new OperPeriods();
+                period.OA_UsersID = user.ID;
+                Assert.True(period.AddNew(db), Errors(db));
+                period.Type = "M";
+                period.Comment = "Current month";
+                Assert.True(period.Update(), Errors(db));
+                Assert.Equal("M", demo.Scalar("SELECT Type FROM OA_OperPeriods WHERE OA_UsersID=" + user.ID));
+                Assert.True(period.Get(period.ID, db), Errors(db));
+                Assert.Equal("Current month", period.Comment);
+                DataTable periods = new DataTable(), fields = new DataTable();
+                Assert.True(period.ListFillData(db, ref periods, ref fields), Errors(db));
+                Assert.True(period.Delete(period.ID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_OperPeriods WHERE OA_UsersID=" + user.ID));
+
+                Parameters parameters = new Parameters();
+                Assert.True(parameters.Get(db), Errors(db));
+                Assert.Equal("GEL", parameters.RegisterCurrency);
+                parameters.ComboButtonListItemsCount = 20;
+                Assert.True(parameters.Update(), Errors(db));
+                Assert.Equal(20L, Count(demo, "SELECT ComboButtonListItemsCount FROM OA_Parameters"));
+
+                Log log = new Log();
+                log.AddNew(db, "Test", "A comment", "Tests", "OA_Users");
+                int logID = Convert.ToInt32(demo.Scalar("SELECT MAX(OA_LogID) FROM OA_Log WHERE Action='Test'"));
+                Assert.True(log.Get(logID, db), Errors(db));
+                Assert.Equal("A comment", log.Comment);
+                DataTable logs = new DataTable();
+                Assert.True(log.ListFillData(db, ref logs), Errors(db));
+                Assert.True(log.Delete(logID, db), Errors(db));
+
+                Macros macros = new Macros();
+                Assert.True(macros.AddNew(0, db), Errors(db));
+                macros.Name = "Month end";
+                Assert.True(macros.Update(), Errors(db));
+                Assert.True(macros.Get("Month end", db), Errors(db));
+                Assert.Equal(1, macros.GetDataTable(db).Rows.Count);
+
+                TaskMenu menu = new TaskMenu();
+                Assert.True(menu.AddNew(0, db), Errors(db));
+                menu.MenuText = "Reports";
+                Assert.True(menu.Update(), Errors(db));
+                int parent = menu.ID;
+                Assert.True(menu.AddNew(parent, db), Errors(db));
+                menu.MenuText = "Balance";
+                menu.FormName = "FormBalance";
+                Assert.True(menu.Update(), Errors(db));
+                Assert.True(menu.Get(menu.ID, db), Errors(db));
+                Assert.Equal("Reports", menu.Parent);
+                Assert.Equal(2, menu.GetDataTable(db).Rows.Count);
+                Assert.Equal(2, Connect().TaskMenu.Rows.Count);
+                Assert.True(menu.Delete(menu.ID, db), Errors(db));
+                Assert.True(macros.Delete(macros.ID, db), Errors(db));
+                Assert.True(user.Delete("clerk", db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Users WHERE UserName='clerk'"));
+            }
+        }
     }
 }
