@@ -2,6 +2,7 @@
 // fresh demo database, through the business objects' own public methods.
 using System;
 using System.Data;
+using GalmeBex;
 using OA_BusinessObject;
 using Xunit;
 
@@ -54,6 +55,50 @@ namespace OA.Tests
                 Assert.Equal(51017, refused.ErrorNumber(0));
             }
         }
+        static int AddClerk(DataBase db, string Name = "clerk")
+        {
+            Users user = new Users();
+            Assert.True(user.AddNew(db), Errors(db));
+            user.UserName = Name;
+            user.Password = user.ConfirmPassword = "pw";
+            user.OA_DepartmentsID = 2;
+            Assert.True(user.Update(), Errors(db));
+            return user.ID;
+        }
+
+        static int RowOf(DataTable dt, string Column, string Value)
+        {
+            for (int i = 0; i < dt.Rows.Count; i++) if (dt.Rows[i][Column].ToString() == Value) return i;
+            return -1;
+        }
+
+        [Fact]
+        public void B1_PermissionsOfTablesAndViewsBindTheUsersSession()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int clerk = AddClerk(db);
+                Permissions permissions = new Permissions();
+                DataTable list = new DataTable(), fields = new DataTable();
+                Assert.True(permissions.ListFillData(db, ref list, ref fields), Errors(db));
+                permissions.Get(0, clerk, db);
+                Assert.True(permissions.SetTabelReadPermission(RowOf(permissions.TableListDataTable, "TABLE_NAME", "OA_Items")), Errors(db));
+                int view = RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Currencies");
+                permissions.ViewListDataTable.Rows[view]["XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Currency]='GEL'\" />";
+                Assert.True(permissions.UpdateViewPermission(), Errors(db));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_TablePermissions WHERE TableName='OA_Items' AND DenyRead=1 AND OA_UsersID=" + clerk));
+
+                DataBase session = Connect("clerk", "pw");
+                Assert.False(session.UserIsAdministrator);
+                Assert.False(session.IsTableReadable("OA_Items", "ViewOA_Items"));
+                Assert.Equal(51019, session.ErrorNumber(0));
+                Assert.True(session.IsTableReadable("OA_Accounts"));
+                Assert.Equal("WHERE ([Currency]='GEL') AND (Name<>'')", session.GetViewPermission("ViewOA_Currencies", "Name<>''"));
+                Assert.False(session.IsActionEnable(ActionTypeENUM.ActionType_Addnew, "ViewOA_Items", "OA_Items"));
+            }
+        }
+
         [Fact]
         public void B15_UsersOperPeriodsParametersLogMenuAndMacros()
         {
@@ -62,11 +107,7 @@ namespace OA.Tests
                 DataBase db = Connect();
 
                 Users user = new Users();
-                Assert.True(user.AddNew(db), Errors(db));
-                user.UserName = "clerk";
-                user.Password = user.ConfirmPassword = "pw";
-                user.OA_DepartmentsID = 2;
-                Assert.True(user.Update(), Errors(db));
+                AddClerk(db);
                 Assert.True(user.Get("clerk", db), Errors(db));
                 Assert.Equal("pw", user.Password);
                 user.Comment = "Cash desk";
