@@ -100,6 +100,102 @@ namespace OA.Tests
         }
 
         [Fact]
+        public void B15_CommentsDiaryDocumentsTableBrowsMacroCodeAndTools()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+
+                Comments comment = new Comments();
+                Assert.True(comment.AddNew(db), Errors(db));
+                comment.Comment = "Check the VAT";
+                Assert.True(comment.Update(), Errors(db));
+                Assert.True(comment.Get(comment.ID, db), Errors(db));
+                Assert.Equal("Check the VAT", comment.Comment);
+                Assert.Equal(1, comment.GetDataTable(db).Rows.Count);
+                Assert.True(comment.Delete(comment.ID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Comments"));
+
+                Diary diary = new Diary();
+                Assert.True(diary.AddNew(db), Errors(db));
+                diary.Task = "Close the month";
+                diary.DiaryDate = new DateTime(2026, 1, 31);
+                Assert.True(diary.Update(), Errors(db));
+                int diaryID = Convert.ToInt32(demo.Scalar("SELECT OA_DiaryID FROM OA_Diary"));
+                Assert.True(diary.Get(diaryID, db), Errors(db));
+                Assert.Equal(new DateTime(2026, 1, 31), diary.DiaryDate);
+                diary.Done = true;
+                Assert.True(diary.Update(), Errors(db));
+                Assert.Equal(1L, Count(demo, "SELECT Done FROM OA_Diary"));
+                Assert.True(diary.AddNew_DiaryDedicatedDays(db), Errors(db));
+                diary.DiaryDedicatedDaysDate = new DateTime(2026, 1, 1);
+                Assert.True(diary.Update_DiaryDedicatedDays(), Errors(db));
+                Assert.Equal(new DateTime(2026, 1, 1), demo.Scalar("SELECT Date FROM OA_DiaryDedicatedDays"));
+                Assert.Equal(1, diary.GetDataTable(db).Rows.Count);
+                Assert.True(diary.Delete(diaryID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Diary"));
+
+                BinaryDocuments document = new BinaryDocuments();
+                Assert.True(document.AddNew(db), Errors(db));
+                document.Comment = "Scan";
+                document.Type = "pdf";
+                document.Image = new byte[] { 1, 2, 3 };
+                Assert.True(document.Update(), Errors(db));
+                Assert.True(document.Get(document.ID, db), Errors(db));
+                Assert.Equal(new byte[] { 1, 2, 3 }, document.Image);
+                Assert.Equal(1, document.GetDataTable(db).Rows.Count);
+                Assert.True(document.Delete(document.ID, db), Errors(db));
+
+                TableBrows brows = new TableBrows { ViewName = "ViewOA_Comments", TableName = "OA_Comments", IDFieldName = "OA_CommentsID" };
+                Assert.True(brows.AddNew(db), Errors(db));
+                Assert.True(brows.Update(), Errors(db));
+                Assert.True(brows.Get(brows.ID, db), Errors(db));
+                DataTable rows = new DataTable();
+                Assert.True(brows.ListFillData(db, ref rows), Errors(db));
+                Assert.Equal(1, rows.Rows.Count);
+                Assert.True(brows.Delete(brows.ID, db), Errors(db));
+
+                Macros macros = new Macros();
+                Assert.True(macros.AddNew(0, db), Errors(db));
+                macros.Name = "Month end";
+                Assert.True(macros.Update(), Errors(db));
+                Macro macro = new Macro();
+                Assert.True(macro.Get("Month end", db), Errors(db));
+                macro.MacroCode.Rows.Add();
+                macro.MacroCode.Rows[0]["Command line"] = "RUN";
+                Assert.True(macro.Update(), Errors(db));
+                Assert.True(macro.Get("Month end", db), Errors(db));
+                Assert.Equal("RUN", macro.MacroCode.Rows[0]["Command line"]);
+
+                Tools tools = new Tools();
+                tools.SetSetting("Tests", "Key", "Value", db);
+                Assert.Equal("Value", tools.GetSetting("Tests", "Key", "", db));
+                Assert.Equal("GEL", tools.GetValue("Currency", "OA_Currencies", "OA_CurrenciesID=1", db));
+                Assert.True(tools.IsRecordExists("OA_Currencies", "Currency='GEL'", db));
+                Assert.Equal(1, tools.GetDataTable(db, "ViewOA_Currencies").Rows.Count);
+                Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='Lari' WHERE OA_CurrenciesID=1"));
+                Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies"));
+                Assert.True(tools.DBTableFieldExists(db, "OA_Currencies", "Currency"));
+
+                DatabaseTools databaseTools = new DatabaseTools();
+                Assert.True(databaseTools.DBTableNames(db.DBCeConnection).Rows.Count > 10);
+                Assert.True(databaseTools.DBTableColumnNames("OA_Currencies", db.DBCeConnection).Rows.Count >= 3);
+
+                Errors errors = new Errors();
+                errors.ErrorAdd(db, 51016, "", "Comment", "", ErrorTypeENUM.ErrorType_Error, "", "", "");
+                Assert.Equal(1, errors.ErrorsCount(db));
+                Assert.Equal(51016, errors.ErrorNumber(db));
+                Assert.NotEqual("", new ErrorDescriptions().GetErrorDescription(51016));
+                errors.ErrorClear(db);
+                Assert.False(errors.IsError(db));
+
+                OperationPeriod period = new OperationPeriod();
+                Assert.True(period.CheckDate(new DateTime(2026, 1, 1), db), Errors(db));
+                Assert.False(period.CheckDate(new DateTime(1990, 1, 1), db));
+            }
+        }
+
+        [Fact]
         public void B15_UsersOperPeriodsParametersLogMenuAndMacros()
         {
             using (var demo = new DemoDatabase())
