@@ -469,7 +469,8 @@ CREATE TABLE [OA_Entries] (
   [OA_SalaryResultsID] int,
   [InternalTurnOver] bit,
   [TransferWithinCostCentreGroup] bit,
-  [FieldBoolean] bit
+  [FieldBoolean] bit,
+  [FieldInt] int
 );
 
 CREATE TABLE [OA_EntriesAudit] (

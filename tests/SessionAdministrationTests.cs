@@ -99,6 +99,66 @@ namespace OA.Tests
             }
         }
 
+        static void Accept(DataBase db, DateTime Date, double Price)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            if (!dc.Get("206033754", db))
+            {
+                dc.AddNew(db);
+                dc.Code = "206033754";
+                dc.Name = "Supplier";
+                Assert.True(dc.Update(), Errors(db));
+            }
+            Item item = new Item();
+            if (!item.GetByCode("00001", db))
+            {
+                item.AddNew(db);
+                item.Code = "00001";
+                item.Name = "Goods";
+                item.RegisterParentAccount = "1610";
+                Assert.True(item.Update(), Errors(db));
+            }
+            AcceptOperation op = new AcceptOperation();
+            op.AddNew(db);
+            op.SellerCode = "206033754";
+            op.DocumentDate = Date;
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["Code"] = "00001";
+            items.Rows[0]["Quantity"] = 10;
+            items.Rows[0]["Price"] = Price;
+            items.Rows[0]["VATRate"] = 0;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+        }
+
+        [Fact]
+        public void B16_RecalculatePrimeCostTakesABackdatedReceiptFirst()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Accept(db, new DateTime(2026, 1, 10), 2);
+                Transaction t = new Transaction();
+                t.AddNew(db, true);
+                t.TransactionDate = new DateTime(2026, 1, 20);
+                t.EntriesListView.Rows[0]["Account"] = "1110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "1610 1";
+                t.EntriesListView.Rows[1]["Credit quantity"] = 5;
+                Assert.True(t.Update(true, true), Errors(db));
+                string writeOff = "SELECT group_concat(a.Account || ':' || e.Quantity || ':' || e.Equivalent) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID";
+                Assert.Equal("1110:0.0:10.0,1610 1:-5.0:-10.0", demo.Scalar(writeOff));
+
+                Accept(db, new DateTime(2026, 1, 5), 4);
+                DPCC period = new DPCC { DiapazonStartDate = new DateTime(2026, 1, 1), DiapazonEndDate = new DateTime(2026, 2, 1) };
+                new Recalculate().PrimeCost(db, "1610 1", period);
+                Assert.False(db.IsError(), Errors(db));
+                Assert.Equal("1110:0.0:20.0,1610 1:-5.0:-20.0", demo.Scalar(writeOff));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate writeoff'"));
+            }
+        }
+
         [Fact]
         public void B15_CommentsDiaryDocumentsTableBrowsMacroCodeAndTools()
         {
