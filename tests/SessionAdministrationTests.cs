@@ -327,5 +327,44 @@ namespace OA.Tests
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Users WHERE UserName='clerk'"));
             }
         }
+        // HASP_Tools is internal to GalmeBex and the evaluation copy never calls it, so the test
+        // reaches its HASP_Detect by reflection, as DORVOTRO_Tools.HASP_Detect would for a licensed copy.
+        static bool HaspDetect(bool IsLocal, string IPAddress, out string Error)
+        {
+            Type hasp = typeof(DORVOTRO_Tools).Assembly.GetType("GalmeBex.HASP_Tools");
+            bool ok = (bool)hasp.GetMethod("HASP_Detect").Invoke(null, new object[] { IsLocal, IPAddress });
+            Error = hasp.GetField("ErrorNumber", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null)
+                 + " " + hasp.GetField("ErrorDescription", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null);
+            return ok;
+        }
+
+        [Fact]
+        public void L1_WithoutADongleTheLocalAndNetworkLicenceChecksRefuse()
+        {
+            string error;
+            Assert.True(new DataBase().HASP_Detect(true, ""));
+            Assert.False(HaspDetect(true, "", out error));
+            Assert.StartsWith("51108", error);
+
+            // The licence manager's port comes from DorvotroHLM.txt in the temporary folder; it is
+            // pointed at a port of 127.0.0.1 where nothing listens.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DorvotroHLM.txt");
+            string saved = System.IO.File.Exists(file) ? System.IO.File.ReadAllText(file) : null;
+            System.IO.File.WriteAllText(file, "Port(TCP):" + port + "\nOmitClientAddress:\nKeepAliveInterval(milliseconds):10\n");
+            try
+            {
+                Assert.False(HaspDetect(false, "127.0.0.1", out error));
+                Assert.StartsWith("51108", error);
+                Assert.Contains("[" + port + "]", error);
+            }
+            finally
+            {
+                if (saved == null) System.IO.File.Delete(file); else System.IO.File.WriteAllText(file, saved);
+            }
+        }
     }
 }

@@ -561,8 +561,15 @@ private static string vendorCode = "HASP_VENDOR_CODE_PLACEHOLDER";
 
         static SafeNet.Sentinel.AdminApi adminApi;
 
-        [DllImport("user32.dll")]
-        private static extern int GetSystemMetrics(int nIndex);
+        [DllImport("user32.dll", EntryPoint = "GetSystemMetrics")]
+        private static extern int GetSystemMetricsWin32(int nIndex);
+
+        // Where user32 has no GetSystemMetrics (not Windows) there is no remote session to report.
+        private static int GetSystemMetrics(int nIndex)
+        {
+            try { return GetSystemMetricsWin32(nIndex); }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { return 0; }
+        }
 
         [DllImport("kernel32.dll")]
         static extern uint WTSGetActiveConsoleSessionId();
