@@ -643,7 +643,7 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 -- Database session, administration, recalculation (B1, B15, B16) -------------------------------
 
 -- Task menu (DataBase.ReadTaskMenu, TaskMenu) and macros (Macros, Macro); entries disabled for a
--- user or department (OA_MenuDesable, OA_MacroDesable, written by Permissions).
+-- user or department (OA_MenuDesable by GUID, OA_MacroDesable by name, written by Permissions).
 CREATE TABLE [OA_TaskMenu] (
   [OA_TaskMenuID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [ParentID] int,
@@ -681,7 +681,6 @@ CREATE TABLE [OA_MenuDesable] (
   [OA_MenuDesableID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [OA_UsersID] int,
   [OA_DepartmentsID] int,
-  [OA_TaskMenuID] int,
   [GUID] nvarchar(50)
 );
 
@@ -689,7 +688,7 @@ CREATE TABLE [OA_MacroDesable] (
   [OA_MacroDesableID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [OA_UsersID] int,
   [OA_DepartmentsID] int,
-  [OA_MacrosID] int
+  [Name] nvarchar(255)
 );
 
 -- Comments, diary, binary documents.

@@ -79,6 +79,18 @@ namespace OA.Tests
             {
                 DataBase db = Connect();
                 int clerk = AddClerk(db);
+                TaskMenu menu = new TaskMenu();
+                foreach (string text in new[] { "Reports", "Journal" })
+                {
+                    Assert.True(menu.AddNew(0, db), Errors(db));
+                    menu.MenuText = text;
+                    Assert.True(menu.Update(), Errors(db));
+                }
+                Macros macros = new Macros();
+                Assert.True(macros.AddNew(0, db), Errors(db));
+                macros.Name = "Month end";
+                Assert.True(macros.Update(), Errors(db));
+                db = Connect();
                 Permissions permissions = new Permissions();
                 DataTable list = new DataTable(), fields = new DataTable();
                 Assert.True(permissions.ListFillData(db, ref list, ref fields), Errors(db));
@@ -87,6 +99,10 @@ namespace OA.Tests
                 int view = RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Currencies");
                 permissions.ViewListDataTable.Rows[view]["XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Currency]='GEL'\" />";
                 Assert.True(permissions.UpdateViewPermission(), Errors(db));
+                Assert.True(permissions.SetTaskPemission(RowOf(permissions.TaskListDataTable, "MenuText", "Journal")), Errors(db));
+                Assert.True(permissions.UpdateTaskPermission(), Errors(db));
+                Assert.True(permissions.SetMacrosPemission(RowOf(permissions.MacroListDataTable, "Name", "Month end")), Errors(db));
+                Assert.True(permissions.UpdateMacroPermission(), Errors(db));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_TablePermissions WHERE TableName='OA_Items' AND DenyRead=1 AND OA_UsersID=" + clerk));
 
                 DataBase session = Connect("clerk", "pw");
@@ -96,6 +112,9 @@ namespace OA.Tests
                 Assert.True(session.IsTableReadable("OA_Accounts"));
                 Assert.Equal("WHERE ([Currency]='GEL') AND (Name<>'')", session.GetViewPermission("ViewOA_Currencies", "Name<>''"));
                 Assert.False(session.IsActionEnable(ActionTypeENUM.ActionType_Addnew, "ViewOA_Items", "OA_Items"));
+                Assert.Equal("Reports", session.TaskMenu.Rows[0]["MenuText"]);
+                Assert.Equal(1, session.TaskMenu.Rows.Count);
+                Assert.Equal(0, new Macros().GetDataTable(session).Rows.Count);
             }
         }
 
