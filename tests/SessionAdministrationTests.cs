@@ -206,10 +206,17 @@ namespace OA.Tests
                 diary.Done = true;
                 Assert.True(diary.Update(), Errors(db));
                 Assert.Equal(1L, Count(demo, "SELECT Done FROM OA_Diary"));
-                Assert.True(diary.AddNew_DiaryDedicatedDays(db), Errors(db));
-                diary.DiaryDedicatedDaysDate = new DateTime(2026, 1, 1);
-                Assert.True(diary.Update_DiaryDedicatedDays(), Errors(db));
-                Assert.Equal(new DateTime(2026, 1, 1), demo.Scalar("SELECT Date FROM OA_DiaryDedicatedDays"));
+                foreach (int day in new[] { 1, 2 })
+                {
+                    Assert.True(diary.AddNew_DiaryDedicatedDays(db), Errors(db));
+                    diary.DiaryDedicatedDaysDate = new DateTime(2026, 1, day);
+                    Assert.True(diary.Update_DiaryDedicatedDays(), Errors(db));
+                }
+                Assert.Equal(diaryID, diary.ID);
+                Assert.True(diary.Get_DiaryDedicatedDays(db), Errors(db));
+                Assert.Equal(2, diary.DiaryDedicatedDaysDataTable.Rows.Count);
+                Assert.True(diary.Delete_DiaryDedicatedDays(diary.IDDiaryDedicatedDays, db), Errors(db));
+                Assert.Equal(new DateTime(2026, 1, 2), demo.Scalar("SELECT Date FROM OA_DiaryDedicatedDays"));
                 Assert.Equal(1, diary.GetDataTable(db).Rows.Count);
                 Assert.True(diary.Delete(diaryID, db), Errors(db));
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Diary"));

@@ -435,7 +435,7 @@ namespace OA_BusinessObject
             ActiveDatabase.SetViewPermissionForStruct(UpdateAction.GetHashCode(), DiaryDedicatedDays_MySaveDataToDatabase);
             // The fourth argument names the column the save uses for this record, "Date" here and
             // "Task" for diary entries.
-            bool Result = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase(UpdateAction.GetHashCode(), ref _ID, -1, "Date", DiaryDedicatedDays_MySaveDataToDatabase, DiaryDedicatedDays_WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);
+            bool Result = MyDORVOTRO_Tools.SaveOneToManyDataToDatabase(UpdateAction.GetHashCode(), ref _IDDiaryDedicatedDays, -1, "Date", DiaryDedicatedDays_MySaveDataToDatabase, DiaryDedicatedDays_WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.OA_UsersID, GetType().Name);
             if (!Result)
             {
                 MyDORVOTRO_Tools.DB_RollbackTransaction(this.IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
