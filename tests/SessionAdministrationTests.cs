@@ -353,6 +353,87 @@ namespace OA.Tests
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Users WHERE UserName='clerk'"));
             }
         }
+        [Fact]
+        public void B1_EvaluationCopyRefusesADatabaseOverItsLimits()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<31) INSERT INTO OA_DebitorCreditor (Code,Name) SELECT 'D' || i, 'Party ' || i FROM n");
+                DataBase db = new DataBase();
+                Assert.False(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""));
+                Assert.Equal(51205, db.ErrorNumber(0));
+            }
+        }
+
+        [Fact]
+        public void B15_UsersRefuseTheAdministratorsDepartmentAMismatchedPasswordAndSelfDeletion()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Users user = new Users();
+                Assert.True(user.AddNew(db), Errors(db));
+                user.UserName = "boss";
+                Assert.False(user.Update());
+                Assert.Equal(51083, db.ErrorNumber(0));
+                user.OA_DepartmentsID = 2;
+                user.Password = "a";
+                user.ConfirmPassword = "b";
+                Assert.False(user.Update());
+                Assert.Equal(51082, db.ErrorNumber(1));
+                Assert.False(user.Delete("sa", db));
+                Assert.Equal(51084, db.ErrorNumber(2));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Users"));
+            }
+        }
+
+        [Fact]
+        public void B15_OperationPeriodOfAUserBindsItsDatesAndItsChanges()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                OperPeriods period = new OperPeriods();
+                period.OA_UsersID = AddClerk(db);
+                Assert.True(period.AddNew(db), Errors(db));
+                period.Type = "M";
+                Assert.True(period.Update(), Errors(db));
+
+                DataBase session = Connect("clerk", "pw");
+                OperationPeriod check = new OperationPeriod();
+                Assert.True(check.CheckDate(DateTime.Now, session), Errors(session));
+                Assert.False(check.CheckDate(DateTime.Now.AddMonths(-2), session));
+                Assert.Equal(51071, session.ErrorNumber(0));
+                Assert.True(period.Get(period.ID, session), Errors(session));
+                period.Type = "U";
+                Assert.False(period.Update());
+                Assert.Equal(51072, session.ErrorNumber(1));
+                Assert.Equal("M", demo.Scalar("SELECT Type FROM OA_OperPeriods WHERE OA_UsersID=" + period.OA_UsersID));
+            }
+        }
+
+        [Fact]
+        public void B16_RecalculationRefusesEntriesOfConfirmedDocuments()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Transaction t = new Transaction();
+                t.AddNew(db, true);
+                t.TransactionDate = new DateTime(2026, 1, 10);
+                t.TransactionDocumentalConfirm = true;
+                t.EntriesListView.Rows[0]["Account"] = "1110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "1210";
+                t.EntriesListView.Rows[1]["Credit amount"] = 50;
+                Assert.True(t.Update(true, true), Errors(db));
+                DPCC period = new DPCC { DiapazonStartDate = new DateTime(2026, 1, 1), DiapazonEndDate = new DateTime(2026, 2, 1) };
+                new Recalculate().Equivalents(db, period, "1");
+                Assert.Equal(51173, db.ErrorNumber(0));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate Equivalens'"));
+            }
+        }
+
         // HASP_Tools is internal to GalmeBex and the evaluation copy never calls it, so the test
         // reaches its HASP_Detect by reflection, as DORVOTRO_Tools.HASP_Detect would for a licensed copy.
         static bool HaspDetect(bool IsLocal, string IPAddress, out string Error)
