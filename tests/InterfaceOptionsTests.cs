@@ -1,4 +1,7 @@
 // Tests of OA_InterfaceOptions through DORVOTRO_Interface: money to text (Georgian, English), month names, textual progress.
+using System.Linq;
+using System.Resources;
+using System.Windows.Forms;
 using OA_InterfaceOptions;
 using Xunit;
 
@@ -91,6 +94,62 @@ namespace OA.Tests
             Assert.Equal("[" + new string('.', 10) + "|" + new string(' ', 9) + "]", Interface.TextualProgress(10, 5));
             Assert.Equal("[" + new string('.', 20) + "]", Interface.TextualProgress(10, 10));
             Assert.Equal("[##|  ]", Interface.TextualProgress(5, 2, 5, "#"));
+        }
+
+        // ---- I1: progress and status on the host's status strip, and on the progress window
+        [Fact]
+        public void I1_ProgressAndStatusOnTheStripAndOnTheProgressWindow()
+        {
+            using (Form Host = new Form())
+            {
+                StatusStrip Strip = new StatusStrip();
+                ToolStripProgressBar Bar = new ToolStripProgressBar();
+                ToolStripStatusLabel Status = new ToolStripStatusLabel();
+                Strip.Items.AddRange(new ToolStripItem[] { new ToolStripStatusLabel("db"), new ToolStripStatusLabel("sa"), Bar, Status });
+                Host.Controls.Add(Strip);
+                Host.Show();
+                DORVOTRO_Interface Host_ = new DORVOTRO_Interface { MainForm = Host, MainFormStatusBar = Strip, ProgressBar = Bar, StatusBarLabel = Status };
+
+                Host_.ProgressStart(10, "Working");
+                Host_.Progress(); Host_.Progress();
+                Assert.Equal(new object[] { 2, 10, "Working", true }, new object[] { Bar.Value, Bar.Maximum, Status.Text, Bar.Visible });
+                Host_.Progress(7);
+                Host_.SetStatusBarLabel("Saved");
+                Assert.Equal(new object[] { 7, "Saved" }, new object[] { Bar.Value, Status.Text });
+                Host_.ProgressFinish();
+                Assert.Equal(new object[] { 0, "", false }, new object[] { Bar.Value, Status.Text, Bar.Visible });
+
+                Host_.ProgressStartEx(4, "Ex");
+                Host_.ProgressEx = 3;
+                Assert.Equal(new object[] { 3, "Ex" }, new object[] { Host_.ProgressEx, Status.Text });
+                Host_.ProgressFinishEx();
+                Assert.False(Bar.Visible);
+
+                Strip.Visible = false;   // no status strip: the progress window shows the progress
+                Host_.ProgressStart(3, "In the window");
+                Host_.Progress();
+                FormProgress Window = Application.OpenForms.OfType<FormProgress>().Single();
+                Assert.Equal(new object[] { "In the window", 1, 3 }, new object[] { Window.label1.Text, Window.progressBar1.Value, Window.progressBar1.Maximum });
+                Host_.ProgressFinish();
+                Assert.Empty(Application.OpenForms.OfType<FormProgress>());
+            }
+        }
+
+        // ---- I2: the other texts
+        [Fact]
+        public void I2_ErrorDescriptionsResourceLookupAndGridRefresh()
+        {
+            Assert.StartsWith("<T>Import file", Interface.GetInterfaceErrorDescription(1));
+            Assert.Equal("", Interface.GetInterfaceErrorDescription(2));
+
+            Interface.GlobalRM = new ResourceManager[] { null, new ResourceManager("Accounts.Dictionary", typeof(DORVOTRO_Interface).Assembly) };
+            Assert.Equal(1, Interface.GetGlobalRM_IndexByName("Accounts"));
+            Assert.Equal(-1, Interface.GetGlobalRM_IndexByName("Items"));
+
+            int Refreshed = 0;
+            Interface.GetInterfaceOptions += delegate { Refreshed++; };
+            Interface.RefreshGridAllMDIChiled();
+            Assert.Equal(1, Refreshed);
         }
     }
 }
