@@ -202,7 +202,7 @@ namespace OA_BusinessObject
                                                                          ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans,
                                                                          ActiveDatabase.CommandTimeout))
             {
-                ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!",
+                ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, StringLibrary.LibraryString[17, Convert.ToInt16(ActiveDatabase.CurrentUILanguage)],
                                                                   MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error,
                                                                   Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location),
                                                                   this.GetType().Name, System.Reflection.MethodInfo.GetCurrentMethod().Name, "DORVOTRO_Accounting");

@@ -29,6 +29,7 @@ namespace OA_BusinessObject
         public string DatabaseType { get { return _DatabaseType; } }
         public string DatabaseLanguage { get { return _DatabaseLanguage; } }
         public string OwnerApp = "";
+        public int CurrentUILanguage;                 // index of the interface language in StringLibrary.LibraryString (0 English)
         public DataTable SystemVariables = new DataTable();
         private bool _isInitialDatabase;
         private int _OA_UsersID;
