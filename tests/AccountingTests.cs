@@ -1,0 +1,121 @@
+// Jobs B2 (accounts), B3 (transactions) and B4 (accounting reports) against a fresh demo database:
+// each class through its own public methods, as the program would call them.
+using System;
+using System.Data;
+using OA_BusinessObject;
+using Xunit;
+
+namespace OA.Tests
+{
+    public class AccountingTests
+    {
+        static DataBase Connect()
+        {
+            DataBase db = new DataBase();
+            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""), Errors(db));
+            return db;
+        }
+
+        static string Errors(DataBase db)
+        {
+            string s = "";
+            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + " " + r["Command"] + "\n";
+            return s;
+        }
+
+        // Posts debit DebitAccount / credit CreditAccount for Amount, as Form1 does.
+        static int Post(DataBase db, string DebitAccount, string CreditAccount, double Amount, DateTime Date)
+        {
+            Transaction t = new Transaction();
+            Assert.True(t.AddNew(db, true), Errors(db));
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = DebitAccount;
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = CreditAccount;
+            t.EntriesListView.Rows[1]["Credit amount"] = Amount;
+            Assert.True(t.Update(true, true), Errors(db));
+            return t.ID;
+        }
+
+        [Fact]
+        public void B2_Accounts()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Account a = new Account();
+                DataTable list = a.GetDataTable(db);
+                Assert.True(list.Rows.Count >= 5, Errors(db));
+
+                Assert.True(a.AddNew("1110", db, AccountCategoryENUM.Financial, ""), Errors(db));
+                a.AccountName = "Petty cash";
+                Assert.True(a.Update(), Errors(db));
+                int id = a.ID;
+                Assert.Equal("Petty cash", demo.Scalar("SELECT Name FROM OA_Accounts WHERE OA_AccountsID=" + id));
+                string number = a.AccountNumber;
+
+                Account b = new Account();
+                Assert.True(b.Get(number, db), Errors(db));
+                Assert.Equal(id, b.ID);
+                Assert.Equal("1110", b.ParentAccountNumber);
+                b.AccountName = "Petty cash 2";
+                Assert.True(b.Update(), Errors(db));
+                Assert.Equal("Petty cash 2", demo.Scalar("SELECT Name FROM OA_Accounts WHERE OA_AccountsID=" + id));
+
+                Assert.True(new Account().Delete(id, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts WHERE OA_AccountsID=" + id)));
+            }
+        }
+
+        static DPCC Period(DateTime From, DateTime To)
+        {
+            DPCC p = new DPCC();
+            p.ClearStruc();
+            GalmeBex.DPCCstruct s = p.Structure;
+            s.Date = To;
+            s.DiapazonStartDate = From;
+            s.DiapazonEndDate = To;
+            p.Structure = s;
+            return p;
+        }
+
+        static DataRow Row(DataTable t, string Column, object Value)
+        {
+            foreach (DataRow r in t.Rows) if (r.RowState != DataRowState.Deleted && Value.Equals(r[Column])) return r;
+            Assert.Fail(Column + "=" + Value + " not in the report");
+            return null;
+        }
+
+        static double D(object v) { return v is DBNull ? 0 : Convert.ToDouble(v); }
+
+        [Fact]
+        public void B2_AccountBalancesAndStatements()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "1210", 50, day);
+                Post(db, "1210", "1110", 20, day.AddDays(3));
+                // the opening balance (the day before the period) has to fall after the first
+                // transaction's day (Tools.CheckStartDate)
+                DPCC period = Period(day.AddDays(2), day.AddDays(5));
+
+                DataTable balances = new AccountBalances().GetDataTable(db, period, 0, 0, "[Account]=N'1110'");
+                Assert.True(balances.Rows.Count == 1, Errors(db));
+                Assert.Equal(30.0, D(balances.Rows[0]["Debit balance"]));
+
+                DataTable statement = new AccountStatement().GetDataTable(db, period, "1110");
+                Assert.True(statement.Rows.Count == 3, Errors(db));
+                Assert.Equal(50.0, D(Row(statement, "Correspondent account", "Start")["Debit balance"]));
+                Assert.Equal(20.0, D(Row(statement, "Correspondent account", "1210")["Credit amount"]));
+                DataRow final = Row(statement, "Correspondent account", "Final");
+                Assert.Equal(new[] { 0.0, 20.0, 30.0 }, new[] { D(final["Debit amount"]), D(final["Credit amount"]), D(final["Debit balance"]) });
+
+                DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, "1210");
+                Assert.True(detailed.Rows.Count == 3, Errors(db));
+                Assert.Equal(30.0, D(Row(detailed, "Correspondent account", "Final")["Credit balance"]));
+            }
+        }
+    }
+}
