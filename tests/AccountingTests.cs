@@ -75,6 +75,8 @@ namespace OA.Tests
             s.Date = To;
             s.DiapazonStartDate = From;
             s.DiapazonEndDate = To;
+            s.CostCentreIDs = "";
+            s.CostUnitIDs = "";
             p.Structure = s;
             return p;
         }
@@ -115,6 +117,116 @@ namespace OA.Tests
                 DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, "1210");
                 Assert.True(detailed.Rows.Count == 3, Errors(db));
                 Assert.Equal(30.0, D(Row(detailed, "Correspondent account", "Final")["Credit balance"]));
+            }
+        }
+
+        [Fact]
+        public void B3_Transactions()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                int first = Post(db, "1110", "1210", 50, day);
+                int second = Post(db, "1110", "1210", 70, day.AddDays(2));
+
+                DataTable list = new Transaction().GetDataTable(db, Period(day.AddDays(1), day.AddDays(5)));
+                Assert.True(list.Rows.Count == 1, Errors(db));
+                Assert.Equal(second, Convert.ToInt32(list.Rows[0]["OA_TransactionsID"]));
+
+                Transaction t = new Transaction();
+                Assert.True(t.Get(second, db), Errors(db));
+                Assert.Equal(2, t.EntriesListView.Rows.Count);
+                t.TransactionComment = "Changed";
+                t.EntriesListView.Rows[1]["Credit amount"] = 80;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.Equal("Changed", demo.Scalar("SELECT Comment FROM OA_Transactions WHERE OA_TransactionsID=" + second));
+                Assert.Equal("80.0,-80.0", demo.Scalar("SELECT group_concat(Amount) FROM (SELECT Amount FROM OA_Entries WHERE OA_TransactionsID=" + second + " ORDER BY SequenceNumber)"));
+
+                Transaction copy = new Transaction();
+                Assert.True(copy.Duplicate(db, first, false), Errors(db));
+                Assert.True(copy.Update(true, true), Errors(db));
+                Assert.NotEqual(first, copy.ID);
+                Assert.Equal("50.0,-50.0", demo.Scalar("SELECT group_concat(Amount) FROM (SELECT Amount FROM OA_Entries WHERE OA_TransactionsID=" + copy.ID + " ORDER BY SequenceNumber)"));
+
+                Assert.True(new Transaction().Delete(first, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Entries WHERE OA_TransactionsID=" + first)));
+                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+
+        [Fact]
+        public void B3_EntriesMemorialAndLinks()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "1210", 10, day);
+                int first = Post(db, "1110", "1210", 50, day.AddDays(2));
+                int second = Post(db, "1210", "1110", 20, day.AddDays(3));
+                DPCC period = Period(day.AddDays(1), day.AddDays(5));
+
+                DataTable entries = new Entries().GetDataTable(db, period, 0, "[ViewOA_Entries].[Account]=N'1110'");
+                Assert.True(entries.Rows.Count == 2, Errors(db));
+                Assert.Equal(new[] { 50.0, 20.0 }, new[] { D(Row(entries, "OA_TransactionsID", first)["Debit amount"]), D(Row(entries, "OA_TransactionsID", second)["Credit amount"]) });
+
+                // memorial 1 on the non-main entry of the first transaction
+                Transaction t = new Transaction();
+                Assert.True(t.Get(first, db), Errors(db));
+                t.EntriesListView.Rows[1]["Memorial"] = 1;
+                Assert.True(t.Update(true, true), Errors(db));
+                DataTable memorial = new Memorial().GetDataTable(db, period, 1, 0);
+                Assert.True(memorial.Rows.Count == 1, Errors(db));
+                Assert.Equal("1110 - Cash in national currency|1210 - Bank account in national currency|50", memorial.Rows[0]["Debit"] + "|" + memorial.Rows[0]["Credit"] + "|" + memorial.Rows[0]["Amount"]);
+
+                // link the second transaction to the first
+                TransactionLinks links = new TransactionLinks();
+                Assert.True(links.GetByID(second, db), Errors(db));
+                DataTable related = links.GetDataTableRelatedTransactions();
+                DataRow r = related.NewRow();
+                r["OA_TransactionsID"] = first;
+                related.Rows.Add(r);
+                Assert.True(links.Update(), Errors(db));
+                Assert.Equal(first.ToString(), demo.Scalar("SELECT group_concat(OA_TransactionsIDLink) FROM OA_TransactionLinks WHERE OA_TransactionsID=" + second).ToString());
+                Assert.True(new TransactionLinks().GetByID(first, db));
+
+                DataTable tree = new TransactionsLinks().GetDataTable(db, period, 0, "[ViewOA_TransactionsLinks].[OA_TransactionsID]=" + second);
+                Assert.True(tree.Rows.Count == 2, Errors(db));
+                Assert.Equal(first, Convert.ToInt32(tree.Rows[1]["OA_TransactionsID"]));
+                Assert.Equal(1, Convert.ToInt32(tree.Rows[1]["Level"]));
+            }
+        }
+
+        [Fact]
+        public void B3_TransactionTypes()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                TransactionTypes tt = new TransactionTypes();
+                Assert.True(tt.GetDataTable(db).Rows.Count == 1, Errors(db));
+                Assert.True(tt.AddNew(db), Errors(db));
+                tt.Name = "Payment";
+                tt.Comment = "Bank payments";
+                Assert.True(tt.Update(), Errors(db));
+                int id = tt.ID;
+                string guid = tt.GUID;
+
+                TransactionTypes b = new TransactionTypes();
+                Assert.True(b.Get(guid, db), Errors(db));
+                Assert.Equal(id, b.ID);
+                b.Comment = "Changed";
+                Assert.True(b.Update(), Errors(db));
+                Assert.Equal("Changed", demo.Scalar("SELECT Comment FROM OA_TransactionTypes WHERE OA_TransactionTypesID=" + id));
+
+                // a second type of the same name is refused, and transaction types are never deleted
+                TransactionTypes c = new TransactionTypes();
+                Assert.True(c.AddNew(db));
+                c.Name = "Payment";
+                Assert.False(c.Update());
+                Assert.False(new TransactionTypes().Delete(id, db));
+                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionTypes")));
             }
         }
     }
