@@ -229,5 +229,32 @@ namespace OA.Tests
                 Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionTypes")));
             }
         }
+
+        [Fact]
+        public void B4_TurnoverAndJournalOrder()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "1210", 100, day);
+                Post(db, "1110", "1210", 50, day.AddDays(2));
+                Post(db, "1210", "1110", 20, day.AddDays(3));
+                DPCC period = Period(day.AddDays(1), day.AddDays(5));
+
+                DataTable turnover = new Turnover().GetDataTable(db, period);
+                DataRow cash = Row(turnover, "Account", "1110");
+                Assert.Equal(new[] { 100.0, 50.0, 20.0, 130.0 }, new[] { D(cash["Start debit balance"]), D(cash["Turnover debit"]), D(cash["Turnover credit"]), D(cash["Debit balance"]) });
+                Assert.Equal(130.0, D(Row(turnover, "Account", "1210")["Credit balance"]));
+
+                GalmeBex.DPCCstruct s = period.Structure;
+                s.CurrenciesIDs = "1";
+                period.Structure = s;
+                DataTable journal = new JournalOrder().GetDataTable(db, period, "1110");
+                DataRow bank = Row(journal, "Correspondent account", "1210");
+                Assert.True(bank != null, Errors(db));
+                Assert.Equal(new[] { 50.0, 20.0 }, new[] { D(bank["Debit amount"]), D(bank["Credit amount"]) });
+            }
+        }
     }
 }
