@@ -664,7 +664,15 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_TransactionsLinks','OA_Transactions','Transactions links',
  'SELECT NULL AS [ID],0 AS [Level],0 AS [ParentID],[T].[OA_TransactionsID],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Amount],[C].[Currency],[TT].[Name] AS [Transaction type] FROM [OA_Transactions] AS [T] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID] LEFT JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID]'),
 ('ViewTurnover','OA_Accounts','Turnover',
- 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],NULL AS [ParentIDs],NULL AS [HasResult],NULL AS [IsRoot],NULL AS [Start debit balance],NULL AS [Start credit balance],NULL AS [Turnover debit],NULL AS [Turnover credit],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Start stock balance],NULL AS [Turnover stock debit],NULL AS [Turnover stock credit],NULL AS [Stock balance],NULL AS [Start debit equivalent],NULL AS [Start credit equivalent],NULL AS [Turnover debit equivalent],NULL AS [Turnover credit equivalent],NULL AS [Debit equivalent],NULL AS [Credit equivalent],NULL AS [Start debit equivalent2],NULL AS [Start credit equivalent2],NULL AS [Turnover debit equivalent2],NULL AS [Turnover credit equivalent2],NULL AS [Debit equivalent2],NULL AS [Credit equivalent2] FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]');
+ 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],NULL AS [ParentIDs],NULL AS [HasResult],NULL AS [IsRoot],NULL AS [Start debit balance],NULL AS [Start credit balance],NULL AS [Turnover debit],NULL AS [Turnover credit],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Start stock balance],NULL AS [Turnover stock debit],NULL AS [Turnover stock credit],NULL AS [Stock balance],NULL AS [Start debit equivalent],NULL AS [Start credit equivalent],NULL AS [Turnover debit equivalent],NULL AS [Turnover credit equivalent],NULL AS [Debit equivalent],NULL AS [Credit equivalent],NULL AS [Start debit equivalent2],NULL AS [Start credit equivalent2],NULL AS [Turnover debit equivalent2],NULL AS [Turnover credit equivalent2],NULL AS [Debit equivalent2],NULL AS [Credit equivalent2] FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]'),
+('ViewOA_ActiveTrialBalanceAccounts','OA_TrialBalanceAccounts','Active trial balance accounts',
+ 'SELECT [TB].[OA_TrialBalanceAccountsID],[TB].[SequenceNumber],[TB].[Type],[TB].[OA_AccountsID],[A].[Account],[A].[Name],[TB].[Comment1],[TB].[Comment2] FROM [OA_TrialBalanceAccounts] AS [TB] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[TB].[OA_AccountsID] WHERE [TB].[Type]=0'),
+('ViewOA_PassiveTrialBalanceAccounts','OA_TrialBalanceAccounts','Passive trial balance accounts',
+ 'SELECT [TB].[OA_TrialBalanceAccountsID],[TB].[SequenceNumber],[TB].[Type],[TB].[OA_AccountsID],[A].[Account],[A].[Name],[TB].[Comment1],[TB].[Comment2] FROM [OA_TrialBalanceAccounts] AS [TB] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[TB].[OA_AccountsID] WHERE [TB].[Type]=1'),
+('ViewOA_TrialBalanceAccountsRelations','OA_TrialBalanceAccountsRelations','Trial balance accounts relations',
+ 'SELECT [R].[OA_TrialBalanceAccountsRelationsID],[R].[MainAccountID],[MA].[Account] AS [Main account],[R].[CorrAccountID],[CA].[Account] AS [Correspondent account],[R].[DebitCredit],CAST([R].[DebitCredit] AS int) AS [Debit] FROM [OA_TrialBalanceAccountsRelations] AS [R] LEFT JOIN [OA_Accounts] AS [MA] ON [MA].[OA_AccountsID]=[R].[MainAccountID] LEFT JOIN [OA_Accounts] AS [CA] ON [CA].[OA_AccountsID]=[R].[CorrAccountID]'),
+('ViewOA_TrialBalanceCategories','OA_TrialBalanceCategories','Trial balance categories',
+ 'SELECT [TC].[OA_TrialBalanceCategoriesID],[TC].[AccountsID1],[A1].[Account] AS [Account1],[TC].[AccountsID2],[A2].[Account] AS [Account2],[TC].[Note] FROM [OA_TrialBalanceCategories] AS [TC] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[TC].[AccountsID1] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[TC].[AccountsID2]');
 
 -- Balances lists the branches of the account tree it sums in these two tables for a moment.
 CREATE TABLE [OA_TreeBranchesIdentity] (
@@ -674,6 +682,31 @@ CREATE TABLE [OA_TreeBranchesIdentity] (
 CREATE TABLE [OA_TreeBranches] (
   [ID] int,
   [OA_TreeBranchesIdentityID] int
+);
+
+-- Trial balance layout: the lines of the active (Type 0) and passive (Type 1) side, relations that
+-- move one account's balance onto another, and pairs of parent accounts netted per debitor.
+CREATE TABLE [OA_TrialBalanceAccounts] (
+  [OA_TrialBalanceAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Type] int,
+  [SequenceNumber] int,
+  [OA_AccountsID] int,
+  [Comment1] nvarchar(255),
+  [Comment2] nvarchar(255)
+);
+
+CREATE TABLE [OA_TrialBalanceAccountsRelations] (
+  [OA_TrialBalanceAccountsRelationsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [MainAccountID] int,
+  [CorrAccountID] int,
+  [DebitCredit] bit
+);
+
+CREATE TABLE [OA_TrialBalanceCategories] (
+  [OA_TrialBalanceCategoriesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [AccountsID1] int,
+  [AccountsID2] int,
+  [Note] nvarchar(255)
 );
 
 

@@ -256,5 +256,64 @@ namespace OA.Tests
                 Assert.Equal(new[] { 50.0, 20.0 }, new[] { D(bank["Debit amount"]), D(bank["Credit amount"]) });
             }
         }
+
+        [Fact]
+        public void B4_TrialBalance()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "3110", 100, day);
+                Post(db, "1210", "1110", 30, day.AddDays(1));
+
+                // the layout: two active lines, one passive line
+                TrialBalanceActiveAccounts active = new TrialBalanceActiveAccounts();
+                Assert.True(active.AddNew(db), Errors(db));
+                active.OA_AccountsID = 1; active.Comment1 = "Cash"; active.SequenceNumber = 1;
+                Assert.True(active.Update(), Errors(db));
+                int cashLine = active.ID;
+                Assert.True(active.AddNew(db));
+                active.OA_AccountsID = 2; active.Comment1 = "Bank"; active.SequenceNumber = 1;
+                Assert.True(active.Update(), Errors(db));
+                Assert.Equal("2:1,1:2", demo.Scalar("SELECT group_concat(OA_AccountsID || ':' || SequenceNumber) FROM (SELECT * FROM OA_TrialBalanceAccounts WHERE Type=0 ORDER BY SequenceNumber)"));
+                TrialBalancePassiveAccounts passive = new TrialBalancePassiveAccounts();
+                Assert.True(passive.AddNew(db), Errors(db));
+                passive.OA_AccountsID = 4; passive.Comment1 = "Suppliers"; passive.SequenceNumber = 1;
+                Assert.True(passive.Update(), Errors(db));
+                Assert.Equal(2, new TrialBalanceActiveAccounts().GetDataTable(db).Rows.Count);
+                Assert.Single(new TrialBalancePassiveAccounts().GetDataTable(db).Rows);
+
+                DPCC date = Period(day.AddDays(1), day.AddDays(2));
+                DataTable tb = new TrialBalance().GetDataTable(db, date);
+                Assert.True(tb.Rows.Count > 0, Errors(db));
+                Assert.Equal(30.0, D(Row(tb, "Account1", "1210")["Balance1"]));
+                Assert.Equal(70.0, D(Row(tb, "Account1", "1110")["Balance1"]));
+                Assert.Equal(100.0, D(Row(tb, "Account1", "Total")["Balance1"]));
+                Assert.Equal(100.0, D(Row(tb, "Account2", "Total")["Balance2"]));
+
+                // a relation moves the bank's debit onto the cash line
+                TrialBalanceAccountsRelations relation = new TrialBalanceAccountsRelations();
+                Assert.True(relation.AddNew(db), Errors(db));
+                relation.MainAccountID = 2; relation.CorrAccountID = 1; relation.DebitCredit = 1;
+                Assert.True(relation.Update(), Errors(db));
+                Assert.Single(relation.GetDataTable(db).Rows);
+                tb = new TrialBalance().GetDataTable(db, date);
+                Assert.Equal(100.0, D(Row(tb, "Account1", "1110")["Balance1"]));
+                Assert.Empty(tb.Select("Account1='1210'"));   // zero lines are left out
+
+                TrialBalanceCategories category = new TrialBalanceCategories();
+                Assert.True(category.AddNew(db), Errors(db));
+                category.AccountsID1 = 1; category.AccountsID2 = 4; category.Note = "Netting";
+                Assert.True(category.Update(), Errors(db));
+                Assert.True(category.Get(category.ID, db), Errors(db));
+                Assert.Equal("Netting", category.Note);
+                Assert.True(new TrialBalanceCategories().Delete(category.ID, db), Errors(db));
+                Assert.True(new TrialBalanceAccountsRelations().Delete(relation.ID, db), Errors(db));
+                Assert.True(new TrialBalanceActiveAccounts().Delete(cashLine, db), Errors(db));
+                Assert.Equal("2:1", demo.Scalar("SELECT group_concat(OA_AccountsID || ':' || SequenceNumber) FROM OA_TrialBalanceAccounts WHERE Type=0"));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_TrialBalanceCategories) + (SELECT COUNT(*) FROM OA_TrialBalanceAccountsRelations)")));
+            }
+        }
     }
 }
