@@ -151,10 +151,19 @@ CREATE TABLE [OA_CostUnit] (
   [Name] nvarchar(100)
 );
 
+-- FieldInteger, FieldDouble and FieldBoolean stay NULL: Cashflow reads them as typed empty
+-- columns of its report.
 CREATE TABLE [OA_CashflowCategories] (
   [OA_CashflowCategoriesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [ParentID] int,
+  [Level] int,
+  [Leaf] bit,
   [Abridgment] nvarchar(50),
-  [Name] nvarchar(255)
+  [Comment] nvarchar(255),
+  [AlternativeComment] nvarchar(255),
+  [FieldInteger] int,
+  [FieldDouble] float,
+  [FieldBoolean] bit
 );
 
 CREATE TABLE [OA_SystemOptions] (
@@ -177,7 +186,15 @@ CREATE TABLE [OA_Views] (
 CREATE TABLE [OA_ViewFields] (
   [OA_ViewFieldsID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [OA_ViewsID] int,
-  [Field] nvarchar(100)
+  [ParentID] int,
+  [SequenceNumber] int,
+  [Field] nvarchar(100),
+  [Description] nvarchar(100),
+  [RelatedTable] nvarchar(255),
+  [RelatedField] nvarchar(100),
+  [RelationCriteria] nvarchar(500),
+  [IsCustom] bit,
+  [IsAttachedDocument] bit
 );
 
 -- Places, banks --------------------------------------------------------------------------------
@@ -672,7 +689,11 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_TrialBalanceAccountsRelations','OA_TrialBalanceAccountsRelations','Trial balance accounts relations',
  'SELECT [R].[OA_TrialBalanceAccountsRelationsID],[R].[MainAccountID],[MA].[Account] AS [Main account],[R].[CorrAccountID],[CA].[Account] AS [Correspondent account],[R].[DebitCredit],CAST([R].[DebitCredit] AS int) AS [Debit] FROM [OA_TrialBalanceAccountsRelations] AS [R] LEFT JOIN [OA_Accounts] AS [MA] ON [MA].[OA_AccountsID]=[R].[MainAccountID] LEFT JOIN [OA_Accounts] AS [CA] ON [CA].[OA_AccountsID]=[R].[CorrAccountID]'),
 ('ViewOA_TrialBalanceCategories','OA_TrialBalanceCategories','Trial balance categories',
- 'SELECT [TC].[OA_TrialBalanceCategoriesID],[TC].[AccountsID1],[A1].[Account] AS [Account1],[TC].[AccountsID2],[A2].[Account] AS [Account2],[TC].[Note] FROM [OA_TrialBalanceCategories] AS [TC] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[TC].[AccountsID1] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[TC].[AccountsID2]');
+ 'SELECT [TC].[OA_TrialBalanceCategoriesID],[TC].[AccountsID1],[A1].[Account] AS [Account1],[TC].[AccountsID2],[A2].[Account] AS [Account2],[TC].[Note] FROM [OA_TrialBalanceCategories] AS [TC] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[TC].[AccountsID1] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[TC].[AccountsID2]'),
+('ViewOA_CashflowCategories','OA_CashflowCategories','Cash flow categories',
+ 'SELECT [OA_CashflowCategoriesID],[ParentID],[Level],[Leaf],[Abridgment],[Comment],[AlternativeComment] FROM [OA_CashflowCategories]'),
+('ViewOA_CashFlowAccounts','OA_CashFlowAccounts','Cash flow accounts',
+ 'SELECT [CA].[OA_CashFlowAccountsID],[CA].[OA_AccountsID],[A].[Account],[A].[Name],[CA].[NotMoneyAccount] FROM [OA_CashFlowAccounts] AS [CA] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[CA].[OA_AccountsID]');
 
 -- Balances lists the branches of the account tree it sums in these two tables for a moment.
 CREATE TABLE [OA_TreeBranchesIdentity] (
@@ -708,6 +729,20 @@ CREATE TABLE [OA_TrialBalanceCategories] (
   [AccountsID2] int,
   [Note] nvarchar(255)
 );
+
+-- Accounts whose money movements the cash flow report follows.
+CREATE TABLE [OA_CashFlowAccounts] (
+  [OA_CashFlowAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_AccountsID] int,
+  [NotMoneyAccount] bit
+);
+
+-- Cashflow builds its category list from the stored fields of its view.
+INSERT INTO [OA_ViewFields] ([OA_ViewsID],[ParentID],[SequenceNumber],[Field],[Description],[RelatedTable],[RelatedField],[RelationCriteria],[IsCustom],[IsAttachedDocument])
+SELECT [V].[OA_ViewsID],0,[F].[N],[F].[Field],[F].[Field],'','','',0,0 FROM [OA_Views] AS [V],
+ (SELECT 1 AS [N],'OA_CashflowCategoriesID' AS [Field] UNION ALL SELECT 2,'ParentID' UNION ALL SELECT 3,'Level' UNION ALL SELECT 4,'Leaf'
+  UNION ALL SELECT 5,'Abridgment' UNION ALL SELECT 6,'Comment' UNION ALL SELECT 7,'AlternativeComment') AS [F]
+WHERE [V].[ViewName]='ViewOA_CashflowCategories';
 
 
 -- Items and stock documents (B5, B6) ------------------------------------------------------------

@@ -315,5 +315,63 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_TrialBalanceCategories) + (SELECT COUNT(*) FROM OA_TrialBalanceAccountsRelations)")));
             }
         }
+
+        [Fact]
+        public void B4_Cashflow()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CashflowCategories category = new CashflowCategories();
+                Assert.True(category.AddNew(0, db), Errors(db));
+                category.CashflowComment = "Receipts";   // the comment makes the abridgment
+                Assert.True(category.Update(), Errors(db));
+                int parent = category.ID;
+                category = new CashflowCategories();
+                Assert.True(category.AddNew(parent, db), Errors(db));
+                category.CashflowComment = "Sales";
+                Assert.True(category.Update(), Errors(db));
+                Assert.Equal("{Rec}:0:0,{Rec/Sal}:1:1", demo.Scalar("SELECT group_concat(Abridgment || ':' || Level || ':' || Leaf) FROM OA_CashflowCategories"));
+                CashflowCategories b = new CashflowCategories();
+                Assert.True(b.Get("{Rec/Sal}", db), Errors(db));
+                Assert.Equal("{Rec}", b.ParentAbridgment);
+                b.CashflowComment = "Sales receipts";
+                Assert.True(b.Update(), Errors(db));
+                Assert.Equal("Sales receipts", demo.Scalar("SELECT Comment FROM OA_CashflowCategories WHERE Abridgment='{Rec/Sal}'"));
+                Assert.Equal(2, b.GetDataTable(db).Rows.Count);
+                Assert.False(new CashflowCategories().Delete(parent, db));   // it has a sub category
+
+                CashflowAccounts cash = new CashflowAccounts();
+                Assert.True(cash.AddNew(db), Errors(db));
+                cash.OA_AccountsID = 1;
+                Assert.True(cash.Update(), Errors(db));
+                Assert.True(new CashflowAccounts().Get("1110", db), Errors(db));
+                Assert.Single(cash.GetDataTable(db).Rows);
+
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "1210", 100, day);
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true), Errors(db));
+                t.TransactionDate = day.AddDays(2);
+                t.EntriesListView.Rows[0]["Account"] = "1110";
+                t.EntriesListView.Rows[0]["Cash flow"] = "{Rec/Sal}";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "1210";
+                t.EntriesListView.Rows[1]["Credit amount"] = 50;
+                Assert.True(t.Update(true, true), Errors(db));
+                Post(db, "1210", "1110", 20, day.AddDays(3));
+
+                DataTable report = new Cashflow().GetDataTable(db, Period(day.AddDays(1), day.AddDays(5)), 1);
+                Assert.True(report.Rows.Count > 0, Errors(db));
+                Assert.Equal(100.0, D(Row(report, "Comment", "Start")["Total"]));
+                Assert.Equal(50.0, D(Row(report, "Abridgment", "{Rec/Sal}")["Total"]));
+                Assert.Equal(50.0, D(Row(report, "Abridgment", "{Rec}")["Total"]));
+                Assert.Equal(-20.0, D(Row(report, "Comment", "No category turns")["Total"]));
+                Assert.Equal(130.0, D(Row(report, "Comment", "Final")["Total"]));
+
+                Assert.True(new CashflowAccounts().Delete(1, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CashFlowAccounts")));
+            }
+        }
     }
 }
