@@ -373,5 +373,65 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CashFlowAccounts")));
             }
         }
+
+        // An accept operation from supplier 206033754 of one item for 20, as Form1 makes it.
+        static int AcceptOperation(DataBase db, DateTime Date)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            dc.AddNew(db);
+            dc.Code = "206033754";
+            dc.Name = "Supplier";
+            Assert.True(dc.Update(), Errors(db));
+            Item item = new Item();
+            item.AddNew(db);
+            item.Code = "00001";
+            item.Name = "Item";
+            item.RegisterParentAccount = "1610";
+            Assert.True(item.Update(), Errors(db));
+            AcceptOperation op = new AcceptOperation();
+            op.AddNew(db);
+            op.SellerCode = "206033754";
+            op.DocumentDate = Date;
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["OA_ItemsID"] = item.ID;
+            items.Rows[0]["Quantity"] = 10;
+            items.Rows[0]["Price"] = 2;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+            return op.ID;
+        }
+
+        [Fact]
+        public void B4_PaymentAnalize()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = DateTime.Today.AddDays(-5);
+                int operation = AcceptOperation(db, day);
+                string supplier = demo.Scalar("SELECT a.Account FROM OA_Accounts a JOIN OA_DebitorCreditor d ON d.OA_DebitorCreditorID=a.OA_DebitorCreditorID").ToString();
+                int payment = Post(db, supplier, "1110", 15, day.AddDays(1));
+
+                PaymentAnalize analysis = new PaymentAnalize();
+                DataTable payments = analysis.GetDataTablePayments(db, 0, "1", true);
+                Assert.True(payments.Rows.Count == 1, Errors(db));
+                Assert.Equal(payment, Convert.ToInt32(payments.Rows[0]["OA_TransactionsID"]));
+
+                analysis.SetLink(payment.ToString(), operation, db);
+                Assert.True(db.ErrorDataTable.Rows.Count == 0, Errors(db));
+                Assert.Equal(payment.ToString(), demo.Scalar("SELECT group_concat(OA_TransactionsIDLink) FROM OA_TransactionLinks WHERE OA_TransactionsID=" + operation).ToString());
+                Assert.True(Convert.ToBoolean(analysis.GetDataTablePayments(db, 0, "1", true).Rows[0]["AlreadyUsed"]));
+
+                DataTable report = analysis.GetDataTable(db, Period(day.AddDays(-1), day.AddDays(3)));
+                Assert.True(report.Rows.Count == 2, Errors(db));
+                DataRow op = Row(report, "OA_TransactionsID", operation);
+                Assert.Equal(new[] { -20.0, 15.0, -5.0 }, new[] { D(op["Amount"]), D(op["Paid amount"]), D(op["Amount to be paid"]) });
+                Assert.Equal(D(op["ID"]), D(Row(report, "OA_TransactionsID", payment)["ParentID"]));
+
+                analysis.DeleteLink(new[] { operation + "," + payment }, db);
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionLinks")));
+            }
+        }
     }
 }
