@@ -433,5 +433,54 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionLinks")));
             }
         }
+
+        [Fact]
+        public void B3_StockEntriesWriteOffByFIFO()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Item item = new Item();
+                item.AddNew(db);
+                item.Code = "00001";
+                item.Name = "Item";
+                item.RegisterParentAccount = "1610";
+                Assert.True(item.Update(), Errors(db));
+                Account a = new Account();
+                int itemAccountID = a.GetItemAccountByParent("1610", item.ID, db, true, true);
+                Assert.True(a.Get(itemAccountID, db), Errors(db));
+                string itemAccount = a.AccountNumber;
+                Assert.Equal(item.ID, a.OA_ItemsID);
+
+                DateTime day = new DateTime(2026, 3, 10);
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true), Errors(db));
+                t.TransactionDate = day;
+                t.EntriesListView.Rows[0]["Account"] = itemAccount;
+                t.EntriesListView.Rows[0]["Debit quantity"] = 10;
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "3110";
+                t.EntriesListView.Rows[1]["Credit amount"] = 20;
+                Assert.True(t.Update(true, true), Errors(db));
+
+                t = new Transaction();
+                Assert.True(t.AddNew(db, true), Errors(db));
+                t.TransactionDate = day.AddDays(2);
+                t.EntriesListView.Rows[0]["Account"] = "3340";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = itemAccount;
+                t.EntriesListView.Rows[1]["Credit quantity"] = 4;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.Equal("3340:8.0:0.0," + itemAccount + ":-8.0:-4.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Stock) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+
+                DPCC period = Period(day.AddDays(1), day.AddDays(5));
+                DataTable balances = new AccountBalances().GetDataTable(db, period, 0, 0, "[Account]=N'" + itemAccount + "'");
+                Assert.True(balances.Rows.Count == 1, Errors(db));
+                Assert.Equal(new[] { 12.0, 6.0, 2.0 }, new[] { D(balances.Rows[0]["Debit balance"]), D(balances.Rows[0]["Stock balance"]), D(balances.Rows[0]["Unit cost"]) });
+                DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, itemAccount);
+                Assert.True(detailed.Rows.Count == 3, Errors(db));
+                Assert.Equal(6.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
+            }
+        }
     }
 }
