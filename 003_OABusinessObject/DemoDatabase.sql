@@ -234,7 +234,8 @@ CREATE TABLE [OA_DebitorCreditorGroup] (
 
 CREATE TABLE [OA_SalePriceTypes] (
   [OA_SalePriceTypesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Description] nvarchar(100)
+  [Description] nvarchar(100),
+  [IsClosed] bit
 );
 
 CREATE TABLE [OA_DebitorCreditor] (
@@ -643,6 +644,26 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 
 
 -- Items and stock documents (B5, B6) ------------------------------------------------------------
+
+CREATE TABLE [OA_SalePrices] (
+  [OA_SalePricesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ItemsID] int,
+  [OA_SalePriceTypesID] int,
+  [SalePrice] float,
+  [OA_CurrenciesID] int
+);
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_ItemGroup','OA_ItemGroup','Item groups',
+ 'SELECT [G].[OA_ItemGroupID],[G].[Name] FROM [OA_ItemGroup] AS [G]'),
+('ViewOA_Manufacturers','OA_Manufacturers','Manufacturers',
+ 'SELECT [M].[OA_ManufacturersID],[M].[Name] FROM [OA_Manufacturers] AS [M]'),
+('ViewOA_SalePriceTypes','OA_SalePriceTypes','Sale price types',
+ 'SELECT [T].[OA_SalePriceTypesID],[T].[Description],[T].[IsClosed] AS [Is closed] FROM [OA_SalePriceTypes] AS [T]'),
+('ViewOA_SalePrices','OA_SalePrices','Sale prices',
+ 'SELECT [P].[OA_SalePricesID],[P].[OA_ItemsID],[P].[OA_SalePriceTypesID],[T].[Description],[P].[SalePrice] AS [Sale price],[P].[OA_CurrenciesID],[C].[Currency] FROM [OA_SalePrices] AS [P] LEFT JOIN [OA_SalePriceTypes] AS [T] ON [T].[OA_SalePriceTypesID]=[P].[OA_SalePriceTypesID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[P].[OA_CurrenciesID]'),
+('ViewOA_Service','OA_Items','Services',
+ 'SELECT [I].[OA_ItemsID],[I].[Code],[I].[Name],[I].[OA_AccountsID],[A].[Account] AS [Expense account for service purchase],[I].[ItemType] AS [Item type],[G].[Name] AS [Group],[I].[OA_ItemGroupID],[I].[Comment],[S].[Unit],[I].[OA_StockUnitsID],[I].[SalePrice] AS [Sale price],[I].[OA_CurrenciesID],[C].[Currency],[I].[VATType] AS [VAT type] FROM [OA_Items] AS [I] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[I].[OA_AccountsID] LEFT JOIN [OA_ItemGroup] AS [G] ON [G].[OA_ItemGroupID]=[I].[OA_ItemGroupID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[I].[OA_CurrenciesID] WHERE [I].[ItemType]=2');
 
 
 
