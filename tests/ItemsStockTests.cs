@@ -2,6 +2,7 @@
 // fresh demo database, asserting what lands in the database; then the rules those jobs rest on.
 using System;
 using System.Data;
+using GalmeBex;
 using OA_BusinessObject;
 using Xunit;
 
@@ -85,6 +86,72 @@ namespace OA.Tests
                 Assert.True(group.Delete(group.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ItemGroup")));
+            }
+        }
+
+        static void NewSupplier(DataBase db, string Code)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            if (dc.Get(Code, db)) return;
+            dc.AddNew(db);
+            dc.Code = Code;
+            dc.Name = "Supplier " + Code;
+            Assert.True(dc.Update(), Errors(db));
+        }
+
+        // An accept operation as Form1's P3 posts it: Quantity of each item at Price (VAT 18%).
+        static int Accept(DataBase db, int ItemID, double Quantity, double Price)
+        {
+            NewSupplier(db, "206033754");
+            AcceptOperation op = new AcceptOperation();
+            Assert.True(op.AddNew(db), Errors(db));
+            op.SellerCode = "206033754";
+            op.DocumentDate = DateTime.Now;
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["OA_ItemsID"] = ItemID;
+            items.Rows[0]["Quantity"] = Quantity;
+            items.Rows[0]["Price"] = Price;
+            items.Rows[0]["VATRate"] = 18;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+            return op.ID;
+        }
+
+        // Stock of the item's register account (below 1610), from the entries.
+        static double Stock(DemoDatabase demo, int ItemID)
+        {
+            return Convert.ToDouble(demo.Scalar("SELECT COALESCE(SUM(e.Stock),0) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.OA_ItemsID=" + ItemID));
+        }
+
+        [Fact]
+        public void B6_AcceptOperationListGetUpdateResetPricesDelete()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                int id = Accept(db, item, 10, 2);
+                Assert.Equal(10.0, Stock(demo, item));
+
+                AcceptOperation op = new AcceptOperation();
+                DataTable list = op.GetDataTable(db);
+                Assert.Equal(1, list.Rows.Count);
+                Assert.Equal("206033754", list.Rows[0]["Seller code"]);
+
+                Assert.True(op.GetByID(id, db), Errors(db));
+                Assert.Equal(20.0, op.Amount);
+                op.DocumentComment = "Checked";
+                SalePriceChangingReasonENUM reason = 0;
+                op.BeforeAcceptResetPrices += (sender, e) => reason = e.ResetSalePriceReason;
+                op.ResetPrices(0, SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
+                Assert.Equal(SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate, reason);
+                Assert.True(op.Update(), Errors(db));
+                Assert.Equal("Checked", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
+
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));
+                Assert.Equal(0.0, Stock(demo, item));
             }
         }
     }
