@@ -420,6 +420,8 @@ CREATE TABLE [OA_Transactions] (
   [OA_PayedVATAccountID] int,
   [OA_PayedExciseAccountID] int,
   [OA_IncomeAccountForFreeSupplyID] int,
+  [OA_ExpenseForWriteOffAccountsID] int,
+  [OA_ExpenseAccountForFixedAssetWriteOffID] int,
   [DebitorCreditorVATType] int,
   [OwnerVATType] int,
   [RS_Waybill_ID] int,
@@ -664,6 +666,25 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [P].[OA_SalePricesID],[P].[OA_ItemsID],[P].[OA_SalePriceTypesID],[T].[Description],[P].[SalePrice] AS [Sale price],[P].[OA_CurrenciesID],[C].[Currency] FROM [OA_SalePrices] AS [P] LEFT JOIN [OA_SalePriceTypes] AS [T] ON [T].[OA_SalePriceTypesID]=[P].[OA_SalePriceTypesID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[P].[OA_CurrenciesID]'),
 ('ViewOA_Service','OA_Items','Services',
  'SELECT [I].[OA_ItemsID],[I].[Code],[I].[Name],[I].[OA_AccountsID],[A].[Account] AS [Expense account for service purchase],[I].[ItemType] AS [Item type],[G].[Name] AS [Group],[I].[OA_ItemGroupID],[I].[Comment],[S].[Unit],[I].[OA_StockUnitsID],[I].[SalePrice] AS [Sale price],[I].[OA_CurrenciesID],[C].[Currency],[I].[VATType] AS [VAT type] FROM [OA_Items] AS [I] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[I].[OA_AccountsID] LEFT JOIN [OA_ItemGroup] AS [G] ON [G].[OA_ItemGroupID]=[I].[OA_ItemGroupID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[I].[OA_CurrenciesID] WHERE [I].[ItemType]=2');
+
+
+
+-- Write-off operations: transaction type, options and expense account 7110.
+INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
+('7110','Cost of goods written off','',0,0,1,0,0,0,0,0,0);
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Write off operation','D8EBEA85-FF7A-4459-8293-6F280D17A818',1,'');
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES (NULL,'Write off operations',NULL,NULL);
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES
+((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Expense account for item write off','7110'),
+((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Expense account for fixed asset write off','7110'),
+((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Always reflect information in accounting entries after performing a managerial operation','True');
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_WriteOffOperations','OA_Transactions','Write off operations',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[CC].[Name] AS [Cost centre],[A1].[Account] AS [Expense account for item write off],[A2].[Account] AS [Expense account for fixed asset write off],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseForWriteOffAccountsID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseAccountForFixedAssetWriteOffID] WHERE [OA_TransactionTypes].[GUID]=''D8EBEA85-FF7A-4459-8293-6F280D17A818'''),
+('ViewOA_WriteOffOperationItems','OA_ManagerialEntries','Write off operation items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
 
 
 

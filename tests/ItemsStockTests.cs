@@ -99,14 +99,15 @@ namespace OA.Tests
             Assert.True(dc.Update(), Errors(db));
         }
 
-        // An accept operation as Form1's P3 posts it: Quantity of each item at Price (VAT 18%).
+        // An accept operation as Form1's P3 posts it: Quantity of the item at Price (VAT 18%).
         static int Accept(DataBase db, int ItemID, double Quantity, double Price)
         {
             NewSupplier(db, "206033754");
             AcceptOperation op = new AcceptOperation();
             Assert.True(op.AddNew(db), Errors(db));
             op.SellerCode = "206033754";
-            op.DocumentDate = DateTime.Now;
+            // A minute back: stock is read up to a later document's date, to the second.
+            op.DocumentDate = DateTime.Now.AddMinutes(-1);
             DataTable items = op.GetDataTableItems();
             items.Rows.Add();
             items.Rows[0]["OA_ItemsID"] = ItemID;
@@ -152,6 +153,38 @@ namespace OA.Tests
                 Assert.True(op.Delete(id, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));
                 Assert.Equal(0.0, Stock(demo, item));
+            }
+        }
+
+        [Fact]
+        public void B6_WriteOffOperationTakesStockOut()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                Accept(db, item, 10, 2);
+
+                WriteOffOperation op = new WriteOffOperation();
+                Assert.True(op.AddNew(db), Errors(db));
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 4;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(6.0, Stock(demo, item));
+                // At cost: 4 of the 10 accepted for 16.95 net of VAT.
+                Assert.Equal(6.78, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.Account='7110'")));
+
+                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.True(op.Get(id, db), Errors(db));
+                op.DocumentComment = "Broken";
+                Assert.True(op.Update(), Errors(db));
+                Assert.Equal("Broken", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(10.0, Stock(demo, item));
             }
         }
     }
