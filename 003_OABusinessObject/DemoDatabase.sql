@@ -421,6 +421,9 @@ CREATE TABLE [OA_Transactions] (
   [OA_PayedExciseAccountID] int,
   [OA_IncomeAccountForFreeSupplyID] int,
   [OA_ExpenseForWriteOffAccountsID] int,
+  [OA_ParentAccountOfSupplierID] int,
+  [OA_PurchasedItemReturnAccountID] int,
+  [OA_PayedExciseAccountsID] int,
   [OA_ExpenseAccountForFixedAssetWriteOffID] int,
   [DebitorCreditorVATType] int,
   [OwnerVATType] int,
@@ -685,6 +688,26 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[CC].[Name] AS [Cost centre],[A1].[Account] AS [Expense account for item write off],[A2].[Account] AS [Expense account for fixed asset write off],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseForWriteOffAccountsID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseAccountForFixedAssetWriteOffID] WHERE [OA_TransactionTypes].[GUID]=''D8EBEA85-FF7A-4459-8293-6F280D17A818'''),
 ('ViewOA_WriteOffOperationItems','OA_ManagerialEntries','Write off operation items',
  'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
+
+
+
+-- Return to supplier operations: transaction type, options; the price difference goes to 7120.
+INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
+('7120','Result of returns to suppliers','',0,0,1,0,0,0,0,0,0);
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Return to supplier operation','BC1B5A6E-07AE-4933-A34C-9ED7F923C5B8',1,'');
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES (NULL,'Return to supplier operations',NULL,NULL);
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) SELECT [OA_SystemOptionsID],NULL,[K],[V] FROM [OA_SystemOptions],
+ (SELECT 'Parent account of supplier' AS [K],'3110' AS [V] UNION ALL SELECT 'Purchased item return account','7120' UNION ALL SELECT 'Expense account for item write off','7110'
+  UNION ALL SELECT 'Expense account for fixed asset write off','7110' UNION ALL SELECT 'Payed VAT account','3340' UNION ALL SELECT 'Payed excise account',''
+  UNION ALL SELECT 'Always reflect information in accounting entries after performing a managerial operation','True')
+ WHERE [SectionName]='Return to supplier operations';
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_ReturnToSupplierOperations','OA_Transactions','Return to supplier operations',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[S].[Code] AS [Seller code],[S].[Name] AS [Seller],[SP].[Code] AS [Supplier code],[SP].[Name] AS [Supplier],[CC].[Name] AS [Cost centre],[C].[Currency],[A1].[Account] AS [Parent account of supplier],[A2].[Account] AS [Purchased item return account],[A3].[Account] AS [Expense account for item write off],[A4].[Account] AS [Expense account for fixed asset write off],[A5].[Account] AS [Payed VAT account],[A6].[Account] AS [Payed excise account],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [S] ON [S].[OA_DebitorCreditorID]=[OA_Transactions].[SellerID] LEFT JOIN [OA_DebitorCreditor] AS [SP] ON [SP].[OA_DebitorCreditorID]=[OA_Transactions].[SupplierID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ParentAccountOfSupplierID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_PurchasedItemReturnAccountID] LEFT JOIN [OA_Accounts] AS [A3] ON [A3].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseForWriteOffAccountsID] LEFT JOIN [OA_Accounts] AS [A4] ON [A4].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseAccountForFixedAssetWriteOffID] LEFT JOIN [OA_Accounts] AS [A5] ON [A5].[OA_AccountsID]=[OA_Transactions].[OA_PayedVATAccountID] LEFT JOIN [OA_Accounts] AS [A6] ON [A6].[OA_AccountsID]=[OA_Transactions].[OA_PayedExciseAccountsID] WHERE [OA_TransactionTypes].[GUID]=''BC1B5A6E-07AE-4933-A34C-9ED7F923C5B8'''),
+('ViewOA_ReturnToSupplierOperationItems','OA_ManagerialEntries','Return to supplier operation items',
+ (SELECT [ViewDeclaration] FROM [OA_Views] WHERE [ViewName]='ViewOA_AcceptOperationItems'));
 
 
 

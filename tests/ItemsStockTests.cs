@@ -187,5 +187,36 @@ namespace OA.Tests
                 Assert.Equal(10.0, Stock(demo, item));
             }
         }
+
+        [Fact]
+        public void B6_ReturnToSupplierSendsStockBack()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                Accept(db, item, 10, 2);
+
+                ReturnToSupplier op = new ReturnToSupplier();
+                Assert.True(op.AddNew(db), Errors(db));
+                op.SellerCode = "206033754";
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 3;
+                items.Rows[0]["Price"] = 2;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(7.0, Stock(demo, item));
+                Assert.Equal(6.0, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '3110 %'")));
+
+                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.True(op.Get(id, db), Errors(db));
+                Assert.Equal("206033754", op.SellerCode);
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(10.0, Stock(demo, item));
+            }
+        }
     }
 }
