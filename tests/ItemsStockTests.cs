@@ -218,5 +218,37 @@ namespace OA.Tests
                 Assert.Equal(10.0, Stock(demo, item));
             }
         }
+
+        [Fact]
+        public void B6_ReturnFromCustomerBringsStockIn()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                NewSupplier(db, "01001001");
+
+                ReturnFromCustomer op = new ReturnFromCustomer();
+                Assert.True(op.AddNew(db), Errors(db));
+                op.BuyerCode = "01001001";
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 2;
+                items.Rows[0]["Price"] = 5.9;
+                items.Rows[0]["Unit prime cost"] = 4;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(2.0, Stock(demo, item));
+                Assert.Equal(-11.8, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1410 %'")));
+
+                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.True(op.Get(id, db), Errors(db));
+                Assert.Equal("01001001", op.BuyerCode);
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(0.0, Stock(demo, item));
+            }
+        }
     }
 }
