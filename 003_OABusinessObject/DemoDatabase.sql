@@ -421,6 +421,8 @@ CREATE TABLE [OA_Transactions] (
   [OA_PayedExciseAccountID] int,
   [OA_IncomeAccountForFreeSupplyID] int,
   [OA_ExpenseForWriteOffAccountsID] int,
+  [ToOA_CostCentreID] int,
+  [OA_SalePriceTypesID] int,
   [BuyerID] int,
   [ReceiverID] int,
   [Supplier] nvarchar(255),
@@ -531,6 +533,7 @@ CREATE TABLE [OA_ManagerialEntries] (
   [IsInvoiceExpense] bit,
   [FreeSupply] bit,
   [UnitPrimeCost] float,
+  [OA_AccountsIDTo] int,
   [PrimeCost] float,
   [RSItemVATType] int,
   [ItemCode] nvarchar(50),
@@ -740,6 +743,17 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[B].[Code] AS [Buyer code],[B].[Name] AS [Buyer name],[R].[Code] AS [Receiver code],[R].[Name] AS [Receiver name],[CC].[Name] AS [Cost centre],[C].[Currency],[A1].[Account] AS [Parent account for a buyer],[A2].[Account] AS [Income account for equalize],[A3].[Account] AS [Incomes account for zero VAT return],[A4].[Account] AS [Incomes account for untaxed return],[A5].[Account] AS [Returned good loss account],[A6].[Account] AS [Payed VAT account],[A7].[Account] AS [Payed excise account],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [B] ON [B].[OA_DebitorCreditorID]=[OA_Transactions].[BuyerID] LEFT JOIN [OA_DebitorCreditor] AS [R] ON [R].[OA_DebitorCreditorID]=[OA_Transactions].[ReceiverID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ParentAccountForBuyerID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForEqualizeID] LEFT JOIN [OA_Accounts] AS [A3] ON [A3].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForZeroVATID] LEFT JOIN [OA_Accounts] AS [A4] ON [A4].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForUntaxedID] LEFT JOIN [OA_Accounts] AS [A5] ON [A5].[OA_AccountsID]=[OA_Transactions].[OA_ReturnedGoodLossAccountID] LEFT JOIN [OA_Accounts] AS [A6] ON [A6].[OA_AccountsID]=[OA_Transactions].[OA_PayedVATAccountID] LEFT JOIN [OA_Accounts] AS [A7] ON [A7].[OA_AccountsID]=[OA_Transactions].[OA_PayedExciseAccountID] WHERE [OA_TransactionTypes].[GUID]=''D535E216-9A2E-4049-AF77-70B03859F948'''),
 ('ViewOA_ReturnFromCustomerOperationItems','OA_ManagerialEntries','Return from customer operation items',
  'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[UnitPrimeCost] AS [Unit prime cost],[M].[PrimeCost] AS [Prime cost],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID],[M].[ItemCode] AS [RS item code],[M].[Item] AS [RS item name],[M].[Unit] AS [RS item unit],[M].[RSItemVATType] AS [RS item VAT type] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
+
+
+
+-- Orders of transfers (between cost centres): transaction type and views.
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Order of transfer','C996BECD-7441-4D07-988D-4A1C2190383D',1,'');
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_OrdersOfTransfers','OA_Transactions','Orders of transfers',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[CF].[Name] AS [Cost centre from],[CT].[Name] AS [Cost centre to],[OA_Transactions].[Amount],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_CostCentre] AS [CF] ON [CF].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_CostCentre] AS [CT] ON [CT].[OA_CostCentreID]=[OA_Transactions].[ToOA_CostCentreID] WHERE [OA_TransactionTypes].[GUID]=''C996BECD-7441-4D07-988D-4A1C2190383D'''),
+('ViewOA_OrdersOfTransfersItems','OA_ManagerialEntries','Orders of transfers items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[OA_AccountsIDTo],[AT].[Account] AS [Parent account for destination item],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID] LEFT JOIN [OA_Accounts] AS [AT] ON [AT].[OA_AccountsID]=[M].[OA_AccountsIDTo]');
 
 
 

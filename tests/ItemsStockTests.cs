@@ -250,5 +250,46 @@ namespace OA.Tests
                 Assert.Equal(0.0, Stock(demo, item));
             }
         }
+
+        // No dongle: the evaluation copy has no managerial-accounting licence, so these objects
+        // refuse to save and their lists come back empty, each with error 51214.
+        [Fact]
+        public void ManagerialObjectsAreRefusedWithoutTheLicence()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+
+                Manufacturers maker = new Manufacturers();
+                Assert.True(maker.AddNew(db), Errors(db));
+                maker.Name = "Maker";
+                Assert.False(maker.Update());
+                Assert.Equal("51214", LastError(db));
+                Assert.Equal(0, maker.GetDataTable(db).Rows.Count);
+
+                SalePriceTypes types = new SalePriceTypes();
+                Assert.True(types.AddNew(db), Errors(db));
+                types.Description = "Retail";
+                Assert.False(types.Update());
+                Assert.Equal("51214", LastError(db));
+
+                OrdersOfTransfers order = new OrdersOfTransfers();
+                Assert.True(order.AddNew(db), Errors(db));
+                DataTable items = order.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 1;
+                SalePriceChangingReasonENUM reason = 0;
+                order.BeforeOrdersOfTransferResetPrices += (sender, e) => reason = e.SalePriceChangingReason;
+                order.ResetPrices(0, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                Assert.Equal(SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType, reason);
+                Assert.False(order.Update());
+                Assert.Equal("51214", LastError(db));
+                Assert.Equal(0, order.GetDataTable(db).Rows.Count);
+
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_Transactions)")));
+            }
+        }
     }
 }
