@@ -157,13 +157,13 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B6_WriteOffOperationTakesStockOut()
+        public void B6_WriteOffOperationTakesStockOutOfTheInvoiceLine()
         {
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
                 int item = NewItem(db, "00001");
-                Accept(db, item, 10, 2);
+                int accept = Accept(db, item, 10, 2);
 
                 WriteOffOperation op = new WriteOffOperation();
                 Assert.True(op.AddNew(db), Errors(db));
@@ -177,6 +177,10 @@ namespace OA.Tests
                 Assert.Equal(6.0, Stock(demo, item));
                 // At cost: 4 of the 10 accepted for 16.95 net of VAT.
                 Assert.Equal(6.78, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.Account='7110'")));
+
+                // The accepted invoice line, and what FIFO has taken from it.
+                DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, accept).Rows[0];
+                Assert.Equal("10 4 6", invoice["Invoice quantity"] + " " + invoice["WriteOff quantity"] + " " + invoice["Balance (quantity)"]);
 
                 Assert.Equal(1, op.GetDataTable(db).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
