@@ -256,7 +256,8 @@ CREATE TABLE [OA_DebitorCreditorGroup] (
 
 CREATE TABLE [OA_SalePriceTypes] (
   [OA_SalePriceTypesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Description] nvarchar(100)
+  [Description] nvarchar(100),
+  [IsClosed] bit
 );
 
 CREATE TABLE [OA_DebitorCreditor] (
@@ -441,6 +442,21 @@ CREATE TABLE [OA_Transactions] (
   [OA_PayedVATAccountID] int,
   [OA_PayedExciseAccountID] int,
   [OA_IncomeAccountForFreeSupplyID] int,
+  [OA_ExpenseForWriteOffAccountsID] int,
+  [ToOA_CostCentreID] int,
+  [OA_SalePriceTypesID] int,
+  [BuyerID] int,
+  [ReceiverID] int,
+  [Supplier] nvarchar(255),
+  [OA_ParentAccountForBuyerID] int,
+  [OA_IncomeAccountForEqualizeID] int,
+  [OA_IncomeAccountForZeroVATID] int,
+  [OA_IncomeAccountForUntaxedID] int,
+  [OA_ReturnedGoodLossAccountID] int,
+  [OA_ParentAccountOfSupplierID] int,
+  [OA_PurchasedItemReturnAccountID] int,
+  [OA_PayedExciseAccountsID] int,
+  [OA_ExpenseAccountForFixedAssetWriteOffID] int,
   [DebitorCreditorVATType] int,
   [OwnerVATType] int,
   [RS_Waybill_ID] int,
@@ -540,6 +556,10 @@ CREATE TABLE [OA_ManagerialEntries] (
   [SupplierItemVATType] int,
   [IsInvoiceExpense] bit,
   [FreeSupply] bit,
+  [UnitPrimeCost] float,
+  [OA_AccountsIDTo] int,
+  [PrimeCost] float,
+  [RSItemVATType] int,
   [ItemCode] nvarchar(50),
   [Item] nvarchar(255),
   [Unit] nvarchar(20)
@@ -863,6 +883,97 @@ WHERE [V].[ViewName]='ViewOA_CashflowCategories';
 
 
 -- Items and stock documents (B5, B6) ------------------------------------------------------------
+
+CREATE TABLE [OA_SalePrices] (
+  [OA_SalePricesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ItemsID] int,
+  [OA_SalePriceTypesID] int,
+  [SalePrice] float,
+  [OA_CurrenciesID] int
+);
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_ItemGroup','OA_ItemGroup','Item groups',
+ 'SELECT [G].[OA_ItemGroupID],[G].[Name] FROM [OA_ItemGroup] AS [G]'),
+('ViewOA_Manufacturers','OA_Manufacturers','Manufacturers',
+ 'SELECT [M].[OA_ManufacturersID],[M].[Name] FROM [OA_Manufacturers] AS [M]'),
+('ViewOA_SalePriceTypes','OA_SalePriceTypes','Sale price types',
+ 'SELECT [T].[OA_SalePriceTypesID],[T].[Description],[T].[IsClosed] AS [Is closed] FROM [OA_SalePriceTypes] AS [T]'),
+('ViewOA_SalePrices','OA_SalePrices','Sale prices',
+ 'SELECT [P].[OA_SalePricesID],[P].[OA_ItemsID],[P].[OA_SalePriceTypesID],[T].[Description],[P].[SalePrice] AS [Sale price],[P].[OA_CurrenciesID],[C].[Currency] FROM [OA_SalePrices] AS [P] LEFT JOIN [OA_SalePriceTypes] AS [T] ON [T].[OA_SalePriceTypesID]=[P].[OA_SalePriceTypesID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[P].[OA_CurrenciesID]'),
+('ViewOA_Service','OA_Items','Services',
+ 'SELECT [I].[OA_ItemsID],[I].[Code],[I].[Name],[I].[OA_AccountsID],[A].[Account] AS [Expense account for service purchase],[I].[ItemType] AS [Item type],[G].[Name] AS [Group],[I].[OA_ItemGroupID],[I].[Comment],[S].[Unit],[I].[OA_StockUnitsID],[I].[SalePrice] AS [Sale price],[I].[OA_CurrenciesID],[C].[Currency],[I].[VATType] AS [VAT type] FROM [OA_Items] AS [I] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[I].[OA_AccountsID] LEFT JOIN [OA_ItemGroup] AS [G] ON [G].[OA_ItemGroupID]=[I].[OA_ItemGroupID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[I].[OA_CurrenciesID] WHERE [I].[ItemType]=2');
+
+
+
+-- Write-off operations: transaction type, options and expense account 7110.
+INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
+('7110','Cost of goods written off','',0,0,1,0,0,0,0,0,0);
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Write off operation','D8EBEA85-FF7A-4459-8293-6F280D17A818',1,'');
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES (NULL,'Write off operations',NULL,NULL);
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES
+((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Expense account for item write off','7110'),
+((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Expense account for fixed asset write off','7110'),
+((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Always reflect information in accounting entries after performing a managerial operation','True');
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_WriteOffOperations','OA_Transactions','Write off operations',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[CC].[Name] AS [Cost centre],[A1].[Account] AS [Expense account for item write off],[A2].[Account] AS [Expense account for fixed asset write off],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseForWriteOffAccountsID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseAccountForFixedAssetWriteOffID] WHERE [OA_TransactionTypes].[GUID]=''D8EBEA85-FF7A-4459-8293-6F280D17A818'''),
+('ViewOA_WriteOffOperationItems','OA_ManagerialEntries','Write off operation items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
+
+
+
+-- Return to supplier operations: transaction type, options; the price difference goes to 7120.
+INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
+('7120','Result of returns to suppliers','',0,0,1,0,0,0,0,0,0);
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Return to supplier operation','BC1B5A6E-07AE-4933-A34C-9ED7F923C5B8',1,'');
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES (NULL,'Return to supplier operations',NULL,NULL);
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) SELECT [OA_SystemOptionsID],NULL,[K],[V] FROM [OA_SystemOptions],
+ (SELECT 'Parent account of supplier' AS [K],'3110' AS [V] UNION ALL SELECT 'Purchased item return account','7120' UNION ALL SELECT 'Expense account for item write off','7110'
+  UNION ALL SELECT 'Expense account for fixed asset write off','7110' UNION ALL SELECT 'Payed VAT account','3340' UNION ALL SELECT 'Payed excise account',''
+  UNION ALL SELECT 'Always reflect information in accounting entries after performing a managerial operation','True')
+ WHERE [SectionName]='Return to supplier operations';
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_ReturnToSupplierOperations','OA_Transactions','Return to supplier operations',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[S].[Code] AS [Seller code],[S].[Name] AS [Seller],[SP].[Code] AS [Supplier code],[SP].[Name] AS [Supplier],[CC].[Name] AS [Cost centre],[C].[Currency],[A1].[Account] AS [Parent account of supplier],[A2].[Account] AS [Purchased item return account],[A3].[Account] AS [Expense account for item write off],[A4].[Account] AS [Expense account for fixed asset write off],[A5].[Account] AS [Payed VAT account],[A6].[Account] AS [Payed excise account],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [S] ON [S].[OA_DebitorCreditorID]=[OA_Transactions].[SellerID] LEFT JOIN [OA_DebitorCreditor] AS [SP] ON [SP].[OA_DebitorCreditorID]=[OA_Transactions].[SupplierID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ParentAccountOfSupplierID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_PurchasedItemReturnAccountID] LEFT JOIN [OA_Accounts] AS [A3] ON [A3].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseForWriteOffAccountsID] LEFT JOIN [OA_Accounts] AS [A4] ON [A4].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseAccountForFixedAssetWriteOffID] LEFT JOIN [OA_Accounts] AS [A5] ON [A5].[OA_AccountsID]=[OA_Transactions].[OA_PayedVATAccountID] LEFT JOIN [OA_Accounts] AS [A6] ON [A6].[OA_AccountsID]=[OA_Transactions].[OA_PayedExciseAccountsID] WHERE [OA_TransactionTypes].[GUID]=''BC1B5A6E-07AE-4933-A34C-9ED7F923C5B8'''),
+('ViewOA_ReturnToSupplierOperationItems','OA_ManagerialEntries','Return to supplier operation items',
+ (SELECT [ViewDeclaration] FROM [OA_Views] WHERE [ViewName]='ViewOA_AcceptOperationItems'));
+
+
+
+-- Return from customer operations: transaction type, options, buyers' account 1410, revenue 6110.
+INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
+('1410','Receivables from buyers','',0,0,1,0,0,0,0,0,0),
+('6110','Revenue from sales','',0,0,1,1,0,0,0,0,0);
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Return from customer operation','D535E216-9A2E-4049-AF77-70B03859F948',1,'');
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES (NULL,'Return from customer operations',NULL,NULL);
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) SELECT [OA_SystemOptionsID],NULL,[K],[V] FROM [OA_SystemOptions],
+ (SELECT 'Parent account for buyer' AS [K],'1410' AS [V] UNION ALL SELECT 'Income account for equalize','6110' UNION ALL SELECT 'Incomes account for zero VAT return','6110'
+  UNION ALL SELECT 'Incomes account for untaxed return','6110' UNION ALL SELECT 'Returned good loss account','7110' UNION ALL SELECT 'Payed VAT account','3340'
+  UNION ALL SELECT 'Payed excise account','' UNION ALL SELECT 'Always reflect information in accounting entries after performing a managerial operation','True')
+ WHERE [SectionName]='Return from customer operations';
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_ReturnFromCustomerOperations','OA_Transactions','Return from customer operations',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[B].[Code] AS [Buyer code],[B].[Name] AS [Buyer name],[R].[Code] AS [Receiver code],[R].[Name] AS [Receiver name],[CC].[Name] AS [Cost centre],[C].[Currency],[A1].[Account] AS [Parent account for a buyer],[A2].[Account] AS [Income account for equalize],[A3].[Account] AS [Incomes account for zero VAT return],[A4].[Account] AS [Incomes account for untaxed return],[A5].[Account] AS [Returned good loss account],[A6].[Account] AS [Payed VAT account],[A7].[Account] AS [Payed excise account],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [B] ON [B].[OA_DebitorCreditorID]=[OA_Transactions].[BuyerID] LEFT JOIN [OA_DebitorCreditor] AS [R] ON [R].[OA_DebitorCreditorID]=[OA_Transactions].[ReceiverID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ParentAccountForBuyerID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForEqualizeID] LEFT JOIN [OA_Accounts] AS [A3] ON [A3].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForZeroVATID] LEFT JOIN [OA_Accounts] AS [A4] ON [A4].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForUntaxedID] LEFT JOIN [OA_Accounts] AS [A5] ON [A5].[OA_AccountsID]=[OA_Transactions].[OA_ReturnedGoodLossAccountID] LEFT JOIN [OA_Accounts] AS [A6] ON [A6].[OA_AccountsID]=[OA_Transactions].[OA_PayedVATAccountID] LEFT JOIN [OA_Accounts] AS [A7] ON [A7].[OA_AccountsID]=[OA_Transactions].[OA_PayedExciseAccountID] WHERE [OA_TransactionTypes].[GUID]=''D535E216-9A2E-4049-AF77-70B03859F948'''),
+('ViewOA_ReturnFromCustomerOperationItems','OA_ManagerialEntries','Return from customer operation items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[UnitPrimeCost] AS [Unit prime cost],[M].[PrimeCost] AS [Prime cost],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID],[M].[ItemCode] AS [RS item code],[M].[Item] AS [RS item name],[M].[Unit] AS [RS item unit],[M].[RSItemVATType] AS [RS item VAT type] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
+
+
+
+-- Orders of transfers (between cost centres): transaction type and views.
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Order of transfer','C996BECD-7441-4D07-988D-4A1C2190383D',1,'');
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_OrdersOfTransfers','OA_Transactions','Orders of transfers',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[CF].[Name] AS [Cost centre from],[CT].[Name] AS [Cost centre to],[OA_Transactions].[Amount],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_CostCentre] AS [CF] ON [CF].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_CostCentre] AS [CT] ON [CT].[OA_CostCentreID]=[OA_Transactions].[ToOA_CostCentreID] WHERE [OA_TransactionTypes].[GUID]=''C996BECD-7441-4D07-988D-4A1C2190383D'''),
+('ViewOA_OrdersOfTransfersItems','OA_ManagerialEntries','Orders of transfers items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[OA_AccountsIDTo],[AT].[Account] AS [Parent account for destination item],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID] LEFT JOIN [OA_Accounts] AS [AT] ON [AT].[OA_AccountsID]=[M].[OA_AccountsIDTo]');
 
 
 
