@@ -426,7 +426,26 @@ CREATE TABLE [OA_Transactions] (
   [RS_VAT_ID] int,
   [RS_VAT_Number] nvarchar(50),
   [RS_TaxDocument_ID] int,
-  [RS_TaxDocument_Number] nvarchar(50)
+  [RS_TaxDocument_Number] nvarchar(50),
+  [Supplier] nvarchar(255),
+  [SupplierCode] nvarchar(50),
+  [SupplierBankID] int,
+  [SupplierBankCode] nvarchar(50),
+  [SupplierBankName] nvarchar(255),
+  [SupplierBankAccount] nvarchar(50),
+  [BuyerID] int,
+  [ReceiverID] int,
+  [ReceiverCode] nvarchar(50),
+  [ReceiverName] nvarchar(255),
+  [ReceiverBankID] int,
+  [ReceiverBankCode] nvarchar(50),
+  [ReceiverBankName] nvarchar(255),
+  [ReceiverBankAccount] nvarchar(50),
+  [OA_SalePriceTypesID] int,
+  [OA_ItemsID] int,
+  [OA_StockUnitsID] int,
+  [Quantity] float,
+  [OA_ManufacturingExecutionOrderID] int
 );
 
 -- Amounts, equivalents, quantities and stock are signed: debit positive, credit negative, and
@@ -518,7 +537,15 @@ CREATE TABLE [OA_ManagerialEntries] (
   [FreeSupply] bit,
   [ItemCode] nvarchar(50),
   [Item] nvarchar(255),
-  [Unit] nvarchar(20)
+  [Unit] nvarchar(20),
+  [RSItemVATType] int,
+  [ItemSalePrice] float,
+  [ItemSalePriceOA_CurrenciesID] int,
+  [ItemSalePriceOA_StockUnitsID] int,
+  [ItemSalePriceInSaleCurrencyAndUnit] float,
+  [OA_CostCentreID] int,
+  [OA_CostDriverID] int,
+  [QuantityForOneProduct] float
 );
 
 CREATE TABLE [OA_InvoiceExpensesItems] (
@@ -647,6 +674,98 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 
 
 -- Orders and manufacturing (B7, B8) -------------------------------------------------------------
+-- Orders (from buyers, to suppliers, proforma invoices) are OA_Transactions rows of their own
+-- transaction types with item rows in OA_ManagerialEntries; a manufacturing execution is an
+-- OA_Transactions row (product, quantity, execution order) with its materials there too.
+
+CREATE TABLE [OA_ManufacturingExecutionOrder] (
+  [OA_ManufacturingExecutionOrderID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Date] datetime,
+  [NumericDocumentNumber] int,
+  [OA_AccountsID] int,
+  [RedistributeTotalCost] bit,
+  [Comment] nvarchar(255)
+);
+
+CREATE TABLE [OA_ManufacturingAccounts] (
+  [OA_ManufacturingAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(100),
+  [OA_AccountsID] int
+);
+
+CREATE TABLE [OA_ManufacturingDesign] (
+  [OA_ManufacturingDesignID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ItemsID] int,
+  [OA_StockUnitsID] int,
+  [Quantity] float,
+  [Comment] nvarchar(255)
+);
+
+CREATE TABLE [OA_ManufacturingDesignBOM] (
+  [OA_ManufacturingDesignBOMID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ManufacturingDesignID] int,
+  [SequenceNumber] int,
+  [OA_ItemsID] int,
+  [OA_StockUnitsID] int,
+  [Quantity] float,
+  [OA_CostDriverID] int
+);
+
+-- FieldDouble: ManufacturingExecution.CreateTransaction reads it as the driver's working columns.
+CREATE TABLE [OA_CostDriver] (
+  [OA_CostDriverID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ItemsID] int,
+  [Description] nvarchar(255),
+  [FieldDouble] float
+);
+
+CREATE TABLE [OA_CostDriverProducts] (
+  [OA_CostDriverProductsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_CostDriverID] int,
+  [SequenceNumber] int,
+  [OA_ItemsID] int,
+  [OA_StockUnitsID] int,
+  [Quantity] float,
+  [Coefficient] float
+);
+
+-- The header views end in the WHERE on their transaction type's GUID (ForceGetProperties swaps it).
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_OrdersFromByuers','OA_Transactions','Orders from buyers',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[B].[Code] AS [Buyer code],[B].[Name] AS [Buyer name],[B].[OA_DebitorCreditorGroupID],[R].[Code] AS [Receiver code],[R].[Name] AS [Receiver name],[P].[Description] AS [Price type],[CC].[Name] AS [Cost centre],[C].[Currency],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DueDate] AS [Due date],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [B] ON [B].[OA_DebitorCreditorID]=[OA_Transactions].[BuyerID] LEFT JOIN [OA_DebitorCreditor] AS [R] ON [R].[OA_DebitorCreditorID]=[OA_Transactions].[ReceiverID] LEFT JOIN [OA_SalePriceTypes] AS [P] ON [P].[OA_SalePriceTypesID]=[OA_Transactions].[OA_SalePriceTypesID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] WHERE [OA_TransactionTypes].[GUID]=''7C1CFD45-8B15-4D7B-9752-4B11CE5CA7B3'''),
+('ViewOA_OrdersFromByuersItems','OA_ManagerialEntries','Orders from buyers items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[I].[OA_AccountsID],[M].[ItemSalePrice] AS [Item sale price],[M].[ItemSalePriceOA_CurrenciesID],[SC].[Currency] AS [Item sale price currency],[M].[ItemSalePriceOA_StockUnitsID],[SU].[Unit] AS [Item sale price unit],[M].[ItemSalePriceInSaleCurrencyAndUnit] AS [Item sale price in sale currency and unit],[M].[ItemCode] AS [RS item code],[M].[Item] AS [RS item name],[M].[Unit] AS [RS item unit],[M].[RSItemVATType] AS [RS item VAT type],0 AS [ErrorPointer] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Currencies] AS [SC] ON [SC].[OA_CurrenciesID]=[M].[ItemSalePriceOA_CurrenciesID] LEFT JOIN [OA_StockUnits] AS [SU] ON [SU].[OA_StockUnitsID]=[M].[ItemSalePriceOA_StockUnitsID]'),
+('ViewOA_OrdersToSupplyers','OA_Transactions','Orders to suppliers',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[SL].[Code] AS [Seller code],[SL].[Name] AS [Seller],[SP].[Code] AS [Supplier code],[SP].[Name] AS [Supplier],[CC].[Name] AS [Cost centre],[C].[Currency],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DueDate] AS [Due date],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [SL] ON [SL].[OA_DebitorCreditorID]=[OA_Transactions].[SellerID] LEFT JOIN [OA_DebitorCreditor] AS [SP] ON [SP].[OA_DebitorCreditorID]=[OA_Transactions].[SupplierID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] WHERE [OA_TransactionTypes].[GUID]=''BCF7EFDB-4A3A-44AC-8387-738F9C3A86F9'''),
+('ViewOA_OrdersToSupplyersItems','OA_ManagerialEntries','Orders to suppliers items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemCode] AS [Supplier item code],[M].[Item] AS [Supplier item name],[M].[Unit] AS [Supplier item unit],[M].[SupplierItemVATType] AS [Supplier item VAT type] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]'),
+('ViewOA_ProformaInvoices','OA_Transactions','Proforma invoices',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[ReceiverCode] AS [Receiver code],[OA_Transactions].[ReceiverName] AS [Receiver name],[P].[Description] AS [Price type],[CC].[Name] AS [Cost centre],[C].[Currency],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DueDate] AS [Due date],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_SalePriceTypes] AS [P] ON [P].[OA_SalePriceTypesID]=[OA_Transactions].[OA_SalePriceTypesID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] WHERE [OA_TransactionTypes].[GUID]=''34B0FE1C-94A0-4F47-8266-29FF87F10EE6'''),
+('ViewOA_ProformaInvoicesItems','OA_ManagerialEntries','Proforma invoices items',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[ItemSalePrice] AS [Item sale price],[M].[ItemSalePriceOA_CurrenciesID],[SC].[Currency] AS [Item sale price currency],[M].[ItemSalePriceOA_StockUnitsID],[SU].[Unit] AS [Item sale price unit],[M].[ItemSalePriceInSaleCurrencyAndUnit] AS [Item sale price in sale currency and unit] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Currencies] AS [SC] ON [SC].[OA_CurrenciesID]=[M].[ItemSalePriceOA_CurrenciesID] LEFT JOIN [OA_StockUnits] AS [SU] ON [SU].[OA_StockUnitsID]=[M].[ItemSalePriceOA_StockUnitsID]'),
+('ViewOA_ManufacturingDesign','OA_ManufacturingDesign','Manufacturing designs',
+ 'SELECT [D].[OA_ManufacturingDesignID],[D].[OA_ItemsID],[I].[Code],[I].[Name] AS [Product name],[D].[OA_StockUnitsID],[S].[Unit],[D].[Quantity],[D].[Comment] FROM [OA_ManufacturingDesign] AS [D] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[D].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[D].[OA_StockUnitsID]'),
+('ViewOA_ManufacturingDesignBOM','OA_ManufacturingDesignBOM','Manufacturing design materials',
+ 'SELECT [B].[OA_ManufacturingDesignBOMID],[B].[OA_ManufacturingDesignID],[B].[SequenceNumber],[B].[OA_ItemsID],[I].[Code],[I].[Name] AS [Material name],[B].[OA_StockUnitsID],[S].[Unit],[B].[Quantity],[B].[OA_CostDriverID],[CD].[Description] AS [Cost driver] FROM [OA_ManufacturingDesignBOM] AS [B] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[B].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[B].[OA_StockUnitsID] LEFT JOIN [OA_CostDriver] AS [CD] ON [CD].[OA_CostDriverID]=[B].[OA_CostDriverID]'),
+('ViewOA_CostDriver','OA_CostDriver','Cost drivers',
+ 'SELECT [CD].[OA_CostDriverID],[CD].[OA_ItemsID],[I].[Code],[I].[Name] AS [Material name],[CD].[Description] FROM [OA_CostDriver] AS [CD] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[CD].[OA_ItemsID]'),
+('ViewOA_CostDriverProducts','OA_CostDriverProducts','Cost driver products',
+ 'SELECT [P].[OA_CostDriverProductsID],[P].[OA_CostDriverID],[P].[SequenceNumber],[P].[OA_ItemsID],[I].[Code],[I].[Name] AS [Product name],[P].[OA_StockUnitsID],[S].[Unit],[P].[Quantity],[P].[Coefficient] FROM [OA_CostDriverProducts] AS [P] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[P].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[P].[OA_StockUnitsID]'),
+('ViewOA_ManufacturingExecutionOrder','OA_ManufacturingExecutionOrder','Manufacturing execution orders',
+ 'SELECT [O].[OA_ManufacturingExecutionOrderID],[O].[Date],[O].[NumericDocumentNumber] AS [Document number],[O].[OA_AccountsID],[A].[Account] AS [Work in process account],[O].[RedistributeTotalCost] AS [Redistribute total cost],[O].[Comment] FROM [OA_ManufacturingExecutionOrder] AS [O] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[O].[OA_AccountsID]'),
+('ViewOA_ManufacturingAccounts','OA_ManufacturingAccounts','Manufacturing accounts',
+ 'SELECT [M].[OA_ManufacturingAccountsID],[M].[Name],[M].[OA_AccountsID],[A].[Account] FROM [OA_ManufacturingAccounts] AS [M] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]'),
+('ViewOA_ManufacturingExecution','OA_Transactions','Manufacturing executions',
+ 'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[TransactionDate] AS [Date],[OA_Transactions].[OA_ItemsID],[I].[Code],[I].[Name] AS [Product name],[OA_Transactions].[OA_StockUnitsID],[S].[Unit],[OA_Transactions].[Quantity] AS [Produced quantity],[OA_Transactions].[OA_CostCentreID],[CC].[Name] AS [Cost centre name],[OA_Transactions].[OA_ManufacturingExecutionOrderID],[O].[Date] AS [Execution order date],[O].[NumericDocumentNumber] AS [Execution order document number],[O].[OA_AccountsID] AS [WorkInProcessOA_AccountsID],[A].[Account] AS [Work in process account],[OA_Transactions].[HasEntries] AS [Has entries],[OA_Transactions].[Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[OA_Transactions].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[OA_Transactions].[OA_StockUnitsID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_ManufacturingExecutionOrder] AS [O] ON [O].[OA_ManufacturingExecutionOrderID]=[OA_Transactions].[OA_ManufacturingExecutionOrderID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[O].[OA_AccountsID] WHERE [OA_TransactionTypes].[GUID]=''B5D522B1-79EE-432C-BAB3-FA42A677128E'''),
+('ViewOA_ManufacturingExecutionBOM','OA_ManagerialEntries','Manufacturing execution materials',
+ 'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Material name],[M].[OA_StockUnitsID],[S].[Unit],[M].[QuantityForOneProduct] AS [Quantity for one product],[M].[Quantity] AS [Used quantity],[M].[OA_CostCentreID],[M].[OA_CostDriverID],[CD].[Description] AS [Cost driver] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_CostDriver] AS [CD] ON [CD].[OA_CostDriverID]=[M].[OA_CostDriverID]');
+
+-- The transaction types the orders and the manufacturing execution look up by GUID.
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Order from buyer','7C1CFD45-8B15-4D7B-9752-4B11CE5CA7B3',1,''),
+('Order to supplier','BCF7EFDB-4A3A-44AC-8387-738F9C3A86F9',1,''),
+('Proforma invoice','34B0FE1C-94A0-4F47-8266-29FF87F10EE6',1,''),
+('Manufacturing execution','B5D522B1-79EE-432C-BAB3-FA42A677128E',1,'');
 
 
 

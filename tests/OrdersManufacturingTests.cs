@@ -1,0 +1,138 @@
+// Jobs B7 (orders: OrdersFromByuers, OrdersToSupplyers, ProformaInvoices) and B8 (manufacturing:
+// ManufacturingDesign, ManufacturingExecution, ManufacturingExecutionOrder, CostDriver) through
+// their own public methods against a fresh demo database. With no dongle the managerial accounting
+// and manufacturing licences are 0, so the classes that check them refuse to write (51214, 51228).
+using System;
+using System.Data;
+using OA_BusinessObject;
+using Xunit;
+
+namespace OA.Tests
+{
+    public class OrdersManufacturingTests
+    {
+        static DataBase Connect()
+        {
+            DataBase db = new DataBase();
+            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""));
+            return db;
+        }
+
+        static string Errors(DataBase db)
+        {
+            string s = "";
+            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
+            return s;
+        }
+
+        static bool HasError(DataBase db, int number)
+        {
+            foreach (DataRow r in db.ErrorDataTable.Rows) if (r["ErrorNumber"].ToString() == number.ToString()) return true;
+            return false;
+        }
+
+        static long Count(DemoDatabase demo, string sql) { return Convert.ToInt64(demo.Scalar(sql)); }
+
+        // A buyer and an item, made the way Form1's supply operation makes them.
+        static int Buyer(DataBase db)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            dc.AddNew(db);
+            dc.Code = "206033754";
+            dc.Name = "New organization";
+            Assert.True(dc.Update(), Errors(db));
+            return dc.ID;
+        }
+
+        static int NewItem(DataBase db, string code)
+        {
+            Item item = new Item();
+            item.AddNew(db);
+            item.Code = code;
+            item.Name = "Item " + code;
+            item.RegisterParentAccount = "1610";
+            Assert.True(item.Update(), Errors(db));
+            return item.ID;
+        }
+
+        static void AddItemRow(DataTable items, int itemID, double quantity, double price)
+        {
+            items.Rows.Add(items.NewRow());
+            DataRow r = items.Rows[items.Rows.Count - 1];
+            r["OA_ItemsID"] = itemID;
+            r["Quantity"] = quantity;
+            r["Price"] = price;
+        }
+
+        // An order row of the given transaction type, written straight into the file.
+        static int OrderRow(DemoDatabase demo, string guid, int itemID)
+        {
+            long id = Convert.ToInt64(demo.Scalar("INSERT INTO OA_Transactions (OA_TransactionTypesID,DocumentDate,TransactionDate,NumericDocumentNumber,IsStartBalance,DocumentComment,Amount) " +
+                "SELECT OA_TransactionTypesID,'2026-01-10 00:00:00','2026-01-10 00:00:00',7,0,'stored',30 FROM OA_TransactionTypes WHERE GUID='" + guid + "'; SELECT last_insert_rowid()"));
+            demo.Scalar("INSERT INTO OA_ManagerialEntries (OA_TransactionsID,SequenceNumber,OA_ItemsID,Quantity,Price,Amount) VALUES (" + id + ",1," + itemID + ",3,10,30)");
+            return (int)id;
+        }
+
+        [Fact]
+        public void B7_OrdersListAddNewUpdateGetDelete()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int buyer = Buyer(db);
+                int item = NewItem(db, "00001");
+
+                // Proforma invoice: the whole round without a sale price type.
+                ProformaInvoices pro = new ProformaInvoices();
+                Assert.Equal(0, pro.GetDataTable(db).Rows.Count);
+                Assert.True(pro.AddNew(db), Errors(db));
+                Assert.Equal(1, pro.DocumentNumber);
+                pro.ReceiverID = buyer;
+                pro.DocumentComment = "first";
+                AddItemRow(pro.GetDataTableItems(), item, 2, 5);
+                Assert.True(pro.Update(), Errors(db));
+                int proID = pro.ID;
+                Assert.Equal("206033754:first:10.0", demo.Scalar("SELECT ReceiverCode || ':' || DocumentComment || ':' || Amount FROM OA_Transactions WHERE OA_TransactionsID=" + proID));
+                Assert.Equal("00001:2.0:10.0", demo.Scalar("SELECT ItemCode || ':' || Quantity || ':' || Amount FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + proID));
+                ProformaInvoices again = new ProformaInvoices();
+                Assert.True(again.Get(proID, db), Errors(db));
+                Assert.Equal("206033754", again.ReceiverCode);
+                Assert.Equal(1, again.GetDataTableItems().Rows.Count);
+                again.DocumentComment = "second";
+                Assert.True(again.Update(), Errors(db));
+                Assert.Equal("second", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + proID));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + proID));
+                Assert.Equal(1, pro.GetDataTable(db).Rows.Count);
+                Assert.True(new ProformaInvoices().Delete(proID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_ManagerialEntries"));
+
+                // Orders from buyers and to suppliers: new ones are prepared, the licence refuses
+                // the save and the delete, a stored one reads back.
+                OrdersFromByuers ofb = new OrdersFromByuers();
+                Assert.True(ofb.AddNew(db), Errors(db));
+                ofb.BuyerID = buyer;
+                AddItemRow(ofb.GetDataTableItems(), item, 2, 5);
+                Assert.False(ofb.Update());
+                Assert.True(HasError(db, 51214), Errors(db));
+                int ofbID = OrderRow(demo, "7C1CFD45-8B15-4D7B-9752-4B11CE5CA7B3", item);
+                Assert.True(ofb.Get(ofbID, db), Errors(db));
+                Assert.Equal("stored", ofb.DocumentComment);
+                Assert.Equal("00001", ofb.GetDataTableItems().Rows[0]["Code"]);
+                Assert.False(ofb.Delete(ofbID, db));
+
+                OrdersToSupplyers ots = new OrdersToSupplyers();
+                Assert.True(ots.AddNew(db), Errors(db));
+                ots.SupplierID = buyer;
+                AddItemRow(ots.GetDataTableItems(), item, 2, 5);
+                Assert.False(ots.Update());
+                int otsID = OrderRow(demo, "BCF7EFDB-4A3A-44AC-8387-738F9C3A86F9", item);
+                Assert.True(ots.Get(otsID, db), Errors(db));
+                Assert.Equal("stored", ots.DocumentComment);
+                Assert.Equal(30, ots.Amount);
+                Assert.False(ots.Delete(otsID, db));
+                Assert.Equal(2L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
+            }
+        }
+    }
+}
