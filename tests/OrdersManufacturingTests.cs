@@ -134,5 +134,70 @@ namespace OA.Tests
                 Assert.Equal(2L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
             }
         }
+            [Fact]
+        public void B8_ManufacturingListAddNewGetAndLicenceRefusal()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int product = NewItem(db, "00001");
+                int material = NewItem(db, "00002");
+
+                ManufacturingExecutionOrder order = new ManufacturingExecutionOrder();
+                Assert.Equal(0, order.GetDataTable(db).Rows.Count);
+                Assert.True(order.AddNew(db), Errors(db));
+                Assert.Equal(1, order.DocumentNumber);
+                order.WorkInProcess_Account = "1610";
+                Assert.False(order.Update());
+                Assert.True(HasError(db, 51228), Errors(db));
+                int orderID = (int)Convert.ToInt64(demo.Scalar("INSERT INTO OA_ManufacturingExecutionOrder (Date,NumericDocumentNumber,OA_AccountsID,RedistributeTotalCost,Comment) VALUES ('2026-02-01 00:00:00',4,3,0,'stored'); SELECT last_insert_rowid()"));
+                Assert.True(order.Get(orderID, db), Errors(db));
+                Assert.Equal("4:1610:stored", order.DocumentNumber + ":" + order.WorkInProcess_Account + ":" + order.Comment);
+                Assert.Equal(1, order.GetDataTable(db).Rows.Count);
+                Assert.False(order.Delete(orderID, db));
+
+                CostDriver driver = new CostDriver();
+                Assert.Equal(0, driver.GetDataTable(db).Rows.Count);
+                Assert.True(driver.AddNew(db), Errors(db));
+                driver.OA_ItemsID = material;
+                driver.GetDataTableCostDriverProducts().Rows.Add(driver.GetDataTableCostDriverProducts().NewRow());
+                driver.GetDataTableCostDriverProducts().Rows[0]["OA_ItemsID"] = product;
+                Assert.Equal("00001", driver.GetDataTableCostDriverProducts().Rows[0]["Code"]);
+                Assert.False(driver.Update());
+                int driverID = (int)Convert.ToInt64(demo.Scalar("INSERT INTO OA_CostDriver (OA_ItemsID,Description) VALUES (" + material + ",'hours'); SELECT last_insert_rowid()"));
+                Assert.True(driver.Get(driverID, db), Errors(db));
+                Assert.Equal("hours", driver.Description);
+                Assert.False(driver.Delete(driverID, db));
+
+                ManufacturingDesign design = new ManufacturingDesign();
+                Assert.Equal(0, design.GetDataTable(db).Rows.Count);
+                Assert.True(design.AddNew(db), Errors(db));
+                design.OA_ItemsID = product;
+                Assert.Equal("00001", design.Code);
+                DataTable bom = design.GetDataTableManufacturingDesignBOM();
+                bom.Rows.Add(bom.NewRow());
+                bom.Rows[0]["OA_ItemsID"] = material;
+                Assert.Equal("Item 00002", bom.Rows[0]["Material name"]);
+                Assert.False(design.Update());
+                int designID = (int)Convert.ToInt64(demo.Scalar("INSERT INTO OA_ManufacturingDesign (OA_ItemsID,OA_StockUnitsID,Quantity,Comment) VALUES (" + product + ",1,2,'stored'); SELECT last_insert_rowid()"));
+                demo.Scalar("INSERT INTO OA_ManufacturingDesignBOM (OA_ManufacturingDesignID,SequenceNumber,OA_ItemsID,OA_StockUnitsID,Quantity,OA_CostDriverID) VALUES (" + designID + ",1," + material + ",1,5," + driverID + ")");
+                Assert.True(design.Get(designID, db), Errors(db));
+                Assert.Equal(2, design.Quantity);
+                Assert.Equal("hours", design.GetDataTableManufacturingDesignBOM().Rows[0]["Cost driver"]);
+                Assert.False(design.Delete(designID, db));
+
+                // An execution of the stored order takes the product and materials of the design.
+                ManufacturingExecution exec = new ManufacturingExecution();
+                Assert.Equal(0, exec.GetDataTable(db).Rows.Count);
+                Assert.True(exec.AddNew(db, orderID, 0, designID), Errors(db));
+                Assert.Equal("00001:2:1610", exec.Code + ":" + exec.ProducedQuantity + ":" + exec.WorkInProcess_Account);
+                Assert.Equal(1, exec.GetDataTableManufacturingExecutionBOM().Rows.Count);
+                Assert.False(exec.Update());
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
+                DataTable costs = exec.GetDataTableMaterialCosts(db);
+                Assert.True(costs.Columns.Contains("Code") && costs.Rows.Count == 0, Errors(db));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_ManufacturingExecutionOrder"));
+            }
+        }
     }
 }

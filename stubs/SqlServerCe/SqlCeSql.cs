@@ -343,6 +343,7 @@ namespace System.Data.SqlServerCe
                 }
             }
 
+            NestedJoins(t);
             Statements(t, connection);
 
             var sb = new StringBuilder(sql.Length + 16);
@@ -378,6 +379,31 @@ namespace System.Data.SqlServerCe
                 else if (depth == 0 && (t[j].IsSym(";") || t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT"))) { end = j; break; }
             }
             t.Insert(end, new Tok(K.Word, " LIMIT " + count + " "));
+        }
+
+        // A JOIN B JOIN C ON c2 ON c1 (the ONs closing the inner joins first) -> A JOIN (B JOIN C ON c2) ON c1.
+        // A JOIN met while an earlier JOIN of the same level still waits for its ON nests in its right side.
+        private static void NestedJoins(List<Tok> t)
+        {
+            var open = new List<List<int[]>> { new List<int[]>() }; // per level: {right side start, nested}
+            for (int i = 0; i < t.Count; i++)
+            {
+                List<int[]> level = open[open.Count - 1];
+                if (t[i].IsSym("(")) open.Add(new List<int[]>());
+                else if (t[i].IsSym(")")) { if (open.Count > 1) open.RemoveAt(open.Count - 1); }
+                else if (t[i].Is("JOIN") && !At(t, Prev(t, i), "CROSS"))
+                {
+                    if (level.Count > 0) level[level.Count - 1][1] = 1;
+                    level.Add(new[] { Next(t, i), 0 });
+                }
+                else if (t[i].Is("ON") && level.Count > 0)
+                {
+                    int[] join = level[level.Count - 1];
+                    level.RemoveAt(level.Count - 1);
+                    if (join[1] == 1 && join[0] < t.Count) { t[join[0]].Text = "(" + t[join[0]].Text; t[i].Text = ") " + t[i].Text; }
+                }
+                else if (t[i].Is("SELECT") || t[i].Is("WHERE") || t[i].Is("GROUP") || t[i].Is("ORDER") || t[i].Is("UNION")) level.Clear();
+            }
         }
 
         // Statement forms: DELETE without FROM, INSERT with DEFAULT values, identity reseed.
