@@ -135,6 +135,52 @@ namespace OA.Tests
             }
         }
             [Fact]
+        public void B7_WithoutLicenceOrderListsAreEmptyAndAProformaPriceTypeIsRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                OrderRow(demo, "7C1CFD45-8B15-4D7B-9752-4B11CE5CA7B3", item);
+                OrderRow(demo, "BCF7EFDB-4A3A-44AC-8387-738F9C3A86F9", item);
+                Assert.Equal(0, new OrdersFromByuers().GetDataTable(db).Rows.Count);
+                Assert.Equal(0, new OrdersToSupplyers().GetDataTable(db).Rows.Count);
+                Assert.True(HasError(db, 51214), Errors(db));
+
+                demo.Scalar("INSERT INTO OA_SalePriceTypes (OA_SalePriceTypesID,Description) VALUES (1,'Retail')");
+                ProformaInvoices pro = new ProformaInvoices();
+                Assert.True(pro.AddNew(db), Errors(db));
+                pro.OA_SalePriceTypesID = 1;
+                Assert.Equal("Retail", pro.SalePriceType);
+                AddItemRow(pro.GetDataTableItems(), item, 1, 5);
+                db.ErrorDataTable.Clear();
+                Assert.False(pro.Update());
+                Assert.True(HasError(db, 51214), Errors(db));
+                Assert.Equal(2L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
+            }
+        }
+
+        [Fact]
+        public void B7_EvaluationCopyRefusesTheTransactionAfterTwoHundred()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<199) INSERT INTO OA_Transactions (TransactionDate,IsStartBalance) SELECT '2026-01-01 00:00:00',0 FROM n");
+                ProformaInvoices pro = new ProformaInvoices();
+                Assert.True(pro.AddNew(db), Errors(db));
+                Assert.True(pro.Update(), Errors(db));
+                Assert.True(pro.Get(pro.ID, db), Errors(db));
+                pro.DocumentComment = "the 200th may still be edited";
+                Assert.True(pro.Update(), Errors(db));
+                Assert.True(pro.AddNew(db), Errors(db));
+                Assert.False(pro.Update());
+                Assert.True(HasError(db, 51205), Errors(db));
+                Assert.Equal(200L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
+            }
+        }
+
+        [Fact]
         public void B8_ManufacturingListAddNewGetAndLicenceRefusal()
         {
             using (var demo = new DemoDatabase())

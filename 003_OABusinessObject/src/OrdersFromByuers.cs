@@ -905,7 +905,7 @@ namespace OA_BusinessObject
             if (ActiveDatabase.LicenseManagerialAccounting == 0)
             {
                 ActiveDatabase.ErrorAdd(51214, "", "You can not use this object.", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "ListRefresh", "DORVOTRO_Accounting", 0);
-                MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
+                MySaveDataToDatabaseForList[0].WHERE_String = Filter_String = "1=2";
             }
 
             return ListRefresh(ref ListDataTable, Filter_String, SORT_String, GetRelatedTableInfo);
