@@ -103,9 +103,16 @@ namespace OA.Tests
                 Assert.Equal("second", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + proID));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + proID));
                 Assert.Equal(1, pro.GetDataTable(db).Rows.Count);
+                Assert.True(pro.AlreadyExistsNumericDocumentNumber(0, DateTime.Now, 1));
+                Assert.False(pro.AlreadyExistsNumericDocumentNumber(proID, DateTime.Now, 1));
+                ProformaInvoices copy = new ProformaInvoices();
+                Assert.True(copy.Duplicate(db, proID), Errors(db));
+                Assert.Equal(2, copy.DocumentNumber);
+                Assert.True(copy.Update(), Errors(db));
+                Assert.Equal("2:10.0:00001", demo.Scalar("SELECT t.NumericDocumentNumber || ':' || t.Amount || ':' || m.ItemCode FROM OA_Transactions t JOIN OA_ManagerialEntries m ON m.OA_TransactionsID=t.OA_TransactionsID WHERE t.OA_TransactionsID=" + copy.ID));
                 Assert.True(new ProformaInvoices().Delete(proID, db), Errors(db));
-                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
-                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_ManagerialEntries"));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + proID));
 
                 // Orders from buyers and to suppliers: new ones are prepared, the licence refuses
                 // the save and the delete, a stored one reads back.
@@ -131,7 +138,7 @@ namespace OA.Tests
                 Assert.Equal("stored", ots.DocumentComment);
                 Assert.Equal(30, ots.Amount);
                 Assert.False(ots.Delete(otsID, db));
-                Assert.Equal(2L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
+                Assert.Equal(3L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
             }
         }
             [Fact]
