@@ -137,6 +137,8 @@ namespace OA.Tests
                 Assert.True(ots.Get(otsID, db), Errors(db));
                 Assert.Equal("stored", ots.DocumentComment);
                 Assert.Equal(30, ots.Amount);
+                demo.Scalar("UPDATE OA_Transactions SET SupplierID=" + buyer + " WHERE OA_TransactionsID=" + otsID + "; UPDATE OA_ManagerialEntries SET ItemCode='S-1' WHERE OA_TransactionsID=" + otsID);
+                Assert.Equal("00001", new OrdersToSupplyers().GetDataTableBySupplierIDAndItemCode(buyer, "S-1", db).Rows[0]["Item code"]);
                 Assert.False(ots.Delete(otsID, db));
                 Assert.Equal(3L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
             }
@@ -153,6 +155,7 @@ namespace OA.Tests
                 Assert.Equal(0, new OrdersFromByuers().GetDataTable(db).Rows.Count);
                 Assert.Equal(0, new OrdersToSupplyers().GetDataTable(db).Rows.Count);
                 Assert.True(HasError(db, 51214), Errors(db));
+                db.ErrorDataTable.Clear();
 
                 demo.Scalar("INSERT INTO OA_SalePriceTypes (OA_SalePriceTypesID,Description) VALUES (1,'Retail')");
                 ProformaInvoices pro = new ProformaInvoices();
@@ -160,7 +163,7 @@ namespace OA.Tests
                 pro.OA_SalePriceTypesID = 1;
                 Assert.Equal("Retail", pro.SalePriceType);
                 AddItemRow(pro.GetDataTableItems(), item, 1, 5);
-                db.ErrorDataTable.Clear();
+                Assert.Equal("", Errors(db));
                 Assert.False(pro.Update());
                 Assert.True(HasError(db, 51214), Errors(db));
                 Assert.Equal(2L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
