@@ -184,7 +184,9 @@ CREATE TABLE [OA_ViewFields] (
 
 CREATE TABLE [OA_Country] (
   [OA_CountryID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Name] nvarchar(100)
+  [Name] nvarchar(100),
+  [CountryCode] nvarchar(10),
+  [NumericCode] int
 );
 
 CREATE TABLE [OA_City] (
@@ -651,6 +653,41 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 
 
 -- Parties, cash and bank, currencies (B9, B10, B11) ---------------------------------------------
+
+CREATE TABLE [OA_BankTransfersTreasuryCodes] (
+  [OA_BankTransfersTreasuryCodesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Code] nvarchar(50),
+  [Name] nvarchar(255),
+  [BackTaxation] bit
+);
+
+CREATE TABLE [OA_BankTransfersTaxDepartCodes] (
+  [OA_BankTransfersTaxDepartCodesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Code] nvarchar(50),
+  [Name] nvarchar(255)
+);
+
+CREATE TABLE [OA_BankTransfersTransitCodes] (
+  [OA_BankTransfersTransitCodesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Code] nvarchar(50),
+  [Name] nvarchar(255)
+);
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_Country','OA_Country','Countries',
+ 'SELECT [OA_CountryID],[Name],[CountryCode] AS [Country code],[NumericCode] AS [Numeric code] FROM [OA_Country]'),
+('ViewOA_City','OA_City','Cities',
+ 'SELECT [CI].[OA_CityID],[CI].[Name],[CI].[OA_CountryID],[CO].[Name] AS [Country] FROM [OA_City] AS [CI] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[CI].[OA_CountryID]'),
+('ViewOA_Banks','OA_Banks','Banks',
+ 'SELECT [OA_BanksID],[Code],[Name] FROM [OA_Banks]'),
+('ViewOA_DebitorCreditorGroup','OA_DebitorCreditorGroup','Debitor/creditor groups',
+ 'SELECT [OA_DebitorCreditorGroupID],[Name] FROM [OA_DebitorCreditorGroup]'),
+('ViewOA_BankTransfersTreasuryCodes','OA_BankTransfersTreasuryCodes','Treasury codes',
+ 'SELECT [OA_BankTransfersTreasuryCodesID],[Code],[Name],[BackTaxation] AS [Back taxation] FROM [OA_BankTransfersTreasuryCodes]'),
+('ViewOA_BankTransfersTaxDepartCodes','OA_BankTransfersTaxDepartCodes','Tax department codes',
+ 'SELECT [OA_BankTransfersTaxDepartCodesID],[Code],[Name] FROM [OA_BankTransfersTaxDepartCodes]'),
+('ViewOA_BankTransfersTransitCodes','OA_BankTransfersTransitCodes','Transit codes',
+ 'SELECT [OA_BankTransfersTransitCodesID],[Code],[Name] FROM [OA_BankTransfersTransitCodes]');
 
 
 

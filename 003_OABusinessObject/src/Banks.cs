@@ -182,7 +182,7 @@ namespace OA_BusinessObject
             DataTable_ = WorkingDataTable[0];
             // A lookup that finds no row fails, except when an empty table is asked for (new
             // record preparation), where zero rows is the expected result.
-            if ((UpdateAction != ActionTypeENUM.ActionType_Update) && (DataTable_.Rows.Count == 0))
+            if ((UpdateAction != ActionTypeENUM.ActionType_Addnew) && (DataTable_.Rows.Count == 0))
                 return (false);
             if (DataTable_.Rows.Count > 0)
             {
@@ -215,7 +215,7 @@ namespace OA_BusinessObject
 
         private bool PrepareNewProperties(bool GetByID)
         {
-            UpdateAction = ActionTypeENUM.ActionType_Update;
+            UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             //Clear Public Variable
             ClearPublicVariables(GetByID);
