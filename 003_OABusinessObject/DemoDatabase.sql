@@ -687,7 +687,11 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_BankTransfersTaxDepartCodes','OA_BankTransfersTaxDepartCodes','Tax department codes',
  'SELECT [OA_BankTransfersTaxDepartCodesID],[Code],[Name] FROM [OA_BankTransfersTaxDepartCodes]'),
 ('ViewOA_BankTransfersTransitCodes','OA_BankTransfersTransitCodes','Transit codes',
- 'SELECT [OA_BankTransfersTransitCodesID],[Code],[Name] FROM [OA_BankTransfersTransitCodes]');
+ 'SELECT [OA_BankTransfersTransitCodesID],[Code],[Name] FROM [OA_BankTransfersTransitCodes]'),
+('ViewOA_Organizations','OA_DebitorCreditor','Organizations',
+ 'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=0'),
+('ViewOA_Person','OA_DebitorCreditor','Persons',
+ 'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[BirthDay] AS [Birth day],[D].[ClockNumber] AS [Clock number],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=1');
 
 
 

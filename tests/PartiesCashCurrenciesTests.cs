@@ -111,5 +111,60 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_BankTransfersTreasuryCodes)+(SELECT COUNT(*) FROM OA_BankTransfersTaxDepartCodes)+(SELECT COUNT(*) FROM OA_BankTransfersTransitCodes)")));
             }
         }
+            [Fact]
+        public void B9_Parties()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Banks bank = new Banks();
+                bank.AddNew(db); bank.Code = "BAGAGE22"; bank.Name = "Bank of Georgia";
+                Assert.True(bank.Update(), Errors(db));
+
+                DebitorCreditor dc = new DebitorCreditor();
+                Assert.True(dc.AddNew(db), Errors(db));
+                dc.Code = "206033754"; dc.Name = "Supplier";
+                DataRow account = dc.GetDataTableDebitorCreditorBankAccounts().NewRow();
+                dc.GetDataTableDebitorCreditorBankAccounts().Rows.Add(account);
+                account["Account"] = "GE00BG0000000001"; account["Bank code"] = "BAGAGE22";
+                Assert.True(dc.Update(), Errors(db));
+                Assert.True(dc.Get("206033754", db), Errors(db));
+                Assert.Equal("Bank of Georgia", dc.GetDataTableDebitorCreditorBankAccounts().Rows[0]["Bank name"]);
+                dc.Name = "Main supplier";
+                Assert.True(dc.Update(), Errors(db));
+                Assert.Equal("Main supplier", Names(dc.GetDataTable(db), "Name"));
+
+                Organization org = new Organization();
+                Assert.True(org.AddNew(db), Errors(db));
+                org.Code = "404000001"; org.Name = "Buyer";
+                DataRow phone = org.GetDataTableOrganizationPhones().NewRow();
+                org.GetDataTableOrganizationPhones().Rows.Add(phone);
+                phone["Phone"] = "+995 32 2000000";
+                Assert.True(org.Update(), Errors(db));
+                Assert.True(org.Get(org.ID, db), Errors(db));
+                Assert.Equal(1, org.GetDataTableOrganizationPhones().Rows.Count);
+                org.Name = "Main buyer";
+                Assert.True(org.Update(), Errors(db));
+                Assert.True(org.Get("404000001", db), Errors(db));
+                Assert.Equal("Main buyer", org.Name);
+                Assert.Equal(1, org.GetDataTableOrganizationPhones().Rows.Count);
+
+                Person person = new Person();
+                Assert.True(person.AddNew(db), Errors(db));
+                person.Code = "01001000001"; person.Name = "John Smith";
+                person.IsBirthDayNull = false; person.BirthDay = new DateTime(1980, 5, 1);
+                Assert.True(person.Update(), Errors(db));
+                Assert.True(person.Get("01001000001", db), Errors(db));
+                Assert.Equal(new DateTime(1980, 5, 1), person.BirthDay);
+                Assert.Equal("01001000001", Names(person.GetDataTable(db), "Code"));
+                Assert.Equal("206033754,404000001", Names(org.GetDataTable(db), "Code"));
+
+                Assert.Equal("206033754:0:GE00BG0000000001,404000001:0:,01001000001:1:", demo.Scalar("SELECT group_concat(d.Code || ':' || d.IsPerson || ':' || IFNULL(b.Account,'')) FROM OA_DebitorCreditor d LEFT JOIN OA_DebitorCreditorBankAccounts b ON b.OA_DebitorCreditorID=d.OA_DebitorCreditorID"));
+                Assert.True(person.Delete(person.ID, db), Errors(db));
+                Assert.True(org.Delete("404000001", db), Errors(db));
+                Assert.True(dc.Delete(dc.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_DebitorCreditor)+(SELECT COUNT(*) FROM OA_DebitorCreditorBankAccounts)+(SELECT COUNT(*) FROM OA_DebitorCreditorPhones)")));
+            }
+        }
     }
 }

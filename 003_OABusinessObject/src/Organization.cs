@@ -262,22 +262,22 @@ namespace OA_BusinessObject
 
                 MySaveDataToDatabase[3].TableName = "OA_DebitorCreditorAddresses";
                 MySaveDataToDatabase[3].ID_FieldName = "OA_DebitorCreditorAddressesID";
-                MySaveDataToDatabase[3].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 1 AND [Code]=N'" + Code.Replace("'", "''") + "')";
+                MySaveDataToDatabase[3].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 0 AND [Code]=N'" + Code.Replace("'", "''") + "')";
                 MySaveDataToDatabase[3].ViewForPermission = "ViewOA_DebitorCreditorAddresses";
 
                 MySaveDataToDatabase[4].TableName = "ViewOA_DebitorCreditorAddresses";
                 MySaveDataToDatabase[4].ID_FieldName = "OA_DebitorCreditorAddressesID";
-                MySaveDataToDatabase[4].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 1 AND [Code]=N'" + Code.Replace("'", "''") + "')";
+                MySaveDataToDatabase[4].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 0 AND [Code]=N'" + Code.Replace("'", "''") + "')";
                 MySaveDataToDatabase[4].TableIsNotForUpdate = true;
 
                 MySaveDataToDatabase[5].TableName = "OA_DebitorCreditorPhones";
                 MySaveDataToDatabase[5].ID_FieldName = "OA_DebitorCreditorPhonesID";
-                MySaveDataToDatabase[5].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 1 AND [Code]=N'" + Code.Replace("'", "''") + "')";
+                MySaveDataToDatabase[5].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 0 AND [Code]=N'" + Code.Replace("'", "''") + "')";
                 MySaveDataToDatabase[5].ViewForPermission = "ViewOA_DebitorCreditorPhones";
 
                 MySaveDataToDatabase[6].TableName = "ViewOA_DebitorCreditorPhones";
                 MySaveDataToDatabase[6].ID_FieldName = "OA_DebitorCreditorPhonesID";
-                MySaveDataToDatabase[6].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 1 AND [Code]=N'" + Code.Replace("'", "''") + "')";
+                MySaveDataToDatabase[6].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + TableName + " WHERE [IsPerson] = 0 AND [Code]=N'" + Code.Replace("'", "''") + "')";
                 MySaveDataToDatabase[6].TableIsNotForUpdate = true;
             }
             MySaveDataToDatabase[7].TableIsNotForUpdate = true;
