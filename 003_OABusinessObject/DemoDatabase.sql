@@ -177,7 +177,15 @@ CREATE TABLE [OA_Views] (
 CREATE TABLE [OA_ViewFields] (
   [OA_ViewFieldsID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [OA_ViewsID] int,
-  [Field] nvarchar(100)
+  [Field] nvarchar(100),
+  [SequenceNumber] int,
+  [ParentID] int,
+  [Description] nvarchar(100),
+  [RelatedTable] nvarchar(100),
+  [RelatedField] nvarchar(100),
+  [RelationCriteria] nvarchar(255),
+  [IsCustom] bit,
+  [IsAttachedDocument] bit
 );
 
 -- Places, banks --------------------------------------------------------------------------------
@@ -203,6 +211,7 @@ CREATE TABLE [OA_Banks] (
 
 CREATE TABLE [OA_OwnerBankAccounts] (
   [OA_OwnerBankAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ParametersID] int,
   [SequenceNumber] int,
   [Account] nvarchar(50),
   [OA_BanksID] int,
@@ -212,6 +221,7 @@ CREATE TABLE [OA_OwnerBankAccounts] (
 
 CREATE TABLE [OA_OwnerPhones] (
   [OA_OwnerPhonesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ParametersID] int,
   [SequenceNumber] int,
   [Phone] nvarchar(50),
   [Comment] nvarchar(255)
@@ -219,6 +229,7 @@ CREATE TABLE [OA_OwnerPhones] (
 
 CREATE TABLE [OA_OwnerAddresses] (
   [OA_OwnerAddressesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ParametersID] int,
   [SequenceNumber] int,
   [Address] nvarchar(255),
   [OA_CityID] int,
@@ -258,7 +269,9 @@ CREATE TABLE [OA_DebitorCreditor] (
   [SecondPerson] nvarchar(100),
   [TreasuryCode] nvarchar(50),
   [Comment] nvarchar(255),
-  [VATType] int
+  [VATType] int,
+  [FieldDouble] float,
+  [FieldBoolean] bit
 );
 
 CREATE TABLE [OA_DebitorCreditorBankAccounts] (
@@ -581,7 +594,7 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_LegalIdentifiers','OA_LegalIdentifiers','Legal identifiers',
  'SELECT [L].[OA_LegalIdentifiersID],[L].[OA_DebitorCreditorID],[L].[SequenceNumber],[L].[Number],[L].[Date],[L].[IssuedBy] AS [Issued by],[L].[Comment] FROM [OA_LegalIdentifiers] AS [L]'),
 ('ViewOA_OwnerBankAccounts','OA_OwnerBankAccounts','Owner bank accounts',
- 'SELECT [BA].[OA_OwnerBankAccountsID],[BA].[SequenceNumber],[BA].[Account],[BA].[OA_BanksID],[B].[Code] AS [Bank code],[B].[Name] AS [Bank name],[BA].[OA_AccountsID],[BA].[Comment] FROM [OA_OwnerBankAccounts] AS [BA] LEFT JOIN [OA_Banks] AS [B] ON [B].[OA_BanksID]=[BA].[OA_BanksID]'),
+ 'SELECT [BA].[OA_OwnerBankAccountsID],[BA].[SequenceNumber],[BA].[Account],[BA].[OA_BanksID],[B].[Code] AS [Bank code],[B].[Name] AS [Bank name],[BA].[OA_AccountsID],[A].[Account] AS [Related accounting account],[A].[Name] AS [Related accounting name],[BA].[Comment] FROM [OA_OwnerBankAccounts] AS [BA] LEFT JOIN [OA_Banks] AS [B] ON [B].[OA_BanksID]=[BA].[OA_BanksID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[BA].[OA_AccountsID]'),
 ('ViewOA_OwnerPhones','OA_OwnerPhones','Owner phones',
  'SELECT [P].[OA_OwnerPhonesID],[P].[SequenceNumber],[P].[Phone],[P].[Comment] FROM [OA_OwnerPhones] AS [P]'),
 ('ViewOA_OwnerAddresses','OA_OwnerAddresses','Owner addresses',
@@ -692,6 +705,14 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=0'),
 ('ViewOA_Person','OA_DebitorCreditor','Persons',
  'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[BirthDay] AS [Birth day],[D].[ClockNumber] AS [Clock number],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=1');
+
+-- The debitor/creditor balance and turnover lists build their SELECT from these field rows
+-- (DORVOTRO_Tools.ConstructSQLForView) and add their result columns typed by FieldDouble and
+-- FieldBoolean.
+INSERT INTO [OA_ViewFields] ([OA_ViewsID],[SequenceNumber],[ParentID],[Field],[Description],[RelatedTable],[RelatedField],[RelationCriteria],[IsCustom],[IsAttachedDocument])
+SELECT [OA_ViewsID],1,0,'OA_DebitorCreditorID','OA_DebitorCreditorID','','','',0,0 FROM [OA_Views] WHERE [ViewName]='ViewOA_DebitorCreditors' UNION ALL
+SELECT [OA_ViewsID],2,0,'Code','Code','','','',0,0 FROM [OA_Views] WHERE [ViewName]='ViewOA_DebitorCreditors' UNION ALL
+SELECT [OA_ViewsID],3,0,'Name','Name','','','',0,0 FROM [OA_Views] WHERE [ViewName]='ViewOA_DebitorCreditors';
 
 
 

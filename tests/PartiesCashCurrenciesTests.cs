@@ -159,11 +159,62 @@ namespace OA.Tests
                 Assert.Equal("01001000001", Names(person.GetDataTable(db), "Code"));
                 Assert.Equal("206033754,404000001", Names(org.GetDataTable(db), "Code"));
 
+                Owner owner = new Owner();
+                Assert.True(owner.Get(db), Errors(db));
+                owner.Code = "200000000"; owner.Name = "Demo company Ltd";
+                DataRow ownerAccount = owner.GetDataTableOwnerBankAccounts().NewRow();
+                owner.GetDataTableOwnerBankAccounts().Rows.Add(ownerAccount);
+                ownerAccount["Account"] = "GE00BG0000000002"; ownerAccount["Bank code"] = "BAGAGE22"; ownerAccount["Related accounting account"] = "1210";
+                Assert.True(owner.Update(), Errors(db));
+                Assert.True(owner.Get(db), Errors(db));
+                Assert.Equal("Demo company Ltd:1210", owner.Name + ":" + owner.GetDataTableOwnerBankAccounts().Rows[0]["Related accounting account"]);
+                Assert.Equal("GE00BG0000000002:1:2", demo.Scalar("SELECT Account || ':' || OA_BanksID || ':' || OA_AccountsID FROM OA_OwnerBankAccounts"));
+
                 Assert.Equal("206033754:0:GE00BG0000000001,404000001:0:,01001000001:1:", demo.Scalar("SELECT group_concat(d.Code || ':' || d.IsPerson || ':' || IFNULL(b.Account,'')) FROM OA_DebitorCreditor d LEFT JOIN OA_DebitorCreditorBankAccounts b ON b.OA_DebitorCreditorID=d.OA_DebitorCreditorID"));
                 Assert.True(person.Delete(person.ID, db), Errors(db));
                 Assert.True(org.Delete("404000001", db), Errors(db));
                 Assert.True(dc.Delete(dc.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_DebitorCreditor)+(SELECT COUNT(*) FROM OA_DebitorCreditorBankAccounts)+(SELECT COUNT(*) FROM OA_DebitorCreditorPhones)")));
+            }
+        }
+            // Posts debit 1110 / credit the given account, as the program's cash transaction does.
+        static int Post(DataBase db, string DebitAccount, string CreditAccount, double Amount)
+        {
+            Transaction t = new Transaction();
+            t.AddNew(db, true);
+            t.TransactionDate = DateTime.Now;
+            t.EntriesListView.Rows[0]["Account"] = DebitAccount;
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = CreditAccount;
+            t.EntriesListView.Rows[1]["Credit amount"] = Amount;
+            Assert.True(t.Update(true, true), Errors(db));
+            return t.ID;
+        }
+
+        [Fact]
+        public void B9_DebitorCreditorBalancesAndTurnover()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DebitorCreditor dc = new DebitorCreditor();
+                dc.AddNew(db); dc.Code = "206033754"; dc.Name = "Supplier";
+                Assert.True(dc.Update(), Errors(db));
+                int account = new Account().GetDebitorCreditorAccountByParent("3110", dc.ID, db, true);
+                string number = demo.Scalar("SELECT Account FROM OA_Accounts WHERE OA_AccountsID=" + account).ToString();
+                Post(db, "1110", number, 50);
+                Post(db, number, "1110", 20);
+
+                DPCC dpcc = new DPCC();
+                dpcc.ClearStruc();
+                DataTable balances = new DebitorCreditorBalances().GetDataTable(db, dpcc, "3110");
+                Assert.True(balances.Rows.Count == 1, Errors(db));
+                Assert.Equal(30.0, Convert.ToDouble(balances.Rows[0]["Credit balance"]));
+
+                dpcc.DiapazonStartDate = DateTime.Today; dpcc.DiapazonEndDate = DateTime.Today.AddDays(1);
+                DataTable turnover = new DebitorCreditorTurnover().GetDataTable(db, dpcc, false);
+                Assert.True(turnover.Rows.Count == 1, Errors(db));
+                Assert.Equal("20:-50", turnover.Rows[0]["Total+"] + ":" + turnover.Rows[0]["Total-"]);
             }
         }
     }
