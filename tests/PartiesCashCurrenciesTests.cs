@@ -217,5 +217,44 @@ namespace OA.Tests
                 Assert.Equal("20:-50", turnover.Rows[0]["Total+"] + ":" + turnover.Rows[0]["Total-"]);
             }
         }
+            [Fact]
+        public void B11_CurrenciesAndRates()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Currency usd = new Currency();
+                Assert.True(usd.AddNew(db), Errors(db));
+                usd.Currency_ = "USD"; usd.Name = "US dollar";
+                usd.RateDate = DateTime.Today.AddDays(-1); usd.NumberOfUnits = 1; usd.Rate = 2.7;
+                Assert.True(usd.Update(true), Errors(db));
+                Assert.True(usd.Get("USD", DateTime.Today, db), Errors(db));
+                Assert.Equal("US dollar:2.7", usd.Name + ":" + usd.CurrencyRate);
+                usd.Name = "United States dollar";
+                Assert.True(usd.Update(), Errors(db));
+
+                CurrencyRates rates = new CurrencyRates();
+                Assert.True(rates.AddNew(db), Errors(db));
+                rates.Currency_ = "USD"; rates.NumberOfUnits = 10; rates.Rate = 28; rates.RateDate = DateTime.Today;
+                Assert.True(rates.Update(), Errors(db));
+                Assert.Equal(28.0, rates.GetRate("USD", DateTime.Today, db));
+                Assert.True(rates.Get(rates.ID, db), Errors(db));
+                Assert.Equal(2.8, rates.CurrencyRate);
+                Assert.Equal(2.7, new Currency().GetCrossRate(DateTime.Today.AddDays(-1), "USD", "GEL", db));
+
+                DPCC dpcc = new DPCC();
+                dpcc.ClearStruc();
+                DataTable currencies = new DataTable();
+                Assert.True(usd.ListFillData(db, ref currencies, dpcc.Structure), Errors(db));
+                Assert.Equal("GEL,USD", Names(currencies, "Currency"));
+                dpcc.DiapazonStartDate = DateTime.Today.AddDays(-1); dpcc.DiapazonEndDate = DateTime.Today.AddDays(1);
+                Assert.Equal(2, rates.GetDataTable(db, dpcc).Rows.Count);
+
+                Assert.True(rates.Delete(rates.ID, db), Errors(db));
+                Assert.Equal("United States dollar:1", demo.Scalar("SELECT Name || ':' || (SELECT COUNT(*) FROM OA_Rates WHERE OA_CurrenciesID=" + usd.ID + ") FROM OA_Currencies WHERE Currency='USD'"));
+                Assert.True(usd.Delete("USD", db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Rates WHERE OA_CurrenciesID=" + usd.ID)));
+            }
+        }
     }
 }
