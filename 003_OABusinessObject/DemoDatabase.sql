@@ -177,13 +177,13 @@ CREATE TABLE [OA_Views] (
 CREATE TABLE [OA_ViewFields] (
   [OA_ViewFieldsID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [OA_ViewsID] int,
-  [Field] nvarchar(100),
-  [SequenceNumber] int,
   [ParentID] int,
+  [SequenceNumber] int,
+  [Field] nvarchar(100),
   [Description] nvarchar(100),
-  [RelatedTable] nvarchar(100),
+  [RelatedTable] nvarchar(255),
   [RelatedField] nvarchar(100),
-  [RelationCriteria] nvarchar(255),
+  [RelationCriteria] nvarchar(500),
   [IsCustom] bit,
   [IsAttachedDocument] bit
 );
@@ -441,7 +441,46 @@ CREATE TABLE [OA_Transactions] (
   [RS_VAT_ID] int,
   [RS_VAT_Number] nvarchar(50),
   [RS_TaxDocument_ID] int,
-  [RS_TaxDocument_Number] nvarchar(50)
+  [RS_TaxDocument_Number] nvarchar(50),
+-- Cash orders and bank transfers (B10).
+  [OA_CashflowCategoriesID] int,
+  [AdditionalInfo] nvarchar(255),
+  [PayerID] int,
+  [Payer] nvarchar(255),
+  [PayerCode] nvarchar(50),
+  [PayerAddress] nvarchar(255),
+  [PayerBankID] int,
+  [PayerBankCode] nvarchar(50),
+  [PayerBankName] nvarchar(255),
+  [PayerBankAccount] nvarchar(50),
+  [TaxPayerCode] nvarchar(50),
+  [TaxPayerName] nvarchar(255),
+  [ReceiverID] int,
+  [ReceiverCode] nvarchar(50),
+  [ReceiverBankID] int,
+  [ReceiverBankCode] nvarchar(50),
+  [ReceiverBankName] nvarchar(255),
+  [ReceiverBankAccount] nvarchar(50),
+  [ReceiverBankSWIFT] nvarchar(50),
+  [IntermediateBankName] nvarchar(255),
+  [IntermediateBankSWIFT] nvarchar(50),
+  [IntermediateBankServiceType] nvarchar(50),
+  [OA_AccountsID] int,
+  [BankAccountsID] int,
+  [ReceiverParentAccountsID] int,
+  [TransactionReceiverCashAccountInRegisterCurrencyID] int,
+  [TransactionReceiverCashAccountInOtherCurrencyID] int,
+  [PurposeCode] nvarchar(50),
+  [TreasuryCode] nvarchar(50),
+  [Document] nvarchar(255),
+  [DateAndPlace] nvarchar(255),
+  [Currency] nvarchar(10),
+  [DebitAmountAccount] nvarchar(50),
+  [DebitTransfersAccount] nvarchar(50),
+  [RegistrationCountryCode] nvarchar(10),
+  [CountryCode] nvarchar(10),
+  [City] nvarchar(100),
+  [ReportingValue] nvarchar(50)
 );
 
 -- Amounts, equivalents, quantities and stock are signed: debit positive, credit negative, and
@@ -667,6 +706,29 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 
 -- Parties, cash and bank, currencies (B9, B10, B11) ---------------------------------------------
 
+-- Cash orders and bank transfers: their transaction types (each class's GUID) and the system
+-- option sections they read before they can run (cash accounts, receiver parent account).
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Cash income order','E37A63A5-4A78-4A8A-870F-1D59AC9DC0AD',1,''),
+('Cash outlay order','FB8EB091-B40A-459E-986B-336C4EEC0E48',1,''),
+('Bank transfer','1C4345B5-D0C3-448C-BF64-CA76E5E124EE',1,''),
+('Bank transfer (foreign currency)','229D16CA-96C9-4AB2-8BE9-C61FA8B724E6',1,'');
+INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[KeyName],[ValueString]) VALUES
+(101,NULL,'Cash income orders',NULL,NULL),
+(102,101,NULL,'Cash desk account in register currency','1110'),
+(103,101,NULL,'Cash account in other currency','1110'),
+(104,101,NULL,'Always reflect information in accounting entries after performing a managerial operation','True'),
+(111,NULL,'Cash outlay orders',NULL,NULL),
+(112,111,NULL,'Cash desk account in register currency','1110'),
+(113,111,NULL,'Cash account in other currency','1110'),
+(114,111,NULL,'Always reflect information in accounting entries after performing a managerial operation','True'),
+(121,NULL,'Bank transfers',NULL,NULL),
+(122,121,NULL,'Receiver parent account','3110'),
+(123,121,NULL,'Always reflect information in accounting entries after performing a managerial operation','True'),
+(131,NULL,'Bank transfers (foreign currency)',NULL,NULL),
+(132,131,NULL,'Receiver parent account','3110'),
+(133,131,NULL,'Always reflect information in accounting entries after performing a managerial operation','True');
+
 CREATE TABLE [OA_BankTransfersTreasuryCodes] (
   [OA_BankTransfersTreasuryCodesID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Code] nvarchar(50),
@@ -705,6 +767,14 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=0'),
 ('ViewOA_Person','OA_DebitorCreditor','Persons',
  'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[BirthDay] AS [Birth day],[D].[ClockNumber] AS [Clock number],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=1'),
+('ViewOA_CashIncomeOrders','OA_Transactions','Cash income orders',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Payer],[A].[Account] AS [Corresponding account],[C].[Currency],[T].[Amount],[T].[DocumentComment] AS [Base],[T].[AdditionalInfo] AS [Appendix],[T].[DocumentalConfirm] AS [Documental confirm] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[T].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID] WHERE [TT].[GUID]=''E37A63A5-4A78-4A8A-870F-1D59AC9DC0AD'''),
+('ViewOA_CashOutlayOrders','OA_Transactions','Cash outlay orders',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Receiver],[A].[Account] AS [Corresponding account],[C].[Currency],[T].[Amount],[T].[DocumentComment] AS [Base],[T].[AdditionalInfo] AS [Appendix],[T].[Document],[T].[DocumentalConfirm] AS [Documental confirm] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[T].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID] WHERE [TT].[GUID]=''FB8EB091-B40A-459E-986B-336C4EEC0E48'''),
+('ViewOA_BankTransfers','OA_Transactions','Bank transfers',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Payer],[T].[PayerBankAccount] AS [Payer bank account],[T].[Receiver],[T].[ReceiverCode] AS [Receiver code],[T].[ReceiverBankAccount] AS [Receiver bank account],[T].[Amount],[T].[DocumentComment] AS [Comment] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] WHERE [TT].[GUID]=''1C4345B5-D0C3-448C-BF64-CA76E5E124EE'''),
+('ViewOA_BankTransferForeign','OA_Transactions','Bank transfers (foreign currency)',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Payer],[T].[Receiver],[T].[ReceiverBankAccount] AS [Receiver bank account],[T].[Currency],[T].[Amount],[T].[DocumentComment] AS [Comment] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] WHERE [TT].[GUID]=''229D16CA-96C9-4AB2-8BE9-C61FA8B724E6'''),
 ('ViewOA_Rates','OA_Rates','Currency rates',
  'SELECT [R].[OA_RatesID],[R].[OA_CurrenciesID],[C].[Currency],[C].[Name],[R].[Date],[R].[NumberOfUnits] AS [Number of units],[R].[Rate],[R].[NumberOfUnits2] AS [Number of units2],[R].[Rate2],[R].[BuyRate] AS [Buy rate],[R].[SaleRate] AS [Sale rate] FROM [OA_Rates] AS [R] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[R].[OA_CurrenciesID]');
 

@@ -256,5 +256,41 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Rates WHERE OA_CurrenciesID=" + usd.ID)));
             }
         }
+            [Fact]
+        public void B10_CashOrders()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CashIncomeOrder income = new CashIncomeOrder();
+                Assert.True(income.AddNew(db), Errors(db));
+                income.DocumentDate = DateTime.Now; income.CorrAccount = "1210"; income.Currency = "GEL";
+                income.Amount = 100; income.Payer = "Cashier"; income.Base = "Cash from bank";
+                Assert.True(income.CreateTransactionEntries(), Errors(db));
+                Assert.True(income.Update(), Errors(db));
+                Assert.True(income.Get(income.ID, db), Errors(db));
+                Assert.Equal("1:1210:100:Cashier", income.DocumentNumber + ":" + income.CorrAccount + ":" + income.Amount + ":" + income.Payer);
+                income.Amount = 120;
+                Assert.True(income.CreateTransactionEntries(), Errors(db));
+                Assert.True(income.Update(), Errors(db));
+                Assert.Equal("1110:120.0,1210:-120.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + income.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+                Assert.Equal("1", Names(income.GetDataTable(db), "Document number"));
+
+                CashOutLayOrder outlay = new CashOutLayOrder();
+                Assert.True(outlay.AddNew(db), Errors(db));
+                outlay.DocumentDate = DateTime.Now; outlay.CorrAccount = "1210"; outlay.Currency = "GEL";
+                outlay.Amount = 30; outlay.Receiver = "Bank"; outlay.Document = "Passport";
+                Assert.True(outlay.CreateTransactionEntries(), Errors(db));
+                Assert.True(outlay.Update(), Errors(db));
+                Assert.True(outlay.Get(outlay.ID, db), Errors(db));
+                Assert.Equal("1:30:Passport", outlay.DocumentNumber + ":" + outlay.Amount + ":" + outlay.Document);
+                Assert.Equal("1110:-30.0,1210:30.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + outlay.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+                Assert.Equal(1, outlay.GetDataTable(db).Rows.Count);
+
+                Assert.True(income.Delete(income.ID, db), Errors(db));
+                Assert.True(outlay.Delete(outlay.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Transactions)+(SELECT COUNT(*) FROM OA_Entries)")));
+            }
+        }
     }
 }
