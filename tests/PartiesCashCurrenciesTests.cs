@@ -292,5 +292,51 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Transactions)+(SELECT COUNT(*) FROM OA_Entries)")));
             }
         }
+            // The owner's bank account GE00BG0000000002 at bank BAGAGE22, kept on account 1210, and a
+        // supplier 206033754: what bank transfers pay from and to.
+        static DebitorCreditor OwnerAccountAndSupplier(DataBase db)
+        {
+            Banks bank = new Banks();
+            bank.AddNew(db); bank.Code = "BAGAGE22"; bank.Name = "Bank of Georgia";
+            Assert.True(bank.Update(), Errors(db));
+            Owner owner = new Owner();
+            Assert.True(owner.Get(db), Errors(db));
+            owner.Code = "200000000";
+            DataRow account = owner.GetDataTableOwnerBankAccounts().NewRow();
+            owner.GetDataTableOwnerBankAccounts().Rows.Add(account);
+            account["Account"] = "GE00BG0000000002"; account["Bank code"] = "BAGAGE22"; account["Related accounting account"] = "1210";
+            Assert.True(owner.Update(), Errors(db));
+            DebitorCreditor dc = new DebitorCreditor();
+            dc.AddNew(db); dc.Code = "206033754"; dc.Name = "Supplier";
+            Assert.True(dc.Update(), Errors(db));
+            return dc;
+        }
+
+        static string Entries(DemoDatabase demo, int TransactionID)
+        {
+            return (string)demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + TransactionID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID");
+        }
+
+        [Fact]
+        public void B10_BankTransfers()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                OwnerAccountAndSupplier(db);
+                BankTransfers transfer = new BankTransfers();
+                Assert.True(transfer.AddNew(db, "GE00BG0000000002"), Errors(db));
+                Assert.Equal("BAGAGE22:1210", transfer.PayerBankCode + ":" + transfer.BankAccount);
+                transfer.ReceiverCode = "206033754"; transfer.ReceiverBankAccount = "GE00BG0000000001"; transfer.Amount = 40; transfer.Comment = "Payment";
+                Assert.True(transfer.CreateTransactionEntries(), Errors(db));
+                Assert.True(transfer.Update(), Errors(db));
+                Assert.True(transfer.Get(transfer.ID, db), Errors(db));
+                Assert.Equal("1:Supplier:40", transfer.DocumentNumber + ":" + transfer.Receiver + ":" + transfer.Amount);
+                Assert.Equal("1210:-40.0,3110 1:40.0", Entries(demo, transfer.ID));
+                Assert.Equal("Supplier", Names(transfer.GetDataTable(db), "Receiver"));
+                Assert.True(transfer.Delete(transfer.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
     }
 }
