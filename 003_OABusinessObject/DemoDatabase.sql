@@ -206,7 +206,9 @@ CREATE TABLE [OA_ViewFields] (
 
 CREATE TABLE [OA_Country] (
   [OA_CountryID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Name] nvarchar(100)
+  [Name] nvarchar(100),
+  [CountryCode] nvarchar(10),
+  [NumericCode] int
 );
 
 CREATE TABLE [OA_City] (
@@ -223,6 +225,7 @@ CREATE TABLE [OA_Banks] (
 
 CREATE TABLE [OA_OwnerBankAccounts] (
   [OA_OwnerBankAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ParametersID] int,
   [SequenceNumber] int,
   [Account] nvarchar(50),
   [OA_BanksID] int,
@@ -232,6 +235,7 @@ CREATE TABLE [OA_OwnerBankAccounts] (
 
 CREATE TABLE [OA_OwnerPhones] (
   [OA_OwnerPhonesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ParametersID] int,
   [SequenceNumber] int,
   [Phone] nvarchar(50),
   [Comment] nvarchar(255)
@@ -239,6 +243,7 @@ CREATE TABLE [OA_OwnerPhones] (
 
 CREATE TABLE [OA_OwnerAddresses] (
   [OA_OwnerAddressesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_ParametersID] int,
   [SequenceNumber] int,
   [Address] nvarchar(255),
   [OA_CityID] int,
@@ -279,7 +284,9 @@ CREATE TABLE [OA_DebitorCreditor] (
   [SecondPerson] nvarchar(100),
   [TreasuryCode] nvarchar(50),
   [Comment] nvarchar(255),
-  [VATType] int
+  [VATType] int,
+  [FieldDouble] float,
+  [FieldBoolean] bit
 );
 
 CREATE TABLE [OA_DebitorCreditorBankAccounts] (
@@ -465,25 +472,54 @@ CREATE TABLE [OA_Transactions] (
   [RS_VAT_Number] nvarchar(50),
   [RS_TaxDocument_ID] int,
   [RS_TaxDocument_Number] nvarchar(50),
-  [Supplier] nvarchar(255),
   [SupplierCode] nvarchar(50),
   [SupplierBankID] int,
   [SupplierBankCode] nvarchar(50),
   [SupplierBankName] nvarchar(255),
   [SupplierBankAccount] nvarchar(50),
-  [BuyerID] int,
-  [ReceiverID] int,
   [ReceiverCode] nvarchar(50),
   [ReceiverName] nvarchar(255),
+-- Cash orders and bank transfers (B10).
+  [OA_CashflowCategoriesID] int,
+  [AdditionalInfo] nvarchar(255),
+  [PayerID] int,
+  [Payer] nvarchar(255),
+  [PayerCode] nvarchar(50),
+  [PayerAddress] nvarchar(255),
+  [PayerBankID] int,
+  [PayerBankCode] nvarchar(50),
+  [PayerBankName] nvarchar(255),
+  [PayerBankAccount] nvarchar(50),
+  [TaxPayerCode] nvarchar(50),
+  [TaxPayerName] nvarchar(255),
   [ReceiverBankID] int,
   [ReceiverBankCode] nvarchar(50),
   [ReceiverBankName] nvarchar(255),
   [ReceiverBankAccount] nvarchar(50),
-  [OA_SalePriceTypesID] int,
   [OA_ItemsID] int,
   [OA_StockUnitsID] int,
   [Quantity] float,
-  [OA_ManufacturingExecutionOrderID] int
+  [OA_ManufacturingExecutionOrderID] int,
+  [ReceiverBankSWIFT] nvarchar(50),
+  [IntermediateBankName] nvarchar(255),
+  [IntermediateBankSWIFT] nvarchar(50),
+  [IntermediateBankServiceType] nvarchar(50),
+  [OA_AccountsID] int,
+  [BankAccountsID] int,
+  [ReceiverParentAccountsID] int,
+  [TransactionReceiverCashAccountInRegisterCurrencyID] int,
+  [TransactionReceiverCashAccountInOtherCurrencyID] int,
+  [PurposeCode] nvarchar(50),
+  [TreasuryCode] nvarchar(50),
+  [Document] nvarchar(255),
+  [DateAndPlace] nvarchar(255),
+  [Currency] nvarchar(10),
+  [DebitAmountAccount] nvarchar(50),
+  [DebitTransfersAccount] nvarchar(50),
+  [RegistrationCountryCode] nvarchar(10),
+  [CountryCode] nvarchar(10),
+  [City] nvarchar(100),
+  [ReportingValue] nvarchar(50)
 );
 
 -- Amounts, equivalents, quantities and stock are signed: debit positive, credit negative, and
@@ -582,7 +618,6 @@ CREATE TABLE [OA_ManagerialEntries] (
   [ItemCode] nvarchar(50),
   [Item] nvarchar(255),
   [Unit] nvarchar(20),
-  [RSItemVATType] int,
   [ItemSalePrice] float,
   [ItemSalePriceOA_CurrenciesID] int,
   [ItemSalePriceOA_StockUnitsID] int,
@@ -650,7 +685,7 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_LegalIdentifiers','OA_LegalIdentifiers','Legal identifiers',
  'SELECT [L].[OA_LegalIdentifiersID],[L].[OA_DebitorCreditorID],[L].[SequenceNumber],[L].[Number],[L].[Date],[L].[IssuedBy] AS [Issued by],[L].[Comment] FROM [OA_LegalIdentifiers] AS [L]'),
 ('ViewOA_OwnerBankAccounts','OA_OwnerBankAccounts','Owner bank accounts',
- 'SELECT [BA].[OA_OwnerBankAccountsID],[BA].[SequenceNumber],[BA].[Account],[BA].[OA_BanksID],[B].[Code] AS [Bank code],[B].[Name] AS [Bank name],[BA].[OA_AccountsID],[BA].[Comment] FROM [OA_OwnerBankAccounts] AS [BA] LEFT JOIN [OA_Banks] AS [B] ON [B].[OA_BanksID]=[BA].[OA_BanksID]'),
+ 'SELECT [BA].[OA_OwnerBankAccountsID],[BA].[SequenceNumber],[BA].[Account],[BA].[OA_BanksID],[B].[Code] AS [Bank code],[B].[Name] AS [Bank name],[BA].[OA_AccountsID],[A].[Account] AS [Related accounting account],[A].[Name] AS [Related accounting name],[BA].[Comment] FROM [OA_OwnerBankAccounts] AS [BA] LEFT JOIN [OA_Banks] AS [B] ON [B].[OA_BanksID]=[BA].[OA_BanksID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[BA].[OA_AccountsID]'),
 ('ViewOA_OwnerPhones','OA_OwnerPhones','Owner phones',
  'SELECT [P].[OA_OwnerPhonesID],[P].[SequenceNumber],[P].[Phone],[P].[Comment] FROM [OA_OwnerPhones] AS [P]'),
 ('ViewOA_OwnerAddresses','OA_OwnerAddresses','Owner addresses',
@@ -1101,6 +1136,86 @@ INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation]
 
 
 -- Parties, cash and bank, currencies (B9, B10, B11) ---------------------------------------------
+
+-- Cash orders and bank transfers: their transaction types (each class's GUID) and the system
+-- option sections they read before they can run (cash accounts, receiver parent account).
+INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
+('Cash income order','E37A63A5-4A78-4A8A-870F-1D59AC9DC0AD',1,''),
+('Cash outlay order','FB8EB091-B40A-459E-986B-336C4EEC0E48',1,''),
+('Bank transfer','1C4345B5-D0C3-448C-BF64-CA76E5E124EE',1,''),
+('Bank transfer (foreign currency)','229D16CA-96C9-4AB2-8BE9-C61FA8B724E6',1,'');
+INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[KeyName],[ValueString]) VALUES
+(101,NULL,'Cash income orders',NULL,NULL),
+(102,101,NULL,'Cash desk account in register currency','1110'),
+(103,101,NULL,'Cash account in other currency','1110'),
+(104,101,NULL,'Always reflect information in accounting entries after performing a managerial operation','True'),
+(111,NULL,'Cash outlay orders',NULL,NULL),
+(112,111,NULL,'Cash desk account in register currency','1110'),
+(113,111,NULL,'Cash account in other currency','1110'),
+(114,111,NULL,'Always reflect information in accounting entries after performing a managerial operation','True'),
+(121,NULL,'Bank transfers',NULL,NULL),
+(122,121,NULL,'Receiver parent account','3110'),
+(123,121,NULL,'Always reflect information in accounting entries after performing a managerial operation','True'),
+(131,NULL,'Bank transfers (foreign currency)',NULL,NULL),
+(132,131,NULL,'Receiver parent account','3110'),
+(133,131,NULL,'Always reflect information in accounting entries after performing a managerial operation','True');
+
+CREATE TABLE [OA_BankTransfersTreasuryCodes] (
+  [OA_BankTransfersTreasuryCodesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Code] nvarchar(50),
+  [Name] nvarchar(255),
+  [BackTaxation] bit
+);
+
+CREATE TABLE [OA_BankTransfersTaxDepartCodes] (
+  [OA_BankTransfersTaxDepartCodesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Code] nvarchar(50),
+  [Name] nvarchar(255)
+);
+
+CREATE TABLE [OA_BankTransfersTransitCodes] (
+  [OA_BankTransfersTransitCodesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Code] nvarchar(50),
+  [Name] nvarchar(255)
+);
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_Country','OA_Country','Countries',
+ 'SELECT [OA_CountryID],[Name],[CountryCode] AS [Country code],[NumericCode] AS [Numeric code] FROM [OA_Country]'),
+('ViewOA_City','OA_City','Cities',
+ 'SELECT [CI].[OA_CityID],[CI].[Name],[CI].[OA_CountryID],[CO].[Name] AS [Country] FROM [OA_City] AS [CI] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[CI].[OA_CountryID]'),
+('ViewOA_Banks','OA_Banks','Banks',
+ 'SELECT [OA_BanksID],[Code],[Name] FROM [OA_Banks]'),
+('ViewOA_DebitorCreditorGroup','OA_DebitorCreditorGroup','Debitor/creditor groups',
+ 'SELECT [OA_DebitorCreditorGroupID],[Name] FROM [OA_DebitorCreditorGroup]'),
+('ViewOA_BankTransfersTreasuryCodes','OA_BankTransfersTreasuryCodes','Treasury codes',
+ 'SELECT [OA_BankTransfersTreasuryCodesID],[Code],[Name],[BackTaxation] AS [Back taxation] FROM [OA_BankTransfersTreasuryCodes]'),
+('ViewOA_BankTransfersTaxDepartCodes','OA_BankTransfersTaxDepartCodes','Tax department codes',
+ 'SELECT [OA_BankTransfersTaxDepartCodesID],[Code],[Name] FROM [OA_BankTransfersTaxDepartCodes]'),
+('ViewOA_BankTransfersTransitCodes','OA_BankTransfersTransitCodes','Transit codes',
+ 'SELECT [OA_BankTransfersTransitCodesID],[Code],[Name] FROM [OA_BankTransfersTransitCodes]'),
+('ViewOA_Organizations','OA_DebitorCreditor','Organizations',
+ 'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=0'),
+('ViewOA_Person','OA_DebitorCreditor','Persons',
+ 'SELECT [D].[OA_DebitorCreditorID],[D].[Code],[D].[Name],[D].[BirthDay] AS [Birth day],[D].[ClockNumber] AS [Clock number],[D].[IsForeigner] AS [Is foreigner],[G].[Name] AS [Group],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],[D].[VATType] AS [VAT type],[D].[Comment] FROM [OA_DebitorCreditor] AS [D] LEFT JOIN [OA_DebitorCreditorGroup] AS [G] ON [G].[OA_DebitorCreditorGroupID]=[D].[OA_DebitorCreditorGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] WHERE [D].[IsPerson]=1'),
+('ViewOA_CashIncomeOrders','OA_Transactions','Cash income orders',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Payer],[A].[Account] AS [Corresponding account],[C].[Currency],[T].[Amount],[T].[DocumentComment] AS [Base],[T].[AdditionalInfo] AS [Appendix],[T].[DocumentalConfirm] AS [Documental confirm] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[T].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID] WHERE [TT].[GUID]=''E37A63A5-4A78-4A8A-870F-1D59AC9DC0AD'''),
+('ViewOA_CashOutlayOrders','OA_Transactions','Cash outlay orders',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Receiver],[A].[Account] AS [Corresponding account],[C].[Currency],[T].[Amount],[T].[DocumentComment] AS [Base],[T].[AdditionalInfo] AS [Appendix],[T].[Document],[T].[DocumentalConfirm] AS [Documental confirm] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[T].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID] WHERE [TT].[GUID]=''FB8EB091-B40A-459E-986B-336C4EEC0E48'''),
+('ViewOA_BankTransfers','OA_Transactions','Bank transfers',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Payer],[T].[PayerBankAccount] AS [Payer bank account],[T].[Receiver],[T].[ReceiverCode] AS [Receiver code],[T].[ReceiverBankAccount] AS [Receiver bank account],[T].[Amount],[T].[DocumentComment] AS [Comment] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] WHERE [TT].[GUID]=''1C4345B5-D0C3-448C-BF64-CA76E5E124EE'''),
+('ViewOA_BankTransferForeign','OA_Transactions','Bank transfers (foreign currency)',
+ 'SELECT [T].[OA_TransactionsID],[T].[DocumentDate] AS [Document date],[T].[NumericDocumentNumber] AS [Document number],[T].[Payer],[T].[Receiver],[T].[ReceiverBankAccount] AS [Receiver bank account],[T].[Currency],[T].[Amount],[T].[DocumentComment] AS [Comment] FROM [OA_Transactions] AS [T] JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] WHERE [TT].[GUID]=''229D16CA-96C9-4AB2-8BE9-C61FA8B724E6'''),
+('ViewOA_Rates','OA_Rates','Currency rates',
+ 'SELECT [R].[OA_RatesID],[R].[OA_CurrenciesID],[C].[Currency],[C].[Name],[R].[Date],[R].[NumberOfUnits] AS [Number of units],[R].[Rate],[R].[NumberOfUnits2] AS [Number of units2],[R].[Rate2],[R].[BuyRate] AS [Buy rate],[R].[SaleRate] AS [Sale rate] FROM [OA_Rates] AS [R] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[R].[OA_CurrenciesID]');
+
+-- The debitor/creditor balance and turnover lists build their SELECT from these field rows
+-- (DORVOTRO_Tools.ConstructSQLForView) and add their result columns typed by FieldDouble and
+-- FieldBoolean.
+INSERT INTO [OA_ViewFields] ([OA_ViewsID],[SequenceNumber],[ParentID],[Field],[Description],[RelatedTable],[RelatedField],[RelationCriteria],[IsCustom],[IsAttachedDocument])
+SELECT [OA_ViewsID],1,0,'OA_DebitorCreditorID','OA_DebitorCreditorID','','','',0,0 FROM [OA_Views] WHERE [ViewName]='ViewOA_DebitorCreditors' UNION ALL
+SELECT [OA_ViewsID],2,0,'Code','Code','','','',0,0 FROM [OA_Views] WHERE [ViewName]='ViewOA_DebitorCreditors' UNION ALL
+SELECT [OA_ViewsID],3,0,'Name','Name','','','',0,0 FROM [OA_Views] WHERE [ViewName]='ViewOA_DebitorCreditors';
 
 
 
