@@ -143,12 +143,24 @@ CREATE TABLE [OA_Rates] (
 CREATE TABLE [OA_CostCentre] (
   [OA_CostCentreID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
-  [OA_CostCentreGroupID] int
+  [OA_CostCentreGroupID] int,
+  [ParentID] int,
+  [Leaf] bit,
+  [Level] int,
+  [Comment] nvarchar(255),
+  [Address] nvarchar(255),
+  [OA_CityID] int,
+  [Zip] nvarchar(20),
+  [OA_SalePriceTypesID] int
 );
 
 CREATE TABLE [OA_CostUnit] (
   [OA_CostUnitID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Name] nvarchar(100)
+  [Name] nvarchar(100),
+  [ParentID] int,
+  [Leaf] bit,
+  [Level] int,
+  [Comment] nvarchar(255)
 );
 
 CREATE TABLE [OA_CashflowCategories] (
@@ -608,7 +620,7 @@ INSERT INTO [OA_OperPeriods] ([OA_UsersID],[OA_DepartmentsID],[Type],[DateFrom],
 
 INSERT INTO [OA_Currencies] ([OA_CurrenciesID],[Currency],[Name]) VALUES (1,'GEL','Georgian lari');
 INSERT INTO [OA_Rates] ([OA_CurrenciesID],[Date],[Rate],[NumberOfUnits]) VALUES (1,'2000-01-01 00:00:00',1,1);
-INSERT INTO [OA_CostCentre] ([OA_CostCentreID],[Name],[OA_CostCentreGroupID]) VALUES (1,'Main warehouse',NULL);
+INSERT INTO [OA_CostCentre] ([OA_CostCentreID],[Name],[OA_CostCentreGroupID],[ParentID],[Leaf],[Level]) VALUES (1,'Main warehouse',NULL,0,1,0);
 INSERT INTO [OA_StockUnits] ([OA_StockUnitsID],[Unit]) VALUES (1,'pcs');
 
 -- WOBConvertorStatus stays NULL (not converted); the version is the system version 7.0.0.6835.
@@ -655,3 +667,19 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 
 
 -- Staff and payroll, fixed assets, cost accounting (B12, B13, B14) ------------------------------
+
+-- Cost accounting (B14): cost centre groups; cost centres and cost units are trees (ParentID,
+-- Leaf, Level as DORVOTRO_Tools.SetLeafAndLevelProperties keeps them).
+CREATE TABLE [OA_CostCentreGroup] (
+  [OA_CostCentreGroupID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(100),
+  [Comment] nvarchar(255)
+);
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_CostCentreGroup','OA_CostCentreGroup','Cost centre groups',
+ 'SELECT [G].[OA_CostCentreGroupID],[G].[Name],[G].[Comment] FROM [OA_CostCentreGroup] AS [G]'),
+('ViewOA_CostCentre','OA_CostCentre','Cost centres',
+ 'SELECT [CC].[OA_CostCentreID],[CC].[ParentID],[CC].[Name],[G].[Name] AS [Cost centre group],[CC].[OA_CostCentreGroupID],[CC].[Address],[CI].[Name] AS [City],[CC].[Zip],[SP].[Description] AS [Sale price type],[CC].[Leaf],[CC].[Level],[CC].[Comment] FROM [OA_CostCentre] AS [CC] LEFT JOIN [OA_CostCentreGroup] AS [G] ON [G].[OA_CostCentreGroupID]=[CC].[OA_CostCentreGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[CC].[OA_CityID] LEFT JOIN [OA_SalePriceTypes] AS [SP] ON [SP].[OA_SalePriceTypesID]=[CC].[OA_SalePriceTypesID]'),
+('ViewOA_CostUnit','OA_CostUnit','Cost units',
+ 'SELECT [CU].[OA_CostUnitID],[CU].[ParentID],[CU].[Name],[CU].[Leaf],[CU].[Level],[CU].[Comment] FROM [OA_CostUnit] AS [CU]');

@@ -87,7 +87,7 @@ namespace OA_BusinessObject
                 MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, Filter_String);
             }
 
-            if (MyDORVOTRO_Tools.ReadDataFromDatabase(0, MySaveDataToDatabaseForList, WorkingDataTableForList,
+            if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList,
                         ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                         ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
             {
@@ -98,7 +98,7 @@ namespace OA_BusinessObject
                 // ignored.
                 MySaveDataToDatabaseForList[0].WHERE_String = "1=2"; //Get blank
                 MySaveDataToDatabaseForList[0].ORDERBY_String = "";
-                MyDORVOTRO_Tools.ReadDataFromDatabase(0, MySaveDataToDatabaseForList, WorkingDataTableForList,
+                MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList,
                             ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                             ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
                 // If even the blank read left no table, the caller's table is left as it was. The
@@ -445,7 +445,7 @@ namespace OA_BusinessObject
                 return false;
             }
 
-            if (UpdateAction == ActionTypeENUM.ActionType_Delete)
+            if (UpdateAction != ActionTypeENUM.ActionType_Delete)
             {
                 string IDFound = MyDORVOTRO_Tools.GetValue("SELECT [OA_CostUnitID] FROM [OA_CostUnit] WHERE [Name]=N'" + CostUnitName.Replace("'", "''") + "' AND " + IDFieldName + "<>" + ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
     
