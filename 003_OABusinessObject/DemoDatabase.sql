@@ -26,7 +26,9 @@ CREATE TABLE [OA_Departments] (
   [ParentID] int,
   [Name] nvarchar(100),
   [Leaf] bit,
-  [Level] int
+  [Level] int,
+  [SequenceNumber] int,
+  [Comment] nvarchar(255)
 );
 
 CREATE TABLE [OA_Users] (
@@ -350,7 +352,36 @@ CREATE TABLE [OA_Items] (
   [WrittenOff] bit DEFAULT 0,
   [VATType] int,
   [CloseDate] datetime,
-  [DateOfExpiration] datetime
+  [DateOfExpiration] datetime,
+  [DepreciationAccrueMethod] int,
+  [ProductionDate] datetime,
+  [IncomeDate] datetime,
+  [DateFunctioningBegan] datetime,
+  [Transmetted] datetime,
+  [BalanceCost] float,
+  [Quantity] float,
+  [LiquidationValue] float,
+  [ServiceLife] float,
+  [ProductionQuantityServiceLife] float,
+  [ProductionQuantityChargingPeriod] float,
+  [RemainedMonthsQuantityServiceLife] float,
+  [YearDepreciationCoefficient] float,
+  [ChargingMonthsQuantity] float,
+  [DepreciationCost] float,
+  [DepreciationAccrueAmount] float,
+  [TotalWearRevaluationAmount] float,
+  [TotalWear] float,
+  [BalanceCostRevaluationAmount] float,
+  [TotalWearByPurchaseDocument] float,
+  [VAT] float,
+  [ClosedByDesintegration] bit,
+  [ClosedByIntegration] bit,
+  [NotValuable] bit,
+  [TotalWearOA_AccountsID] int,
+  [OA_EmployeeDepartmentID] int,
+  [OA_DebitorCreditorID] int,
+  [OA_CostCentreID] int,
+  [TechnicalDatas] ntext
 );
 
 CREATE TABLE [OA_ItemStockUnits] (
@@ -683,3 +714,185 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [CC].[OA_CostCentreID],[CC].[ParentID],[CC].[Name],[G].[Name] AS [Cost centre group],[CC].[OA_CostCentreGroupID],[CC].[Address],[CI].[Name] AS [City],[CC].[Zip],[SP].[Description] AS [Sale price type],[CC].[Leaf],[CC].[Level],[CC].[Comment] FROM [OA_CostCentre] AS [CC] LEFT JOIN [OA_CostCentreGroup] AS [G] ON [G].[OA_CostCentreGroupID]=[CC].[OA_CostCentreGroupID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[CC].[OA_CityID] LEFT JOIN [OA_SalePriceTypes] AS [SP] ON [SP].[OA_SalePriceTypesID]=[CC].[OA_SalePriceTypesID]'),
 ('ViewOA_CostUnit','OA_CostUnit','Cost units',
  'SELECT [CU].[OA_CostUnitID],[CU].[ParentID],[CU].[Name],[CU].[Leaf],[CU].[Level],[CU].[Comment] FROM [OA_CostUnit] AS [CU]');
+
+-- Staff and payroll (B12): the staff departments form a tree (as cost centres do) with their
+-- position titles; an employee is a debitor/creditor (a person) placed in a department.
+-- Salary keeps one period (OA_SalaryParameters row 1) that Employee and Salary read before they
+-- can run: its MonthWorkingDaysColumnInAccruedTable and WorkedDaysColumnInAccruedTable name
+-- columns of OA_SalaryAccrueds (AA month working days, J worked days); adding an employee
+-- inserts its twelve months (OA_SalaryMonthList) of accrued rows for the period's year.
+CREATE TABLE [OA_EmployeeDepartment] (
+  [OA_EmployeeDepartmentID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [ParentID] int,
+  [Name] nvarchar(100),
+  [Leaf] bit,
+  [Level] int,
+  [Comment] nvarchar(255)
+);
+
+CREATE TABLE [OA_EmployeePositionTitle] (
+  [OA_EmployeePositionTitleID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_EmployeeDepartmentID] int,
+  [SequenceNumber] int,
+  [Name] nvarchar(100)
+);
+
+CREATE TABLE [OA_Employee] (
+  [OA_EmployeeID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_DebitorCreditorID] int,
+  [OA_EmployeeDepartmentID] int,
+  [OA_EmployeePositionTitleID] int,
+  [OA_DebitorCreditorPhonesID] int,
+  [OA_DebitorCreditorBankAccountsID] int,
+  [OA_LegalIdentifiersID] int,
+  [OA_CostCentreID] int,
+  [ValidFrom] datetime,
+  [CloseDate] datetime,
+  [Comment] nvarchar(255)
+);
+
+CREATE TABLE [OA_Macros] (
+  [OA_MacrosID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Comment] nvarchar(255)
+);
+
+CREATE TABLE [OA_SalaryParameters] (
+  [OA_SalaryParametersID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Year] int,
+  [Month] int,
+  [MonthWorkingDays] int,
+  [MonthWorkingDaysColumnInAccruedTable] nvarchar(100),
+  [WorkedDaysColumnInAccruedTable] nvarchar(100),
+  [OA_MacrosID] int
+);
+
+CREATE TABLE [OA_SalaryMonthList] (
+  [MonthNumber] int
+);
+
+CREATE TABLE [OA_SalaryAccruedFields] (
+  [OA_SalaryAccruedFieldsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(100),
+  [Declaration] nvarchar(255),
+  [RepeatableField] bit
+);
+
+CREATE TABLE [OA_SalaryAccrueds] (
+  [OA_SalaryAccruedsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_EmployeeID] int,
+  [Year] int,
+  [Month] int,
+  [AA] float,
+  [J] float
+);
+
+CREATE TABLE [OA_SalaryResultFields] (
+  [OA_SalaryResultFieldsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(100),
+  [Declaration] nvarchar(255),
+  [EnablePrint] bit,
+  [PrintSequenceNumber] int
+);
+
+CREATE TABLE [OA_SalaryResults] (
+  [OA_SalaryResultsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_EmployeeID] int,
+  [Year] int,
+  [Month] int,
+  [OA_MacrosID] int,
+  [ReportNumber] nvarchar(50)
+);
+
+CREATE TABLE [OA_SalaryAccounts] (
+  [OA_SalaryAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(100),
+  [Description] nvarchar(255),
+  [OA_AccountsID] int,
+  [CreateSubAccounts] bit,
+  [IsDefault] bit
+);
+
+CREATE TABLE [OA_SalaryDepartmentAccounts] (
+  [OA_SalaryDepartmentAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [OA_SalaryAccountsID] int,
+  [OA_EmployeeDepartmentID] int,
+  [OA_AccountsID] int,
+  [CreateSubAccounts] bit
+);
+
+INSERT INTO [OA_SalaryParameters] ([OA_SalaryParametersID],[Year],[Month],[MonthWorkingDays],[MonthWorkingDaysColumnInAccruedTable],[WorkedDaysColumnInAccruedTable],[OA_MacrosID]) VALUES
+(1,2026,1,21,'AA','J',NULL);
+INSERT INTO [OA_SalaryMonthList] ([MonthNumber]) VALUES (1),(2),(3),(4),(5),(6),(7),(8),(9),(10),(11),(12);
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_Departments','OA_Departments','Departments',
+ 'SELECT [D].[OA_DepartmentsID],[D].[ParentID],[D].[Name],[D].[SequenceNumber],[D].[Leaf],[D].[Level],[D].[Comment] FROM [OA_Departments] AS [D]'),
+('ViewOA_EmployeeDepartment','OA_EmployeeDepartment','Staff departments',
+ 'SELECT [ED].[OA_EmployeeDepartmentID],[ED].[ParentID],[ED].[Name],[ED].[Leaf],[ED].[Level],[ED].[Comment] FROM [OA_EmployeeDepartment] AS [ED]'),
+('ViewOA_EmployeePositionTitle','OA_EmployeePositionTitle','Position titles',
+ 'SELECT [P].[OA_EmployeePositionTitleID],[P].[OA_EmployeeDepartmentID],[P].[SequenceNumber],[P].[Name] FROM [OA_EmployeePositionTitle] AS [P]'),
+('ViewOA_EmployeePositions','OA_EmployeePositionTitle','Positions',
+ 'SELECT [P].[OA_EmployeePositionTitleID],[P].[OA_EmployeeDepartmentID],[ED].[Name] AS [Department],[P].[SequenceNumber],[P].[Name] FROM [OA_EmployeePositionTitle] AS [P] LEFT JOIN [OA_EmployeeDepartment] AS [ED] ON [ED].[OA_EmployeeDepartmentID]=[P].[OA_EmployeeDepartmentID]'),
+('ViewOA_Employee','OA_Employee','Employees',
+ 'SELECT [E].[OA_EmployeeID],[E].[OA_DebitorCreditorID],[D].[Code] AS [Identity number],[D].[Name] AS [Legal name],[D].[BirthDay] AS [Birth day],[D].[ClockNumber] AS [Clock number],[D].[Address],[CI].[Name] AS [City],[CO].[Name] AS [Country],'
+ || '[E].[OA_EmployeeDepartmentID],[ED].[Name] AS [Department],[E].[OA_EmployeePositionTitleID],[P].[Name] AS [Position title],[E].[OA_DebitorCreditorPhonesID],[PH].[Phone],[E].[OA_LegalIdentifiersID],[L].[Number] AS [ID card number],[L].[Date] AS [ID card date],[L].[IssuedBy] AS [ID card issued by],'
+ || '[E].[OA_DebitorCreditorBankAccountsID],[BA].[Account] AS [Bank account],[BA].[OA_BanksID],[B].[Code] AS [Bank code],[B].[Name] AS [Bank name],[E].[OA_CostCentreID],[CC].[Name] AS [Cost centre],[E].[ValidFrom] AS [Valid from],[E].[CloseDate] AS [Close date],[E].[Comment] '
+ || 'FROM [OA_Employee] AS [E] LEFT JOIN [OA_DebitorCreditor] AS [D] ON [D].[OA_DebitorCreditorID]=[E].[OA_DebitorCreditorID] LEFT JOIN [OA_City] AS [CI] ON [CI].[OA_CityID]=[D].[OA_CityID] LEFT JOIN [OA_Country] AS [CO] ON [CO].[OA_CountryID]=[D].[OA_CountryID] LEFT JOIN [OA_EmployeeDepartment] AS [ED] ON [ED].[OA_EmployeeDepartmentID]=[E].[OA_EmployeeDepartmentID] LEFT JOIN [OA_EmployeePositionTitle] AS [P] ON [P].[OA_EmployeePositionTitleID]=[E].[OA_EmployeePositionTitleID] LEFT JOIN [OA_DebitorCreditorPhones] AS [PH] ON [PH].[OA_DebitorCreditorPhonesID]=[E].[OA_DebitorCreditorPhonesID] LEFT JOIN [OA_LegalIdentifiers] AS [L] ON [L].[OA_LegalIdentifiersID]=[E].[OA_LegalIdentifiersID] LEFT JOIN [OA_DebitorCreditorBankAccounts] AS [BA] ON [BA].[OA_DebitorCreditorBankAccountsID]=[E].[OA_DebitorCreditorBankAccountsID] LEFT JOIN [OA_Banks] AS [B] ON [B].[OA_BanksID]=[BA].[OA_BanksID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[E].[OA_CostCentreID]'),
+('ViewOA_EmployeeSalaryCalculation','OA_Employee','Employees for salary calculation',
+ 'SELECT [E].[OA_EmployeeID],[D].[Code] AS [Identity number],[D].[Name] AS [Legal name],[ED].[Name] AS [Department],[E].[CloseDate] AS [Close date] FROM [OA_Employee] AS [E] LEFT JOIN [OA_DebitorCreditor] AS [D] ON [D].[OA_DebitorCreditorID]=[E].[OA_DebitorCreditorID] LEFT JOIN [OA_EmployeeDepartment] AS [ED] ON [ED].[OA_EmployeeDepartmentID]=[E].[OA_EmployeeDepartmentID]'),
+('ViewOA_SalaryParameters','OA_SalaryParameters','Salary parameters',
+ 'SELECT [S].[OA_SalaryParametersID],[S].[Year],[S].[Month],[S].[MonthWorkingDays],[S].[MonthWorkingDaysColumnInAccruedTable],[S].[WorkedDaysColumnInAccruedTable],[S].[OA_MacrosID] FROM [OA_SalaryParameters] AS [S]'),
+('ViewOA_SalaryAccruedFields','OA_SalaryAccruedFields','Salary accrued fields',
+ 'SELECT [F].[OA_SalaryAccruedFieldsID],[F].[Name],[F].[Declaration],[F].[RepeatableField] FROM [OA_SalaryAccruedFields] AS [F]'),
+('ViewOA_SalaryAccrueds','OA_SalaryAccrueds','Salary accrueds',
+ 'SELECT [OA_SalaryAccrueds].[OA_SalaryAccruedsID],[OA_SalaryAccrueds].[OA_EmployeeID],[OA_SalaryAccrueds].[Year],[OA_SalaryAccrueds].[Month],[OA_SalaryAccrueds].[AA],[OA_SalaryAccrueds].[J] FROM [OA_SalaryAccrueds]'),
+('ViewOA_SalaryResultFields','OA_SalaryResultFields','Salary result fields',
+ 'SELECT [F].[OA_SalaryResultFieldsID],[F].[Name],[F].[Declaration],[F].[EnablePrint],[F].[PrintSequenceNumber] FROM [OA_SalaryResultFields] AS [F]'),
+('ViewOA_SalaryResults','OA_SalaryResults','Salary results',
+ 'SELECT [OA_SalaryResults].[OA_SalaryResultsID],[OA_SalaryResults].[OA_EmployeeID],[OA_SalaryResults].[Year],[OA_SalaryResults].[Month],[OA_SalaryResults].[OA_MacrosID],[OA_SalaryResults].[ReportNumber] FROM [OA_SalaryResults]'),
+('ViewOA_SalaryAccounts','OA_SalaryAccounts','Salary accounts',
+ 'SELECT [S].[OA_SalaryAccountsID],[S].[Name],[S].[Description],[S].[OA_AccountsID],[A].[Account],[S].[CreateSubAccounts],[S].[IsDefault] FROM [OA_SalaryAccounts] AS [S] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[S].[OA_AccountsID]'),
+('ViewOA_SalaryDepartmentAccounts','OA_SalaryDepartmentAccounts','Salary department accounts',
+ 'SELECT [S].[OA_SalaryDepartmentAccountsID],[S].[OA_SalaryAccountsID],[S].[OA_EmployeeDepartmentID],[ED].[Name] AS [Department],[S].[OA_AccountsID],[A].[Account],[S].[CreateSubAccounts] FROM [OA_SalaryDepartmentAccounts] AS [S] LEFT JOIN [OA_EmployeeDepartment] AS [ED] ON [ED].[OA_EmployeeDepartmentID]=[S].[OA_EmployeeDepartmentID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[S].[OA_AccountsID]');
+
+-- Fixed assets (B13): a fixed asset is a row of OA_Items with ItemType 1 (FixedAsset); its
+-- depreciation formulas are one row a depreciation method (OA_FixedAssetsFormulaID = the method,
+-- 1 Taxation .. 6 Budgetary), which FixedAssetsFormula reads and updates but never adds, so the
+-- six rows are here (letters: see FixedAssets.Calculate; A balance cost, R liquidation value,
+-- J service life, C charging months, B year coefficient, G total wear, D depreciation cost).
+CREATE TABLE [OA_FixedAssetsFormula] (
+  [OA_FixedAssetsFormulaID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(100),
+  [E] nvarchar(255),
+  [G] nvarchar(255),
+  [S] nvarchar(255)
+);
+
+CREATE TABLE [OA_Vehicles] (
+  [OA_VehiclesID] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Number] nvarchar(50),
+  [Mark] nvarchar(100),
+  [Trailer] nvarchar(50),
+  [Comment] nvarchar(255)
+);
+
+INSERT INTO [OA_FixedAssetsFormula] ([OA_FixedAssetsFormulaID],[Name],[E],[G],[S]) VALUES
+(1,'Taxation','(A-G)*B/100/12*C','G+E','A-G-E'),
+(2,'Linear','(A-R)/J*C','G+E','A-G-E'),
+(3,'With production','(A-R)/K*L','G+E','A-G-E'),
+(4,'Sum of numbers','(A-R)*M/(J*(J+1)/2)*C','G+E','A-G-E'),
+(5,'Doubled','(A-G)*2/J*C','G+E','A-G-E'),
+(6,'Budgetary','A*B/100/12*C','G+E','A-G-E');
+
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_FixedAssets','OA_Items','Fixed assets',
+ 'SELECT [I].[OA_ItemsID],[I].[Code],[I].[Name],[I].[ItemType] AS [Item type],[I].[DepreciationAccrueMethod] AS [Depreciation accrue method],[G].[Name] AS [Item groups],[I].[OA_ItemGroupID],[M].[Name] AS [Manufacturer],[I].[OA_ManufacturersID],[I].[InventoryNumber] AS [Inventory number],[I].[ManufacturerNumber] AS [Manufacturer number],'
+ || '[I].[ProductionDate] AS [Production date],[I].[DateOfExpiration] AS [Date of expiration],[I].[IncomeDate] AS [Income date],[I].[DateFunctioningBegan] AS [Date functioning began],[I].[CloseDate] AS [Close date],[I].[Transmetted],'
+ || '[I].[BalanceCost] AS [Balance cost],[I].[Quantity],[I].[LiquidationValue] AS [Liquidation value],[I].[ServiceLife] AS [Service life],[I].[ProductionQuantityServiceLife] AS [Production quantity service life],[I].[ProductionQuantityChargingPeriod] AS [Production quantity charging period],[I].[RemainedMonthsQuantityServiceLife] AS [Remained months quantity service life],[I].[YearDepreciationCoefficient] AS [Year depreciation coefficient],[I].[ChargingMonthsQuantity] AS [Charging months quantity],[I].[DepreciationCost] AS [Depreciation cost],[I].[DepreciationAccrueAmount] AS [Depreciation accrue amount],[I].[TotalWearRevaluationAmount] AS [Total wear revaluation amount],[I].[TotalWear] AS [Total wear],[I].[BalanceCostRevaluationAmount] AS [Balance cost revaluation amount],[I].[TotalWearByPurchaseDocument] AS [Total wear by purchase document],[I].[VAT],[I].[VATType] AS [VAT type],[I].[SalePrice] AS [Sale price],'
+ || '[A].[Account] AS [Balance cost parent account],[I].[OA_AccountsID],[W].[Account] AS [Wear accrue parent account],[I].[TotalWearOA_AccountsID],[ED].[Name] AS [Department],[I].[OA_EmployeeDepartmentID],[S].[Unit],[I].[OA_StockUnitsID],[D].[Name] AS [Responsible person],[I].[OA_DebitorCreditorID],[C].[Currency],[I].[OA_CurrenciesID],[CC].[Name] AS [Cost centre],[I].[OA_CostCentreID],'
+ || '[I].[WrittenOff] AS [Written off],[I].[ClosedByDesintegration] AS [Closed by desintegration],[I].[ClosedByIntegration] AS [Closed by integration],[I].[NotValuable] AS [Not valuable],[I].[Comment] '
+ || 'FROM [OA_Items] AS [I] LEFT JOIN [OA_ItemGroup] AS [G] ON [G].[OA_ItemGroupID]=[I].[OA_ItemGroupID] LEFT JOIN [OA_Manufacturers] AS [M] ON [M].[OA_ManufacturersID]=[I].[OA_ManufacturersID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[I].[OA_AccountsID] LEFT JOIN [OA_Accounts] AS [W] ON [W].[OA_AccountsID]=[I].[TotalWearOA_AccountsID] LEFT JOIN [OA_EmployeeDepartment] AS [ED] ON [ED].[OA_EmployeeDepartmentID]=[I].[OA_EmployeeDepartmentID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_DebitorCreditor] AS [D] ON [D].[OA_DebitorCreditorID]=[I].[OA_DebitorCreditorID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[I].[OA_CurrenciesID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[I].[OA_CostCentreID]'),
+('ViewOA_FixedAssetsFormula','OA_FixedAssetsFormula','Fixed assets formulas',
+ 'SELECT [F].[OA_FixedAssetsFormulaID],[F].[Name],[F].[E],[F].[G],[F].[S] FROM [OA_FixedAssetsFormula] AS [F]'),
+('ViewOA_Vehicles','OA_Vehicles','Vehicles',
+ 'SELECT [V].[OA_VehiclesID],[V].[Number],[V].[Mark],[V].[Trailer],[V].[Comment] FROM [OA_Vehicles] AS [V]');

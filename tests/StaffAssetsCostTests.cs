@@ -74,5 +74,160 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostUnit")));
             }
         }
+
+        [Fact]
+        public void B12_StaffDepartmentsEmployeesAndSalary()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Departments dep = new Departments();
+                Assert.True(dep.AddNew(1, db), Errors(db));
+                dep.DepartmentName = "Accounting";
+                Assert.True(dep.Update(), Errors(db));
+                Assert.True(dep.Get("Accounting", db), Errors(db));
+                Assert.Equal("Administrators", dep.ParentDepartment);
+                dep.DepartmentComment = "books";
+                Assert.True(dep.Update(), Errors(db));
+                Assert.Equal("books:1:1", demo.Scalar("SELECT Comment || ':' || SequenceNumber || ':' || Level FROM OA_Departments WHERE Name='Accounting'"));
+                Assert.Equal(2, dep.GetDataTable(db).Rows.Count);
+                Assert.True(dep.Delete(dep.ID, db), Errors(db));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments")));
+
+                EmployeeDepartment staff = new EmployeeDepartment();
+                Assert.True(staff.AddNew(0, db), Errors(db));
+                staff.Name = "Sales";
+                DataTable titles = staff.GetDataTableEmployeePositionTitle();
+                titles.Rows.Add(titles.NewRow());
+                titles.Rows[0]["Name"] = "Manager";
+                Assert.True(staff.Update(), Errors(db));
+                Assert.True(staff.Get("Sales", db), Errors(db));
+                staff.Comment = "shop floor";
+                Assert.True(staff.Update(), Errors(db));
+                Assert.Equal("shop floor", demo.Scalar("SELECT Comment FROM OA_EmployeeDepartment WHERE Name='Sales'"));
+                Assert.Single(staff.GetDataTable(db).Rows);
+                Assert.Equal("Manager", new EmployeePositions().GetDataTable(db).Rows[0]["Name"]);
+
+                DebitorCreditor person = new DebitorCreditor();
+                person.AddNew(db);
+                person.Code = "01001001";
+                person.Name = "John Smith";
+                Assert.True(person.Update(), Errors(db));
+                Employee emp = new Employee();
+                Assert.True(emp.AddNew(db), Errors(db));
+                emp.IdentityNumber = "01001001";
+                emp.Department = "Sales";
+                emp.PositionTitle = "Manager";
+                Assert.True(emp.Update(), Errors(db));
+                Assert.True(emp.Get(emp.ID, db), Errors(db));
+                Assert.Equal("John Smith:Sales:Manager", emp.LegalName + ":" + emp.Department + ":" + emp.PositionTitle);
+                Assert.Equal("12:21.0", demo.Scalar("SELECT COUNT(*) || ':' || SUM(COALESCE(AA,0)) FROM OA_SalaryAccrueds WHERE Year=2026 AND OA_EmployeeID=" + emp.ID));
+                emp.Comment = "hired";
+                Assert.True(emp.Update(), Errors(db));
+                Assert.Equal("hired", demo.Scalar("SELECT Comment FROM OA_Employee WHERE OA_EmployeeID=" + emp.ID));
+                Assert.Single(emp.GetDataTable(db).Rows);
+
+                Salary salary = new Salary();
+                Assert.True(salary.GetSalaryCalculateProperties(db), Errors(db));
+                Assert.Equal("2026-1:21", salary.Year + "-" + salary.Month + ":" + salary.MonthWorkDays);
+                salary.Month = 2;
+                salary.MonthWorkDays = 20;
+                Assert.True(salary.SetSalaryPeriod(), Errors(db));
+                Assert.Equal(20.0, Convert.ToDouble(demo.Scalar("SELECT AA FROM OA_SalaryAccrueds WHERE Month=2 AND OA_EmployeeID=" + emp.ID)));
+                Assert.Single(salary.GetDatatableEmployeeList(db).Rows);
+
+                SalaryAccounts sa = new SalaryAccounts();
+                Assert.True(sa.AddNew(db), Errors(db));
+                sa.Name = "Salary payable";
+                sa.OA_AccountsID = 4;
+                Assert.True(sa.Update(), Errors(db));
+                Assert.True(sa.Get(sa.ID, db), Errors(db));
+                sa.Description = "net pay";
+                Assert.True(sa.Update(), Errors(db));
+                Assert.Equal("net pay:3110", demo.Scalar("SELECT Description || ':' || Account FROM OA_SalaryAccounts S JOIN OA_Accounts A ON A.OA_AccountsID=S.OA_AccountsID"));
+                Assert.Single(sa.GetDataTable(db).Rows);
+                Assert.True(sa.Delete(sa.ID, db), Errors(db));
+
+                SalaryAccruedFields accrued = new SalaryAccruedFields();
+                Assert.True(accrued.AddNew(db), Errors(db));
+                accrued.Name = "K";
+                accrued.Declaration = "Bonus";
+                Assert.True(accrued.Update(), Errors(db));
+                Assert.True(accrued.Get("K", db), Errors(db));
+                accrued.RepeatableField = true;
+                Assert.True(accrued.Update(), Errors(db));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT RepeatableField FROM OA_SalaryAccruedFields WHERE Name='K'")));
+                Assert.Single(accrued.GetDataTable(db).Rows);
+
+                SalaryResultFields result = new SalaryResultFields();
+                Assert.True(result.AddNew(db), Errors(db));
+                result.Name = "NET";
+                result.Declaration = "Net pay";
+                Assert.True(result.Update(), Errors(db));
+                Assert.True(result.Get("NET", db), Errors(db));
+                result.PrintSequenceNumber = 3;
+                Assert.True(result.Update(), Errors(db));
+                Assert.Equal(3L, Convert.ToInt64(demo.Scalar("SELECT PrintSequenceNumber FROM OA_SalaryResultFields WHERE Name='NET'")));
+                Assert.Single(result.GetDataTable(db).Rows);
+
+                Assert.True(emp.Delete(emp.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccrueds")));
+                Assert.True(staff.Delete(staff.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_EmployeePositionTitle")));
+            }
+        }
+
+        [Fact]
+        public void B13_FixedAssetsFormulasAndVehicles()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                FixedAssetsFormula formula = new FixedAssetsFormula();
+                Assert.Equal(6, formula.GetDataTable(db).Rows.Count);
+                Assert.True(formula.Get((int)DepreciationAccrueMethodENUM.Linear, db), Errors(db));
+                Assert.Equal("(A-R)/J*C", formula.EFormula);
+                formula.EFormula = "(A-R)/J*C*1";
+                Assert.True(formula.Update(), Errors(db));
+                Assert.Equal("(A-R)/J*C*1", demo.Scalar("SELECT E FROM OA_FixedAssetsFormula WHERE OA_FixedAssetsFormulaID=2"));
+
+                FixedAssets asset = new FixedAssets();
+                Assert.True(asset.AddNew(db), Errors(db));
+                asset.Name = "Truck";
+                asset.InventoryNumber = "INV-1";
+                asset.DepreciationAccrueMethod = DepreciationAccrueMethodENUM.Linear;
+                asset.BalanceCost = 12000;
+                asset.ServiceLife = 60;
+                asset.ChargingMonthsQuantity = 1;
+                asset.DepreciationCost = 12000;
+                Assert.True(asset.Update(), Errors(db));
+                Assert.True(asset.GetByInventoryNumber("INV-1", db), Errors(db));
+                Assert.Equal("Truck:1", asset.Name + ":" + asset.Code);
+                Assert.Equal("200", asset.Calculate_E());
+                asset.Comment = "blue";
+                Assert.True(asset.Update(), Errors(db));
+                Assert.Equal("blue:1:2", demo.Scalar("SELECT Comment || ':' || ItemType || ':' || DepreciationAccrueMethod FROM OA_Items WHERE InventoryNumber='INV-1'"));
+                Assert.Single(asset.GetDataTable(db).Rows);
+                DPCC dpcc = new DPCC();
+                dpcc.ClearStruc();
+                Assert.Empty(new FixedAssetsStatementDetailed().GetDataTable(db, dpcc, asset.ID).Rows);
+                Assert.Empty(new FixedAssetsStatement().GetDataTable(db, dpcc, asset.ID).Rows);
+                Assert.True(asset.Delete(asset.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+
+                Vehicles car = new Vehicles();
+                Assert.True(car.AddNew(db), Errors(db));
+                car.Number = "AA-001-AA";
+                car.Mark = "Volvo";
+                Assert.True(car.Update(), Errors(db));
+                Assert.True(car.Get("AA-001-AA", db), Errors(db));
+                car.Trailer = "TR-01";
+                Assert.True(car.Update(), Errors(db));
+                Assert.Equal("Volvo:TR-01", demo.Scalar("SELECT Mark || ':' || Trailer FROM OA_Vehicles"));
+                Assert.Single(car.GetDataTable(db).Rows);
+                Assert.True(car.Delete(car.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Vehicles")));
+            }
+        }
     }
 }
