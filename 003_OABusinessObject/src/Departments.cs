@@ -329,8 +329,7 @@ public class Departments
     {
         if (GetValueByID)
         {
-            // Goes through the property setter, which strips new lines; the backing field is
-            // cleared again a few lines below regardless.
+            // Goes through the property setter, which strips new lines.
             DepartmentName = "";
         }
         else
@@ -338,9 +337,6 @@ public class Departments
             this._ID = 0;
         }
         DepartmentComment = "";
-        // Writes the backing field directly, so the name is always empty after this call whichever
-        // branch ran, including a lookup by name.
-        this._DepartmentName = "";
   
     }
 
