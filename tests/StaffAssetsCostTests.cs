@@ -2,6 +2,7 @@
 // own public methods against a fresh demo database, and the rules these jobs rest on.
 using System;
 using System.Data;
+using GalmeBex;
 using OA_BusinessObject;
 using Xunit;
 
@@ -72,6 +73,17 @@ namespace OA.Tests
                 Assert.False(unit.Update());
                 Assert.Equal("51214", LastError(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostUnit")));
+
+                // The report criteria carry the chosen cost centres through their XML form.
+                DPCC dpcc = new DPCC();
+                dpcc.ClearStruc();
+                dpcc.CostCentreIDs = "0";
+                Assert.Equal("", dpcc.CostCentreIDs);
+                dpcc.CostCentreIDs = "1";
+                dpcc.CostCentreForShow = "Main warehouse";
+                dpcc.DiapazonStartDate = new DateTime(2026, 1, 1);
+                DPCCstruct back = dpcc.SetXML_ToDPCCstruct(dpcc.GetXML_FromDPCCstruct(dpcc.Structure));
+                Assert.Equal("1:Main warehouse:2026-01-01:True", back.CostCentreIDs + ":" + back.CostCentreForShow + ":" + back.DiapazonStartDate.ToString("yyyy-MM-dd") + ":" + back.ShowCostCentreTab);
             }
         }
 
