@@ -721,6 +721,8 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 -- can run: its MonthWorkingDaysColumnInAccruedTable and WorkedDaysColumnInAccruedTable name
 -- columns of OA_SalaryAccrueds (AA month working days, J worked days); adding an employee
 -- inserts its twelve months (OA_SalaryMonthList) of accrued rows for the period's year.
+-- SalaryAccounts inserts a department account with the table's defaulted columns
+-- (GetTableDefaultColumns), so CreateSubAccounts carries a default.
 CREATE TABLE [OA_EmployeeDepartment] (
   [OA_EmployeeDepartmentID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [ParentID] int,
@@ -753,7 +755,8 @@ CREATE TABLE [OA_Employee] (
 
 CREATE TABLE [OA_Macros] (
   [OA_MacrosID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Comment] nvarchar(255)
+  [Comment] nvarchar(255),
+  [MacroType] int
 );
 
 CREATE TABLE [OA_SalaryParameters] (
@@ -763,7 +766,8 @@ CREATE TABLE [OA_SalaryParameters] (
   [MonthWorkingDays] int,
   [MonthWorkingDaysColumnInAccruedTable] nvarchar(100),
   [WorkedDaysColumnInAccruedTable] nvarchar(100),
-  [OA_MacrosID] int
+  [OA_MacrosID] int,
+  [ReportNumber] nvarchar(50)
 );
 
 CREATE TABLE [OA_SalaryMonthList] (
@@ -817,7 +821,7 @@ CREATE TABLE [OA_SalaryDepartmentAccounts] (
   [OA_SalaryAccountsID] int,
   [OA_EmployeeDepartmentID] int,
   [OA_AccountsID] int,
-  [CreateSubAccounts] bit
+  [CreateSubAccounts] bit DEFAULT 0
 );
 
 INSERT INTO [OA_SalaryParameters] ([OA_SalaryParametersID],[Year],[Month],[MonthWorkingDays],[MonthWorkingDaysColumnInAccruedTable],[WorkedDaysColumnInAccruedTable],[OA_MacrosID]) VALUES

@@ -147,6 +147,16 @@ namespace OA.Tests
                 Assert.True(salary.SetSalaryPeriod(), Errors(db));
                 Assert.Equal(20.0, Convert.ToDouble(demo.Scalar("SELECT AA FROM OA_SalaryAccrueds WHERE Month=2 AND OA_EmployeeID=" + emp.ID)));
                 Assert.Single(salary.GetDatatableEmployeeList(db).Rows);
+                DataTable months = salary.GetDataTableEmployeeYearAccrueds(db, emp.ID);
+                months.Rows[1]["J"] = 18;
+                Assert.True(salary.UpdateEmployeeYearAccrueds(), Errors(db));
+                Assert.Equal(18.0, Convert.ToDouble(demo.Scalar("SELECT J FROM OA_SalaryAccrueds WHERE Month=2 AND OA_EmployeeID=" + emp.ID)));
+                Assert.True(salary.GetEmployeeMonthAccruedsAndResults(db, emp.ID, 2026, 2, 0, "1"), Errors(db));
+                Assert.True(salary.UpdateEmployeeMonthAccruedsAndResults(), Errors(db));
+                Assert.Single(salary.GetDataTableReportResult(db, 2026, 2, 0, "1").Rows);
+                Assert.Single(salary.GetDataTableReportNumbers(db).Rows);
+                Assert.True(salary.DeleteResult(Convert.ToInt32(demo.Scalar("SELECT OA_SalaryResultsID FROM OA_SalaryResults"))));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResults")));
 
                 SalaryAccounts sa = new SalaryAccounts();
                 Assert.True(sa.AddNew(db), Errors(db));
@@ -158,6 +168,14 @@ namespace OA.Tests
                 Assert.True(sa.Update(), Errors(db));
                 Assert.Equal("net pay:3110", demo.Scalar("SELECT Description || ':' || Account FROM OA_SalaryAccounts S JOIN OA_Accounts A ON A.OA_AccountsID=S.OA_AccountsID"));
                 Assert.Single(sa.GetDataTable(db).Rows);
+                Assert.True(sa.AddNewDepartmentAccounts(db, sa.ID), Errors(db));
+                sa.OA_EmployeeDepartmentID = staff.ID;
+                sa.OA_AccountsID = 2;
+                Assert.True(sa.UpdateDepartmentAccounts(), Errors(db));
+                Assert.Single(sa.GetDataTableSalaryDepartmentAccounts(db, sa.ID).Rows);
+                Assert.Equal(2, salary.GetDataTableSalaryAccounts(db).Rows.Count);
+                Assert.True(sa.DeleteDepartmentAccounts(sa.OA_SalaryDepartmentAccountsID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryDepartmentAccounts")));
                 Assert.True(sa.Delete(sa.ID, db), Errors(db));
 
                 SalaryAccruedFields accrued = new SalaryAccruedFields();
