@@ -191,7 +191,15 @@ CREATE TABLE [OA_Views] (
 CREATE TABLE [OA_ViewFields] (
   [OA_ViewFieldsID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [OA_ViewsID] int,
-  [Field] nvarchar(100)
+  [Field] nvarchar(100),
+  [SequenceNumber] int,
+  [Description] nvarchar(255),
+  [ParentID] int,
+  [RelatedTable] nvarchar(255),
+  [RelatedField] nvarchar(100),
+  [RelationCriteria] nvarchar(500),
+  [IsCustom] bit,
+  [IsAttachedDocument] bit
 );
 
 -- Places, banks --------------------------------------------------------------------------------
@@ -827,6 +835,20 @@ CREATE TABLE [OA_SalaryDepartmentAccounts] (
 INSERT INTO [OA_SalaryParameters] ([OA_SalaryParametersID],[Year],[Month],[MonthWorkingDays],[MonthWorkingDaysColumnInAccruedTable],[WorkedDaysColumnInAccruedTable],[OA_MacrosID]) VALUES
 (1,2026,1,21,'AA','J',NULL);
 INSERT INTO [OA_SalaryMonthList] ([MonthNumber]) VALUES (1),(2),(3),(4),(5),(6),(7),(8),(9),(10),(11),(12);
+-- Deleting a salary accrued/result field drops its column and rebuilds the view's declaration
+-- from the view's fields (DORVOTRO_Tools.ConstructSQLForView), so these two views list theirs.
+INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
+('ViewOA_SalaryAccrueds','OA_SalaryAccrueds','Salary accrueds',
+ 'SELECT [OA_SalaryAccruedsID],[OA_EmployeeID],[Year],[Month],[AA],[J] FROM [OA_SalaryAccrueds]'),
+('ViewOA_SalaryResults','OA_SalaryResults','Salary results',
+ 'SELECT [OA_SalaryResultsID],[OA_EmployeeID],[Year],[Month],[OA_MacrosID],[ReportNumber] FROM [OA_SalaryResults]');
+INSERT INTO [OA_ViewFields] ([OA_ViewsID],[SequenceNumber],[Field],[Description])
+SELECT [V].[OA_ViewsID],[F].[N],[F].[Field],[F].[Field] FROM [OA_Views] AS [V] JOIN (
+ SELECT 'ViewOA_SalaryAccrueds' AS [ViewName],1 AS [N],'OA_SalaryAccruedsID' AS [Field] UNION ALL SELECT 'ViewOA_SalaryAccrueds',2,'OA_EmployeeID'
+ UNION ALL SELECT 'ViewOA_SalaryAccrueds',3,'Year' UNION ALL SELECT 'ViewOA_SalaryAccrueds',4,'Month' UNION ALL SELECT 'ViewOA_SalaryAccrueds',5,'AA' UNION ALL SELECT 'ViewOA_SalaryAccrueds',6,'J'
+ UNION ALL SELECT 'ViewOA_SalaryResults',1,'OA_SalaryResultsID' UNION ALL SELECT 'ViewOA_SalaryResults',2,'OA_EmployeeID' UNION ALL SELECT 'ViewOA_SalaryResults',3,'Year'
+ UNION ALL SELECT 'ViewOA_SalaryResults',4,'Month' UNION ALL SELECT 'ViewOA_SalaryResults',5,'OA_MacrosID' UNION ALL SELECT 'ViewOA_SalaryResults',6,'ReportNumber'
+) AS [F] ON [F].[ViewName]=[V].[ViewName];
 
 INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
 ('ViewOA_Departments','OA_Departments','Departments',
@@ -848,12 +870,8 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [S].[OA_SalaryParametersID],[S].[Year],[S].[Month],[S].[MonthWorkingDays],[S].[MonthWorkingDaysColumnInAccruedTable],[S].[WorkedDaysColumnInAccruedTable],[S].[OA_MacrosID] FROM [OA_SalaryParameters] AS [S]'),
 ('ViewOA_SalaryAccruedFields','OA_SalaryAccruedFields','Salary accrued fields',
  'SELECT [F].[OA_SalaryAccruedFieldsID],[F].[Name],[F].[Declaration],[F].[RepeatableField] FROM [OA_SalaryAccruedFields] AS [F]'),
-('ViewOA_SalaryAccrueds','OA_SalaryAccrueds','Salary accrueds',
- 'SELECT [OA_SalaryAccrueds].[OA_SalaryAccruedsID],[OA_SalaryAccrueds].[OA_EmployeeID],[OA_SalaryAccrueds].[Year],[OA_SalaryAccrueds].[Month],[OA_SalaryAccrueds].[AA],[OA_SalaryAccrueds].[J] FROM [OA_SalaryAccrueds]'),
 ('ViewOA_SalaryResultFields','OA_SalaryResultFields','Salary result fields',
  'SELECT [F].[OA_SalaryResultFieldsID],[F].[Name],[F].[Declaration],[F].[EnablePrint],[F].[PrintSequenceNumber] FROM [OA_SalaryResultFields] AS [F]'),
-('ViewOA_SalaryResults','OA_SalaryResults','Salary results',
- 'SELECT [OA_SalaryResults].[OA_SalaryResultsID],[OA_SalaryResults].[OA_EmployeeID],[OA_SalaryResults].[Year],[OA_SalaryResults].[Month],[OA_SalaryResults].[OA_MacrosID],[OA_SalaryResults].[ReportNumber] FROM [OA_SalaryResults]'),
 ('ViewOA_SalaryAccounts','OA_SalaryAccounts','Salary accounts',
  'SELECT [S].[OA_SalaryAccountsID],[S].[Name],[S].[Description],[S].[OA_AccountsID],[A].[Account],[S].[CreateSubAccounts],[S].[IsDefault] FROM [OA_SalaryAccounts] AS [S] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[S].[OA_AccountsID]'),
 ('ViewOA_SalaryDepartmentAccounts','OA_SalaryDepartmentAccounts','Salary department accounts',

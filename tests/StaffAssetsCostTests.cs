@@ -188,6 +188,14 @@ namespace OA.Tests
                 Assert.True(accrued.Update(), Errors(db));
                 Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT RepeatableField FROM OA_SalaryAccruedFields WHERE Name='K'")));
                 Assert.Single(accrued.GetDataTable(db).Rows);
+                // A field's column is added to the accrued table and its view (as the program does
+                // through Tools); deleting the field drops both.
+                Assert.True(new Tools().DBTableAddField(db, "OA_SalaryAccrueds", "K", "float", ""), Errors(db));
+                demo.Scalar("INSERT INTO OA_ViewFields (OA_ViewsID,SequenceNumber,Field,Description) SELECT OA_ViewsID,7,'K','K' FROM OA_Views WHERE ViewName='ViewOA_SalaryAccrueds'");
+                Assert.True(accrued.Delete("K", db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryAccrueds') WHERE name='K'")));
+                Assert.Equal("SELECT [OA_SalaryAccruedsID],[OA_EmployeeID],[Year],[Month],[AA],[J]\nFROM [OA_SalaryAccrueds]", demo.Scalar("SELECT ViewDeclaration FROM OA_Views WHERE ViewName='ViewOA_SalaryAccrueds'"));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccruedFields")));
 
                 SalaryResultFields result = new SalaryResultFields();
                 Assert.True(result.AddNew(db), Errors(db));
@@ -199,6 +207,11 @@ namespace OA.Tests
                 Assert.True(result.Update(), Errors(db));
                 Assert.Equal(3L, Convert.ToInt64(demo.Scalar("SELECT PrintSequenceNumber FROM OA_SalaryResultFields WHERE Name='NET'")));
                 Assert.Single(result.GetDataTable(db).Rows);
+                Assert.True(new Tools().DBTableAddField(db, "OA_SalaryResults", "NET", "float", ""), Errors(db));
+                demo.Scalar("INSERT INTO OA_ViewFields (OA_ViewsID,SequenceNumber,Field,Description) SELECT OA_ViewsID,7,'NET','NET' FROM OA_Views WHERE ViewName='ViewOA_SalaryResults'");
+                Assert.True(result.Delete("NET", db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryResults') WHERE name='NET'")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResultFields")));
 
                 Assert.True(emp.Delete(emp.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccrueds")));

@@ -729,6 +729,7 @@ using GalmeBex;
                         "DORVOTRO_Administrate",
                         Convert.ToInt32(0)
                     );
+                    return false;
                 }
 
                 MyDORVOTRO_Tools.DB_CommitTransaction
