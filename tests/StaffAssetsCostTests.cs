@@ -272,5 +272,96 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Vehicles")));
             }
         }
+
+        [Fact]
+        public void B12_DepartmentTreeAndPositionRulesRefuse()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Departments dep = new Departments();
+                Assert.True(dep.AddNew(0, db), Errors(db));
+                dep.DepartmentName = "Second root";
+                Assert.False(dep.Update());
+                Assert.Equal("51178", LastError(db));
+                Assert.True(dep.AddNew(1, db), Errors(db));
+                dep.DepartmentName = "Child";
+                Assert.True(dep.Update(), Errors(db));
+                Assert.False(new Departments().Delete(1, db));
+                Assert.Equal("51015", LastError(db));
+                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments")));
+
+                // A position title belongs to its department: an employee of another one can't hold it.
+                EmployeeDepartment staff = new EmployeeDepartment();
+                foreach (string name in new[] { "Sales", "Stock" })
+                {
+                    Assert.True(staff.AddNew(0, db), Errors(db));
+                    staff.Name = name;
+                    DataTable titles = staff.GetDataTableEmployeePositionTitle();
+                    titles.Rows.Add(titles.NewRow());
+                    titles.Rows[0]["Name"] = "Manager";
+                    Assert.True(staff.Update(), Errors(db));
+                }
+                Employee emp = new Employee();
+                Assert.True(emp.AddNew(db), Errors(db));
+                emp.Department = "Stock";
+                emp.OA_EmployeePositionTitleID = Convert.ToInt32(demo.Scalar("SELECT OA_EmployeePositionTitleID FROM OA_EmployeePositionTitle P JOIN OA_EmployeeDepartment D USING (OA_EmployeeDepartmentID) WHERE D.Name='Sales'"));
+                Assert.False(emp.Update());
+                Assert.Equal("51225", LastError(db));
+                emp.PositionTitle = "Manager";
+                Assert.True(emp.Update(), Errors(db));
+                Assert.Equal("Stock", demo.Scalar("SELECT D.Name FROM OA_Employee E JOIN OA_EmployeePositionTitle P USING (OA_EmployeePositionTitleID) JOIN OA_EmployeeDepartment D ON D.OA_EmployeeDepartmentID=P.OA_EmployeeDepartmentID"));
+            }
+        }
+
+        [Fact]
+        public void B13_FixedAssetInventoryNumberAndItemLimitRefuse()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                FixedAssets asset = new FixedAssets();
+                Assert.True(asset.AddNew(db), Errors(db));
+                asset.Name = "Truck";
+                asset.InventoryNumber = "INV-1";
+                Assert.True(asset.Update(), Errors(db));
+                Assert.True(asset.AddNew(db), Errors(db));
+                asset.Name = "Second truck";
+                asset.InventoryNumber = "INV-1";
+                Assert.False(asset.Update());
+                Assert.Equal("51230", LastError(db));
+
+                // The evaluation copy holds at most 30 items, fixed assets included.
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<29) INSERT INTO OA_Items (Code,Name,ItemType) SELECT 'X' || i,'Item',0 FROM n");
+                asset.InventoryNumber = "INV-2";
+                Assert.False(asset.Update());
+                Assert.Equal("51205", LastError(db));
+                Assert.Equal(30L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+            }
+        }
+
+        [Fact]
+        public void B14_CostCentreNameParentAndChildrenRulesRefuse()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CostCentre centre = new CostCentre();
+                Assert.True(centre.AddNew(1, db), Errors(db));
+                centre.CostCentreName = "Main warehouse";
+                Assert.False(centre.Update());
+                Assert.Equal("51130", LastError(db));
+                centre.CostCentreName = "Shop";
+                Assert.True(centre.Update(), Errors(db));
+                int shop = centre.ID;
+                Assert.True(centre.Get(1, db), Errors(db));
+                centre.CostCentreParentID = shop;
+                Assert.False(centre.Update());
+                Assert.Equal("51006", LastError(db));
+                Assert.False(centre.Delete(1, db));
+                Assert.Equal("51015", LastError(db));
+                Assert.Equal("0,1", demo.Scalar("SELECT group_concat(ParentID) FROM (SELECT ParentID FROM OA_CostCentre ORDER BY OA_CostCentreID)"));
+            }
+        }
     }
 }
