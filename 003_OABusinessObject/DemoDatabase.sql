@@ -868,8 +868,6 @@ CREATE TABLE [OA_BinaryDocuments] (
 INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
 ('ViewOA_Users','OA_Users','Users',
  'SELECT [U].[OA_UsersID],[U].[UserName],[U].[OA_DepartmentsID],[D].[Name] AS [Department],[U].[Disable],[U].[ShowUser],[U].[Comment] FROM [OA_Users] AS [U] LEFT JOIN [OA_Departments] AS [D] ON [D].[OA_DepartmentsID]=[U].[OA_DepartmentsID]'),
-('ViewOA_Departments','OA_Departments','Departments',
- 'SELECT [OA_DepartmentsID],[ParentID],[Name],[Leaf],[Level] FROM [OA_Departments]'),
 ('ViewOA_OperPeriods','OA_OperPeriods','Operation periods',
  'SELECT [OA_OperPeriodsID],[OA_UsersID],[OA_DepartmentsID],[Type],[DateFrom],[DateTo],[ProgPeriodSQLStart],[ProgPeriodSQLEnd],[CanChangeOperationPeriod],[Comment] FROM [OA_OperPeriods]'),
 ('ViewOA_Parameters','OA_Parameters','Parameters',
@@ -1316,12 +1314,6 @@ CREATE TABLE [OA_Employee] (
   [ValidFrom] datetime,
   [CloseDate] datetime,
   [Comment] nvarchar(255)
-);
-
-CREATE TABLE [OA_Macros] (
-  [OA_MacrosID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Comment] nvarchar(255),
-  [MacroType] int
 );
 
 CREATE TABLE [OA_SalaryParameters] (
