@@ -1,0 +1,367 @@
+// Jobs B12 (staff and payroll), B13 (fixed assets) and B14 (cost accounting): each class through its
+// own public methods against a fresh demo database, and the rules these jobs rest on.
+using System;
+using System.Data;
+using GalmeBex;
+using OA_BusinessObject;
+using Xunit;
+
+namespace OA.Tests
+{
+    public class StaffAssetsCostTests
+    {
+        static DataBase Connect()
+        {
+            DataBase db = new DataBase();
+            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""), Errors(db));
+            return db;
+        }
+
+        static string Errors(DataBase db)
+        {
+            string s = "";
+            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
+            return s;
+        }
+
+        static string LastError(DataBase db)
+        {
+            return db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString();
+        }
+
+        [Fact]
+        public void B14_CostCentresGroupsAndUnits()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CostCentreGroup group = new CostCentreGroup();
+                Assert.True(group.AddNew(db), Errors(db));
+                group.Name = "Shops";
+                Assert.True(group.Update(), Errors(db));
+                Assert.True(group.Get("Shops", db), Errors(db));
+                group.Comment = "retail";
+                Assert.True(group.Update(), Errors(db));
+                Assert.Equal("retail", demo.Scalar("SELECT Comment FROM OA_CostCentreGroup WHERE Name='Shops'"));
+                Assert.Single(group.GetDataTable(db).Rows);
+
+                CostCentre centre = new CostCentre();
+                Assert.True(centre.AddNew(1, db), Errors(db));
+                centre.CostCentreName = "Shop 1";
+                centre.CostCentreGroupID = group.ID;
+                centre.Address = "Main street 1";
+                Assert.True(centre.Update(), Errors(db));
+                int shop = centre.ID;
+                Assert.True(centre.Get(shop, db), Errors(db));
+                Assert.Equal("Main warehouse", centre.ParentCostCentre);
+                Assert.Equal("Shops", centre.CostCentreGroup);
+                centre.Zip = "0100";
+                Assert.True(centre.Update(), Errors(db));
+                Assert.Equal("0100:1:1", demo.Scalar("SELECT Zip || ':' || Level || ':' || Leaf FROM OA_CostCentre WHERE OA_CostCentreID=" + shop));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT Leaf FROM OA_CostCentre WHERE OA_CostCentreID=1")));
+                Assert.Equal(2, centre.GetDataTable(db).Rows.Count);
+                Assert.True(centre.Delete(shop, db), Errors(db));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentre")));
+                Assert.True(group.Delete(group.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentreGroup")));
+
+                // Cost units are managerial accounting: the evaluation copy has no such licence.
+                CostUnit unit = new CostUnit();
+                Assert.Empty(unit.GetDataTable(db).Rows);
+                Assert.True(unit.AddNew(0, db), Errors(db));
+                unit.CostUnitName = "Product A";
+                Assert.False(unit.Update());
+                Assert.Equal("51214", LastError(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostUnit")));
+
+                // The report criteria carry the chosen cost centres through their XML form.
+                DPCC dpcc = new DPCC();
+                dpcc.ClearStruc();
+                dpcc.CostCentreIDs = "0";
+                Assert.Equal("", dpcc.CostCentreIDs);
+                dpcc.CostCentreIDs = "1";
+                dpcc.CostCentreForShow = "Main warehouse";
+                dpcc.DiapazonStartDate = new DateTime(2026, 1, 1);
+                DPCCstruct back = dpcc.SetXML_ToDPCCstruct(dpcc.GetXML_FromDPCCstruct(dpcc.Structure));
+                Assert.Equal("1:Main warehouse:2026-01-01:True", back.CostCentreIDs + ":" + back.CostCentreForShow + ":" + back.DiapazonStartDate.ToString("yyyy-MM-dd") + ":" + back.ShowCostCentreTab);
+            }
+        }
+
+        [Fact]
+        public void B12_StaffDepartmentsEmployeesAndSalary()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Departments dep = new Departments();
+                Assert.True(dep.AddNew(1, db), Errors(db));
+                dep.DepartmentName = "Accounting";
+                Assert.True(dep.Update(), Errors(db));
+                Assert.True(dep.Get("Accounting", db), Errors(db));
+                Assert.Equal("Administrators", dep.ParentDepartment);
+                dep.DepartmentComment = "books";
+                Assert.True(dep.Update(), Errors(db));
+                Assert.Equal("books:1:1", demo.Scalar("SELECT Comment || ':' || SequenceNumber || ':' || Level FROM OA_Departments WHERE Name='Accounting'"));
+                Assert.Equal(2, dep.GetDataTable(db).Rows.Count);
+                Assert.True(dep.Delete(dep.ID, db), Errors(db));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments")));
+
+                EmployeeDepartment staff = new EmployeeDepartment();
+                Assert.True(staff.AddNew(0, db), Errors(db));
+                staff.Name = "Sales";
+                DataTable titles = staff.GetDataTableEmployeePositionTitle();
+                titles.Rows.Add(titles.NewRow());
+                titles.Rows[0]["Name"] = "Manager";
+                Assert.True(staff.Update(), Errors(db));
+                Assert.True(staff.Get("Sales", db), Errors(db));
+                staff.Comment = "shop floor";
+                Assert.True(staff.Update(), Errors(db));
+                Assert.Equal("shop floor", demo.Scalar("SELECT Comment FROM OA_EmployeeDepartment WHERE Name='Sales'"));
+                Assert.Single(staff.GetDataTable(db).Rows);
+                Assert.Equal("Manager", new EmployeePositions().GetDataTable(db).Rows[0]["Name"]);
+
+                DebitorCreditor person = new DebitorCreditor();
+                person.AddNew(db);
+                person.Code = "01001001";
+                person.Name = "John Smith";
+                Assert.True(person.Update(), Errors(db));
+                Employee emp = new Employee();
+                Assert.True(emp.AddNew(db), Errors(db));
+                emp.IdentityNumber = "01001001";
+                emp.Department = "Sales";
+                emp.PositionTitle = "Manager";
+                Assert.True(emp.Update(), Errors(db));
+                Assert.True(emp.Get(emp.ID, db), Errors(db));
+                Assert.Equal("John Smith:Sales:Manager", emp.LegalName + ":" + emp.Department + ":" + emp.PositionTitle);
+                Assert.Equal("12:21.0", demo.Scalar("SELECT COUNT(*) || ':' || SUM(COALESCE(AA,0)) FROM OA_SalaryAccrueds WHERE Year=2026 AND OA_EmployeeID=" + emp.ID));
+                emp.Comment = "hired";
+                Assert.True(emp.Update(), Errors(db));
+                Assert.Equal("hired", demo.Scalar("SELECT Comment FROM OA_Employee WHERE OA_EmployeeID=" + emp.ID));
+                Assert.Single(emp.GetDataTable(db).Rows);
+
+                Salary salary = new Salary();
+                Assert.True(salary.GetSalaryCalculateProperties(db), Errors(db));
+                Assert.Equal("2026-1:21", salary.Year + "-" + salary.Month + ":" + salary.MonthWorkDays);
+                salary.Month = 2;
+                salary.MonthWorkDays = 20;
+                Assert.True(salary.SetSalaryPeriod(), Errors(db));
+                Assert.Equal(20.0, Convert.ToDouble(demo.Scalar("SELECT AA FROM OA_SalaryAccrueds WHERE Month=2 AND OA_EmployeeID=" + emp.ID)));
+                Assert.Single(salary.GetDatatableEmployeeList(db).Rows);
+                DataTable months = salary.GetDataTableEmployeeYearAccrueds(db, emp.ID);
+                months.Rows[1]["J"] = 18;
+                Assert.True(salary.UpdateEmployeeYearAccrueds(), Errors(db));
+                Assert.Equal(18.0, Convert.ToDouble(demo.Scalar("SELECT J FROM OA_SalaryAccrueds WHERE Month=2 AND OA_EmployeeID=" + emp.ID)));
+                Assert.True(salary.GetEmployeeMonthAccruedsAndResults(db, emp.ID, 2026, 2, 0, "1"), Errors(db));
+                Assert.True(salary.UpdateEmployeeMonthAccruedsAndResults(), Errors(db));
+                Assert.Single(salary.GetDataTableReportResult(db, 2026, 2, 0, "1").Rows);
+                Assert.Single(salary.GetDataTableReportNumbers(db).Rows);
+                Assert.True(salary.DeleteResult(Convert.ToInt32(demo.Scalar("SELECT OA_SalaryResultsID FROM OA_SalaryResults"))));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResults")));
+
+                SalaryAccounts sa = new SalaryAccounts();
+                Assert.True(sa.AddNew(db), Errors(db));
+                sa.Name = "Salary payable";
+                sa.OA_AccountsID = 4;
+                Assert.True(sa.Update(), Errors(db));
+                Assert.True(sa.Get(sa.ID, db), Errors(db));
+                sa.Description = "net pay";
+                Assert.True(sa.Update(), Errors(db));
+                Assert.Equal("net pay:3110", demo.Scalar("SELECT Description || ':' || Account FROM OA_SalaryAccounts S JOIN OA_Accounts A ON A.OA_AccountsID=S.OA_AccountsID"));
+                Assert.Single(sa.GetDataTable(db).Rows);
+                Assert.True(sa.AddNewDepartmentAccounts(db, sa.ID), Errors(db));
+                sa.OA_EmployeeDepartmentID = staff.ID;
+                sa.OA_AccountsID = 2;
+                Assert.True(sa.UpdateDepartmentAccounts(), Errors(db));
+                Assert.Single(sa.GetDataTableSalaryDepartmentAccounts(db, sa.ID).Rows);
+                Assert.Equal(2, salary.GetDataTableSalaryAccounts(db).Rows.Count);
+                Assert.True(sa.DeleteDepartmentAccounts(sa.OA_SalaryDepartmentAccountsID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryDepartmentAccounts")));
+                Assert.True(sa.Delete(sa.ID, db), Errors(db));
+
+                SalaryAccruedFields accrued = new SalaryAccruedFields();
+                Assert.True(accrued.AddNew(db), Errors(db));
+                accrued.Name = "K";
+                accrued.Declaration = "Bonus";
+                Assert.True(accrued.Update(), Errors(db));
+                Assert.True(accrued.Get("K", db), Errors(db));
+                accrued.RepeatableField = true;
+                Assert.True(accrued.Update(), Errors(db));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT RepeatableField FROM OA_SalaryAccruedFields WHERE Name='K'")));
+                Assert.Single(accrued.GetDataTable(db).Rows);
+                // A field's column is added to the accrued table and its view (as the program does
+                // through Tools); deleting the field drops both.
+                Assert.True(new Tools().DBTableAddField(db, "OA_SalaryAccrueds", "K", "float", ""), Errors(db));
+                demo.Scalar("INSERT INTO OA_ViewFields (OA_ViewsID,SequenceNumber,Field,Description) SELECT OA_ViewsID,7,'K','K' FROM OA_Views WHERE ViewName='ViewOA_SalaryAccrueds'");
+                Assert.True(accrued.Delete("K", db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryAccrueds') WHERE name='K'")));
+                Assert.Equal("SELECT [OA_SalaryAccruedsID],[OA_EmployeeID],[Year],[Month],[AA],[J]\nFROM [OA_SalaryAccrueds]", demo.Scalar("SELECT ViewDeclaration FROM OA_Views WHERE ViewName='ViewOA_SalaryAccrueds'"));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccruedFields")));
+
+                SalaryResultFields result = new SalaryResultFields();
+                Assert.True(result.AddNew(db), Errors(db));
+                result.Name = "NET";
+                result.Declaration = "Net pay";
+                Assert.True(result.Update(), Errors(db));
+                Assert.True(result.Get("NET", db), Errors(db));
+                result.PrintSequenceNumber = 3;
+                Assert.True(result.Update(), Errors(db));
+                Assert.Equal(3L, Convert.ToInt64(demo.Scalar("SELECT PrintSequenceNumber FROM OA_SalaryResultFields WHERE Name='NET'")));
+                Assert.Single(result.GetDataTable(db).Rows);
+                Assert.True(new Tools().DBTableAddField(db, "OA_SalaryResults", "NET", "float", ""), Errors(db));
+                demo.Scalar("INSERT INTO OA_ViewFields (OA_ViewsID,SequenceNumber,Field,Description) SELECT OA_ViewsID,7,'NET','NET' FROM OA_Views WHERE ViewName='ViewOA_SalaryResults'");
+                Assert.True(result.Delete("NET", db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryResults') WHERE name='NET'")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResultFields")));
+
+                Assert.True(emp.Delete(emp.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccrueds")));
+                Assert.True(staff.Delete(staff.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_EmployeePositionTitle")));
+            }
+        }
+
+        [Fact]
+        public void B13_FixedAssetsFormulasAndVehicles()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                FixedAssetsFormula formula = new FixedAssetsFormula();
+                Assert.Equal(6, formula.GetDataTable(db).Rows.Count);
+                Assert.True(formula.Get((int)DepreciationAccrueMethodENUM.Linear, db), Errors(db));
+                Assert.Equal("(A-R)/J*C", formula.EFormula);
+                formula.EFormula = "(A-R)/J*C*1";
+                Assert.True(formula.Update(), Errors(db));
+                Assert.Equal("(A-R)/J*C*1", demo.Scalar("SELECT E FROM OA_FixedAssetsFormula WHERE OA_FixedAssetsFormulaID=2"));
+
+                FixedAssets asset = new FixedAssets();
+                Assert.True(asset.AddNew(db), Errors(db));
+                asset.Name = "Truck";
+                asset.InventoryNumber = "INV-1";
+                asset.DepreciationAccrueMethod = DepreciationAccrueMethodENUM.Linear;
+                asset.BalanceCost = 12000;
+                asset.ServiceLife = 60;
+                asset.ChargingMonthsQuantity = 1;
+                asset.DepreciationCost = 12000;
+                Assert.True(asset.Update(), Errors(db));
+                Assert.True(asset.GetByInventoryNumber("INV-1", db), Errors(db));
+                Assert.Equal("Truck:1", asset.Name + ":" + asset.Code);
+                Assert.Equal("200", asset.Calculate_E());
+                asset.Comment = "blue";
+                Assert.True(asset.Update(), Errors(db));
+                Assert.Equal("blue:1:2", demo.Scalar("SELECT Comment || ':' || ItemType || ':' || DepreciationAccrueMethod FROM OA_Items WHERE InventoryNumber='INV-1'"));
+                Assert.Single(asset.GetDataTable(db).Rows);
+                DPCC dpcc = new DPCC();
+                dpcc.ClearStruc();
+                Assert.Empty(new FixedAssetsStatementDetailed().GetDataTable(db, dpcc, asset.ID).Rows);
+                Assert.Empty(new FixedAssetsStatement().GetDataTable(db, dpcc, asset.ID).Rows);
+                Assert.True(asset.Delete(asset.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+
+                Vehicles car = new Vehicles();
+                Assert.True(car.AddNew(db), Errors(db));
+                car.Number = "AA-001-AA";
+                car.Mark = "Volvo";
+                Assert.True(car.Update(), Errors(db));
+                Assert.True(car.Get("AA-001-AA", db), Errors(db));
+                car.Trailer = "TR-01";
+                Assert.True(car.Update(), Errors(db));
+                Assert.Equal("Volvo:TR-01", demo.Scalar("SELECT Mark || ':' || Trailer FROM OA_Vehicles"));
+                Assert.Single(car.GetDataTable(db).Rows);
+                Assert.True(car.Delete(car.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Vehicles")));
+            }
+        }
+
+        [Fact]
+        public void B12_DepartmentTreeAndPositionRulesRefuse()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Departments dep = new Departments();
+                Assert.True(dep.AddNew(0, db), Errors(db));
+                dep.DepartmentName = "Second root";
+                Assert.False(dep.Update());
+                Assert.Equal("51178", LastError(db));
+                Assert.True(dep.AddNew(1, db), Errors(db));
+                dep.DepartmentName = "Child";
+                Assert.True(dep.Update(), Errors(db));
+                Assert.False(new Departments().Delete(1, db));
+                Assert.Equal("51015", LastError(db));
+                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments")));
+
+                // A position title belongs to its department: an employee of another one can't hold it.
+                EmployeeDepartment staff = new EmployeeDepartment();
+                foreach (string name in new[] { "Sales", "Stock" })
+                {
+                    Assert.True(staff.AddNew(0, db), Errors(db));
+                    staff.Name = name;
+                    DataTable titles = staff.GetDataTableEmployeePositionTitle();
+                    titles.Rows.Add(titles.NewRow());
+                    titles.Rows[0]["Name"] = "Manager";
+                    Assert.True(staff.Update(), Errors(db));
+                }
+                Employee emp = new Employee();
+                Assert.True(emp.AddNew(db), Errors(db));
+                emp.Department = "Stock";
+                emp.OA_EmployeePositionTitleID = Convert.ToInt32(demo.Scalar("SELECT OA_EmployeePositionTitleID FROM OA_EmployeePositionTitle P JOIN OA_EmployeeDepartment D USING (OA_EmployeeDepartmentID) WHERE D.Name='Sales'"));
+                Assert.False(emp.Update());
+                Assert.Equal("51225", LastError(db));
+                emp.PositionTitle = "Manager";
+                Assert.True(emp.Update(), Errors(db));
+                Assert.Equal("Stock", demo.Scalar("SELECT D.Name FROM OA_Employee E JOIN OA_EmployeePositionTitle P USING (OA_EmployeePositionTitleID) JOIN OA_EmployeeDepartment D ON D.OA_EmployeeDepartmentID=P.OA_EmployeeDepartmentID"));
+            }
+        }
+
+        [Fact]
+        public void B13_FixedAssetInventoryNumberAndItemLimitRefuse()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                FixedAssets asset = new FixedAssets();
+                Assert.True(asset.AddNew(db), Errors(db));
+                asset.Name = "Truck";
+                asset.InventoryNumber = "INV-1";
+                Assert.True(asset.Update(), Errors(db));
+                Assert.True(asset.AddNew(db), Errors(db));
+                asset.Name = "Second truck";
+                asset.InventoryNumber = "INV-1";
+                Assert.False(asset.Update());
+                Assert.Equal("51230", LastError(db));
+
+                // The evaluation copy holds at most 30 items, fixed assets included.
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<29) INSERT INTO OA_Items (Code,Name,ItemType) SELECT 'X' || i,'Item',0 FROM n");
+                asset.InventoryNumber = "INV-2";
+                Assert.False(asset.Update());
+                Assert.Equal("51205", LastError(db));
+                Assert.Equal(30L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+            }
+        }
+
+        [Fact]
+        public void B14_CostCentreNameParentAndChildrenRulesRefuse()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CostCentre centre = new CostCentre();
+                Assert.True(centre.AddNew(1, db), Errors(db));
+                centre.CostCentreName = "Main warehouse";
+                Assert.False(centre.Update());
+                Assert.Equal("51130", LastError(db));
+                centre.CostCentreName = "Shop";
+                Assert.True(centre.Update(), Errors(db));
+                int shop = centre.ID;
+                Assert.True(centre.Get(1, db), Errors(db));
+                centre.CostCentreParentID = shop;
+                Assert.False(centre.Update());
+                Assert.Equal("51006", LastError(db));
+                Assert.False(centre.Delete(1, db));
+                Assert.Equal("51015", LastError(db));
+                Assert.Equal("0,1", demo.Scalar("SELECT group_concat(ParentID) FROM (SELECT ParentID FROM OA_CostCentre ORDER BY OA_CostCentreID)"));
+            }
+        }
+    }
+}
