@@ -886,9 +886,6 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_BinaryDocuments','OA_BinaryDocuments','Binary documents',
  'SELECT [OA_BinaryDocumentsID],[Comment],[Type],[OA_DebitorCreditorID],[OA_ItemsID],[OA_TransactionsID] FROM [OA_BinaryDocuments]');
 
--- A child department: Users.CheckProperties adds users only below the administrators' own.
-INSERT INTO [OA_Departments] ([OA_DepartmentsID],[ParentID],[Name],[Leaf],[Level]) VALUES (2,1,'Accountants',1,1);
-UPDATE [OA_Departments] SET [Leaf]=0 WHERE [OA_DepartmentsID]=1;
 
 
 

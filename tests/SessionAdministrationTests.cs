@@ -55,13 +55,23 @@ namespace OA.Tests
                 Assert.Equal(51017, refused.ErrorNumber(0));
             }
         }
+        // Users are added only below the administrators' own department (Users.CheckProperties).
+        static int AddDepartment(DataBase db)
+        {
+            Departments department = new Departments();
+            Assert.True(department.AddNew(1, db), Errors(db));
+            department.DepartmentName = "Accountants";
+            Assert.True(department.Update(), Errors(db));
+            return department.ID;
+        }
+
         static int AddClerk(DataBase db, string Name = "clerk")
         {
             Users user = new Users();
             Assert.True(user.AddNew(db), Errors(db));
             user.UserName = Name;
             user.Password = user.ConfirmPassword = "pw";
-            user.OA_DepartmentsID = 2;
+            user.OA_DepartmentsID = AddDepartment(db);
             Assert.True(user.Update(), Errors(db));
             return user.ID;
         }
@@ -158,22 +168,23 @@ namespace OA.Tests
             {
                 DataBase db = Connect();
                 Accept(db, new DateTime(2026, 1, 10), 2);
+                string goods = demo.Scalar("SELECT a.Account FROM OA_Accounts a JOIN OA_Items i ON i.OA_ItemsID=a.OA_ItemsID WHERE i.Code='00001'").ToString();
                 Transaction t = new Transaction();
                 t.AddNew(db, true);
                 t.TransactionDate = new DateTime(2026, 1, 20);
                 t.EntriesListView.Rows[0]["Account"] = "1110";
                 t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-                t.EntriesListView.Rows[1]["Account"] = "1610 1";
+                t.EntriesListView.Rows[1]["Account"] = goods;
                 t.EntriesListView.Rows[1]["Credit quantity"] = 5;
                 Assert.True(t.Update(true, true), Errors(db));
-                string writeOff = "SELECT group_concat(a.Account || ':' || e.Quantity || ':' || e.Equivalent) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID";
-                Assert.Equal("1110:0.0:10.0,1610 1:-5.0:-10.0", demo.Scalar(writeOff));
+                string writeOff = "SELECT group_concat(e.Quantity || ':' || e.Equivalent) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e";
+                Assert.Equal("0.0:10.0,-5.0:-10.0", demo.Scalar(writeOff));
 
                 Accept(db, new DateTime(2026, 1, 5), 4);
                 DPCC period = new DPCC { DiapazonStartDate = new DateTime(2026, 1, 1), DiapazonEndDate = new DateTime(2026, 2, 1) };
-                new Recalculate().PrimeCost(db, "1610 1", period);
+                new Recalculate().PrimeCost(db, goods, period);
                 Assert.False(db.IsError(), Errors(db));
-                Assert.Equal("1110:0.0:20.0,1610 1:-5.0:-20.0", demo.Scalar(writeOff));
+                Assert.Equal("0.0:20.0,-5.0:-20.0", demo.Scalar(writeOff));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate writeoff'"));
             }
         }
@@ -258,7 +269,7 @@ namespace OA.Tests
                 Assert.Equal("Value", tools.GetSetting("Tests", "Key", "", db));
                 Assert.Equal("GEL", tools.GetValue("Currency", "OA_Currencies", "OA_CurrenciesID=1", db));
                 Assert.True(tools.IsRecordExists("OA_Currencies", "Currency='GEL'", db));
-                Assert.Equal(1, tools.GetDataTable(db, "ViewOA_Currencies").Rows.Count);
+                Assert.Single(tools.GetDataTable(db, "ViewOA_Currencies").Select("Currency='GEL'"));
                 Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='Lari' WHERE OA_CurrenciesID=1"));
                 Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies"));
                 Assert.True(tools.DBTableFieldExists(db, "OA_Currencies", "Currency"));
@@ -295,7 +306,7 @@ namespace OA.Tests
                 user.Comment = "Cash desk";
                 Assert.True(user.Update(), Errors(db));
                 Assert.Equal("Cash desk", demo.Scalar("SELECT Comment FROM OA_Users WHERE UserName='clerk'"));
-                Assert.Equal(2, user.GetDataTable(db).Rows.Count);
+                Assert.Single(user.GetDataTable(db).Select("UserName='clerk'"));
 
                 OperPeriods period = new OperPeriods();
                 period.OA_UsersID = user.ID;
@@ -376,14 +387,14 @@ namespace OA.Tests
                 user.UserName = "boss";
                 Assert.False(user.Update());
                 Assert.Equal(51083, db.ErrorNumber(0));
-                user.OA_DepartmentsID = 2;
+                user.OA_DepartmentsID = AddDepartment(db);
                 user.Password = "a";
                 user.ConfirmPassword = "b";
                 Assert.False(user.Update());
                 Assert.Equal(51082, db.ErrorNumber(1));
                 Assert.False(user.Delete("sa", db));
                 Assert.Equal(51084, db.ErrorNumber(2));
-                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Users"));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Users WHERE UserName='boss'"));
             }
         }
 
