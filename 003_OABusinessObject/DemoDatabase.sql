@@ -750,8 +750,8 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 
 -- ParentID 0 makes the department's users administrators (DataBase.SetProperties).
 INSERT INTO [OA_Departments] ([OA_DepartmentsID],[ParentID],[Name],[Leaf],[Level]) VALUES (1,0,'Administrators',1,0);
--- No password: Password stays NULL, which CheckUserAndPassword reads as "".
-INSERT INTO [OA_Users] ([OA_UsersID],[UserName],[Password],[OA_DepartmentsID],[Question],[Answer],[Disable]) VALUES (1,'sa',NULL,1,0,NULL,0);
+-- No password: Password stays NULL, which CheckUserAndPassword reads as "". ShowUser lists it at login (GetOA_Users).
+INSERT INTO [OA_Users] ([OA_UsersID],[UserName],[Password],[OA_DepartmentsID],[Question],[Answer],[Disable],[ShowUser]) VALUES (1,'sa',NULL,1,0,NULL,0,1);
 -- Open operation period of the user, from 2000 to 2100 (Type F = fixed dates).
 INSERT INTO [OA_OperPeriods] ([OA_UsersID],[OA_DepartmentsID],[Type],[DateFrom],[DateTo],[CanChangeOperationPeriod],[Comment]) VALUES (1,NULL,'F','2000-01-01 00:00:00','2100-01-01 00:00:00',1,'Open period');
 

@@ -32,6 +32,7 @@ namespace OA.Tests
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
+                Assert.Equal("sa", db.GetOA_Users(DemoDatabase.Path_).Rows[0]["UserName"]);
                 Assert.True(db.isDBCompactEdition);
                 Assert.True(db.UserIsAdministrator);
                 Assert.Equal("GEL", db.RegisterCurrency);
@@ -271,8 +272,16 @@ namespace OA.Tests
                 Assert.True(tools.IsRecordExists("OA_Currencies", "Currency='GEL'", db));
                 Assert.Single(tools.GetDataTable(db, "ViewOA_Currencies").Select("Currency='GEL'"));
                 Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='Lari' WHERE OA_CurrenciesID=1"));
-                Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies"));
+                Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies WHERE Currency='GEL'"));
                 Assert.True(tools.DBTableFieldExists(db, "OA_Currencies", "Currency"));
+                tools.DBBeginTransaction(db);
+                Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='X'"));
+                tools.DBRollbackTransaction(db);
+                Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies WHERE Currency='GEL'"));
+                DataTable months = new DataTable();
+                Assert.True(tools.GetSplitPeriods("Month", new DateTime(2026, 1, 1), new DateTime(2026, 4, 1), ref months));
+                Assert.Equal("2026.01,2026.02,2026.03,Total", string.Join(",", Array.ConvertAll(months.Select(), r => r["Description"].ToString())));
+                Assert.Equal("[A]=1", tools.GetWHERE_From_FilterXML("<MainInfo SQL_WHERESring=\"[A]=1\" />"));
 
                 DatabaseTools databaseTools = new DatabaseTools();
                 Assert.True(databaseTools.DBTableNames(db.DBCeConnection).Rows.Count > 10);
