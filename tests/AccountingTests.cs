@@ -440,36 +440,9 @@ namespace OA.Tests
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                Item item = new Item();
-                item.AddNew(db);
-                item.Code = "00001";
-                item.Name = "Item";
-                item.RegisterParentAccount = "1610";
-                Assert.True(item.Update(), Errors(db));
-                Account a = new Account();
-                int itemAccountID = a.GetItemAccountByParent("1610", item.ID, db, true, true);
-                Assert.True(a.Get(itemAccountID, db), Errors(db));
-                string itemAccount = a.AccountNumber;
-                Assert.Equal(item.ID, a.OA_ItemsID);
-
                 DateTime day = new DateTime(2026, 3, 10);
-                Transaction t = new Transaction();
-                Assert.True(t.AddNew(db, true), Errors(db));
-                t.TransactionDate = day;
-                t.EntriesListView.Rows[0]["Account"] = itemAccount;
-                t.EntriesListView.Rows[0]["Debit quantity"] = 10;
-                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-                t.EntriesListView.Rows[1]["Account"] = "3110";
-                t.EntriesListView.Rows[1]["Credit amount"] = 20;
-                Assert.True(t.Update(true, true), Errors(db));
-
-                t = new Transaction();
-                Assert.True(t.AddNew(db, true), Errors(db));
-                t.TransactionDate = day.AddDays(2);
-                t.EntriesListView.Rows[0]["Account"] = "3340";
-                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-                t.EntriesListView.Rows[1]["Account"] = itemAccount;
-                t.EntriesListView.Rows[1]["Credit quantity"] = 4;
+                string itemAccount = ItemBought(db, day);
+                Transaction t = WriteOff(db, itemAccount, 4, day.AddDays(2));
                 Assert.True(t.Update(true, true), Errors(db));
                 Assert.Equal("3340:8.0:0.0," + itemAccount + ":-8.0:-4.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Stock) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
 
@@ -480,6 +453,108 @@ namespace OA.Tests
                 DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, itemAccount);
                 Assert.True(detailed.Rows.Count == 3, Errors(db));
                 Assert.Equal(6.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
+            }
+        }
+
+        // An item under 1610, its account (Account.GetItemAccountByParent) and 10 of it bought for
+        // 20 from 3110; returns the item account's number.
+        static string ItemBought(DataBase db, DateTime Date)
+        {
+            Item item = new Item();
+            item.AddNew(db);
+            item.Code = "00001";
+            item.Name = "Item";
+            item.RegisterParentAccount = "1610";
+            Assert.True(item.Update(), Errors(db));
+            Account a = new Account();
+            Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true, true), db), Errors(db));
+            Assert.Equal(item.ID, a.OA_ItemsID);
+            Transaction t = new Transaction();
+            Assert.True(t.AddNew(db, true), Errors(db));
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = a.AccountNumber;
+            t.EntriesListView.Rows[0]["Debit quantity"] = 10;
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = "3110";
+            t.EntriesListView.Rows[1]["Credit amount"] = 20;
+            Assert.True(t.Update(true, true), Errors(db));
+            return a.AccountNumber;
+        }
+
+        // A write-off of Quantity from the item account onto 3340, not yet saved.
+        static Transaction WriteOff(DataBase db, string ItemAccount, double Quantity, DateTime Date)
+        {
+            Transaction t = new Transaction();
+            Assert.True(t.AddNew(db, true), Errors(db));
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = "3340";
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = ItemAccount;
+            t.EntriesListView.Rows[1]["Credit quantity"] = Quantity;
+            return t;
+        }
+
+        [Fact]
+        public void B3_WriteOffBeyondStockIsRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                string itemAccount = ItemBought(db, day);
+                Assert.False(WriteOff(db, itemAccount, 11, day.AddDays(1)).Update(true, true));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+
+        [Fact]
+        public void B3_EvaluationCopyStopsAt200Transactions()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                int first = Post(db, "1110", "1210", 10, day);
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<199) INSERT INTO OA_Transactions (TransactionDate,Delay,IsStartBalance) SELECT '2026-03-10 00:00:00',0,0 FROM n");
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true));
+                t.TransactionDate = day;
+                t.EntriesListView.Rows[0]["Account"] = "1110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "1210";
+                t.EntriesListView.Rows[1]["Credit amount"] = 5;
+                Assert.False(t.Update(true, true));
+                Assert.Equal("51205", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                // at the limit the transactions there are can still be changed
+                t = new Transaction();
+                Assert.True(t.Get(first, db));
+                t.TransactionComment = "Changed";
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.Equal(200L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+
+        [Fact]
+        public void B2_AccountTreeRules()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
+                // no sub account under an account that has entries
+                Account a = new Account();
+                a.AddNew("1110", db, AccountCategoryENUM.Financial, "");
+                a.AccountName = "Petty cash";
+                Assert.False(a.Update());
+                Assert.Equal("51103", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                // no delete of an account that has sub accounts
+                a = new Account();
+                Assert.True(a.AddNew("3340", db, AccountCategoryENUM.Financial, ""), Errors(db));
+                a.AccountName = "VAT 18%";
+                Assert.True(a.Update(), Errors(db));
+                Assert.False(new Account().Delete("3340", db));
+                Assert.Equal("51014", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                Assert.Equal(6L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts")));
             }
         }
     }
