@@ -557,5 +557,26 @@ namespace OA.Tests
                 Assert.Equal(6L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts")));
             }
         }
+
+        [Fact]
+        public void B4_CashflowWithoutCashAccountsStillReports()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CashflowCategories category = new CashflowCategories();
+                Assert.True(category.AddNew(0, db), Errors(db));
+                category.CashflowComment = "Receipts";
+                Assert.True(category.Update(), Errors(db));
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "1210", 100, day);
+                Post(db, "1110", "1210", 10, day.AddDays(2));
+                // no cash flow accounts: error 51217, and the entries are then not limited by account
+                DataTable report = new Cashflow().GetDataTable(db, Period(day.AddDays(1), day.AddDays(5)), 0);
+                Assert.Equal("51217", db.ErrorDataTable.Rows[0]["ErrorNumber"].ToString());
+                Assert.True(db.ErrorDataTable.Rows.Count == 1, Errors(db));
+                Assert.Equal(new[] { 10.0, -10.0 }, new[] { D(Row(report, "Comment", "Debit turns")["Total"]), D(Row(report, "Comment", "Credit turns")["Total"]) });
+            }
+        }
     }
 }

@@ -1129,7 +1129,7 @@ namespace OA_BusinessObject
 
 			// " AND " is only inserted between parts that are present, so an empty sign filter or
 			// account filter does not leave a dangling AND.
-			SELECTSQLString += " WHERE " + NecessaryWHERE + (NecessaryWHERE.Trim() != "" ? " AND " : "") + AccountsFilterString + (NecessaryWHERE.Trim() != "" || AccountsFilterString != "" ? " AND " : "") + ConstructEntriesWHERE(pDPCCstruct);
+			SELECTSQLString += " WHERE " + NecessaryWHERE + (NecessaryWHERE.Trim() != "" ? " AND " : "") + AccountsFilterString + (AccountsFilterString != "" ? " AND " : "") + ConstructEntriesWHERE(pDPCCstruct);
 
 			SELECTSQLString += " GROUP BY [E].[OA_CashflowCategoriesID]";
 			switch (pDPCCstruct.DiapazonSplitPeriod.ToString())
