@@ -664,39 +664,213 @@ INSERT INTO [OA_SystemOptions] ([OA_SystemOptionsID],[ParentID],[SectionName],[K
 -- a main entry the first entry that names it as main.
 INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
 ('ViewBalances','OA_Accounts','Balances',
- 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],NULL AS [ParentIDs],NULL AS [IsRoot],NULL AS [HasResult],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Debit equivalent],NULL AS [Credit equivalent],NULL AS [Debit equivalent2],NULL AS [Credit equivalent2],NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2] FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]'),
+ 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],'
+ || '[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],NULL AS [ParentIDs],NULL AS [IsRoot],NULL AS [HasResult],'
+ || 'NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Debit equivalent],NULL AS [Credit equivalent],NULL AS [Debit equivalent2],'
+ || 'NULL AS [Credit equivalent2],NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2]'
+ || ' FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID]'
+ || ' LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]'),
 ('ViewAccountBalances','OA_Accounts','Account balances',
- 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],[A].[OA_DebitorCreditorID] AS [OA_DebitorCreditor],NULL AS [OA_CurrenciesID],NULL AS [OA_CostCentreID],NULL AS [OA_CostUnitID],NULL AS [Currency],NULL AS [Cost centre],NULL AS [Cost unit],NULL AS [Balance],NULL AS [Equivalent],NULL AS [Equivalent2],NULL AS [HasResult],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Debit equivalent],NULL AS [Credit equivalent],NULL AS [Debit equivalent2],NULL AS [Credit equivalent2],NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2] FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]'),
+ 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],'
+ || '[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],[A].[OA_DebitorCreditorID] AS [OA_DebitorCreditor],NULL AS [OA_CurrenciesID],'
+ || 'NULL AS [OA_CostCentreID],NULL AS [OA_CostUnitID],NULL AS [Currency],NULL AS [Cost centre],NULL AS [Cost unit],NULL AS [Balance],NULL AS [Equivalent],'
+ || 'NULL AS [Equivalent2],NULL AS [HasResult],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Debit equivalent],NULL AS [Credit equivalent],'
+ || 'NULL AS [Debit equivalent2],NULL AS [Credit equivalent2],NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],'
+ || 'NULL AS [Unit cost by equivalent2] FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID]'
+ || ' LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]'),
 ('ViewOA_Entries','OA_Entries','Entries',
- 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],[KA].[Level] AS [Correspondent account level],[A].[ParentID],[A].[Category],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock] FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID] LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X] WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
+ 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],'
+ || '[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],'
+ || '[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],'
+ || '[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],'
+ || '[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],'
+ || '[KA].[Level] AS [Correspondent account level],[A].[ParentID],[A].[Category],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock] FROM [OA_Entries] AS [E]'
+ || ' JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID]'
+ || ' LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID]'
+ || ' LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID]'
+ || ' LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X]'
+ || ' WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
 ('ViewOA_Memorial','OA_Entries','Memorial',
- 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],[KA].[Level] AS [Correspondent account level],[A].[ParentID],[A].[Category],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock] FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID] LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X] WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
+ 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],'
+ || '[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],'
+ || '[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],'
+ || '[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],'
+ || '[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],'
+ || '[KA].[Level] AS [Correspondent account level],[A].[ParentID],[A].[Category],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock] FROM [OA_Entries] AS [E]'
+ || ' JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID]'
+ || ' LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID]'
+ || ' LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID]'
+ || ' LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X]'
+ || ' WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
 ('ViewOA_AccountStatement','OA_Entries','Account statement',
- 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],[KA].[Level] AS [Correspondent account level],[KA].[ParentID],[KA].[Category],[KA].[OA_ItemsID],[KA].[OA_DebitorCreditorID],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Debit equivalent balance],NULL AS [Credit equivalent balance],NULL AS [Debit equivalent2 balance],NULL AS [Credit equivalent2 balance],NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2],NULL AS [SortType] FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID] LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X] WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
+ 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],'
+ || '[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],'
+ || '[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],'
+ || '[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],'
+ || '[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],'
+ || '[KA].[Level] AS [Correspondent account level],[KA].[ParentID],[KA].[Category],[KA].[OA_ItemsID],[KA].[OA_DebitorCreditorID],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],NULL AS [Debit balance],NULL AS [Credit balance],'
+ || 'NULL AS [Debit equivalent balance],NULL AS [Credit equivalent balance],NULL AS [Debit equivalent2 balance],NULL AS [Credit equivalent2 balance],'
+ || 'NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2],NULL AS [SortType]'
+ || ' FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID]'
+ || ' LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID]'
+ || ' LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID]'
+ || ' LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X]'
+ || ' WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
 ('ViewOA_AccountStatementDetailed','OA_Entries','Account statement detailed',
- 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],[KA].[Level] AS [Correspondent account level],[KA].[ParentID],[KA].[Category],[KA].[OA_ItemsID],[KA].[OA_DebitorCreditorID],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Debit equivalent balance],NULL AS [Credit equivalent balance],NULL AS [Debit equivalent2 balance],NULL AS [Credit equivalent2 balance],NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2],NULL AS [SortType] FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID] LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X] WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
+ 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],'
+ || '[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],'
+ || '[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],'
+ || '[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],'
+ || '[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],'
+ || '[KA].[Level] AS [Correspondent account level],[KA].[ParentID],[KA].[Category],[KA].[OA_ItemsID],[KA].[OA_DebitorCreditorID],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],NULL AS [Debit balance],NULL AS [Credit balance],'
+ || 'NULL AS [Debit equivalent balance],NULL AS [Credit equivalent balance],NULL AS [Debit equivalent2 balance],NULL AS [Credit equivalent2 balance],'
+ || 'NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2],NULL AS [SortType]'
+ || ' FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID]'
+ || ' LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID]'
+ || ' LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID]'
+ || ' LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X]'
+ || ' WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
 ('ViewOA_AccountStatementDetailedStock','OA_Entries','Account statement detailed (stock)',
- 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],[KA].[Level] AS [Correspondent account level],[KA].[ParentID],[KA].[Category],[KA].[OA_ItemsID],[KA].[OA_DebitorCreditorID],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Debit equivalent balance],NULL AS [Credit equivalent balance],NULL AS [Debit equivalent2 balance],NULL AS [Credit equivalent2 balance],NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2],NULL AS [SortType] FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID] LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X] WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
+ 'SELECT [E].[OA_EntriesID],[E].[OA_TransactionsID],[E].[SequenceNumber] AS [Sequence number],[E].[OA_AccountsID],[A].[Account],'
+ || '[A].[Name] AS [Account name],[A].[Level] AS [Account level],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],'
+ || '[T].[Comment],[T].[Delay],[T].[DocumentalConfirm] AS [Documental confirm],[T].[IsStartBalance] AS [Is start balance],[E].[MainEntry] AS [Main entry],'
+ || '[E].[Memorial],[E].[OA_CurrenciesID],[C].[Currency],[E].[OA_CostCentreID],[E].[OA_CostUnitID],[E].[Comment] AS [Entry comment],'
+ || '[KA].[OA_AccountsID] AS [CorrAccountID],[KA].[Account] AS [Correspondent account],[KA].[Name] AS [Correspondent account name],'
+ || '[KA].[Level] AS [Correspondent account level],[KA].[ParentID],[KA].[Category],[KA].[OA_ItemsID],[KA].[OA_DebitorCreditorID],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]>0) THEN [E].[Amount] ELSE 0 END AS [Debit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Amount]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Amount]<0) THEN -[E].[Amount] ELSE 0 END AS [Credit amount],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]>0) THEN [E].[Equivalent] ELSE 0 END AS [Debit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent]<0) THEN -[E].[Equivalent] ELSE 0 END AS [Credit equivalent],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]>0) THEN [E].[Equivalent2] ELSE 0 END AS [Debit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Equivalent2]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Equivalent2]<0) THEN -[E].[Equivalent2] ELSE 0 END AS [Credit equivalent2],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]<0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]>0) THEN [E].[Stock] ELSE 0 END AS [Debit stock],'
+ || 'CASE WHEN ([E].[IsReverseEntry]=1 AND [E].[Stock]>0) OR (COALESCE([E].[IsReverseEntry],'
+ || '0)=0 AND [E].[Stock]<0) THEN -[E].[Stock] ELSE 0 END AS [Credit stock],NULL AS [Debit balance],NULL AS [Credit balance],'
+ || 'NULL AS [Debit equivalent balance],NULL AS [Credit equivalent balance],NULL AS [Debit equivalent2 balance],NULL AS [Credit equivalent2 balance],'
+ || 'NULL AS [Stock balance],NULL AS [Unit cost],NULL AS [Unit cost by equivalent],NULL AS [Unit cost by equivalent2],NULL AS [SortType]'
+ || ' FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID]'
+ || ' LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[E].[OA_AccountsID]'
+ || ' LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID]'
+ || ' LEFT JOIN [OA_Entries] AS [K] ON [K].[OA_EntriesID]=COALESCE([E].[MainEntryID],(SELECT MIN([X].[OA_EntriesID]) FROM [OA_Entries] AS [X]'
+ || ' WHERE [X].[MainEntryID]=[E].[OA_EntriesID])) LEFT JOIN [OA_Accounts] AS [KA] ON [KA].[OA_AccountsID]=[K].[OA_AccountsID]'),
 ('ViewOA_TransactionTypes','OA_TransactionTypes','Transaction types',
  'SELECT [OA_TransactionTypesID],[Name],[GUID],[ContainsManagerialInformation] AS [Contains managerial information],[Comment] FROM [OA_TransactionTypes]'),
 ('ViewOA_TransactionsLinks','OA_Transactions','Transactions links',
- 'SELECT NULL AS [ID],0 AS [Level],0 AS [ParentID],[T].[OA_TransactionsID],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Amount],[C].[Currency],[TT].[Name] AS [Transaction type] FROM [OA_Transactions] AS [T] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID] LEFT JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID]'),
+ 'SELECT NULL AS [ID],0 AS [Level],0 AS [ParentID],[T].[OA_TransactionsID],[T].[TransactionDate] AS [Transaction date],'
+ || '[T].[DocumentNumber] AS [Document number],[T].[Comment],[T].[Amount],[C].[Currency],[TT].[Name] AS [Transaction type] FROM [OA_Transactions] AS [T]'
+ || ' LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[T].[OA_CurrenciesID]'
+ || ' LEFT JOIN [OA_TransactionTypes] AS [TT] ON [TT].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID]'),
 ('ViewTurnover','OA_Accounts','Turnover',
- 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],NULL AS [ParentIDs],NULL AS [HasResult],NULL AS [IsRoot],NULL AS [Start debit balance],NULL AS [Start credit balance],NULL AS [Turnover debit],NULL AS [Turnover credit],NULL AS [Debit balance],NULL AS [Credit balance],NULL AS [Start stock balance],NULL AS [Turnover stock debit],NULL AS [Turnover stock credit],NULL AS [Stock balance],NULL AS [Start debit equivalent],NULL AS [Start credit equivalent],NULL AS [Turnover debit equivalent],NULL AS [Turnover credit equivalent],NULL AS [Debit equivalent],NULL AS [Credit equivalent],NULL AS [Start debit equivalent2],NULL AS [Start credit equivalent2],NULL AS [Turnover debit equivalent2],NULL AS [Turnover credit equivalent2],NULL AS [Debit equivalent2],NULL AS [Credit equivalent2] FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]'),
+ 'SELECT [A].[OA_AccountsID],[A].[Account],[A].[Name],[A].[ParentID],[A].[Level],[A].[Leaf],[A].[Type],[A].[Category],[A].[WriteOffMethod],[A].[Close],'
+ || '[A].[Nonbalance],[A].[OA_ItemsID],[A].[OA_DebitorCreditorID],[S].[Unit],NULL AS [ParentIDs],NULL AS [HasResult],NULL AS [IsRoot],'
+ || 'NULL AS [Start debit balance],NULL AS [Start credit balance],NULL AS [Turnover debit],NULL AS [Turnover credit],NULL AS [Debit balance],'
+ || 'NULL AS [Credit balance],NULL AS [Start stock balance],NULL AS [Turnover stock debit],NULL AS [Turnover stock credit],NULL AS [Stock balance],'
+ || 'NULL AS [Start debit equivalent],NULL AS [Start credit equivalent],NULL AS [Turnover debit equivalent],NULL AS [Turnover credit equivalent],'
+ || 'NULL AS [Debit equivalent],NULL AS [Credit equivalent],NULL AS [Start debit equivalent2],NULL AS [Start credit equivalent2],'
+ || 'NULL AS [Turnover debit equivalent2],NULL AS [Turnover credit equivalent2],NULL AS [Debit equivalent2],NULL AS [Credit equivalent2]'
+ || ' FROM [OA_Accounts] AS [A] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID]'
+ || ' LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID]'),
 ('ViewOA_ActiveTrialBalanceAccounts','OA_TrialBalanceAccounts','Active trial balance accounts',
- 'SELECT [TB].[OA_TrialBalanceAccountsID],[TB].[SequenceNumber],[TB].[Type],[TB].[OA_AccountsID],[A].[Account],[A].[Name],[TB].[Comment1],[TB].[Comment2] FROM [OA_TrialBalanceAccounts] AS [TB] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[TB].[OA_AccountsID] WHERE [TB].[Type]=0'),
+ 'SELECT [TB].[OA_TrialBalanceAccountsID],[TB].[SequenceNumber],[TB].[Type],[TB].[OA_AccountsID],[A].[Account],[A].[Name],[TB].[Comment1],'
+ || '[TB].[Comment2] FROM [OA_TrialBalanceAccounts] AS [TB] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[TB].[OA_AccountsID] WHERE [TB].[Type]=0'),
 ('ViewOA_PassiveTrialBalanceAccounts','OA_TrialBalanceAccounts','Passive trial balance accounts',
- 'SELECT [TB].[OA_TrialBalanceAccountsID],[TB].[SequenceNumber],[TB].[Type],[TB].[OA_AccountsID],[A].[Account],[A].[Name],[TB].[Comment1],[TB].[Comment2] FROM [OA_TrialBalanceAccounts] AS [TB] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[TB].[OA_AccountsID] WHERE [TB].[Type]=1'),
+ 'SELECT [TB].[OA_TrialBalanceAccountsID],[TB].[SequenceNumber],[TB].[Type],[TB].[OA_AccountsID],[A].[Account],[A].[Name],[TB].[Comment1],'
+ || '[TB].[Comment2] FROM [OA_TrialBalanceAccounts] AS [TB] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[TB].[OA_AccountsID] WHERE [TB].[Type]=1'),
 ('ViewOA_TrialBalanceAccountsRelations','OA_TrialBalanceAccountsRelations','Trial balance accounts relations',
- 'SELECT [R].[OA_TrialBalanceAccountsRelationsID],[R].[MainAccountID],[MA].[Account] AS [Main account],[R].[CorrAccountID],[CA].[Account] AS [Correspondent account],[R].[DebitCredit],CAST([R].[DebitCredit] AS int) AS [Debit] FROM [OA_TrialBalanceAccountsRelations] AS [R] LEFT JOIN [OA_Accounts] AS [MA] ON [MA].[OA_AccountsID]=[R].[MainAccountID] LEFT JOIN [OA_Accounts] AS [CA] ON [CA].[OA_AccountsID]=[R].[CorrAccountID]'),
+ 'SELECT [R].[OA_TrialBalanceAccountsRelationsID],[R].[MainAccountID],[MA].[Account] AS [Main account],[R].[CorrAccountID],'
+ || '[CA].[Account] AS [Correspondent account],[R].[DebitCredit],CAST([R].[DebitCredit] AS int) AS [Debit] FROM [OA_TrialBalanceAccountsRelations] AS [R]'
+ || ' LEFT JOIN [OA_Accounts] AS [MA] ON [MA].[OA_AccountsID]=[R].[MainAccountID]'
+ || ' LEFT JOIN [OA_Accounts] AS [CA] ON [CA].[OA_AccountsID]=[R].[CorrAccountID]'),
 ('ViewOA_TrialBalanceCategories','OA_TrialBalanceCategories','Trial balance categories',
- 'SELECT [TC].[OA_TrialBalanceCategoriesID],[TC].[AccountsID1],[A1].[Account] AS [Account1],[TC].[AccountsID2],[A2].[Account] AS [Account2],[TC].[Note] FROM [OA_TrialBalanceCategories] AS [TC] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[TC].[AccountsID1] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[TC].[AccountsID2]'),
+ 'SELECT [TC].[OA_TrialBalanceCategoriesID],[TC].[AccountsID1],[A1].[Account] AS [Account1],[TC].[AccountsID2],[A2].[Account] AS [Account2],[TC].[Note]'
+ || ' FROM [OA_TrialBalanceCategories] AS [TC] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[TC].[AccountsID1]'
+ || ' LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[TC].[AccountsID2]'),
 ('ViewOA_CashflowCategories','OA_CashflowCategories','Cash flow categories',
  'SELECT [OA_CashflowCategoriesID],[ParentID],[Level],[Leaf],[Abridgment],[Comment],[AlternativeComment] FROM [OA_CashflowCategories]'),
 ('ViewOA_CashFlowAccounts','OA_CashFlowAccounts','Cash flow accounts',
- 'SELECT [CA].[OA_CashFlowAccountsID],[CA].[OA_AccountsID],[A].[Account],[A].[Name],[CA].[NotMoneyAccount] FROM [OA_CashFlowAccounts] AS [CA] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[CA].[OA_AccountsID]'),
+ 'SELECT [CA].[OA_CashFlowAccountsID],[CA].[OA_AccountsID],[A].[Account],[A].[Name],[CA].[NotMoneyAccount] FROM [OA_CashFlowAccounts] AS [CA]'
+ || ' LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[CA].[OA_AccountsID]'),
 ('ViewPaymentAnalize','OA_Transactions','Payment analysis',
- 'SELECT NULL AS [ID],0 AS [Level],0 AS [ParentID],[T].[OA_TransactionsID],[T].[TransactionDate] AS [Transaction date],[T].[DocumentNumber] AS [Document number],[OA_TransactionTypes1].[Name] AS [Transaction type],[D].[Code] AS [Debitor/creditor code],[D].[Name] AS [Debitor/creditor],[OA_Accounts1].[Account],[E].[OA_CurrenciesID],[C].[Currency],[E].[Amount],[E].[Equivalent],[E].[Equivalent2],NULL AS [Paid amount],[E].[Amount] AS [Amount to be paid],[T].[DueDate] AS [Due date],NULL AS [Days overdue] FROM [OA_Entries] AS [E] JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID] JOIN [OA_Accounts] AS [OA_Accounts1] ON [OA_Accounts1].[OA_AccountsID]=[E].[OA_AccountsID] LEFT JOIN [OA_TransactionTypes] AS [OA_TransactionTypes1] ON [OA_TransactionTypes1].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [D] ON [D].[OA_DebitorCreditorID]=[OA_Accounts1].[OA_DebitorCreditorID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID]');
+ 'SELECT NULL AS [ID],0 AS [Level],0 AS [ParentID],[T].[OA_TransactionsID],[T].[TransactionDate] AS [Transaction date],'
+ || '[T].[DocumentNumber] AS [Document number],[OA_TransactionTypes1].[Name] AS [Transaction type],[D].[Code] AS [Debitor/creditor code],'
+ || '[D].[Name] AS [Debitor/creditor],[OA_Accounts1].[Account],[E].[OA_CurrenciesID],[C].[Currency],[E].[Amount],[E].[Equivalent],[E].[Equivalent2],'
+ || 'NULL AS [Paid amount],[E].[Amount] AS [Amount to be paid],[T].[DueDate] AS [Due date],NULL AS [Days overdue] FROM [OA_Entries] AS [E]'
+ || ' JOIN [OA_Transactions] AS [T] ON [T].[OA_TransactionsID]=[E].[OA_TransactionsID]'
+ || ' JOIN [OA_Accounts] AS [OA_Accounts1] ON [OA_Accounts1].[OA_AccountsID]=[E].[OA_AccountsID]'
+ || ' LEFT JOIN [OA_TransactionTypes] AS [OA_TransactionTypes1] ON [OA_TransactionTypes1].[OA_TransactionTypesID]=[T].[OA_TransactionTypesID]'
+ || ' LEFT JOIN [OA_DebitorCreditor] AS [D] ON [D].[OA_DebitorCreditorID]=[OA_Accounts1].[OA_DebitorCreditorID]'
+ || ' LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[E].[OA_CurrenciesID]');
 
 -- Balances lists the branches of the account tree it sums in these two tables for a moment.
 CREATE TABLE [OA_TreeBranchesIdentity] (

@@ -467,7 +467,7 @@ namespace OA.Tests
             item.RegisterParentAccount = "1610";
             Assert.True(item.Update(), Errors(db));
             Account a = new Account();
-            Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true, true), db), Errors(db));
+            Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true), db), Errors(db));
             Assert.Equal(item.ID, a.OA_ItemsID);
             Transaction t = new Transaction();
             Assert.True(t.AddNew(db, true), Errors(db));
