@@ -1,0 +1,299 @@
+// Jobs B5 (items) and B6 (stock documents): each class through its own public methods against a
+// fresh demo database, asserting what lands in the database; then the rules those jobs rest on.
+using System;
+using System.Data;
+using GalmeBex;
+using OA_BusinessObject;
+using Xunit;
+
+namespace OA.Tests
+{
+    public class ItemsStockTests
+    {
+        static DataBase Connect()
+        {
+            DataBase db = new DataBase();
+            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""), Errors(db));
+            return db;
+        }
+
+        static string Errors(DataBase db)
+        {
+            string s = "";
+            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
+            return s;
+        }
+
+        static string LastError(DataBase db)
+        {
+            return db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString();
+        }
+
+        static int NewItem(DataBase db, string Code, string Group = "")
+        {
+            Item item = new Item();
+            Assert.True(item.AddNew(db), Errors(db));
+            item.Code = Code;
+            item.Name = "Item " + Code;
+            item.Unit = "pcs";
+            item.RegisterParentAccount = "1610";
+            if (Group != "") item.ItemGroup = Group;
+            Assert.True(item.Update(), Errors(db));
+            return item.ID;
+        }
+
+        [Fact]
+        public void B5_ItemsGroupsAndServices()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+
+                ItemGroup group = new ItemGroup();
+                Assert.True(group.AddNew(db), Errors(db));
+                group.Name = "Tools";
+                Assert.True(group.Update(), Errors(db));
+                Assert.True(group.Get(group.ID, db), Errors(db));
+                group.Name = "Hand tools";
+                Assert.True(group.Update(), Errors(db));
+                Assert.Equal("Hand tools", group.GetDataTable(db).Rows[0]["Name"]);
+
+                int id = NewItem(db, "00010", "Hand tools");
+                Item item = new Item();
+                Assert.True(item.GetByCode("00010", db), Errors(db));
+                Assert.Equal(id, item.ID);
+                Assert.Equal("Hand tools", item.ItemGroup);
+                item.Name = "Hammer";
+                item.SalePrice = 12.5;
+                Assert.True(item.Update(), Errors(db));
+                Assert.True(item.Get(id, db), Errors(db));
+                Assert.Equal("Hammer", item.Name);
+                Assert.Equal(12.5, item.SalePrice);
+                Assert.Equal("00010", item.GetDataTable(db).Rows[0]["Code"]);
+
+                Service service = new Service();
+                Assert.True(service.AddNew(db), Errors(db));
+                service.Code = "S01";
+                service.Name = "Delivery";
+                service.Unit = "pcs";
+                Assert.True(service.Update(), Errors(db));
+                Assert.True(service.Get(service.ID, db), Errors(db));
+                Assert.Equal("Delivery", service.Name);
+                Assert.Equal(1, service.GetDataTable(db).Rows.Count);
+                Assert.True(service.Delete(service.ID, db), Errors(db));
+
+                Assert.True(item.Delete(id, db), Errors(db));
+                Assert.True(group.Delete(group.ID, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ItemGroup")));
+            }
+        }
+
+        static void NewSupplier(DataBase db, string Code)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            if (dc.Get(Code, db)) return;
+            dc.AddNew(db);
+            dc.Code = Code;
+            dc.Name = "Supplier " + Code;
+            Assert.True(dc.Update(), Errors(db));
+        }
+
+        // An accept operation as Form1's P3 posts it: Quantity of the item at Price (VAT 18%).
+        static int Accept(DataBase db, int ItemID, double Quantity, double Price)
+        {
+            NewSupplier(db, "206033754");
+            AcceptOperation op = new AcceptOperation();
+            Assert.True(op.AddNew(db), Errors(db));
+            op.SellerCode = "206033754";
+            // A minute back: stock is read up to a later document's date, to the second.
+            op.DocumentDate = DateTime.Now.AddMinutes(-1);
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["OA_ItemsID"] = ItemID;
+            items.Rows[0]["Quantity"] = Quantity;
+            items.Rows[0]["Price"] = Price;
+            items.Rows[0]["VATRate"] = 18;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+            return op.ID;
+        }
+
+        // Stock of the item's register account (below 1610), from the entries.
+        static double Stock(DemoDatabase demo, int ItemID)
+        {
+            return Convert.ToDouble(demo.Scalar("SELECT COALESCE(SUM(e.Stock),0) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.OA_ItemsID=" + ItemID));
+        }
+
+        [Fact]
+        public void B6_AcceptOperationListGetUpdateResetPricesDelete()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                int id = Accept(db, item, 10, 2);
+                Assert.Equal(10.0, Stock(demo, item));
+
+                AcceptOperation op = new AcceptOperation();
+                DataTable list = op.GetDataTable(db);
+                Assert.Equal(1, list.Rows.Count);
+                Assert.Equal("206033754", list.Rows[0]["Seller code"]);
+
+                Assert.True(op.GetByID(id, db), Errors(db));
+                Assert.Equal(20.0, op.Amount);
+                op.DocumentComment = "Checked";
+                SalePriceChangingReasonENUM reason = 0;
+                op.BeforeAcceptResetPrices += (sender, e) => reason = e.ResetSalePriceReason;
+                op.ResetPrices(0, SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate);
+                Assert.Equal(SalePriceChangingReasonENUM.ResetSalePriceReason_CurrrencyRate, reason);
+                Assert.True(op.Update(), Errors(db));
+                Assert.Equal("Checked", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
+
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));
+                Assert.Equal(0.0, Stock(demo, item));
+            }
+        }
+
+        [Fact]
+        public void B6_WriteOffOperationTakesStockOutOfTheInvoiceLine()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                int accept = Accept(db, item, 10, 2);
+
+                WriteOffOperation op = new WriteOffOperation();
+                Assert.True(op.AddNew(db), Errors(db));
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 4;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(6.0, Stock(demo, item));
+                // At cost: 4 of the 10 accepted for 16.95 net of VAT.
+                Assert.Equal(6.78, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.Account='7110'")));
+
+                // The accepted invoice line, and what FIFO has taken from it.
+                DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, accept).Rows[0];
+                Assert.Equal("10 4 6", invoice["Invoice quantity"] + " " + invoice["WriteOff quantity"] + " " + invoice["Balance (quantity)"]);
+
+                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.True(op.Get(id, db), Errors(db));
+                op.DocumentComment = "Broken";
+                Assert.True(op.Update(), Errors(db));
+                Assert.Equal("Broken", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(10.0, Stock(demo, item));
+            }
+        }
+
+        [Fact]
+        public void B6_ReturnToSupplierSendsStockBack()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                Accept(db, item, 10, 2);
+
+                ReturnToSupplier op = new ReturnToSupplier();
+                Assert.True(op.AddNew(db), Errors(db));
+                op.SellerCode = "206033754";
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 3;
+                items.Rows[0]["Price"] = 2;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(7.0, Stock(demo, item));
+                Assert.Equal(6.0, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '3110 %'")));
+
+                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.True(op.Get(id, db), Errors(db));
+                Assert.Equal("206033754", op.SellerCode);
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(10.0, Stock(demo, item));
+            }
+        }
+
+        [Fact]
+        public void B6_ReturnFromCustomerBringsStockIn()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                NewSupplier(db, "01001001");
+
+                ReturnFromCustomer op = new ReturnFromCustomer();
+                Assert.True(op.AddNew(db), Errors(db));
+                op.BuyerCode = "01001001";
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 2;
+                items.Rows[0]["Price"] = 5.9;
+                items.Rows[0]["Unit prime cost"] = 4;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(2.0, Stock(demo, item));
+                Assert.Equal(-11.8, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1410 %'")));
+
+                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.True(op.Get(id, db), Errors(db));
+                Assert.Equal("01001001", op.BuyerCode);
+                Assert.True(op.Delete(id, db), Errors(db));
+                Assert.Equal(0.0, Stock(demo, item));
+            }
+        }
+
+        // No dongle: the evaluation copy has no managerial-accounting licence, so these objects
+        // refuse to save and their lists come back empty, each with error 51214.
+        [Fact]
+        public void ManagerialObjectsAreRefusedWithoutTheLicence()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+
+                Manufacturers maker = new Manufacturers();
+                Assert.True(maker.AddNew(db), Errors(db));
+                maker.Name = "Maker";
+                Assert.False(maker.Update());
+                Assert.Equal("51214", LastError(db));
+                Assert.Equal(0, maker.GetDataTable(db).Rows.Count);
+
+                SalePriceTypes types = new SalePriceTypes();
+                Assert.True(types.AddNew(db), Errors(db));
+                types.Description = "Retail";
+                Assert.False(types.Update());
+                Assert.Equal("51214", LastError(db));
+
+                OrdersOfTransfers order = new OrdersOfTransfers();
+                Assert.True(order.AddNew(db), Errors(db));
+                DataTable items = order.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 1;
+                SalePriceChangingReasonENUM reason = 0;
+                order.BeforeOrdersOfTransferResetPrices += (sender, e) => reason = e.SalePriceChangingReason;
+                order.ResetPrices(0, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                Assert.Equal(SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType, reason);
+                Assert.False(order.Update());
+                Assert.Equal("51214", LastError(db));
+                Assert.Equal(0, order.GetDataTable(db).Rows.Count);
+
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_Transactions)")));
+            }
+        }
+    }
+}
