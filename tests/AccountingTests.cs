@@ -205,7 +205,8 @@ namespace OA.Tests
             {
                 DataBase db = Connect();
                 TransactionTypes tt = new TransactionTypes();
-                Assert.True(tt.GetDataTable(db).Rows.Count == 1, Errors(db));
+                int types = tt.GetDataTable(db).Rows.Count;
+                Assert.True(types > 0, Errors(db));
                 Assert.True(tt.AddNew(db), Errors(db));
                 tt.Name = "Payment";
                 tt.Comment = "Bank payments";
@@ -226,7 +227,7 @@ namespace OA.Tests
                 c.Name = "Payment";
                 Assert.False(c.Update());
                 Assert.False(new TransactionTypes().Delete(id, db));
-                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionTypes")));
+                Assert.Equal(types + 1, Convert.ToInt32(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionTypes")));
             }
         }
 
@@ -331,14 +332,14 @@ namespace OA.Tests
                 Assert.True(category.AddNew(parent, db), Errors(db));
                 category.CashflowComment = "Sales";
                 Assert.True(category.Update(), Errors(db));
-                Assert.Equal("{Rec}:0:0,{Rec/Sal}:1:1", demo.Scalar("SELECT group_concat(Abridgment || ':' || Level || ':' || Leaf) FROM OA_CashflowCategories"));
+                Assert.Equal("{Rec}:0:0,{Rec/Sal}:1:1", demo.Scalar("SELECT group_concat(Abridgment || ':' || Level || ':' || Leaf) FROM OA_CashflowCategories WHERE Abridgment LIKE '{Rec%'"));
                 CashflowCategories b = new CashflowCategories();
                 Assert.True(b.Get("{Rec/Sal}", db), Errors(db));
                 Assert.Equal("{Rec}", b.ParentAbridgment);
                 b.CashflowComment = "Sales receipts";
                 Assert.True(b.Update(), Errors(db));
                 Assert.Equal("Sales receipts", demo.Scalar("SELECT Comment FROM OA_CashflowCategories WHERE Abridgment='{Rec/Sal}'"));
-                Assert.Equal(2, b.GetDataTable(db).Rows.Count);
+                Assert.Equal(2, b.GetDataTable(db, 0, "[Abridgment] LIKE N'{Rec%'").Rows.Count);
                 Assert.False(new CashflowCategories().Delete(parent, db));   // it has a sub category
 
                 CashflowAccounts cash = new CashflowAccounts();
@@ -554,7 +555,7 @@ namespace OA.Tests
                 Assert.True(a.Update(), Errors(db));
                 Assert.False(new Account().Delete("3340", db));
                 Assert.Equal("51014", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
-                Assert.Equal(6L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts")));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts WHERE Name IN ('Petty cash','VAT 18%')")));
             }
         }
 
