@@ -579,5 +579,27 @@ namespace OA.Tests
                 Assert.Equal(new[] { 10.0, -10.0 }, new[] { D(Row(report, "Comment", "Debit turns")["Total"]), D(Row(report, "Comment", "Credit turns")["Total"]) });
             }
         }
+
+        [Fact]
+        public void B3_ConfirmedTransactionIsKeptUntilUnconfirmed()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int id = Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
+                Transaction t = new Transaction();
+                Assert.True(t.Get(id, db));
+                t.TransactionDocumentalConfirm = true;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.False(new Transaction().Delete(id, db));
+                Assert.Equal("51067", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                t = new Transaction();
+                Assert.True(t.Get(id, db));
+                t.TransactionDocumentalConfirm = false;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.True(new Transaction().Delete(id, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
     }
 }
