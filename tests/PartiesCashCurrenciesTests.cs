@@ -334,7 +334,27 @@ namespace OA.Tests
                 Assert.Equal("1:Supplier:40", transfer.DocumentNumber + ":" + transfer.Receiver + ":" + transfer.Amount);
                 Assert.Equal("1210:-40.0,3110 1:40.0", Entries(demo, transfer.ID));
                 Assert.Equal("Supplier", Names(transfer.GetDataTable(db), "Receiver"));
+
+                Currency usd = new Currency();
+                usd.AddNew(db); usd.Currency_ = "USD"; usd.Name = "US dollar"; usd.RateDate = DateTime.Today; usd.NumberOfUnits = 1; usd.Rate = 2.5;
+                Assert.True(usd.Update(true), Errors(db));
+                BankTransferForeign foreign = new BankTransferForeign();
+                Assert.True(foreign.AddNew(db, "GE00BG0000000002", "GE00BG0000000002"), Errors(db));
+                Assert.Equal("GE00BG0000000002:1210", foreign.DebitAmountAccount + ":" + foreign.BankAccount);
+                foreign.Receiver = "Supplier"; foreign.Currency = "USD"; foreign.Amount = 100; foreign.ReceiverBankAccount = "US0001"; foreign.Comment = "Import";
+                Assert.True(foreign.CreateTransactionEntries(), Errors(db));
+                Assert.True(foreign.Update(), Errors(db));
+                Assert.True(foreign.Get(foreign.ID, db), Errors(db));
+                Assert.Equal("1:Supplier:USD:100", foreign.DocumentNumber + ":" + foreign.Receiver + ":" + foreign.Currency + ":" + foreign.Amount);
+                Assert.Equal("1210:-100.0,3110 1:100.0", Entries(demo, foreign.ID));
+                // The evaluation copy runs under the demo licence, a single-currency one: the
+                // entries refuse USD and stay in the register currency.
+                Assert.Equal(GalmeBex.LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency, db.LicenseType);
+                Assert.Equal("1:-100.0", demo.Scalar("SELECT OA_CurrenciesID || ':' || Equivalent FROM OA_Entries WHERE OA_TransactionsID=" + foreign.ID + " ORDER BY SequenceNumber LIMIT 1"));
+                Assert.Equal("USD", Names(foreign.GetDataTable(db), "Currency"));
+
                 Assert.True(transfer.Delete(transfer.ID, db), Errors(db));
+                Assert.True(foreign.Delete(foreign.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
             }
         }
