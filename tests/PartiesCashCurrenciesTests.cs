@@ -23,6 +23,19 @@ namespace OA.Tests
             return s;
         }
 
+        static string LastError(DataBase db)
+        {
+            return db.ErrorDataTable.Rows.Count == 0 ? "" : db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString();
+        }
+
+        static bool AddDebitorCreditor(DataBase db, string Code)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            Assert.True(dc.AddNew(db), Errors(db));
+            dc.Code = Code; dc.Name = "Party " + Code;
+            return dc.Update();
+        }
+
         static string Names(DataTable t, string column)
         {
             string s = "";
@@ -356,6 +369,71 @@ namespace OA.Tests
                 Assert.True(transfer.Delete(transfer.ID, db), Errors(db));
                 Assert.True(foreign.Delete(foreign.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+            [Fact]
+        public void B9_DuplicateCodesAreRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Assert.True(AddDebitorCreditor(db, "206033754"), Errors(db));
+                Person person = new Person();
+                person.AddNew(db); person.Code = "206033754"; person.Name = "A person may share an organization's code";
+                Assert.True(person.Update(), Errors(db));
+                Assert.False(AddDebitorCreditor(db, "206033754"));
+                Assert.Equal("51128", LastError(db));
+                person.AddNew(db); person.Code = "206033754"; person.Name = "Second person";
+                Assert.False(person.Update());
+                Assert.Equal("51128", LastError(db));
+                Currency gel = new Currency();
+                gel.AddNew(db); gel.Currency_ = "GEL"; gel.Name = "Second lari";
+                Assert.False(gel.Update());
+                Assert.Equal("51129", LastError(db));
+                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_DebitorCreditor")));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Currencies")));
+            }
+        }
+
+        [Fact]
+        public void B9_EvaluationCopyKeepsToThirtyDebitorsCreditors()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                for (int i = 1; i <= 30; i++) Assert.True(AddDebitorCreditor(db, i.ToString()), Errors(db));
+                Assert.False(AddDebitorCreditor(db, "31"));
+                Assert.Equal("51205", LastError(db));
+                Organization org = new Organization();
+                org.AddNew(db); org.Code = "32"; org.Name = "Organization";
+                Assert.False(org.Update());
+                Assert.Equal("51205", LastError(db));
+                Assert.Equal(30L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_DebitorCreditor")));
+                DebitorCreditor dc = new DebitorCreditor();
+                Assert.True(dc.Get("30", db), Errors(db));
+                dc.Name = "Still editable";
+                Assert.True(dc.Update(), Errors(db));
+            }
+        }
+
+        [Fact]
+        public void B10_CashOrderNumbersCountPerYear()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CashIncomeOrder first = new CashIncomeOrder();
+                first.AddNew(db); first.DocumentDate = DateTime.Now; first.CorrAccount = "1210"; first.Currency = "GEL"; first.Amount = 10;
+                Assert.True(first.CreateTransactionEntries(), Errors(db));
+                Assert.True(first.Update(), Errors(db));
+                CashIncomeOrder second = new CashIncomeOrder();
+                Assert.True(second.Duplicate(db, first.ID), Errors(db));
+                Assert.Equal(2, second.DocumentNumber);
+                second.DocumentDate = DateTime.Now.AddYears(1);
+                Assert.Equal(1, second.DocumentNumber);
+                Assert.True(second.AlreadyExistsNumericDocumentNumber(0, DateTime.Now, 1));
+                Assert.False(second.AlreadyExistsNumericDocumentNumber(first.ID, DateTime.Now, 1));
+                Assert.False(second.AlreadyExistsNumericDocumentNumber(0, DateTime.Now.AddYears(1), 1));
             }
         }
     }
