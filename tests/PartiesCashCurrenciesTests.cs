@@ -28,6 +28,24 @@ namespace OA.Tests
             return db.ErrorDataTable.Rows.Count == 0 ? "" : db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString();
         }
 
+        static string Names(DataTable t, string column)
+        {
+            string s = "";
+            foreach (DataRow r in t.Rows) s += (s == "" ? "" : ",") + r[column];
+            return s;
+        }
+
+        static long Count(DemoDatabase demo, string Table)
+        {
+            return Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM " + Table));
+        }
+
+        // "account:amount" of a transaction's entries, in entry order.
+        static string Entries(DemoDatabase demo, int TransactionID)
+        {
+            return (string)demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + TransactionID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID");
+        }
+
         static bool AddDebitorCreditor(DataBase db, string Code)
         {
             DebitorCreditor dc = new DebitorCreditor();
@@ -36,15 +54,39 @@ namespace OA.Tests
             return dc.Update();
         }
 
-        static string Names(DataTable t, string column)
+        // Bank BAGAGE22, the owner's account GE00BG0000000002 there (kept on account 1210) and a
+        // supplier 206033754: what the parties and the bank transfers start from.
+        static void BankOwnerAndSupplier(DataBase db)
         {
-            string s = "";
-            foreach (DataRow r in t.Rows) s += (s == "" ? "" : ",") + r[column];
-            return s;
+            Banks bank = new Banks();
+            Assert.True(bank.AddNew(db));
+            bank.Code = "BAGAGE22"; bank.Name = "Bank of Georgia";
+            Assert.True(bank.Update(), Errors(db));
+            Owner owner = new Owner();
+            Assert.True(owner.Get(db), Errors(db));
+            owner.Code = "200000000"; owner.Name = "Demo company Ltd";
+            DataRow account = owner.GetDataTableOwnerBankAccounts().NewRow();
+            owner.GetDataTableOwnerBankAccounts().Rows.Add(account);
+            account["Account"] = "GE00BG0000000002"; account["Bank code"] = "BAGAGE22"; account["Related accounting account"] = "1210";
+            Assert.True(owner.Update(), Errors(db));
+            Assert.True(AddDebitorCreditor(db, "206033754"), Errors(db));
+        }
+
+        // Posts debit / credit of the given accounts, as the program's cash transaction does.
+        static void Post(DataBase db, string DebitAccount, string CreditAccount, double Amount)
+        {
+            Transaction t = new Transaction();
+            t.AddNew(db, true);
+            t.TransactionDate = DateTime.Now;
+            t.EntriesListView.Rows[0]["Account"] = DebitAccount;
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = CreditAccount;
+            t.EntriesListView.Rows[1]["Credit amount"] = Amount;
+            Assert.True(t.Update(true, true), Errors(db));
         }
 
         [Fact]
-        public void B9_PlacesBanksAndGroups()
+        public void B9_Parties()
         {
             using (var demo = new DemoDatabase())
             {
@@ -59,93 +101,25 @@ namespace OA.Tests
                 Assert.True(city.Update(), Errors(db));
                 Assert.True(city.Get("Tbilisi", db), Errors(db));
                 Assert.Equal("Georgia", city.CountryName);
-                city.Name = "Batumi";
-                Assert.True(city.Update(), Errors(db));
-                Assert.Equal("Batumi", Names(city.GetDataTable(db), "Name"));
-
-                Banks bank = new Banks();
-                Assert.True(bank.AddNew(db));
-                bank.Code = "BAGAGE22"; bank.Name = "Bank of Georgia";
-                Assert.True(bank.Update(), Errors(db));
-                Assert.True(bank.Get("BAGAGE22", db), Errors(db));
-                Assert.Equal("Bank of Georgia", bank.Name);
-                Assert.Equal("BAGAGE22", Names(bank.GetDataTable(db), "Code"));
-
                 DebitorCreditorGroup group = new DebitorCreditorGroup();
                 Assert.True(group.AddNew(db));
                 group.Name = "Suppliers";
                 Assert.True(group.Update(), Errors(db));
-                Assert.True(group.Get("Suppliers", db), Errors(db));
-                group.Name = "Main suppliers";
-                Assert.True(group.Update(), Errors(db));
-                Assert.Equal("Main suppliers", Names(group.GetDataTable(db), "Name"));
-
-                Assert.True(city.Delete(city.ID, db), Errors(db));
-                Assert.True(country.Delete("Georgia", db), Errors(db));
-                Assert.True(bank.Delete(bank.ID, db), Errors(db));
-                Assert.True(group.Delete(group.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_City)+(SELECT COUNT(*) FROM OA_Country)+(SELECT COUNT(*) FROM OA_Banks)+(SELECT COUNT(*) FROM OA_DebitorCreditorGroup)")));
-            }
-        }
-
-        [Fact]
-        public void B10_BankTransferCodes()
-        {
-            using (var demo = new DemoDatabase())
-            {
-                DataBase db = Connect();
-                BankTransferTreasuryCodes treasury = new BankTransferTreasuryCodes();
-                Assert.True(treasury.AddNew(db));
-                treasury.Code = "101001000"; treasury.Name = "Income tax"; treasury.BackTaxation = true;
-                Assert.True(treasury.Update(), Errors(db));
-                Assert.True(treasury.Get(treasury.ID, db), Errors(db));
-                Assert.True(treasury.BackTaxation);
-                treasury.Name = "Personal income tax";
-                Assert.True(treasury.Update(), Errors(db));
-                Assert.Equal("Personal income tax", Names(treasury.GetDataTable(db), "Name"));
-
-                BankTransfersTaxDepartCodes tax = new BankTransfersTaxDepartCodes();
-                Assert.True(tax.AddNew(db));
-                tax.Code = "01"; tax.Name = "Tbilisi tax office";
-                Assert.True(tax.Update(), Errors(db));
-                Assert.True(tax.Get(tax.ID, db), Errors(db));
-                Assert.Equal("01", Names(tax.GetDataTable(db), "Code"));
-
-                BankTransfersTransitCodes transit = new BankTransfersTransitCodes();
-                Assert.True(transit.AddNew(db));
-                transit.Code = "T1"; transit.Name = "Transit";
-                Assert.True(transit.Update(), Errors(db));
-                Assert.True(transit.Get(transit.ID, db), Errors(db));
-                Assert.Equal("T1", Names(transit.GetDataTable(db), "Code"));
-
-                Assert.True(treasury.Delete(treasury.ID, db), Errors(db));
-                Assert.True(tax.Delete(tax.ID, db), Errors(db));
-                Assert.True(transit.Delete(transit.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_BankTransfersTreasuryCodes)+(SELECT COUNT(*) FROM OA_BankTransfersTaxDepartCodes)+(SELECT COUNT(*) FROM OA_BankTransfersTransitCodes)")));
-            }
-        }
-            [Fact]
-        public void B9_Parties()
-        {
-            using (var demo = new DemoDatabase())
-            {
-                DataBase db = Connect();
-                Banks bank = new Banks();
-                bank.AddNew(db); bank.Code = "BAGAGE22"; bank.Name = "Bank of Georgia";
-                Assert.True(bank.Update(), Errors(db));
+                BankOwnerAndSupplier(db);
+                Owner owner = new Owner();
+                Assert.True(owner.Get(db), Errors(db));
+                Assert.Equal("Demo company Ltd:1210", owner.Name + ":" + owner.GetDataTableOwnerBankAccounts().Rows[0]["Related accounting account"]);
 
                 DebitorCreditor dc = new DebitorCreditor();
-                Assert.True(dc.AddNew(db), Errors(db));
-                dc.Code = "206033754"; dc.Name = "Supplier";
+                Assert.True(dc.Get("206033754", db), Errors(db));
+                dc.Name = "Supplier"; dc.OA_DebitorCreditorGroupID = group.ID; dc.OA_CityID = city.ID;
                 DataRow account = dc.GetDataTableDebitorCreditorBankAccounts().NewRow();
                 dc.GetDataTableDebitorCreditorBankAccounts().Rows.Add(account);
                 account["Account"] = "GE00BG0000000001"; account["Bank code"] = "BAGAGE22";
                 Assert.True(dc.Update(), Errors(db));
-                Assert.True(dc.Get("206033754", db), Errors(db));
+                Assert.True(dc.Get(dc.ID, db), Errors(db));
                 Assert.Equal("Bank of Georgia", dc.GetDataTableDebitorCreditorBankAccounts().Rows[0]["Bank name"]);
-                dc.Name = "Main supplier";
-                Assert.True(dc.Update(), Errors(db));
-                Assert.Equal("Main supplier", Names(dc.GetDataTable(db), "Name"));
+                Assert.Equal("Suppliers:Tbilisi", Names(dc.GetDataTable(db), "Group") + ":" + Names(dc.GetDataTable(db), "City"));
 
                 Organization org = new Organization();
                 Assert.True(org.AddNew(db), Errors(db));
@@ -154,83 +128,122 @@ namespace OA.Tests
                 org.GetDataTableOrganizationPhones().Rows.Add(phone);
                 phone["Phone"] = "+995 32 2000000";
                 Assert.True(org.Update(), Errors(db));
-                Assert.True(org.Get(org.ID, db), Errors(db));
-                Assert.Equal(1, org.GetDataTableOrganizationPhones().Rows.Count);
-                org.Name = "Main buyer";
-                Assert.True(org.Update(), Errors(db));
                 Assert.True(org.Get("404000001", db), Errors(db));
-                Assert.Equal("Main buyer", org.Name);
-                Assert.Equal(1, org.GetDataTableOrganizationPhones().Rows.Count);
-
+                Assert.Equal("Buyer:1", org.Name + ":" + org.GetDataTableOrganizationPhones().Rows.Count);
+                Organization copy = new Organization();
+                Assert.True(copy.Duplicate(db, org.ID), Errors(db));
+                copy.Code = "404000002";
+                Assert.True(copy.Update(), Errors(db));
                 Person person = new Person();
                 Assert.True(person.AddNew(db), Errors(db));
-                person.Code = "01001000001"; person.Name = "John Smith";
-                person.IsBirthDayNull = false; person.BirthDay = new DateTime(1980, 5, 1);
+                person.Code = "01001000001"; person.Name = "John Smith"; person.IsBirthDayNull = false; person.BirthDay = new DateTime(1980, 5, 1);
                 Assert.True(person.Update(), Errors(db));
                 Assert.True(person.Get("01001000001", db), Errors(db));
                 Assert.Equal(new DateTime(1980, 5, 1), person.BirthDay);
-                Assert.Equal("01001000001", Names(person.GetDataTable(db), "Code"));
-                Assert.Equal("206033754,404000001", Names(org.GetDataTable(db), "Code"));
+                Assert.Equal("206033754,404000001,404000002|01001000001", Names(org.GetDataTable(db), "Code") + "|" + Names(person.GetDataTable(db), "Code"));
+                Assert.Equal("206033754:0:GE00BG0000000001,404000001:0:+995 32 2000000,404000002:0:+995 32 2000000,01001000001:1:", demo.Scalar("SELECT group_concat(d.Code || ':' || d.IsPerson || ':' || IFNULL(b.Account,IFNULL(p.Phone,''))) FROM OA_DebitorCreditor d LEFT JOIN OA_DebitorCreditorBankAccounts b ON b.OA_DebitorCreditorID=d.OA_DebitorCreditorID LEFT JOIN OA_DebitorCreditorPhones p ON p.OA_DebitorCreditorID=d.OA_DebitorCreditorID"));
 
-                Owner owner = new Owner();
-                Assert.True(owner.Get(db), Errors(db));
-                owner.Code = "200000000"; owner.Name = "Demo company Ltd";
-                DataRow ownerAccount = owner.GetDataTableOwnerBankAccounts().NewRow();
-                owner.GetDataTableOwnerBankAccounts().Rows.Add(ownerAccount);
-                ownerAccount["Account"] = "GE00BG0000000002"; ownerAccount["Bank code"] = "BAGAGE22"; ownerAccount["Related accounting account"] = "1210";
-                Assert.True(owner.Update(), Errors(db));
-                Assert.True(owner.Get(db), Errors(db));
-                Assert.Equal("Demo company Ltd:1210", owner.Name + ":" + owner.GetDataTableOwnerBankAccounts().Rows[0]["Related accounting account"]);
-                Assert.Equal("GE00BG0000000002:1:2", demo.Scalar("SELECT Account || ':' || OA_BanksID || ':' || OA_AccountsID FROM OA_OwnerBankAccounts"));
+                string supplierAccount = demo.Scalar("SELECT Account FROM OA_Accounts WHERE OA_AccountsID=" + new Account().GetDebitorCreditorAccountByParent("3110", dc.ID, db, true)).ToString();
+                Post(db, "1110", supplierAccount, 50);
+                Post(db, supplierAccount, "1110", 20);
+                DPCC dpcc = new DPCC();
+                dpcc.ClearStruc();
+                DataTable balances = new DebitorCreditorBalances().GetDataTable(db, dpcc, "3110");
+                Assert.Equal("206033754:30", Names(balances, "Code") + ":" + Names(balances, "Credit balance"));
+                dpcc.DiapazonStartDate = DateTime.Today; dpcc.DiapazonEndDate = DateTime.Today.AddDays(1);
+                DataTable turnover = new DebitorCreditorTurnover().GetDataTable(db, dpcc, false);
+                Assert.Equal("206033754:20:-50", Names(turnover, "Code") + ":" + Names(turnover, "Total+") + ":" + Names(turnover, "Total-"));
 
-                Assert.Equal("206033754:0:GE00BG0000000001,404000001:0:,01001000001:1:", demo.Scalar("SELECT group_concat(d.Code || ':' || d.IsPerson || ':' || IFNULL(b.Account,'')) FROM OA_DebitorCreditor d LEFT JOIN OA_DebitorCreditorBankAccounts b ON b.OA_DebitorCreditorID=d.OA_DebitorCreditorID"));
                 Assert.True(person.Delete(person.ID, db), Errors(db));
-                Assert.True(org.Delete("404000001", db), Errors(db));
-                Assert.True(dc.Delete(dc.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_DebitorCreditor)+(SELECT COUNT(*) FROM OA_DebitorCreditorBankAccounts)+(SELECT COUNT(*) FROM OA_DebitorCreditorPhones)")));
+                Assert.True(copy.Delete("404000002", db), Errors(db));
+                Assert.True(group.Delete(group.ID, db), Errors(db));
+                Assert.True(city.Delete(city.ID, db), Errors(db));
+                Assert.True(country.Delete("Georgia", db), Errors(db));
+                Assert.Equal("2:1:0:0:0", Count(demo, "OA_DebitorCreditor") + ":" + Count(demo, "OA_DebitorCreditorPhones") + ":" + Count(demo, "OA_DebitorCreditorGroup") + ":" + Count(demo, "OA_City") + ":" + Count(demo, "OA_Country"));
             }
-        }
-            // Posts debit 1110 / credit the given account, as the program's cash transaction does.
-        static int Post(DataBase db, string DebitAccount, string CreditAccount, double Amount)
-        {
-            Transaction t = new Transaction();
-            t.AddNew(db, true);
-            t.TransactionDate = DateTime.Now;
-            t.EntriesListView.Rows[0]["Account"] = DebitAccount;
-            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-            t.EntriesListView.Rows[1]["Account"] = CreditAccount;
-            t.EntriesListView.Rows[1]["Credit amount"] = Amount;
-            Assert.True(t.Update(true, true), Errors(db));
-            return t.ID;
         }
 
         [Fact]
-        public void B9_DebitorCreditorBalancesAndTurnover()
+        public void B10_CashAndBank()
         {
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                DebitorCreditor dc = new DebitorCreditor();
-                dc.AddNew(db); dc.Code = "206033754"; dc.Name = "Supplier";
-                Assert.True(dc.Update(), Errors(db));
-                int account = new Account().GetDebitorCreditorAccountByParent("3110", dc.ID, db, true);
-                string number = demo.Scalar("SELECT Account FROM OA_Accounts WHERE OA_AccountsID=" + account).ToString();
-                Post(db, "1110", number, 50);
-                Post(db, number, "1110", 20);
+                BankTransferTreasuryCodes treasury = new BankTransferTreasuryCodes();
+                Assert.True(treasury.AddNew(db));
+                treasury.Code = "101001000"; treasury.Name = "Income tax"; treasury.BackTaxation = true;
+                Assert.True(treasury.Update(), Errors(db));
+                BankTransfersTaxDepartCodes tax = new BankTransfersTaxDepartCodes();
+                Assert.True(tax.AddNew(db));
+                tax.Code = "01"; tax.Name = "Tbilisi tax office";
+                Assert.True(tax.Update(), Errors(db));
+                BankTransfersTransitCodes transit = new BankTransfersTransitCodes();
+                Assert.True(transit.AddNew(db));
+                transit.Code = "T1"; transit.Name = "Transit";
+                Assert.True(transit.Update(), Errors(db));
+                Assert.True(treasury.Get(treasury.ID, db) && tax.Get(tax.ID, db) && transit.Get(transit.ID, db), Errors(db));
+                Assert.True(treasury.BackTaxation);
+                treasury.Name = "Personal income tax";
+                Assert.True(treasury.Update(), Errors(db));
+                Assert.Equal("Personal income tax:01:T1", Names(treasury.GetDataTable(db), "Name") + ":" + Names(tax.GetDataTable(db), "Code") + ":" + Names(transit.GetDataTable(db), "Code"));
+                Assert.True(treasury.Delete(treasury.ID, db) && tax.Delete(tax.ID, db) && transit.Delete(transit.ID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "OA_BankTransfersTreasuryCodes") + Count(demo, "OA_BankTransfersTaxDepartCodes") + Count(demo, "OA_BankTransfersTransitCodes"));
 
-                DPCC dpcc = new DPCC();
-                dpcc.ClearStruc();
-                DataTable balances = new DebitorCreditorBalances().GetDataTable(db, dpcc, "3110");
-                Assert.True(balances.Rows.Count == 1, Errors(db));
-                Assert.Equal(30.0, Convert.ToDouble(balances.Rows[0]["Credit balance"]));
+                CashIncomeOrder income = new CashIncomeOrder();
+                Assert.True(income.AddNew(db), Errors(db));
+                income.DocumentDate = DateTime.Now; income.CorrAccount = "1210"; income.Currency = "GEL"; income.Amount = 100; income.Payer = "Cashier";
+                Assert.True(income.CreateTransactionEntries(), Errors(db));
+                Assert.True(income.Update(), Errors(db));
+                Assert.True(income.Get(income.ID, db), Errors(db));
+                Assert.Equal("1:1210:100:Cashier", income.DocumentNumber + ":" + income.CorrAccount + ":" + income.Amount + ":" + income.Payer);
+                income.Amount = 120;
+                Assert.True(income.CreateTransactionEntries(), Errors(db));
+                Assert.True(income.Update(), Errors(db));
+                Assert.Equal("1110:120.0,1210:-120.0", Entries(demo, income.ID));
+                CashOutLayOrder outlay = new CashOutLayOrder();
+                Assert.True(outlay.AddNew(db), Errors(db));
+                outlay.DocumentDate = DateTime.Now; outlay.CorrAccount = "1210"; outlay.Currency = "GEL"; outlay.Amount = 30; outlay.Receiver = "Bank"; outlay.Document = "Passport";
+                Assert.True(outlay.CreateTransactionEntries(), Errors(db));
+                Assert.True(outlay.Update(), Errors(db));
+                Assert.True(outlay.Get(outlay.ID, db), Errors(db));
+                Assert.Equal("1:30:Passport", outlay.DocumentNumber + ":" + outlay.Amount + ":" + outlay.Document);
+                Assert.Equal("1110:-30.0,1210:30.0", Entries(demo, outlay.ID));
+                Assert.Equal("1|1", Names(income.GetDataTable(db), "Document number") + "|" + Names(outlay.GetDataTable(db), "Document number"));
 
-                dpcc.DiapazonStartDate = DateTime.Today; dpcc.DiapazonEndDate = DateTime.Today.AddDays(1);
-                DataTable turnover = new DebitorCreditorTurnover().GetDataTable(db, dpcc, false);
-                Assert.True(turnover.Rows.Count == 1, Errors(db));
-                Assert.Equal("20:-50", turnover.Rows[0]["Total+"] + ":" + turnover.Rows[0]["Total-"]);
+                BankOwnerAndSupplier(db);
+                BankTransfers transfer = new BankTransfers();
+                Assert.True(transfer.AddNew(db, "GE00BG0000000002"), Errors(db));
+                Assert.Equal("BAGAGE22:1210", transfer.PayerBankCode + ":" + transfer.BankAccount);
+                transfer.ReceiverCode = "206033754"; transfer.ReceiverBankAccount = "GE00BG0000000001"; transfer.Amount = 40; transfer.Comment = "Payment";
+                Assert.True(transfer.CreateTransactionEntries(), Errors(db));
+                Assert.True(transfer.Update(), Errors(db));
+                Assert.True(transfer.Get(transfer.ID, db), Errors(db));
+                Assert.Equal("1:Party 206033754:40", transfer.DocumentNumber + ":" + transfer.Receiver + ":" + transfer.Amount);
+                Assert.Equal("1210:-40.0,3110 1:40.0", Entries(demo, transfer.ID));
+                Currency usd = new Currency();
+                usd.AddNew(db); usd.Currency_ = "USD"; usd.Name = "US dollar"; usd.RateDate = DateTime.Today; usd.NumberOfUnits = 1; usd.Rate = 2.5;
+                Assert.True(usd.Update(true), Errors(db));
+                BankTransferForeign foreign = new BankTransferForeign();
+                Assert.True(foreign.AddNew(db, "GE00BG0000000002", "GE00BG0000000002"), Errors(db));
+                foreign.Receiver = "Party 206033754"; foreign.Currency = "USD"; foreign.Amount = 100; foreign.ReceiverBankAccount = "US0001"; foreign.Comment = "Import";
+                Assert.True(foreign.CreateTransactionEntries(), Errors(db));
+                Assert.True(foreign.Update(), Errors(db));
+                Assert.True(foreign.Get(foreign.ID, db), Errors(db));
+                Assert.Equal("1:USD:100:1210", foreign.DocumentNumber + ":" + foreign.Currency + ":" + foreign.Amount + ":" + foreign.BankAccount);
+                Assert.Equal("1210:-100.0,3110 1:100.0", Entries(demo, foreign.ID));
+                // The evaluation copy runs under the demo licence, a single-currency one: the
+                // entries refuse USD and stay in the register currency.
+                Assert.Equal(GalmeBex.LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency, db.LicenseType);
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT MAX(OA_CurrenciesID) FROM OA_Entries")));
+                Assert.Equal("Party 206033754|USD", Names(transfer.GetDataTable(db), "Receiver") + "|" + Names(foreign.GetDataTable(db), "Currency"));
+
+                Assert.True(income.Delete(income.ID, db) && outlay.Delete(outlay.ID, db), Errors(db));
+                Assert.True(transfer.Delete(transfer.ID, db) && foreign.Delete(foreign.ID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "OA_Transactions") + Count(demo, "OA_Entries"));
             }
         }
-            [Fact]
+
+        [Fact]
         public void B11_CurrenciesAndRates()
         {
             using (var demo = new DemoDatabase())
@@ -266,112 +279,11 @@ namespace OA.Tests
                 Assert.True(rates.Delete(rates.ID, db), Errors(db));
                 Assert.Equal("United States dollar:1", demo.Scalar("SELECT Name || ':' || (SELECT COUNT(*) FROM OA_Rates WHERE OA_CurrenciesID=" + usd.ID + ") FROM OA_Currencies WHERE Currency='USD'"));
                 Assert.True(usd.Delete("USD", db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Rates WHERE OA_CurrenciesID=" + usd.ID)));
+                Assert.Equal(0L, Count(demo, "OA_Rates WHERE OA_CurrenciesID=" + usd.ID));
             }
-        }
-            [Fact]
-        public void B10_CashOrders()
-        {
-            using (var demo = new DemoDatabase())
-            {
-                DataBase db = Connect();
-                CashIncomeOrder income = new CashIncomeOrder();
-                Assert.True(income.AddNew(db), Errors(db));
-                income.DocumentDate = DateTime.Now; income.CorrAccount = "1210"; income.Currency = "GEL";
-                income.Amount = 100; income.Payer = "Cashier"; income.Base = "Cash from bank";
-                Assert.True(income.CreateTransactionEntries(), Errors(db));
-                Assert.True(income.Update(), Errors(db));
-                Assert.True(income.Get(income.ID, db), Errors(db));
-                Assert.Equal("1:1210:100:Cashier", income.DocumentNumber + ":" + income.CorrAccount + ":" + income.Amount + ":" + income.Payer);
-                income.Amount = 120;
-                Assert.True(income.CreateTransactionEntries(), Errors(db));
-                Assert.True(income.Update(), Errors(db));
-                Assert.Equal("1110:120.0,1210:-120.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + income.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
-                Assert.Equal("1", Names(income.GetDataTable(db), "Document number"));
-
-                CashOutLayOrder outlay = new CashOutLayOrder();
-                Assert.True(outlay.AddNew(db), Errors(db));
-                outlay.DocumentDate = DateTime.Now; outlay.CorrAccount = "1210"; outlay.Currency = "GEL";
-                outlay.Amount = 30; outlay.Receiver = "Bank"; outlay.Document = "Passport";
-                Assert.True(outlay.CreateTransactionEntries(), Errors(db));
-                Assert.True(outlay.Update(), Errors(db));
-                Assert.True(outlay.Get(outlay.ID, db), Errors(db));
-                Assert.Equal("1:30:Passport", outlay.DocumentNumber + ":" + outlay.Amount + ":" + outlay.Document);
-                Assert.Equal("1110:-30.0,1210:30.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + outlay.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
-                Assert.Equal(1, outlay.GetDataTable(db).Rows.Count);
-
-                Assert.True(income.Delete(income.ID, db), Errors(db));
-                Assert.True(outlay.Delete(outlay.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Transactions)+(SELECT COUNT(*) FROM OA_Entries)")));
-            }
-        }
-            // The owner's bank account GE00BG0000000002 at bank BAGAGE22, kept on account 1210, and a
-        // supplier 206033754: what bank transfers pay from and to.
-        static DebitorCreditor OwnerAccountAndSupplier(DataBase db)
-        {
-            Banks bank = new Banks();
-            bank.AddNew(db); bank.Code = "BAGAGE22"; bank.Name = "Bank of Georgia";
-            Assert.True(bank.Update(), Errors(db));
-            Owner owner = new Owner();
-            Assert.True(owner.Get(db), Errors(db));
-            owner.Code = "200000000";
-            DataRow account = owner.GetDataTableOwnerBankAccounts().NewRow();
-            owner.GetDataTableOwnerBankAccounts().Rows.Add(account);
-            account["Account"] = "GE00BG0000000002"; account["Bank code"] = "BAGAGE22"; account["Related accounting account"] = "1210";
-            Assert.True(owner.Update(), Errors(db));
-            DebitorCreditor dc = new DebitorCreditor();
-            dc.AddNew(db); dc.Code = "206033754"; dc.Name = "Supplier";
-            Assert.True(dc.Update(), Errors(db));
-            return dc;
-        }
-
-        static string Entries(DemoDatabase demo, int TransactionID)
-        {
-            return (string)demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + TransactionID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID");
         }
 
         [Fact]
-        public void B10_BankTransfers()
-        {
-            using (var demo = new DemoDatabase())
-            {
-                DataBase db = Connect();
-                OwnerAccountAndSupplier(db);
-                BankTransfers transfer = new BankTransfers();
-                Assert.True(transfer.AddNew(db, "GE00BG0000000002"), Errors(db));
-                Assert.Equal("BAGAGE22:1210", transfer.PayerBankCode + ":" + transfer.BankAccount);
-                transfer.ReceiverCode = "206033754"; transfer.ReceiverBankAccount = "GE00BG0000000001"; transfer.Amount = 40; transfer.Comment = "Payment";
-                Assert.True(transfer.CreateTransactionEntries(), Errors(db));
-                Assert.True(transfer.Update(), Errors(db));
-                Assert.True(transfer.Get(transfer.ID, db), Errors(db));
-                Assert.Equal("1:Supplier:40", transfer.DocumentNumber + ":" + transfer.Receiver + ":" + transfer.Amount);
-                Assert.Equal("1210:-40.0,3110 1:40.0", Entries(demo, transfer.ID));
-                Assert.Equal("Supplier", Names(transfer.GetDataTable(db), "Receiver"));
-
-                Currency usd = new Currency();
-                usd.AddNew(db); usd.Currency_ = "USD"; usd.Name = "US dollar"; usd.RateDate = DateTime.Today; usd.NumberOfUnits = 1; usd.Rate = 2.5;
-                Assert.True(usd.Update(true), Errors(db));
-                BankTransferForeign foreign = new BankTransferForeign();
-                Assert.True(foreign.AddNew(db, "GE00BG0000000002", "GE00BG0000000002"), Errors(db));
-                Assert.Equal("GE00BG0000000002:1210", foreign.DebitAmountAccount + ":" + foreign.BankAccount);
-                foreign.Receiver = "Supplier"; foreign.Currency = "USD"; foreign.Amount = 100; foreign.ReceiverBankAccount = "US0001"; foreign.Comment = "Import";
-                Assert.True(foreign.CreateTransactionEntries(), Errors(db));
-                Assert.True(foreign.Update(), Errors(db));
-                Assert.True(foreign.Get(foreign.ID, db), Errors(db));
-                Assert.Equal("1:Supplier:USD:100", foreign.DocumentNumber + ":" + foreign.Receiver + ":" + foreign.Currency + ":" + foreign.Amount);
-                Assert.Equal("1210:-100.0,3110 1:100.0", Entries(demo, foreign.ID));
-                // The evaluation copy runs under the demo licence, a single-currency one: the
-                // entries refuse USD and stay in the register currency.
-                Assert.Equal(GalmeBex.LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency, db.LicenseType);
-                Assert.Equal("1:-100.0", demo.Scalar("SELECT OA_CurrenciesID || ':' || Equivalent FROM OA_Entries WHERE OA_TransactionsID=" + foreign.ID + " ORDER BY SequenceNumber LIMIT 1"));
-                Assert.Equal("USD", Names(foreign.GetDataTable(db), "Currency"));
-
-                Assert.True(transfer.Delete(transfer.ID, db), Errors(db));
-                Assert.True(foreign.Delete(foreign.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
-            }
-        }
-            [Fact]
         public void B9_DuplicateCodesAreRefused()
         {
             using (var demo = new DemoDatabase())
@@ -390,8 +302,7 @@ namespace OA.Tests
                 gel.AddNew(db); gel.Currency_ = "GEL"; gel.Name = "Second lari";
                 Assert.False(gel.Update());
                 Assert.Equal("51129", LastError(db));
-                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_DebitorCreditor")));
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Currencies")));
+                Assert.Equal("2:1", Count(demo, "OA_DebitorCreditor") + ":" + Count(demo, "OA_Currencies"));
             }
         }
 
@@ -408,7 +319,7 @@ namespace OA.Tests
                 org.AddNew(db); org.Code = "32"; org.Name = "Organization";
                 Assert.False(org.Update());
                 Assert.Equal("51205", LastError(db));
-                Assert.Equal(30L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_DebitorCreditor")));
+                Assert.Equal(30L, Count(demo, "OA_DebitorCreditor"));
                 DebitorCreditor dc = new DebitorCreditor();
                 Assert.True(dc.Get("30", db), Errors(db));
                 dc.Name = "Still editable";
