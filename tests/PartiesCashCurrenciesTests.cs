@@ -307,6 +307,23 @@ namespace OA.Tests
         }
 
         [Fact]
+        public void B9_UnknownBankCodeIsRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Banks bank = new Banks();
+                Assert.False(bank.Get("NOSUCHBANK", db));
+                Person person = new Person();
+                person.AddNew(db);
+                DataRow account = person.GetDataTablePersonBankAccounts().NewRow();
+                person.GetDataTablePersonBankAccounts().Rows.Add(account);
+                account["Bank code"] = "NOSUCHBANK";
+                Assert.Equal("51201::", LastError(db) + ":" + account["Bank code"] + ":" + account["OA_BanksID"]);
+            }
+        }
+
+        [Fact]
         public void B9_EvaluationCopyKeepsToThirtyDebitorsCreditors()
         {
             using (var demo = new DemoDatabase())
