@@ -364,5 +364,26 @@ namespace OA.Tests
                 Assert.False(second.AlreadyExistsNumericDocumentNumber(0, DateTime.Now.AddYears(1), 1));
             }
         }
+            [Fact]
+        public void B10_EvaluationCopyKeepsTo200Transactions()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<200) INSERT INTO OA_Transactions (TransactionDate,IsStartBalance,Delay) SELECT '2020-01-01',0,0 FROM n");
+                CashOutLayOrder outlay = new CashOutLayOrder();
+                outlay.AddNew(db); outlay.CorrAccount = "1210"; outlay.Currency = "GEL"; outlay.Amount = 30;
+                Assert.True(outlay.CreateTransactionEntries(), Errors(db));
+                Assert.False(outlay.Update());
+                Assert.Equal("51205", LastError(db));
+                BankOwnerAndSupplier(db);
+                BankTransfers transfer = new BankTransfers();
+                transfer.AddNew(db); transfer.ReceiverCode = "206033754"; transfer.Amount = 40;
+                Assert.True(transfer.CreateTransactionEntries(), Errors(db));
+                Assert.False(transfer.Update());
+                Assert.Equal("51205", LastError(db));
+                Assert.Equal(200L, Count(demo, "OA_Transactions"));
+            }
+        }
     }
 }
