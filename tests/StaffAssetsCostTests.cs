@@ -309,8 +309,26 @@ namespace OA.Tests
                 Assert.False(emp.Update());
                 Assert.Equal("51225", LastError(db));
                 emp.PositionTitle = "Manager";
+                DebitorCreditor person = new DebitorCreditor();
+                person.AddNew(db);
+                person.Code = "01001001";
+                person.Name = "John Smith";
+                Assert.True(person.Update(), Errors(db));
+                emp.IdentityNumber = "01001001";
                 Assert.True(emp.Update(), Errors(db));
                 Assert.Equal("Stock", demo.Scalar("SELECT D.Name FROM OA_Employee E JOIN OA_EmployeePositionTitle P USING (OA_EmployeePositionTitleID) JOIN OA_EmployeeDepartment D ON D.OA_EmployeeDepartmentID=P.OA_EmployeeDepartmentID"));
+
+                // Worked days (J) can't exceed the month's working days (AA, 21 in January).
+                Salary salary = new Salary();
+                DataTable months = salary.GetDataTableEmployeeYearAccrueds(db, emp.ID);
+                months.Rows[0]["J"] = 25;
+                Assert.Equal("51204", LastError(db));
+                Assert.Equal(DBNull.Value, months.Rows[0]["J"]);
+                demo.Scalar("UPDATE OA_SalaryAccrueds SET J=25 WHERE Month=1");
+                Assert.True(salary.GetSalaryPeriod(db), Errors(db));
+                DataTable over = new DataTable();
+                Assert.False(salary.CheckAALessThanJEmployees(over));
+                Assert.Equal("John Smith:25", over.Rows[0]["Name"] + ":" + over.Rows[0]["J"]);
             }
         }
 

@@ -343,6 +343,7 @@ namespace System.Data.SqlServerCe
                 }
             }
 
+            NestedJoins(t);
             Statements(t, connection);
 
             var sb = new StringBuilder(sql.Length + 16);
@@ -378,6 +379,30 @@ namespace System.Data.SqlServerCe
                 else if (depth == 0 && (t[j].IsSym(";") || t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT"))) { end = j; break; }
             }
             t.Insert(end, new Tok(K.Word, " LIMIT " + count + " "));
+        }
+
+        // A JOIN ... JOIN ... ON c1 ON c2 (a join nested without brackets, whose ONs follow each
+        // other) -> JOIN (... JOIN ... ON c1) ON c2, the bracketed form SQLite reads.
+        private static void NestedJoins(List<Tok> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("JOIN")) continue;
+                int right = Next(t, i), pending = 1, depth = 0, nested = -1;
+                for (int j = right; j < t.Count; j++)
+                {
+                    if (t[j].IsSym("(")) { depth++; continue; }
+                    if (t[j].IsSym(")")) { if (--depth < 0) break; continue; }
+                    if (depth > 0) continue;
+                    if (t[j].IsSym(";") || t[j].Is("WHERE") || t[j].Is("GROUP") || t[j].Is("ORDER") || t[j].Is("HAVING") || t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT")) break;
+                    if (t[j].Is("JOIN")) { pending++; if (nested < 0) nested = j; }
+                    else if (t[j].Is("ON") && --pending == 0)
+                    {
+                        if (nested >= 0) { t[right].Text = "(" + t[right].Text; t[j].Text = ") " + t[j].Text; }
+                        break;
+                    }
+                }
+            }
         }
 
         // Statement forms: DELETE without FROM, INSERT with DEFAULT values, identity reseed.
