@@ -381,27 +381,28 @@ namespace System.Data.SqlServerCe
             t.Insert(end, new Tok(K.Word, " LIMIT " + count + " "));
         }
 
-        // A JOIN ... JOIN ... ON c1 ON c2 (a join nested without brackets, whose ONs follow each
-        // other) -> JOIN (... JOIN ... ON c1) ON c2, the bracketed form SQLite reads.
+        // A JOIN B JOIN C ON c2 ON c1 (the ONs closing the inner joins first) -> A JOIN (B JOIN C ON c2) ON c1.
+        // A JOIN met while an earlier JOIN of the same level still waits for its ON nests in its right side.
         private static void NestedJoins(List<Tok> t)
         {
+            var open = new List<List<int[]>> { new List<int[]>() }; // per level: {right side start, nested}
             for (int i = 0; i < t.Count; i++)
             {
-                if (!t[i].Is("JOIN")) continue;
-                int right = Next(t, i), pending = 1, depth = 0, nested = -1;
-                for (int j = right; j < t.Count; j++)
+                List<int[]> level = open[open.Count - 1];
+                if (t[i].IsSym("(")) open.Add(new List<int[]>());
+                else if (t[i].IsSym(")")) { if (open.Count > 1) open.RemoveAt(open.Count - 1); }
+                else if (t[i].Is("JOIN") && !At(t, Prev(t, i), "CROSS"))
                 {
-                    if (t[j].IsSym("(")) { depth++; continue; }
-                    if (t[j].IsSym(")")) { if (--depth < 0) break; continue; }
-                    if (depth > 0) continue;
-                    if (t[j].IsSym(";") || t[j].Is("WHERE") || t[j].Is("GROUP") || t[j].Is("ORDER") || t[j].Is("HAVING") || t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT")) break;
-                    if (t[j].Is("JOIN")) { pending++; if (nested < 0) nested = j; }
-                    else if (t[j].Is("ON") && --pending == 0)
-                    {
-                        if (nested >= 0) { t[right].Text = "(" + t[right].Text; t[j].Text = ") " + t[j].Text; }
-                        break;
-                    }
+                    if (level.Count > 0) level[level.Count - 1][1] = 1;
+                    level.Add(new[] { Next(t, i), 0 });
                 }
+                else if (t[i].Is("ON") && level.Count > 0)
+                {
+                    int[] join = level[level.Count - 1];
+                    level.RemoveAt(level.Count - 1);
+                    if (join[1] == 1 && join[0] < t.Count) { t[join[0]].Text = "(" + t[join[0]].Text; t[i].Text = ") " + t[i].Text; }
+                }
+                else if (t[i].Is("SELECT") || t[i].Is("WHERE") || t[i].Is("GROUP") || t[i].Is("ORDER") || t[i].Is("UNION")) level.Clear();
             }
         }
 

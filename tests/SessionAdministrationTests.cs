@@ -1,0 +1,370 @@
+// Jobs B1 (database session), B15 (administration), B16 (recalculation) and L1 (licence) against a
+// fresh demo database, through the business objects' own public methods.
+using System;
+using System.Data;
+using GalmeBex;
+using OA_BusinessObject;
+using Xunit;
+
+namespace OA.Tests
+{
+    public class SessionAdministrationTests
+    {
+        static DataBase Connect(string User = "sa", string Password = "", bool ReadTaskNames = true)
+        {
+            DataBase db = new DataBase();
+            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, User, Password, ReadTaskNames, true, 0x0FFB, 0, false, false, ""), Errors(db));
+            return db;
+        }
+
+        static string Errors(DataBase db)
+        {
+            string s = "";
+            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
+            return s;
+        }
+
+        static long Count(DemoDatabase demo, string sql) { return Convert.ToInt64(demo.Scalar(sql)); }
+
+        [Fact]
+        public void B1_SessionConnectsLogsClosesReopensAndRefusesWrongPassword()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Assert.True(db.isDBCompactEdition);
+                Assert.True(db.UserIsAdministrator);
+                Assert.Equal("GEL", db.RegisterCurrency);
+                Assert.Equal("1", db.ReplaceSystemVariables("[*UsersID*]"));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='LogIn' AND OA_UsersID=1"));
+
+                Assert.True(db.CloseDatabase());
+                Assert.Equal(ConnectionState.Closed, db.DBCeConnection.State);
+                Assert.True(db.ReopenDatabase());
+                Assert.Equal(ConnectionState.Open, db.DBCeConnection.State);
+
+                db.ErrorAdd(123, "Test", "Comment", "", ErrorTypeENUM.ErrorType_Error, "", "", "");
+                Assert.True(db.IsError());
+                Assert.Equal(0, db.Error_IsErrorNumberExists(123));
+                Assert.Equal("Test", db.ErrorDescription(0));
+                db.ErrorClear();
+                Assert.Equal(0, db.ErrorsCount());
+
+                DataBase refused = new DataBase();
+                Assert.False(refused.DatabaseConnection(DemoDatabase.Path_, "sa", "wrong", false, true, 0x0FFB, 0, false, false, ""));
+                Assert.Equal(51017, refused.ErrorNumber(0));
+            }
+        }
+        static int AddClerk(DataBase db, string Name = "clerk")
+        {
+            Users user = new Users();
+            Assert.True(user.AddNew(db), Errors(db));
+            user.UserName = Name;
+            user.Password = user.ConfirmPassword = "pw";
+            user.OA_DepartmentsID = 2;
+            Assert.True(user.Update(), Errors(db));
+            return user.ID;
+        }
+
+        static int RowOf(DataTable dt, string Column, string Value)
+        {
+            for (int i = 0; i < dt.Rows.Count; i++) if (dt.Rows[i][Column].ToString() == Value) return i;
+            return -1;
+        }
+
+        [Fact]
+        public void B1_PermissionsOfTablesAndViewsBindTheUsersSession()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int clerk = AddClerk(db);
+                Permissions permissions = new Permissions();
+                DataTable list = new DataTable(), fields = new DataTable();
+                Assert.True(permissions.ListFillData(db, ref list, ref fields), Errors(db));
+                permissions.Get(0, clerk, db);
+                Assert.True(permissions.SetTabelReadPermission(RowOf(permissions.TableListDataTable, "TABLE_NAME", "OA_Items")), Errors(db));
+                int view = RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Currencies");
+                permissions.ViewListDataTable.Rows[view]["XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Currency]='GEL'\" />";
+                Assert.True(permissions.UpdateViewPermission(), Errors(db));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_TablePermissions WHERE TableName='OA_Items' AND DenyRead=1 AND OA_UsersID=" + clerk));
+
+                DataBase session = Connect("clerk", "pw");
+                Assert.False(session.UserIsAdministrator);
+                Assert.False(session.IsTableReadable("OA_Items", "ViewOA_Items"));
+                Assert.Equal(51019, session.ErrorNumber(0));
+                Assert.True(session.IsTableReadable("OA_Accounts"));
+                Assert.Equal("WHERE ([Currency]='GEL') AND (Name<>'')", session.GetViewPermission("ViewOA_Currencies", "Name<>''"));
+                Assert.False(session.IsActionEnable(ActionTypeENUM.ActionType_Addnew, "ViewOA_Items", "OA_Items"));
+            }
+        }
+
+        static void Accept(DataBase db, DateTime Date, double Price)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            if (!dc.Get("206033754", db))
+            {
+                dc.AddNew(db);
+                dc.Code = "206033754";
+                dc.Name = "Supplier";
+                Assert.True(dc.Update(), Errors(db));
+            }
+            Item item = new Item();
+            if (!item.GetByCode("00001", db))
+            {
+                item.AddNew(db);
+                item.Code = "00001";
+                item.Name = "Goods";
+                item.RegisterParentAccount = "1610";
+                Assert.True(item.Update(), Errors(db));
+            }
+            AcceptOperation op = new AcceptOperation();
+            op.AddNew(db);
+            op.SellerCode = "206033754";
+            op.DocumentDate = Date;
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["Code"] = "00001";
+            items.Rows[0]["Quantity"] = 10;
+            items.Rows[0]["Price"] = Price;
+            items.Rows[0]["VATRate"] = 0;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+        }
+
+        [Fact]
+        public void B16_RecalculatePrimeCostTakesABackdatedReceiptFirst()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Accept(db, new DateTime(2026, 1, 10), 2);
+                Transaction t = new Transaction();
+                t.AddNew(db, true);
+                t.TransactionDate = new DateTime(2026, 1, 20);
+                t.EntriesListView.Rows[0]["Account"] = "1110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "1610 1";
+                t.EntriesListView.Rows[1]["Credit quantity"] = 5;
+                Assert.True(t.Update(true, true), Errors(db));
+                string writeOff = "SELECT group_concat(a.Account || ':' || e.Quantity || ':' || e.Equivalent) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID";
+                Assert.Equal("1110:0.0:10.0,1610 1:-5.0:-10.0", demo.Scalar(writeOff));
+
+                Accept(db, new DateTime(2026, 1, 5), 4);
+                DPCC period = new DPCC { DiapazonStartDate = new DateTime(2026, 1, 1), DiapazonEndDate = new DateTime(2026, 2, 1) };
+                new Recalculate().PrimeCost(db, "1610 1", period);
+                Assert.False(db.IsError(), Errors(db));
+                Assert.Equal("1110:0.0:20.0,1610 1:-5.0:-20.0", demo.Scalar(writeOff));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate writeoff'"));
+            }
+        }
+
+        [Fact]
+        public void B15_CommentsDiaryDocumentsTableBrowsMacroCodeAndTools()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+
+                Comments comment = new Comments();
+                Assert.True(comment.AddNew(db), Errors(db));
+                comment.Comment = "Check the VAT";
+                Assert.True(comment.Update(), Errors(db));
+                Assert.True(comment.Get(comment.ID, db), Errors(db));
+                Assert.Equal("Check the VAT", comment.Comment);
+                Assert.Equal(1, comment.GetDataTable(db).Rows.Count);
+                Assert.True(comment.Delete(comment.ID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Comments"));
+
+                Diary diary = new Diary();
+                Assert.True(diary.AddNew(db), Errors(db));
+                diary.Task = "Close the month";
+                diary.DiaryDate = new DateTime(2026, 1, 31);
+                Assert.True(diary.Update(), Errors(db));
+                int diaryID = Convert.ToInt32(demo.Scalar("SELECT OA_DiaryID FROM OA_Diary"));
+                Assert.True(diary.Get(diaryID, db), Errors(db));
+                Assert.Equal(new DateTime(2026, 1, 31), diary.DiaryDate);
+                diary.Done = true;
+                Assert.True(diary.Update(), Errors(db));
+                Assert.Equal(1L, Count(demo, "SELECT Done FROM OA_Diary"));
+                Assert.True(diary.AddNew_DiaryDedicatedDays(db), Errors(db));
+                diary.DiaryDedicatedDaysDate = new DateTime(2026, 1, 1);
+                Assert.True(diary.Update_DiaryDedicatedDays(), Errors(db));
+                Assert.Equal(new DateTime(2026, 1, 1), demo.Scalar("SELECT Date FROM OA_DiaryDedicatedDays"));
+                Assert.Equal(1, diary.GetDataTable(db).Rows.Count);
+                Assert.True(diary.Delete(diaryID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Diary"));
+
+                BinaryDocuments document = new BinaryDocuments();
+                Assert.True(document.AddNew(db), Errors(db));
+                document.Comment = "Scan";
+                document.Type = "pdf";
+                document.Image = new byte[] { 1, 2, 3 };
+                Assert.True(document.Update(), Errors(db));
+                Assert.True(document.Get(document.ID, db), Errors(db));
+                Assert.Equal(new byte[] { 1, 2, 3 }, document.Image);
+                Assert.Equal(1, document.GetDataTable(db).Rows.Count);
+                Assert.True(document.Delete(document.ID, db), Errors(db));
+
+                TableBrows brows = new TableBrows { ViewName = "ViewOA_Comments", TableName = "OA_Comments", IDFieldName = "OA_CommentsID" };
+                Assert.True(brows.AddNew(db), Errors(db));
+                Assert.True(brows.Update(), Errors(db));
+                Assert.True(brows.Get(brows.ID, db), Errors(db));
+                DataTable rows = new DataTable();
+                Assert.True(brows.ListFillData(db, ref rows), Errors(db));
+                Assert.Equal(1, rows.Rows.Count);
+                Assert.True(brows.Delete(brows.ID, db), Errors(db));
+
+                Macros macros = new Macros();
+                Assert.True(macros.AddNew(0, db), Errors(db));
+                macros.Name = "Month end";
+                Assert.True(macros.Update(), Errors(db));
+                Macro macro = new Macro();
+                Assert.True(macro.Get("Month end", db), Errors(db));
+                macro.MacroCode.Rows.Add();
+                macro.MacroCode.Rows[0]["Command line"] = "RUN";
+                Assert.True(macro.Update(), Errors(db));
+                Assert.True(macro.Get("Month end", db), Errors(db));
+                Assert.Equal("RUN", macro.MacroCode.Rows[0]["Command line"]);
+
+                Tools tools = new Tools();
+                tools.SetSetting("Tests", "Key", "Value", db);
+                Assert.Equal("Value", tools.GetSetting("Tests", "Key", "", db));
+                Assert.Equal("GEL", tools.GetValue("Currency", "OA_Currencies", "OA_CurrenciesID=1", db));
+                Assert.True(tools.IsRecordExists("OA_Currencies", "Currency='GEL'", db));
+                Assert.Equal(1, tools.GetDataTable(db, "ViewOA_Currencies").Rows.Count);
+                Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='Lari' WHERE OA_CurrenciesID=1"));
+                Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies"));
+                Assert.True(tools.DBTableFieldExists(db, "OA_Currencies", "Currency"));
+
+                DatabaseTools databaseTools = new DatabaseTools();
+                Assert.True(databaseTools.DBTableNames(db.DBCeConnection).Rows.Count > 10);
+                Assert.True(databaseTools.DBTableColumnNames("OA_Currencies", db.DBCeConnection).Rows.Count >= 3);
+
+                Errors errors = new Errors();
+                errors.ErrorAdd(db, 51016, "", "Comment", "", ErrorTypeENUM.ErrorType_Error, "", "", "");
+                Assert.Equal(1, errors.ErrorsCount(db));
+                Assert.Equal(51016, errors.ErrorNumber(db));
+                Assert.NotEqual("", new ErrorDescriptions().GetErrorDescription(51016));
+                errors.ErrorClear(db);
+                Assert.False(errors.IsError(db));
+
+                OperationPeriod period = new OperationPeriod();
+                Assert.True(period.CheckDate(new DateTime(2026, 1, 1), db), Errors(db));
+                Assert.False(period.CheckDate(new DateTime(1990, 1, 1), db));
+            }
+        }
+
+        [Fact]
+        public void B15_UsersOperPeriodsParametersLogMenuAndMacros()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+
+                Users user = new Users();
+                AddClerk(db);
+                Assert.True(user.Get("clerk", db), Errors(db));
+                Assert.Equal("pw", user.Password);
+                user.Comment = "Cash desk";
+                Assert.True(user.Update(), Errors(db));
+                Assert.Equal("Cash desk", demo.Scalar("SELECT Comment FROM OA_Users WHERE UserName='clerk'"));
+                Assert.Equal(2, user.GetDataTable(db).Rows.Count);
+
+                OperPeriods period = new OperPeriods();
+                period.OA_UsersID = user.ID;
+                Assert.True(period.AddNew(db), Errors(db));
+                period.Type = "M";
+                period.Comment = "Current month";
+                Assert.True(period.Update(), Errors(db));
+                Assert.Equal("M", demo.Scalar("SELECT Type FROM OA_OperPeriods WHERE OA_UsersID=" + user.ID));
+                Assert.True(period.Get(period.ID, db), Errors(db));
+                Assert.Equal("Current month", period.Comment);
+                DataTable periods = new DataTable(), fields = new DataTable();
+                Assert.True(period.ListFillData(db, ref periods, ref fields), Errors(db));
+                Assert.True(period.Delete(period.ID, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_OperPeriods WHERE OA_UsersID=" + user.ID));
+
+                Parameters parameters = new Parameters();
+                Assert.True(parameters.Get(db), Errors(db));
+                Assert.Equal("GEL", parameters.RegisterCurrency);
+                parameters.ComboButtonListItemsCount = 20;
+                Assert.True(parameters.Update(), Errors(db));
+                Assert.Equal(20L, Count(demo, "SELECT ComboButtonListItemsCount FROM OA_Parameters"));
+
+                Log log = new Log();
+                log.AddNew(db, "Test", "A comment", "Tests", "OA_Users");
+                int logID = Convert.ToInt32(demo.Scalar("SELECT MAX(OA_LogID) FROM OA_Log WHERE Action='Test'"));
+                Assert.True(log.Get(logID, db), Errors(db));
+                Assert.Equal("A comment", log.Comment);
+                DataTable logs = new DataTable();
+                Assert.True(log.ListFillData(db, ref logs), Errors(db));
+                Assert.True(log.Delete(logID, db), Errors(db));
+
+                Macros macros = new Macros();
+                Assert.True(macros.AddNew(0, db), Errors(db));
+                macros.Name = "Month end";
+                Assert.True(macros.Update(), Errors(db));
+                Assert.True(macros.Get("Month end", db), Errors(db));
+                Assert.Equal(1, macros.GetDataTable(db).Rows.Count);
+
+                TaskMenu menu = new TaskMenu();
+                Assert.True(menu.AddNew(0, db), Errors(db));
+                menu.MenuText = "Reports";
+                Assert.True(menu.Update(), Errors(db));
+                int parent = menu.ID;
+                Assert.True(menu.AddNew(parent, db), Errors(db));
+                menu.MenuText = "Balance";
+                menu.FormName = "FormBalance";
+                Assert.True(menu.Update(), Errors(db));
+                Assert.True(menu.Get(menu.ID, db), Errors(db));
+                Assert.Equal("Reports", menu.Parent);
+                Assert.Equal(2, menu.GetDataTable(db).Rows.Count);
+                Assert.Equal(2, Connect().TaskMenu.Rows.Count);
+                Assert.True(menu.Delete(menu.ID, db), Errors(db));
+                Assert.True(macros.Delete(macros.ID, db), Errors(db));
+                Assert.True(user.Delete("clerk", db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Users WHERE UserName='clerk'"));
+            }
+        }
+        // HASP_Tools is internal to GalmeBex and the evaluation copy never calls it, so the test
+        // reaches its HASP_Detect by reflection, as DORVOTRO_Tools.HASP_Detect would for a licensed copy.
+        static bool HaspDetect(bool IsLocal, string IPAddress, out string Error)
+        {
+            Type hasp = typeof(DORVOTRO_Tools).Assembly.GetType("GalmeBex.HASP_Tools");
+            bool ok = (bool)hasp.GetMethod("HASP_Detect").Invoke(null, new object[] { IsLocal, IPAddress });
+            Error = hasp.GetField("ErrorNumber", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null)
+                 + " " + hasp.GetField("ErrorDescription", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null);
+            return ok;
+        }
+
+        [Fact]
+        public void L1_WithoutADongleTheLocalAndNetworkLicenceChecksRefuse()
+        {
+            string error;
+            Assert.True(new DataBase().HASP_Detect(true, ""));
+            Assert.False(HaspDetect(true, "", out error));
+            Assert.StartsWith("51108", error);
+
+            // The licence manager's port comes from DorvotroHLM.txt in the temporary folder; it is
+            // pointed at a port of 127.0.0.1 where nothing listens.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DorvotroHLM.txt");
+            string saved = System.IO.File.Exists(file) ? System.IO.File.ReadAllText(file) : null;
+            System.IO.File.WriteAllText(file, "Port(TCP):" + port + "\nOmitClientAddress:\nKeepAliveInterval(milliseconds):10\n");
+            try
+            {
+                Assert.False(HaspDetect(false, "127.0.0.1", out error));
+                Assert.StartsWith("51108", error);
+                Assert.Contains("[" + port + "]", error);
+            }
+            finally
+            {
+                if (saved == null) System.IO.File.Delete(file); else System.IO.File.WriteAllText(file, saved);
+            }
+        }
+    }
+}
