@@ -43,7 +43,7 @@ namespace OA.Tests
                 group.Comment = "retail";
                 Assert.True(group.Update(), Errors(db));
                 Assert.Equal("retail", demo.Scalar("SELECT Comment FROM OA_CostCentreGroup WHERE Name='Shops'"));
-                Assert.Single(group.GetDataTable(db).Rows);
+                Assert.Single(group.GetDataTable(db, 0, "[Name]='Shops'").Rows);
 
                 CostCentre centre = new CostCentre();
                 Assert.True(centre.AddNew(1, db), Errors(db));
@@ -59,20 +59,20 @@ namespace OA.Tests
                 Assert.True(centre.Update(), Errors(db));
                 Assert.Equal("0100:1:1", demo.Scalar("SELECT Zip || ':' || Level || ':' || Leaf FROM OA_CostCentre WHERE OA_CostCentreID=" + shop));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT Leaf FROM OA_CostCentre WHERE OA_CostCentreID=1")));
-                Assert.Equal(2, centre.GetDataTable(db).Rows.Count);
+                Assert.Single(centre.GetDataTable(db, 0, "[Name]='Shop 1'").Rows);
                 Assert.True(centre.Delete(shop, db), Errors(db));
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentre")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentre WHERE Name='Shop 1'")));
                 Assert.True(group.Delete(group.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentreGroup")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentreGroup WHERE Name='Shops'")));
 
                 // Cost units are managerial accounting: the evaluation copy has no such licence.
                 CostUnit unit = new CostUnit();
-                Assert.Empty(unit.GetDataTable(db).Rows);
+                Assert.Empty(unit.GetDataTable(db, 0, "[Name]='Product A'").Rows);
                 Assert.True(unit.AddNew(0, db), Errors(db));
                 unit.CostUnitName = "Product A";
                 Assert.False(unit.Update());
                 Assert.Equal("51214", LastError(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostUnit")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostUnit WHERE Name='Product A'")));
 
                 // The report criteria carry the chosen cost centres through their XML form.
                 DPCC dpcc = new DPCC();
@@ -102,9 +102,9 @@ namespace OA.Tests
                 dep.DepartmentComment = "books";
                 Assert.True(dep.Update(), Errors(db));
                 Assert.Equal("books:1:1", demo.Scalar("SELECT Comment || ':' || SequenceNumber || ':' || Level FROM OA_Departments WHERE Name='Accounting'"));
-                Assert.Equal(2, dep.GetDataTable(db).Rows.Count);
+                Assert.Single(dep.GetDataTable(db, 0, "[Name]='Accounting'").Rows);
                 Assert.True(dep.Delete(dep.ID, db), Errors(db));
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments WHERE Name='Accounting'")));
 
                 EmployeeDepartment staff = new EmployeeDepartment();
                 Assert.True(staff.AddNew(0, db), Errors(db));
@@ -117,8 +117,8 @@ namespace OA.Tests
                 staff.Comment = "shop floor";
                 Assert.True(staff.Update(), Errors(db));
                 Assert.Equal("shop floor", demo.Scalar("SELECT Comment FROM OA_EmployeeDepartment WHERE Name='Sales'"));
-                Assert.Single(staff.GetDataTable(db).Rows);
-                Assert.Equal("Manager", new EmployeePositions().GetDataTable(db).Rows[0]["Name"]);
+                Assert.Single(staff.GetDataTable(db, 0, "[Name]='Sales'").Rows);
+                Assert.Equal("Manager", new EmployeePositions().GetDataTable(db, 0, "[OA_EmployeeDepartmentID]=" + staff.ID).Rows[0]["Name"]);
 
                 DebitorCreditor person = new DebitorCreditor();
                 person.AddNew(db);
@@ -137,7 +137,7 @@ namespace OA.Tests
                 emp.Comment = "hired";
                 Assert.True(emp.Update(), Errors(db));
                 Assert.Equal("hired", demo.Scalar("SELECT Comment FROM OA_Employee WHERE OA_EmployeeID=" + emp.ID));
-                Assert.Single(emp.GetDataTable(db).Rows);
+                Assert.Single(emp.GetDataTable(db, 0, "[OA_EmployeeID]=" + emp.ID).Rows);
 
                 Salary salary = new Salary();
                 Assert.True(salary.GetSalaryCalculateProperties(db), Errors(db));
@@ -146,17 +146,17 @@ namespace OA.Tests
                 salary.MonthWorkDays = 20;
                 Assert.True(salary.SetSalaryPeriod(), Errors(db));
                 Assert.Equal(20.0, Convert.ToDouble(demo.Scalar("SELECT AA FROM OA_SalaryAccrueds WHERE Month=2 AND OA_EmployeeID=" + emp.ID)));
-                Assert.Single(salary.GetDatatableEmployeeList(db).Rows);
+                Assert.Single(salary.GetDatatableEmployeeList(db, 0, "[OA_EmployeeID]=" + emp.ID).Rows);
                 DataTable months = salary.GetDataTableEmployeeYearAccrueds(db, emp.ID);
                 months.Rows[1]["J"] = 18;
                 Assert.True(salary.UpdateEmployeeYearAccrueds(), Errors(db));
                 Assert.Equal(18.0, Convert.ToDouble(demo.Scalar("SELECT J FROM OA_SalaryAccrueds WHERE Month=2 AND OA_EmployeeID=" + emp.ID)));
                 Assert.True(salary.GetEmployeeMonthAccruedsAndResults(db, emp.ID, 2026, 2, 0, "1"), Errors(db));
                 Assert.True(salary.UpdateEmployeeMonthAccruedsAndResults(), Errors(db));
-                Assert.Single(salary.GetDataTableReportResult(db, 2026, 2, 0, "1").Rows);
-                Assert.Single(salary.GetDataTableReportNumbers(db).Rows);
-                Assert.True(salary.DeleteResult(Convert.ToInt32(demo.Scalar("SELECT OA_SalaryResultsID FROM OA_SalaryResults"))));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResults")));
+                Assert.Single(salary.GetDataTableReportResult(db, 2026, 2, 0, "1").Select("OA_EmployeeID=" + emp.ID));
+                Assert.Single(salary.GetDataTableReportNumbers(db).Select("Year=2026 AND Month=2 AND ReportNumber='1'"));
+                Assert.True(salary.DeleteResult(Convert.ToInt32(demo.Scalar("SELECT OA_SalaryResultsID FROM OA_SalaryResults WHERE OA_EmployeeID=" + emp.ID))));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResults WHERE OA_EmployeeID=" + emp.ID)));
 
                 SalaryAccounts sa = new SalaryAccounts();
                 Assert.True(sa.AddNew(db), Errors(db));
@@ -166,16 +166,16 @@ namespace OA.Tests
                 Assert.True(sa.Get(sa.ID, db), Errors(db));
                 sa.Description = "net pay";
                 Assert.True(sa.Update(), Errors(db));
-                Assert.Equal("net pay:3110", demo.Scalar("SELECT Description || ':' || Account FROM OA_SalaryAccounts S JOIN OA_Accounts A ON A.OA_AccountsID=S.OA_AccountsID"));
-                Assert.Single(sa.GetDataTable(db).Rows);
+                Assert.Equal("net pay:3110", demo.Scalar("SELECT Description || ':' || Account FROM OA_SalaryAccounts S JOIN OA_Accounts A ON A.OA_AccountsID=S.OA_AccountsID WHERE S.Name='Salary payable'"));
+                Assert.Single(sa.GetDataTable(db).Select("Name='Salary payable'"));
                 Assert.True(sa.AddNewDepartmentAccounts(db, sa.ID), Errors(db));
                 sa.OA_EmployeeDepartmentID = staff.ID;
                 sa.OA_AccountsID = 2;
                 Assert.True(sa.UpdateDepartmentAccounts(), Errors(db));
                 Assert.Single(sa.GetDataTableSalaryDepartmentAccounts(db, sa.ID).Rows);
-                Assert.Equal(2, salary.GetDataTableSalaryAccounts(db).Rows.Count);
+                Assert.Equal(2, salary.GetDataTableSalaryAccounts(db).Select("Name='Salary payable'").Length);
                 Assert.True(sa.DeleteDepartmentAccounts(sa.OA_SalaryDepartmentAccountsID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryDepartmentAccounts")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryDepartmentAccounts WHERE OA_SalaryAccountsID=" + sa.ID)));
                 Assert.True(sa.Delete(sa.ID, db), Errors(db));
 
                 SalaryAccruedFields accrued = new SalaryAccruedFields();
@@ -187,7 +187,7 @@ namespace OA.Tests
                 accrued.RepeatableField = true;
                 Assert.True(accrued.Update(), Errors(db));
                 Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT RepeatableField FROM OA_SalaryAccruedFields WHERE Name='K'")));
-                Assert.Single(accrued.GetDataTable(db).Rows);
+                Assert.Single(accrued.GetDataTable(db, 0, "[Name]='K'").Rows);
                 // A field's column is added to the accrued table and its view (as the program does
                 // through Tools); deleting the field drops both.
                 Assert.True(new Tools().DBTableAddField(db, "OA_SalaryAccrueds", "K", "float", ""), Errors(db));
@@ -195,7 +195,7 @@ namespace OA.Tests
                 Assert.True(accrued.Delete("K", db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryAccrueds') WHERE name='K'")));
                 Assert.Equal("SELECT [OA_SalaryAccruedsID],[OA_EmployeeID],[Year],[Month],[AA],[J]\nFROM [OA_SalaryAccrueds]", demo.Scalar("SELECT ViewDeclaration FROM OA_Views WHERE ViewName='ViewOA_SalaryAccrueds'"));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccruedFields")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccruedFields WHERE Name='K'")));
 
                 SalaryResultFields result = new SalaryResultFields();
                 Assert.True(result.AddNew(db), Errors(db));
@@ -206,17 +206,17 @@ namespace OA.Tests
                 result.PrintSequenceNumber = 3;
                 Assert.True(result.Update(), Errors(db));
                 Assert.Equal(3L, Convert.ToInt64(demo.Scalar("SELECT PrintSequenceNumber FROM OA_SalaryResultFields WHERE Name='NET'")));
-                Assert.Single(result.GetDataTable(db).Rows);
+                Assert.Single(result.GetDataTable(db, 0, "[Name]='NET'").Rows);
                 Assert.True(new Tools().DBTableAddField(db, "OA_SalaryResults", "NET", "float", ""), Errors(db));
                 demo.Scalar("INSERT INTO OA_ViewFields (OA_ViewsID,SequenceNumber,Field,Description) SELECT OA_ViewsID,7,'NET','NET' FROM OA_Views WHERE ViewName='ViewOA_SalaryResults'");
                 Assert.True(result.Delete("NET", db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryResults') WHERE name='NET'")));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResultFields")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResultFields WHERE Name='NET'")));
 
                 Assert.True(emp.Delete(emp.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccrueds")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryAccrueds WHERE OA_EmployeeID=" + emp.ID)));
                 Assert.True(staff.Delete(staff.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_EmployeePositionTitle")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_EmployeePositionTitle WHERE OA_EmployeeDepartmentID=" + staff.ID)));
             }
         }
 
@@ -250,13 +250,13 @@ namespace OA.Tests
                 asset.Comment = "blue";
                 Assert.True(asset.Update(), Errors(db));
                 Assert.Equal("blue:1:2", demo.Scalar("SELECT Comment || ':' || ItemType || ':' || DepreciationAccrueMethod FROM OA_Items WHERE InventoryNumber='INV-1'"));
-                Assert.Single(asset.GetDataTable(db).Rows);
+                Assert.Single(asset.GetDataTable(db, 0, "[Inventory number]='INV-1'").Rows);
                 DPCC dpcc = new DPCC();
                 dpcc.ClearStruc();
                 Assert.Empty(new FixedAssetsStatementDetailed().GetDataTable(db, dpcc, asset.ID).Rows);
                 Assert.Empty(new FixedAssetsStatement().GetDataTable(db, dpcc, asset.ID).Rows);
                 Assert.True(asset.Delete(asset.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items WHERE InventoryNumber='INV-1'")));
 
                 Vehicles car = new Vehicles();
                 Assert.True(car.AddNew(db), Errors(db));
@@ -267,9 +267,9 @@ namespace OA.Tests
                 car.Trailer = "TR-01";
                 Assert.True(car.Update(), Errors(db));
                 Assert.Equal("Volvo:TR-01", demo.Scalar("SELECT Mark || ':' || Trailer FROM OA_Vehicles"));
-                Assert.Single(car.GetDataTable(db).Rows);
+                Assert.Single(car.GetDataTable(db, 0, "[Number]='AA-001-AA'").Rows);
                 Assert.True(car.Delete(car.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Vehicles")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Vehicles WHERE Number='AA-001-AA'")));
             }
         }
 
@@ -289,7 +289,7 @@ namespace OA.Tests
                 Assert.True(dep.Update(), Errors(db));
                 Assert.False(new Departments().Delete(1, db));
                 Assert.Equal("51015", LastError(db));
-                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments")));
+                Assert.Equal("Child", demo.Scalar("SELECT group_concat(Name) FROM OA_Departments WHERE ParentID=1 AND Name IN ('Child','Second root')"));
 
                 // A position title belongs to its department: an employee of another one can't hold it.
                 EmployeeDepartment staff = new EmployeeDepartment();
@@ -350,7 +350,7 @@ namespace OA.Tests
                 Assert.Equal("51230", LastError(db));
 
                 // The evaluation copy holds at most 30 items, fixed assets included.
-                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<29) INSERT INTO OA_Items (Code,Name,ItemType) SELECT 'X' || i,'Item',0 FROM n");
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<30) INSERT INTO OA_Items (Code,Name,ItemType) SELECT 'X' || i,'Item',0 FROM n WHERE i <= 30 - (SELECT COUNT(*) FROM OA_Items)");
                 asset.InventoryNumber = "INV-2";
                 Assert.False(asset.Update());
                 Assert.Equal("51205", LastError(db));
@@ -378,7 +378,7 @@ namespace OA.Tests
                 Assert.Equal("51006", LastError(db));
                 Assert.False(centre.Delete(1, db));
                 Assert.Equal("51015", LastError(db));
-                Assert.Equal("0,1", demo.Scalar("SELECT group_concat(ParentID) FROM (SELECT ParentID FROM OA_CostCentre ORDER BY OA_CostCentreID)"));
+                Assert.Equal("0:1", demo.Scalar("SELECT group_concat(ParentID, ':') FROM (SELECT ParentID FROM OA_CostCentre WHERE OA_CostCentreID IN (1," + shop + ") ORDER BY OA_CostCentreID)"));
             }
         }
     }
