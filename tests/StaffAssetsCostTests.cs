@@ -220,6 +220,18 @@ namespace OA.Tests
             }
         }
 
+        static void Post(DataBase db, DateTime date, string debit, string credit, double amount)
+        {
+            Transaction t = new Transaction();
+            t.AddNew(db, true);
+            t.TransactionDate = date;
+            t.EntriesListView.Rows[0]["Account"] = debit;
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = credit;
+            t.EntriesListView.Rows[1]["Credit amount"] = amount;
+            Assert.True(t.Update(true, true), Errors(db));
+        }
+
         [Fact]
         public void B13_FixedAssetsFormulasAndVehicles()
         {
@@ -251,10 +263,24 @@ namespace OA.Tests
                 Assert.True(asset.Update(), Errors(db));
                 Assert.Equal("blue:1:2", demo.Scalar("SELECT Comment || ':' || ItemType || ':' || DepreciationAccrueMethod FROM OA_Items WHERE InventoryNumber='INV-1'"));
                 Assert.Single(asset.GetDataTable(db, 0, "[Inventory number]='INV-1'").Rows);
+
+                // With its parent accounts the asset gets its own value and wear accounts, and the
+                // statements merge both: 12000 bought in January, 200 of wear in February.
+                asset.BalanceCostParentAccount = "1610";
+                asset.WearAccrueParentAccount = "3110";
+                Assert.True(asset.Update(), Errors(db));
+                Assert.Equal("1610 1,3110 1", demo.Scalar("SELECT group_concat(Account) FROM (SELECT Account FROM OA_Accounts WHERE OA_ItemsID=" + asset.ID + " ORDER BY Account)"));
+                Post(db, new DateTime(2026, 1, 15), "1610 1", "1110", 12000);
+                Post(db, new DateTime(2026, 2, 15), "1110", "3110 1", 200);
                 DPCC dpcc = new DPCC();
                 dpcc.ClearStruc();
-                Assert.Empty(new FixedAssetsStatementDetailed().GetDataTable(db, dpcc, asset.ID).Rows);
-                Assert.Empty(new FixedAssetsStatement().GetDataTable(db, dpcc, asset.ID).Rows);
+                dpcc.DiapazonStartDate = new DateTime(2026, 2, 1);
+                dpcc.DiapazonEndDate = new DateTime(2026, 12, 31);
+                foreach (DataTable statement in new[] { new FixedAssetsStatement().GetDataTable(db, dpcc, asset.ID), new FixedAssetsStatementDetailed().GetDataTable(db, dpcc, asset.ID) })
+                {
+                    DataRow final = statement.Rows[statement.Rows.Count - 1];
+                    Assert.Equal("3:Final:200:11800", statement.Rows.Count + ":" + final["Correspondent account"] + ":" + final["Credit amount"] + ":" + final["Debit balance"]);
+                }
                 Assert.True(asset.Delete(asset.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items WHERE InventoryNumber='INV-1'")));
 
