@@ -138,6 +138,11 @@ namespace OA.Tests
                 Assert.True(emp.Update(), Errors(db));
                 Assert.Equal("hired", demo.Scalar("SELECT Comment FROM OA_Employee WHERE OA_EmployeeID=" + emp.ID));
                 Assert.Single(emp.GetDataTable(db, 0, "[OA_EmployeeID]=" + emp.ID).Rows);
+                Employee twin = new Employee();
+                Assert.True(twin.Duplicate(db, emp.ID), Errors(db));
+                Assert.True(twin.Update(), Errors(db));
+                Assert.Equal("Manager:12", demo.Scalar("SELECT P.Name || ':' || (SELECT COUNT(*) FROM OA_SalaryAccrueds A WHERE A.OA_EmployeeID=E.OA_EmployeeID) FROM OA_Employee E JOIN OA_EmployeePositionTitle P USING (OA_EmployeePositionTitleID) WHERE E.OA_EmployeeID=" + twin.ID));
+                Assert.True(twin.Delete(twin.ID, db), Errors(db));
 
                 Salary salary = new Salary();
                 Assert.True(salary.GetSalaryCalculateProperties(db), Errors(db));
@@ -258,7 +263,13 @@ namespace OA.Tests
                 Assert.True(asset.Update(), Errors(db));
                 Assert.True(asset.GetByInventoryNumber("INV-1", db), Errors(db));
                 Assert.Equal("Truck:1", asset.Name + ":" + asset.Code);
-                Assert.Equal("200", asset.Calculate_E());
+                Assert.Equal("200:12000", asset.Calculate_E() + ":" + asset.Calculate_S());
+                FixedAssets copy = new FixedAssets();
+                Assert.True(copy.Duplicate(db, asset.ID), Errors(db));
+                copy.Code = "2";
+                copy.InventoryNumber = "INV-2";
+                Assert.True(copy.Update(), Errors(db));
+                Assert.Equal("Truck:12000.0", demo.Scalar("SELECT Name || ':' || BalanceCost FROM OA_Items WHERE InventoryNumber='INV-2'"));
                 asset.Comment = "blue";
                 Assert.True(asset.Update(), Errors(db));
                 Assert.Equal("blue:1:2", demo.Scalar("SELECT Comment || ':' || ItemType || ':' || DepreciationAccrueMethod FROM OA_Items WHERE InventoryNumber='INV-1'"));
