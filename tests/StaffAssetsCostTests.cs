@@ -260,9 +260,10 @@ namespace OA.Tests
                 asset.ServiceLife = 60;
                 asset.ChargingMonthsQuantity = 1;
                 asset.DepreciationCost = 12000;
+                asset.OA_CostCentreID = 1;
                 Assert.True(asset.Update(), Errors(db));
                 Assert.True(asset.GetByInventoryNumber("INV-1", db), Errors(db));
-                Assert.Equal("Truck:1", asset.Name + ":" + asset.Code);
+                Assert.Equal("Truck:" + asset.ID + ":Main warehouse", asset.Name + ":" + asset.Code + ":" + asset.CostCentre);
                 Assert.Equal("200:12000", asset.Calculate_E() + ":" + asset.Calculate_S());
                 FixedAssets copy = new FixedAssets();
                 Assert.True(copy.Duplicate(db, asset.ID), Errors(db));

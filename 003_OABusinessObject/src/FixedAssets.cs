@@ -374,7 +374,7 @@ namespace OA_BusinessObject
             else
             {
                 _OA_CostCentreID = MyDORVOTRO_Tools.GetIntValue(DataView.Rows[0]["OA_CostCentreID"].ToString().Trim());
-                _CostCentre = DataView.Rows[0]["Name"].ToString().Trim();
+                _CostCentre = DataView.Rows[0]["Cost centre"].ToString().Trim();
             }
             NotValuable = MyDORVOTRO_Tools.GetBooleanValue(DataView.Rows[0]["Not valuable"].ToString().Trim());
             return true;
