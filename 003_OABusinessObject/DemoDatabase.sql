@@ -143,7 +143,8 @@ CREATE TABLE [OA_Rates] (
 CREATE TABLE [OA_CostCentre] (
   [OA_CostCentreID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
-  [OA_CostCentreGroupID] int
+  [OA_CostCentreGroupID] int,
+  [Level] int
 );
 
 CREATE TABLE [OA_CostUnit] (
@@ -177,7 +178,15 @@ CREATE TABLE [OA_Views] (
 CREATE TABLE [OA_ViewFields] (
   [OA_ViewFieldsID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [OA_ViewsID] int,
-  [Field] nvarchar(100)
+  [Field] nvarchar(100),
+  [SequenceNumber] int,
+  [Description] nvarchar(100),
+  [RelatedTable] nvarchar(100),
+  [RelatedField] nvarchar(100),
+  [RelationCriteria] nvarchar(255),
+  [ParentID] int,
+  [IsCustom] bit,
+  [IsAttachedDocument] bit
 );
 
 -- Places, banks --------------------------------------------------------------------------------
@@ -339,7 +348,10 @@ CREATE TABLE [OA_Items] (
   [WrittenOff] bit DEFAULT 0,
   [VATType] int,
   [CloseDate] datetime,
-  [DateOfExpiration] datetime
+  [DateOfExpiration] datetime,
+  [FieldBoolean] bit,
+  [FieldDouble] float,
+  [FieldCurrency] nvarchar(20)
 );
 
 CREATE TABLE [OA_ItemStockUnits] (
@@ -683,6 +695,12 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [P].[OA_SalePricesID],[P].[OA_ItemsID],[P].[OA_SalePriceTypesID],[T].[Description],[P].[SalePrice] AS [Sale price],[P].[OA_CurrenciesID],[C].[Currency] FROM [OA_SalePrices] AS [P] LEFT JOIN [OA_SalePriceTypes] AS [T] ON [T].[OA_SalePriceTypesID]=[P].[OA_SalePriceTypesID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[P].[OA_CurrenciesID]'),
 ('ViewOA_Service','OA_Items','Services',
  'SELECT [I].[OA_ItemsID],[I].[Code],[I].[Name],[I].[OA_AccountsID],[A].[Account] AS [Expense account for service purchase],[I].[ItemType] AS [Item type],[G].[Name] AS [Group],[I].[OA_ItemGroupID],[I].[Comment],[S].[Unit],[I].[OA_StockUnitsID],[I].[SalePrice] AS [Sale price],[I].[OA_CurrenciesID],[C].[Currency],[I].[VATType] AS [VAT type] FROM [OA_Items] AS [I] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[I].[OA_AccountsID] LEFT JOIN [OA_ItemGroup] AS [G] ON [G].[OA_ItemGroupID]=[I].[OA_ItemGroupID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[I].[OA_CurrenciesID] WHERE [I].[ItemType]=2');
+-- The field list of ViewOA_Items that the stock reports and the sale price list build their
+-- SELECT from (DORVOTRO_Tools.ConstructSQLForView), with the report columns appended.
+INSERT INTO [OA_ViewFields] ([OA_ViewsID],[Field],[SequenceNumber],[Description],[RelatedTable],[RelatedField],[RelationCriteria],[ParentID],[IsCustom],[IsAttachedDocument])
+SELECT [OA_ViewsID],[F],[N],[D],'','','',0,0,0 FROM [OA_Views],
+ (SELECT 'OA_ItemsID' AS [F],1 AS [N],'OA_ItemsID' AS [D] UNION ALL SELECT 'Code',2,'Code' UNION ALL SELECT 'Name',3,'Name')
+ WHERE [ViewName]='ViewOA_Items';
 
 
 

@@ -292,7 +292,24 @@ namespace OA.Tests
                 Assert.Equal("51214", LastError(db));
                 Assert.Equal(0, order.GetDataTable(db).Rows.Count);
 
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_Transactions)")));
+                // The stock reports still read their columns, with no rows.
+                Accept(db, item, 10, 2);
+                DPCC today = new DPCC();
+                today.Date = DateTime.Now;
+                today.DiapazonStartDate = DateTime.Now;
+                today.DiapazonEndDate = DateTime.Now;
+                db.ErrorClear();
+                DataTable balances = new ItemsBalances().GetDataTable(db, today);
+                Assert.Equal("51214", Errors(db).Substring(0, 5));
+                Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
+                Assert.True(balances.Columns.Contains("Stock") && balances.Rows.Count == 0);
+                db.ErrorClear();
+                DataTable turnover = new ItemsTurnover().GetDataTable(db, today);
+                Assert.Equal("51214", Errors(db).Substring(0, 5));
+                Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
+                Assert.True(turnover.Columns.Contains("Code") && turnover.Rows.Count == 0);
+
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_Transactions)")));
             }
         }
     }

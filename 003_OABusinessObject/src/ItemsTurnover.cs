@@ -85,11 +85,11 @@ namespace OA_BusinessObject
             MySaveDataToDatabaseForList[0].SQL_SELECT_String = ""
                 + "SELECT * FROM("
                    + InsertResultFieldsIntoItemsView(pDPCCstruct)
-                + ") AS [" + ViewName + "] "
-                + ActiveDatabase.GetViewPermission(ViewName, Filter_String, -1)
-                + " ORDER BY [" + ViewName + "].[OA_ItemsID]";
-            MySaveDataToDatabaseForList[0].ORDERBY_String = SORT_String;
-            MySaveDataToDatabaseForList[0].WHERE_String = "";
+                + ") AS [" + ViewName + "] ";
+            // The fill below walks the items in OA_ItemsID order; the refusals further down put
+            // "1=2" in WHERE_String, so the filter and the order stay out of the SELECT text.
+            MySaveDataToDatabaseForList[0].ORDERBY_String = "[" + ViewName + "].[OA_ItemsID]";
+            MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, Filter_String, -1);
 
             // -------------------------------------------------------------------------
             // for Entries
