@@ -278,6 +278,14 @@ namespace OA.Tests
                 Assert.False(types.Update());
                 Assert.Equal("51214", LastError(db));
 
+                // The sale price list reads the items; a price is not saved.
+                SalePrices prices = new SalePrices();
+                Assert.Equal("00001", prices.GetDataTable(db).Rows[0]["Code"]);
+                Assert.True(prices.Get(db, item, "Retail"), Errors(db));
+                prices.SalePrice = 5;
+                Assert.False(prices.Update());
+                Assert.Equal("51214", LastError(db));
+
                 OrdersOfTransfers order = new OrdersOfTransfers();
                 Assert.True(order.AddNew(db), Errors(db));
                 DataTable items = order.GetDataTableItems();
@@ -309,7 +317,7 @@ namespace OA.Tests
                 Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
                 Assert.True(turnover.Columns.Contains("Code") && turnover.Rows.Count == 0);
 
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_Transactions)")));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_SalePrices)+(SELECT COUNT(*) FROM OA_Transactions)")));
             }
         }
     }
