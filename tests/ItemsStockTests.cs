@@ -320,5 +320,45 @@ namespace OA.Tests
                 Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_SalePrices)+(SELECT COUNT(*) FROM OA_Transactions)")));
             }
         }
+
+        [Fact]
+        public void WriteOffOfMoreThanTheStockIsRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                Accept(db, item, 10, 2);
+
+                WriteOffOperation op = new WriteOffOperation();
+                Assert.True(op.AddNew(db), Errors(db));
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 11;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.False(op.Update());
+                Assert.Contains("51042", Errors(db));
+                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+
+        [Fact]
+        public void TheEvaluationCopyRefusesThe31stItem()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                for (int i = 1; i <= 30; i++) NewItem(db, i.ToString("00000"));
+                Item item = new Item();
+                Assert.True(item.AddNew(db), Errors(db));
+                item.Code = "00031";
+                item.Name = "One too many";
+                Assert.False(item.Update());
+                Assert.Equal("51205", LastError(db));
+                Assert.Equal(30L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+            }
+        }
     }
 }
