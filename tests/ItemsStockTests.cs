@@ -230,6 +230,7 @@ namespace OA.Tests
             {
                 DataBase db = Connect();
                 int item = NewItem(db, "00001");
+                Accept(db, item, 10, 2);
                 NewSupplier(db, "01001001");
 
                 ReturnFromCustomer op = new ReturnFromCustomer();
@@ -240,18 +241,25 @@ namespace OA.Tests
                 items.Rows[0]["OA_ItemsID"] = item;
                 items.Rows[0]["Quantity"] = 2;
                 items.Rows[0]["Price"] = 5.9;
-                items.Rows[0]["Unit prime cost"] = 4;
+                // The subscribed handler is asked before prime costs are reset (they come from the
+                // stock report, which the evaluation copy refuses, so the cost is given here).
+                PrimeCostChangingReasonENUM reason = 0;
+                op.BeforeReturnFromCustomerResetPrices += (sender, e) => reason = e.ResetPrimeCostReason;
+                op.SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_DocumentDate);
+                Assert.Equal(PrimeCostChangingReasonENUM.ResetPrimeCostReason_DocumentDate, reason);
+                items.Rows[0]["Unit prime cost"] = 1.695;
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(2.0, Stock(demo, item));
+                Assert.Equal(12.0, Stock(demo, item));
                 Assert.Equal(-11.8, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1410 %'")));
+                Assert.Equal(3.39, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1610 %'")), 6);
 
                 Assert.Equal(1, op.GetDataTable(db).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
                 Assert.Equal("01001001", op.BuyerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(0.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(demo, item));
             }
         }
 
