@@ -150,6 +150,13 @@ namespace OA.Tests
                 Assert.True(op.Update(), Errors(db));
                 Assert.Equal("Checked", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
 
+                // SupplyOperation has no document life cycle of its own in any of its files; its
+                // revenue-service marks work on a saved transaction.
+                SupplyOperation supply = new SupplyOperation();
+                Assert.True(supply.SetVAT(db, id, 7, "V'7") && supply.SetWaybill(db, id, 8, "W8") && supply.SetTaxDocument(db, id, 9, "T9"), Errors(db));
+                Assert.Equal("7 V'7 8 W8 9 T9", demo.Scalar("SELECT RS_VAT_ID||' '||RS_VAT_Number||' '||RS_Waybill_ID||' '||RS_Waybill_Number||' '||RS_TaxDocument_ID||' '||RS_TaxDocument_Number FROM OA_Transactions WHERE OA_TransactionsID=" + id));
+                Assert.False(supply.SetVAT(db, id + 1, 1, "none"));
+
                 Assert.True(op.Delete(id, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));
                 Assert.Equal(0.0, Stock(demo, item));
