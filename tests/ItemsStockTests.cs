@@ -125,23 +125,50 @@ namespace OA.Tests
             return Convert.ToDouble(demo.Scalar("SELECT COALESCE(SUM(e.Stock),0) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.OA_ItemsID=" + ItemID));
         }
 
+        // An accept operation with a delivery service shared onto the goods as invoice expense.
         [Fact]
-        public void B6_AcceptOperationListGetUpdateResetPricesDelete()
+        public void B6_AcceptOperationWithInvoiceExpenseListGetUpdateResetPricesDelete()
         {
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
                 int item = NewItem(db, "00001");
-                int id = Accept(db, item, 10, 2);
-                Assert.Equal(10.0, Stock(demo, item));
+                Service delivery = new Service();
+                Assert.True(delivery.AddNew(db), Errors(db));
+                delivery.Name = "Delivery";
+                Assert.True(delivery.Update(), Errors(db));
+                NewSupplier(db, "206033754");
 
                 AcceptOperation op = new AcceptOperation();
+                Assert.True(op.AddNew(db), Errors(db));
+                op.SellerCode = "206033754";
+                DataTable items = op.GetDataTableItems();
+                object[][] lines = { new object[] { item, 10, 2, false }, new object[] { delivery.ID, 1, 11.8, true } };
+                foreach (object[] line in lines)
+                {
+                    DataRow row = items.NewRow();   // as a grid adds it: numbered by the class
+                    items.Rows.Add(row);
+                    row["OA_ItemsID"] = line[0];
+                    row["Quantity"] = line[1];
+                    row["Price"] = line[2];
+                    row["VATRate"] = 18;
+                    row["Is invoice expense"] = line[3];
+                }
+                Assert.True(op.CopyOperationItemsToInvoiceExpensesItemsTable(), Errors(db));
+                op.ExpenseCostSharing();
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(10.0, Stock(demo, item));
+                DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, id).Rows[0];
+                Assert.Equal("16.95 10 26.95", invoice["Invoice amount"] + " " + invoice["Expense"] + " " + invoice["Actual amount"]);
+
                 DataTable list = op.GetDataTable(db);
                 Assert.Equal(1, list.Rows.Count);
                 Assert.Equal("206033754", list.Rows[0]["Seller code"]);
 
                 Assert.True(op.GetByID(id, db), Errors(db));
-                Assert.Equal(20.0, op.Amount);
+                Assert.Equal(31.8, op.Amount);
                 op.DocumentComment = "Checked";
                 SalePriceChangingReasonENUM reason = 0;
                 op.BeforeAcceptResetPrices += (sender, e) => reason = e.ResetSalePriceReason;
