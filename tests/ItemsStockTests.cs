@@ -89,20 +89,20 @@ namespace OA.Tests
             }
         }
 
-        static void NewSupplier(DataBase db, string Code)
+        static void NewParty(DataBase db, string Code)
         {
             DebitorCreditor dc = new DebitorCreditor();
             if (dc.Get(Code, db)) return;
             dc.AddNew(db);
             dc.Code = Code;
-            dc.Name = "Supplier " + Code;
+            dc.Name = "Party " + Code;
             Assert.True(dc.Update(), Errors(db));
         }
 
         // An accept operation as Form1's P3 posts it: Quantity of the item at Price (VAT 18%).
         static int Accept(DataBase db, int ItemID, double Quantity, double Price)
         {
-            NewSupplier(db, "206033754");
+            NewParty(db, "206033754");
             AcceptOperation op = new AcceptOperation();
             Assert.True(op.AddNew(db), Errors(db));
             op.SellerCode = "206033754";
@@ -119,10 +119,18 @@ namespace OA.Tests
             return op.ID;
         }
 
-        // Stock of the item's register account (below 1610), from the entries.
-        static double Stock(DemoDatabase demo, int ItemID)
+        // The item's stock as ItemsBalances reads it from the entries (its list itself is refused
+        // without the managerial licence, see below).
+        static double Stock(DataBase db, int ItemID)
         {
-            return Convert.ToDouble(demo.Scalar("SELECT COALESCE(SUM(e.Stock),0) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.OA_ItemsID=" + ItemID));
+            DPCC now = new DPCC();
+            now.Date = DateTime.Now;
+            ItemsBalances report = new ItemsBalances();
+            report.GetDataTable(db, now);
+            double stock = 0;
+            foreach (DataRow r in report.EntriesForBalance.Rows)
+                if (Convert.ToInt32(r["OA_ItemsID"]) == ItemID) stock += Convert.ToDouble(r["Stock"]);
+            return stock;
         }
 
         // An accept operation with a delivery service shared onto the goods as invoice expense.
@@ -137,7 +145,7 @@ namespace OA.Tests
                 Assert.True(delivery.AddNew(db), Errors(db));
                 delivery.Name = "Delivery";
                 Assert.True(delivery.Update(), Errors(db));
-                NewSupplier(db, "206033754");
+                NewParty(db, "206033754");
 
                 AcceptOperation op = new AcceptOperation();
                 Assert.True(op.AddNew(db), Errors(db));
@@ -159,7 +167,7 @@ namespace OA.Tests
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
                 DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, id).Rows[0];
                 Assert.Equal("16.95 10 26.95", invoice["Invoice amount"] + " " + invoice["Expense"] + " " + invoice["Actual amount"]);
 
@@ -186,7 +194,7 @@ namespace OA.Tests
 
                 Assert.True(op.Delete(id, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));
-                Assert.Equal(0.0, Stock(demo, item));
+                Assert.Equal(0.0, Stock(db, item));
             }
         }
 
@@ -208,7 +216,7 @@ namespace OA.Tests
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(6.0, Stock(demo, item));
+                Assert.Equal(6.0, Stock(db, item));
                 // At cost: 4 of the 10 accepted for 16.95 net of VAT.
                 Assert.Equal(6.78, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.Account='7110'")));
 
@@ -222,7 +230,7 @@ namespace OA.Tests
                 Assert.True(op.Update(), Errors(db));
                 Assert.Equal("Broken", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
             }
         }
 
@@ -246,14 +254,14 @@ namespace OA.Tests
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(7.0, Stock(demo, item));
+                Assert.Equal(7.0, Stock(db, item));
                 Assert.Equal(6.0, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '3110 %'")));
 
                 Assert.Equal(1, op.GetDataTable(db).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
                 Assert.Equal("206033754", op.SellerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
             }
         }
 
@@ -265,7 +273,7 @@ namespace OA.Tests
                 DataBase db = Connect();
                 int item = NewItem(db, "00001");
                 Accept(db, item, 10, 2);
-                NewSupplier(db, "01001001");
+                NewParty(db, "01001001");
 
                 ReturnFromCustomer op = new ReturnFromCustomer();
                 Assert.True(op.AddNew(db), Errors(db));
@@ -285,7 +293,7 @@ namespace OA.Tests
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(12.0, Stock(demo, item));
+                Assert.Equal(12.0, Stock(db, item));
                 Assert.Equal(-11.8, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1410 %'")));
                 Assert.Equal(3.39, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1610 %'")), 6);
 
@@ -293,7 +301,7 @@ namespace OA.Tests
                 Assert.True(op.Get(id, db), Errors(db));
                 Assert.Equal("01001001", op.BuyerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
             }
         }
 
@@ -349,10 +357,13 @@ namespace OA.Tests
                 today.DiapazonStartDate = DateTime.Now;
                 today.DiapazonEndDate = DateTime.Now;
                 db.ErrorClear();
-                DataTable balances = new ItemsBalances().GetDataTable(db, today);
+                ItemsBalances report = new ItemsBalances();
+                DataTable balances = report.GetDataTable(db, today);
                 Assert.Equal("51214", Errors(db).Substring(0, 5));
                 Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
                 Assert.True(balances.Columns.Contains("Stock") && balances.Rows.Count == 0);
+                // Its stock by item and cost centre is still read from the entries.
+                Assert.Equal(item + " 1 10", report.EntriesForBalance.Rows[0]["OA_ItemsID"] + " " + report.EntriesForBalance.Rows[0]["OA_CostCentreID"] + " " + report.EntriesForBalance.Rows[0]["Stock"]);
                 db.ErrorClear();
                 DataTable turnover = new ItemsTurnover().GetDataTable(db, today);
                 Assert.Equal("51214", Errors(db).Substring(0, 5));
@@ -381,7 +392,7 @@ namespace OA.Tests
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.False(op.Update());
                 Assert.Contains("51042", Errors(db));
-                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
                 Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
             }
         }
