@@ -71,6 +71,23 @@ namespace OA.Tests
                 Assert.Equal(12.5, item.SalePrice);
                 Assert.Equal("00010", item.GetDataTable(db).Rows[0]["Code"]);
 
+                // A weighed item: the scale's code carries the weight after the 7-digit item code;
+                // a second weighed item under the same 7 digits is refused.
+                Item weighed = new Item();
+                Assert.True(weighed.AddNew(db), Errors(db));
+                weighed.Code = "20001";
+                weighed.CodeContainsWeight = true;
+                weighed.Name = "Cheese";
+                Assert.True(weighed.Update(), Errors(db));
+                double kg = 0;
+                Assert.Equal(weighed.ID.ToString(), new Item().GetIDAndWeightByCode("200010001250", ref kg, db));
+                Assert.Equal(1.25, kg);
+                Assert.True(weighed.AddNew(db), Errors(db));
+                weighed.Code = "2000100";
+                weighed.CodeContainsWeight = true;
+                Assert.False(weighed.Update());
+                Assert.Equal("51127", LastError(db));
+
                 Service service = new Service();
                 Assert.True(service.AddNew(db), Errors(db));
                 service.Code = "S01";
@@ -84,7 +101,7 @@ namespace OA.Tests
 
                 Assert.True(item.Delete(id, db), Errors(db));
                 Assert.True(group.Delete(group.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+                Assert.Equal("2000100", demo.Scalar("SELECT group_concat(Code) FROM OA_Items"));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ItemGroup")));
             }
         }
@@ -191,6 +208,7 @@ namespace OA.Tests
                 Assert.True(supply.SetVAT(db, id, 7, "V'7") && supply.SetWaybill(db, id, 8, "W8") && supply.SetTaxDocument(db, id, 9, "T9"), Errors(db));
                 Assert.Equal("7 V'7 8 W8 9 T9", demo.Scalar("SELECT RS_VAT_ID||' '||RS_VAT_Number||' '||RS_Waybill_ID||' '||RS_Waybill_Number||' '||RS_TaxDocument_ID||' '||RS_TaxDocument_Number FROM OA_Transactions WHERE OA_TransactionsID=" + id));
                 Assert.False(supply.SetVAT(db, id + 1, 1, "none"));
+                Assert.True(supply.GetDataTableByRSItemCode("RS-1", db).Columns.Contains("Item code"), Errors(db));
 
                 Assert.True(op.Delete(id, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));

@@ -236,7 +236,12 @@ namespace System.Data.SqlServerCe
                 else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
                 {
                     while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '.')) i++;
+                    // A number run straight into a word ("...<>0AND ...") is two tokens for SQL
+                    // Server; SQLite needs the space.
+                    Match m = NumberThenWord.Match(sql.Substring(start, i - start));
+                    if (m.Success) i = start + m.Groups[1].Length;
                     list.Add(new Tok(K.Num, sql.Substring(start, i - start)));
+                    if (m.Success) list.Add(new Tok(K.Space, " "));
                 }
                 else if (IsWordChar(c))
                 {
@@ -252,6 +257,8 @@ namespace System.Data.SqlServerCe
             }
             return list;
         }
+
+        private static readonly Regex NumberThenWord = new Regex(@"^((?>0[xX][0-9A-Fa-f]+|\d*\.?\d+(?:[eE][+-]?\d+)?))([A-Za-z_].*)$");
 
         private static bool IsWordChar(char c) { return char.IsLetterOrDigit(c) || c == '_' || c == '#' || c == '$'; }
 
