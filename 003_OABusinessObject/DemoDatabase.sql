@@ -411,7 +411,10 @@ CREATE TABLE [OA_Items] (
   [OA_EmployeeDepartmentID] int,
   [OA_DebitorCreditorID] int,
   [OA_CostCentreID] int,
-  [TechnicalDatas] ntext
+  [TechnicalDatas] ntext,
+  [FieldBoolean] bit,
+  [FieldDouble] float,
+  [FieldCurrency] nvarchar(20)
 );
 
 CREATE TABLE [OA_ItemStockUnits] (
@@ -744,7 +747,7 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_AcceptOperationItems','OA_ManagerialEntries','Accept operation items',
  'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[M].[IsInvoiceExpense] AS [Is invoice expense],[M].[FreeSupply] AS [Free accept],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID],[M].[ItemCode] AS [Supplier item code],[M].[Item] AS [Supplier item name],[M].[Unit] AS [Supplier item unit],[M].[SupplierItemVATType] AS [Supplier item VAT type] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]'),
 ('ViewOA_InvoiceExpensesItems','OA_InvoiceExpensesItems','Invoice expenses items',
- 'SELECT [X].[OA_InvoiceExpensesItemsID],[X].[OA_TransactionsID],[X].[Related_OA_TransactionsID],[X].[OA_EntriesID],[X].[OA_AccountsID],[A].[ParentID] AS [OA_ParentAccountsID],[A].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[X].[OA_StockUnitsID],[X].[ManagerialEntrySequenceNumber],[X].[ExpenseAmount] AS [Expense amount],[X].[InvoiceNo] AS [Invoice number],[X].[InvoiceDate] AS [Invoice date],[X].[InvoiceQuantity] AS [Invoice quantity],[X].[InvoiceAmount] AS [Invoice amount],[X].[OA_InvoiceCurrenciesID],[C].[Currency] AS [Invoice currency],[X].[InvoiceEquivalent] AS [Invoice equivalent],[X].[InvoiceEquivalent2] AS [Invoice equivalent2],[X].[InvoiceStock] AS [Invoice stock],[X].[OA_InvoiceStockUnitsID],[S].[Unit] AS [Invoice unit] FROM [OA_InvoiceExpensesItems] AS [X] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[X].[OA_AccountsID] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[X].[OA_InvoiceCurrenciesID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[X].[OA_InvoiceStockUnitsID]');
+ 'SELECT [X].[OA_InvoiceExpensesItemsID],[X].[OA_TransactionsID],[X].[Related_OA_TransactionsID],[X].[OA_EntriesID],[X].[OA_AccountsID],[A].[ParentID] AS [OA_ParentAccountsID],[A].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[X].[OA_StockUnitsID],[SU].[Unit],[X].[ManagerialEntrySequenceNumber],[X].[ExpenseAmount] AS [Expense amount],[X].[InvoiceNo] AS [Invoice number],[X].[InvoiceDate] AS [Invoice date],[X].[InvoiceQuantity] AS [Invoice quantity],[X].[InvoiceAmount] AS [Invoice amount],[X].[OA_InvoiceCurrenciesID],[C].[Currency] AS [Invoice currency],[X].[InvoiceEquivalent] AS [Invoice equivalent],[X].[InvoiceEquivalent2] AS [Invoice equivalent2],[X].[InvoiceStock] AS [Invoice stock],[X].[OA_InvoiceStockUnitsID],[S].[Unit] AS [Invoice unit] FROM [OA_InvoiceExpensesItems] AS [X] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[X].[OA_AccountsID] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[A].[OA_ItemsID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[X].[OA_InvoiceCurrenciesID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[X].[OA_InvoiceStockUnitsID] LEFT JOIN [OA_StockUnits] AS [SU] ON [SU].[OA_StockUnitsID]=[X].[OA_StockUnitsID]');
 
 -- Starting rows --------------------------------------------------------------------------------
 
@@ -1179,6 +1182,12 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [P].[OA_SalePricesID],[P].[OA_ItemsID],[P].[OA_SalePriceTypesID],[T].[Description],[P].[SalePrice] AS [Sale price],[P].[OA_CurrenciesID],[C].[Currency] FROM [OA_SalePrices] AS [P] LEFT JOIN [OA_SalePriceTypes] AS [T] ON [T].[OA_SalePriceTypesID]=[P].[OA_SalePriceTypesID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[P].[OA_CurrenciesID]'),
 ('ViewOA_Service','OA_Items','Services',
  'SELECT [I].[OA_ItemsID],[I].[Code],[I].[Name],[I].[OA_AccountsID],[A].[Account] AS [Expense account for service purchase],[I].[ItemType] AS [Item type],[G].[Name] AS [Group],[I].[OA_ItemGroupID],[I].[Comment],[S].[Unit],[I].[OA_StockUnitsID],[I].[SalePrice] AS [Sale price],[I].[OA_CurrenciesID],[C].[Currency],[I].[VATType] AS [VAT type] FROM [OA_Items] AS [I] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[I].[OA_AccountsID] LEFT JOIN [OA_ItemGroup] AS [G] ON [G].[OA_ItemGroupID]=[I].[OA_ItemGroupID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[I].[OA_CurrenciesID] WHERE [I].[ItemType]=2');
+-- The field list of ViewOA_Items that the stock reports and the sale price list build their
+-- SELECT from (DORVOTRO_Tools.ConstructSQLForView), with the report columns appended.
+INSERT INTO [OA_ViewFields] ([OA_ViewsID],[Field],[SequenceNumber],[Description],[RelatedTable],[RelatedField],[RelationCriteria],[ParentID],[IsCustom],[IsAttachedDocument])
+SELECT [OA_ViewsID],[F],[N],[D],'','','',0,0,0 FROM [OA_Views],
+ (SELECT 'OA_ItemsID' AS [F],1 AS [N],'OA_ItemsID' AS [D] UNION ALL SELECT 'Code',2,'Code' UNION ALL SELECT 'Name',3,'Name')
+ WHERE [ViewName]='ViewOA_Items';
 
 
 
