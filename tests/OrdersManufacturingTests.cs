@@ -190,6 +190,58 @@ namespace OA.Tests
             }
         }
 
+        // Material into stock through an accept operation, as Form1's supply operation does it.
+        static void Receive(DataBase db, int itemID, double quantity, double price)
+        {
+            Buyer(db);
+            AcceptOperation op = new AcceptOperation();
+            op.AddNew(db);
+            op.SellerCode = "206033754";
+            op.DocumentDate = DateTime.Now;
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["OA_ItemsID"] = itemID;
+            items.Rows[0]["Quantity"] = quantity;
+            items.Rows[0]["Price"] = price;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+        }
+
+        [Fact]
+        public void B8_CreateTransactionPostsTheMaterialsAndTheProductOfAStoredExecution()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int product = NewItem(db, "00001");
+                int material = NewItem(db, "00002");
+                Receive(db, material, 10, 2);
+                long wip = Convert.ToInt64(demo.Scalar("INSERT INTO OA_Accounts (Account,Name,ParentID,Level,Leaf,Type,Category,WriteOffMethod,Close,Nonbalance,EnableMinusStockBalance) VALUES ('8110','Work in process',0,0,1,0,0,0,0,0,0); SELECT last_insert_rowid()"));
+                long order = Convert.ToInt64(demo.Scalar("INSERT INTO OA_ManufacturingExecutionOrder (Date,NumericDocumentNumber,OA_AccountsID,RedistributeTotalCost) VALUES ('2026-02-01 00:00:00',1," + wip + ",0); SELECT last_insert_rowid()"));
+                long exec = Convert.ToInt64(demo.Scalar("INSERT INTO OA_Transactions (OA_TransactionTypesID,TransactionDate,IsStartBalance,Delay,HasEntries,OA_ItemsID,OA_StockUnitsID,Quantity,OA_CostCentreID,OA_ManufacturingExecutionOrderID) " +
+                    "SELECT OA_TransactionTypesID,'" + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd") + " 00:00:00',0,0,0," + product + ",1,1,1," + order + " FROM OA_TransactionTypes WHERE GUID='B5D522B1-79EE-432C-BAB3-FA42A677128E'; SELECT last_insert_rowid()"));
+                demo.Scalar("INSERT INTO OA_ManagerialEntries (OA_TransactionsID,SequenceNumber,OA_ItemsID,OA_StockUnitsID,Quantity,QuantityForOneProduct,OA_CostCentreID) VALUES (" + exec + ",1," + material + ",1,3,3,1)");
+
+                Assert.True(new ManufacturingExecution().CreateTransaction((int)order, db), Errors(db));
+                // Materials leave stock at their cost (3 x 1.695 after the 18% VAT of the accept
+                // operation) into work in process, and the product takes that cost out of it.
+                Assert.Equal("8110:5.085:0.0 1610 2:-5.085:-3.0 8110:-5.085:0.0 1610 1:5.085:1.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Quantity, ' ') FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + exec + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+
+                // A posted execution is read back but no longer changed; clearing the order's
+                // entries opens it again.
+                ManufacturingExecution done = new ManufacturingExecution();
+                Assert.True(done.Get((int)exec, db), Errors(db));
+                Assert.True(done.HasEntries);
+                Assert.Equal("00001", done.Code);
+                done.ProducedQuantity = 5;
+                Assert.Equal(1, done.ProducedQuantity);
+                Assert.True(HasError(db, 51186), Errors(db));
+                Assert.True(done.ClearExecutionOrderEntries((int)order, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Entries WHERE OA_TransactionsID=" + exec));
+                Assert.False(Convert.ToBoolean(demo.Scalar("SELECT HasEntries FROM OA_Transactions WHERE OA_TransactionsID=" + exec)));
+            }
+        }
+
         [Fact]
         public void B8_ManufacturingListAddNewGetAndLicenceRefusal()
         {
