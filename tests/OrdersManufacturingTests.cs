@@ -143,7 +143,8 @@ namespace OA.Tests
                 Assert.Equal(3L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
             }
         }
-            [Fact]
+
+        [Fact]
         public void B7_WithoutLicenceOrderListsAreEmptyAndAProformaPriceTypeIsRefused()
         {
             using (var demo = new DemoDatabase())
@@ -304,6 +305,8 @@ namespace OA.Tests
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
                 DataTable costs = exec.GetDataTableMaterialCosts(db);
                 Assert.True(costs.Columns.Contains("Code") && costs.Rows.Count == 0, Errors(db));
+                // Without an order of its own an execution would create one, which the licence refuses.
+                Assert.False(new ManufacturingExecution().AddNew(db, 0));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_ManufacturingExecutionOrder"));
             }
         }
