@@ -126,6 +126,7 @@ namespace OA.Tests
                 Assert.True(ofb.Get(ofbID, db), Errors(db));
                 Assert.Equal("stored", ofb.DocumentComment);
                 Assert.Equal("00001", ofb.GetDataTableItems().Rows[0]["Code"]);
+                Assert.True(ofb.GetDataTableByRSItemCode("RS-1", db).Columns.Contains("Item code"), Errors(db));
                 Assert.False(ofb.Delete(ofbID, db));
 
                 OrdersToSupplyers ots = new OrdersToSupplyers();

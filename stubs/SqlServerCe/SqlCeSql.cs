@@ -235,8 +235,17 @@ namespace System.Data.SqlServerCe
                 }
                 else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
                 {
-                    while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '.')) i++;
+                    // a number ends where its digits do (0AND reads as 0 AND, as SQL Server reads it);
+                    // 0x... binary and 1E5 exponents stay whole
+                    if (c == '0' && i + 1 < n && (sql[i + 1] == 'x' || sql[i + 1] == 'X')) { i += 2; while (i < n && Uri.IsHexDigit(sql[i])) i++; }
+                    else
+                    {
+                        while (i < n && (char.IsDigit(sql[i]) || sql[i] == '.')) i++;
+                        if (i + 1 < n && (sql[i] == 'e' || sql[i] == 'E') && (char.IsDigit(sql[i + 1]) || ((sql[i + 1] == '-' || sql[i + 1] == '+') && i + 2 < n && char.IsDigit(sql[i + 2]))))
+                            for (i += 2; i < n && char.IsDigit(sql[i]); ) i++;
+                    }
                     list.Add(new Tok(K.Num, sql.Substring(start, i - start)));
+                    if (i < n && IsWordChar(sql[i])) list.Add(new Tok(K.Space, " "));
                 }
                 else if (IsWordChar(c))
                 {
