@@ -143,7 +143,8 @@ CREATE TABLE [OA_Rates] (
 CREATE TABLE [OA_CostCentre] (
   [OA_CostCentreID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
-  [OA_CostCentreGroupID] int
+  [OA_CostCentreGroupID] int,
+  [OA_SalePriceTypesID] int
 );
 
 CREATE TABLE [OA_CostUnit] (
@@ -234,7 +235,8 @@ CREATE TABLE [OA_DebitorCreditorGroup] (
 
 CREATE TABLE [OA_SalePriceTypes] (
   [OA_SalePriceTypesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Description] nvarchar(100)
+  [Description] nvarchar(100),
+  [IsClosed] bit
 );
 
 CREATE TABLE [OA_DebitorCreditor] (

@@ -89,10 +89,11 @@ namespace OA.Tests
                 Assert.Equal(1, pro.DocumentNumber);
                 pro.ReceiverID = buyer;
                 pro.DocumentComment = "first";
+                pro.CostCentreName = "Main warehouse";
                 AddItemRow(pro.GetDataTableItems(), item, 2, 5);
                 Assert.True(pro.Update(), Errors(db));
                 int proID = pro.ID;
-                Assert.Equal("206033754:first:10.0", demo.Scalar("SELECT ReceiverCode || ':' || DocumentComment || ':' || Amount FROM OA_Transactions WHERE OA_TransactionsID=" + proID));
+                Assert.Equal("206033754:first:10.0:1", demo.Scalar("SELECT ReceiverCode || ':' || DocumentComment || ':' || Amount || ':' || OA_CostCentreID FROM OA_Transactions WHERE OA_TransactionsID=" + proID));
                 Assert.Equal("00001:2.0:10.0:18.0:1.53", demo.Scalar("SELECT ItemCode || ':' || Quantity || ':' || Amount || ':' || VATRate || ':' || VAT FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + proID));
                 ProformaInvoices again = new ProformaInvoices();
                 Assert.True(again.Get(proID, db), Errors(db));
