@@ -265,6 +265,9 @@ namespace OA.Tests
                 Assert.True(order.Get(orderID, db), Errors(db));
                 Assert.Equal("4:1610:stored", order.DocumentNumber + ":" + order.WorkInProcess_Account + ":" + order.Comment);
                 Assert.Equal(1, order.GetDataTable(db).Rows.Count);
+                Assert.True(order.AlreadyExistsNumericDocumentNumber(0, new DateTime(2026, 7, 1), 4));
+                Assert.False(order.AlreadyExistsNumericDocumentNumber(orderID, new DateTime(2026, 7, 1), 4));
+                Assert.False(order.AlreadyExistsNumericDocumentNumber(0, new DateTime(2025, 7, 1), 4));
                 Assert.False(order.Delete(orderID, db));
 
                 CostDriver driver = new CostDriver();
