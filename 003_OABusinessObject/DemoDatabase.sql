@@ -144,6 +144,13 @@ CREATE TABLE [OA_CostCentre] (
   [OA_CostCentreID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
   [OA_CostCentreGroupID] int,
+  [ParentID] int,
+  [Leaf] bit,
+  [Level] int,
+  [Comment] nvarchar(255),
+  [Address] nvarchar(255),
+  [OA_CityID] int,
+  [Zip] nvarchar(20),
   [OA_SalePriceTypesID] int
 );
 
