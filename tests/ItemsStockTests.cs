@@ -71,6 +71,23 @@ namespace OA.Tests
                 Assert.Equal(12.5, item.SalePrice);
                 Assert.Equal("00010", item.GetDataTable(db).Rows[0]["Code"]);
 
+                // A weighed item: the scale's code carries the weight after the 7-digit item code;
+                // a second weighed item under the same 7 digits is refused.
+                Item weighed = new Item();
+                Assert.True(weighed.AddNew(db), Errors(db));
+                weighed.Code = "20001";
+                weighed.CodeContainsWeight = true;
+                weighed.Name = "Cheese";
+                Assert.True(weighed.Update(), Errors(db));
+                double kg = 0;
+                Assert.Equal(weighed.ID.ToString(), new Item().GetIDAndWeightByCode("200010001250", ref kg, db));
+                Assert.Equal(1.25, kg);
+                Assert.True(weighed.AddNew(db), Errors(db));
+                weighed.Code = "2000100";
+                weighed.CodeContainsWeight = true;
+                Assert.False(weighed.Update());
+                Assert.Equal("51127", LastError(db));
+
                 Service service = new Service();
                 Assert.True(service.AddNew(db), Errors(db));
                 service.Code = "S01";
@@ -84,25 +101,25 @@ namespace OA.Tests
 
                 Assert.True(item.Delete(id, db), Errors(db));
                 Assert.True(group.Delete(group.ID, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
+                Assert.Equal("2000100", demo.Scalar("SELECT group_concat(Code) FROM OA_Items"));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ItemGroup")));
             }
         }
 
-        static void NewSupplier(DataBase db, string Code)
+        static void NewParty(DataBase db, string Code)
         {
             DebitorCreditor dc = new DebitorCreditor();
             if (dc.Get(Code, db)) return;
             dc.AddNew(db);
             dc.Code = Code;
-            dc.Name = "Supplier " + Code;
+            dc.Name = "Party " + Code;
             Assert.True(dc.Update(), Errors(db));
         }
 
         // An accept operation as Form1's P3 posts it: Quantity of the item at Price (VAT 18%).
         static int Accept(DataBase db, int ItemID, double Quantity, double Price)
         {
-            NewSupplier(db, "206033754");
+            NewParty(db, "206033754");
             AcceptOperation op = new AcceptOperation();
             Assert.True(op.AddNew(db), Errors(db));
             op.SellerCode = "206033754";
@@ -119,29 +136,64 @@ namespace OA.Tests
             return op.ID;
         }
 
-        // Stock of the item's register account (below 1610), from the entries.
-        static double Stock(DemoDatabase demo, int ItemID)
+        // The item's stock as ItemsBalances reads it from the entries (its list itself is refused
+        // without the managerial licence, see below).
+        static double Stock(DataBase db, int ItemID)
         {
-            return Convert.ToDouble(demo.Scalar("SELECT COALESCE(SUM(e.Stock),0) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.OA_ItemsID=" + ItemID));
+            DPCC now = new DPCC();
+            now.Date = DateTime.Now;
+            ItemsBalances report = new ItemsBalances();
+            report.GetDataTable(db, now);
+            double stock = 0;
+            foreach (DataRow r in report.EntriesForBalance.Rows)
+                if (Convert.ToInt32(r["OA_ItemsID"]) == ItemID) stock += Convert.ToDouble(r["Stock"]);
+            return stock;
         }
 
+        // An accept operation with a delivery service shared onto the goods as invoice expense.
         [Fact]
-        public void B6_AcceptOperationListGetUpdateResetPricesDelete()
+        public void B6_AcceptOperationWithInvoiceExpenseListGetUpdateResetPricesDelete()
         {
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
                 int item = NewItem(db, "00001");
-                int id = Accept(db, item, 10, 2);
-                Assert.Equal(10.0, Stock(demo, item));
+                Service delivery = new Service();
+                Assert.True(delivery.AddNew(db), Errors(db));
+                delivery.Name = "Delivery";
+                Assert.True(delivery.Update(), Errors(db));
+                NewParty(db, "206033754");
 
                 AcceptOperation op = new AcceptOperation();
+                Assert.True(op.AddNew(db), Errors(db));
+                op.SellerCode = "206033754";
+                DataTable items = op.GetDataTableItems();
+                object[][] lines = { new object[] { item, 10, 2, false }, new object[] { delivery.ID, 1, 11.8, true } };
+                foreach (object[] line in lines)
+                {
+                    DataRow row = items.NewRow();   // as a grid adds it: numbered by the class
+                    items.Rows.Add(row);
+                    row["OA_ItemsID"] = line[0];
+                    row["Quantity"] = line[1];
+                    row["Price"] = line[2];
+                    row["VATRate"] = 18;
+                    row["Is invoice expense"] = line[3];
+                }
+                Assert.True(op.CopyOperationItemsToInvoiceExpensesItemsTable(), Errors(db));
+                op.ExpenseCostSharing();
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal(10.0, Stock(db, item));
+                DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, id).Rows[0];
+                Assert.Equal("16.95 10 26.95", invoice["Invoice amount"] + " " + invoice["Expense"] + " " + invoice["Actual amount"]);
+
                 DataTable list = op.GetDataTable(db);
                 Assert.Equal(1, list.Rows.Count);
                 Assert.Equal("206033754", list.Rows[0]["Seller code"]);
 
                 Assert.True(op.GetByID(id, db), Errors(db));
-                Assert.Equal(20.0, op.Amount);
+                Assert.Equal(31.8, op.Amount);
                 op.DocumentComment = "Checked";
                 SalePriceChangingReasonENUM reason = 0;
                 op.BeforeAcceptResetPrices += (sender, e) => reason = e.ResetSalePriceReason;
@@ -150,9 +202,17 @@ namespace OA.Tests
                 Assert.True(op.Update(), Errors(db));
                 Assert.Equal("Checked", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
 
+                // SupplyOperation has no document life cycle of its own in any of its files; its
+                // revenue-service marks work on a saved transaction.
+                SupplyOperation supply = new SupplyOperation();
+                Assert.True(supply.SetVAT(db, id, 7, "V'7") && supply.SetWaybill(db, id, 8, "W8") && supply.SetTaxDocument(db, id, 9, "T9"), Errors(db));
+                Assert.Equal("7 V'7 8 W8 9 T9", demo.Scalar("SELECT RS_VAT_ID||' '||RS_VAT_Number||' '||RS_Waybill_ID||' '||RS_Waybill_Number||' '||RS_TaxDocument_ID||' '||RS_TaxDocument_Number FROM OA_Transactions WHERE OA_TransactionsID=" + id));
+                Assert.False(supply.SetVAT(db, id + 1, 1, "none"));
+                Assert.True(supply.GetDataTableByRSItemCode("RS-1", db).Columns.Contains("Item code"), Errors(db));
+
                 Assert.True(op.Delete(id, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));
-                Assert.Equal(0.0, Stock(demo, item));
+                Assert.Equal(0.0, Stock(db, item));
             }
         }
 
@@ -174,7 +234,7 @@ namespace OA.Tests
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(6.0, Stock(demo, item));
+                Assert.Equal(6.0, Stock(db, item));
                 // At cost: 4 of the 10 accepted for 16.95 net of VAT.
                 Assert.Equal(6.78, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.Account='7110'")));
 
@@ -188,7 +248,7 @@ namespace OA.Tests
                 Assert.True(op.Update(), Errors(db));
                 Assert.Equal("Broken", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
             }
         }
 
@@ -212,14 +272,14 @@ namespace OA.Tests
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(7.0, Stock(demo, item));
+                Assert.Equal(7.0, Stock(db, item));
                 Assert.Equal(6.0, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '3110 %'")));
 
                 Assert.Equal(1, op.GetDataTable(db).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
                 Assert.Equal("206033754", op.SellerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(10.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
             }
         }
 
@@ -230,7 +290,8 @@ namespace OA.Tests
             {
                 DataBase db = Connect();
                 int item = NewItem(db, "00001");
-                NewSupplier(db, "01001001");
+                Accept(db, item, 10, 2);
+                NewParty(db, "01001001");
 
                 ReturnFromCustomer op = new ReturnFromCustomer();
                 Assert.True(op.AddNew(db), Errors(db));
@@ -240,18 +301,25 @@ namespace OA.Tests
                 items.Rows[0]["OA_ItemsID"] = item;
                 items.Rows[0]["Quantity"] = 2;
                 items.Rows[0]["Price"] = 5.9;
-                items.Rows[0]["Unit prime cost"] = 4;
+                // The subscribed handler is asked before prime costs are reset (they come from the
+                // stock report, which the evaluation copy refuses, so the cost is given here).
+                PrimeCostChangingReasonENUM reason = 0;
+                op.BeforeReturnFromCustomerResetPrices += (sender, e) => reason = e.ResetPrimeCostReason;
+                op.SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_DocumentDate);
+                Assert.Equal(PrimeCostChangingReasonENUM.ResetPrimeCostReason_DocumentDate, reason);
+                items.Rows[0]["Unit prime cost"] = 1.695;
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
-                Assert.Equal(2.0, Stock(demo, item));
+                Assert.Equal(12.0, Stock(db, item));
                 Assert.Equal(-11.8, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1410 %'")));
+                Assert.Equal(3.39, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1610 %'")), 6);
 
                 Assert.Equal(1, op.GetDataTable(db).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
                 Assert.Equal("01001001", op.BuyerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(0.0, Stock(demo, item));
+                Assert.Equal(10.0, Stock(db, item));
             }
         }
 
@@ -278,6 +346,14 @@ namespace OA.Tests
                 Assert.False(types.Update());
                 Assert.Equal("51214", LastError(db));
 
+                // The sale price list reads the items; a price is not saved.
+                SalePrices prices = new SalePrices();
+                Assert.Equal("00001", prices.GetDataTable(db).Rows[0]["Code"]);
+                Assert.True(prices.Get(db, item, "Retail"), Errors(db));
+                prices.SalePrice = 5;
+                Assert.False(prices.Update());
+                Assert.Equal("51214", LastError(db));
+
                 OrdersOfTransfers order = new OrdersOfTransfers();
                 Assert.True(order.AddNew(db), Errors(db));
                 DataTable items = order.GetDataTableItems();
@@ -292,7 +368,67 @@ namespace OA.Tests
                 Assert.Equal("51214", LastError(db));
                 Assert.Equal(0, order.GetDataTable(db).Rows.Count);
 
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_Transactions)")));
+                // The stock reports still read their columns, with no rows.
+                Accept(db, item, 10, 2);
+                DPCC today = new DPCC();
+                today.Date = DateTime.Now;
+                today.DiapazonStartDate = DateTime.Now;
+                today.DiapazonEndDate = DateTime.Now;
+                db.ErrorClear();
+                ItemsBalances report = new ItemsBalances();
+                DataTable balances = report.GetDataTable(db, today);
+                Assert.Equal("51214", Errors(db).Substring(0, 5));
+                Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
+                Assert.True(balances.Columns.Contains("Stock") && balances.Rows.Count == 0);
+                // Its stock by item and cost centre is still read from the entries.
+                Assert.Equal(item + " 1 10", report.EntriesForBalance.Rows[0]["OA_ItemsID"] + " " + report.EntriesForBalance.Rows[0]["OA_CostCentreID"] + " " + report.EntriesForBalance.Rows[0]["Stock"]);
+                db.ErrorClear();
+                DataTable turnover = new ItemsTurnover().GetDataTable(db, today);
+                Assert.Equal("51214", Errors(db).Substring(0, 5));
+                Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
+                Assert.True(turnover.Columns.Contains("Code") && turnover.Rows.Count == 0);
+
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_SalePrices)+(SELECT COUNT(*) FROM OA_Transactions)")));
+            }
+        }
+
+        [Fact]
+        public void WriteOffOfMoreThanTheStockIsRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item = NewItem(db, "00001");
+                Accept(db, item, 10, 2);
+
+                WriteOffOperation op = new WriteOffOperation();
+                Assert.True(op.AddNew(db), Errors(db));
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add();
+                items.Rows[0]["OA_ItemsID"] = item;
+                items.Rows[0]["Quantity"] = 11;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.False(op.Update());
+                Assert.Contains("51042", Errors(db));
+                Assert.Equal(10.0, Stock(db, item));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+
+        [Fact]
+        public void TheEvaluationCopyRefusesThe31stItem()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                for (int i = 1; i <= 30; i++) NewItem(db, i.ToString("00000"));
+                Item item = new Item();
+                Assert.True(item.AddNew(db), Errors(db));
+                item.Code = "00031";
+                item.Name = "One too many";
+                Assert.False(item.Update());
+                Assert.Equal("51205", LastError(db));
+                Assert.Equal(30L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
             }
         }
     }

@@ -89,11 +89,12 @@ namespace OA.Tests
                 Assert.Equal(1, pro.DocumentNumber);
                 pro.ReceiverID = buyer;
                 pro.DocumentComment = "first";
+                pro.CostCentreName = "Main warehouse";
                 AddItemRow(pro.GetDataTableItems(), item, 2, 5);
                 Assert.True(pro.Update(), Errors(db));
                 int proID = pro.ID;
-                Assert.Equal("206033754:first:10.0", demo.Scalar("SELECT ReceiverCode || ':' || DocumentComment || ':' || Amount FROM OA_Transactions WHERE OA_TransactionsID=" + proID));
-                Assert.Equal("00001:2.0:10.0", demo.Scalar("SELECT ItemCode || ':' || Quantity || ':' || Amount FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + proID));
+                Assert.Equal("206033754:first:10.0:1", demo.Scalar("SELECT ReceiverCode || ':' || DocumentComment || ':' || Amount || ':' || OA_CostCentreID FROM OA_Transactions WHERE OA_TransactionsID=" + proID));
+                Assert.Equal("00001:2.0:10.0:18.0:1.53", demo.Scalar("SELECT ItemCode || ':' || Quantity || ':' || Amount || ':' || VATRate || ':' || VAT FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + proID));
                 ProformaInvoices again = new ProformaInvoices();
                 Assert.True(again.Get(proID, db), Errors(db));
                 Assert.Equal("206033754", again.ReceiverCode);
@@ -126,6 +127,7 @@ namespace OA.Tests
                 Assert.True(ofb.Get(ofbID, db), Errors(db));
                 Assert.Equal("stored", ofb.DocumentComment);
                 Assert.Equal("00001", ofb.GetDataTableItems().Rows[0]["Code"]);
+                Assert.True(ofb.GetDataTableByRSItemCode("RS-1", db).Columns.Contains("Item code"), Errors(db));
                 Assert.False(ofb.Delete(ofbID, db));
 
                 OrdersToSupplyers ots = new OrdersToSupplyers();
@@ -143,7 +145,8 @@ namespace OA.Tests
                 Assert.Equal(3L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
             }
         }
-            [Fact]
+
+        [Fact]
         public void B7_WithoutLicenceOrderListsAreEmptyAndAProformaPriceTypeIsRefused()
         {
             using (var demo = new DemoDatabase())
@@ -190,6 +193,58 @@ namespace OA.Tests
             }
         }
 
+        // Material into stock through an accept operation, as Form1's supply operation does it.
+        static void Receive(DataBase db, int itemID, double quantity, double price)
+        {
+            Buyer(db);
+            AcceptOperation op = new AcceptOperation();
+            op.AddNew(db);
+            op.SellerCode = "206033754";
+            op.DocumentDate = DateTime.Now;
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["OA_ItemsID"] = itemID;
+            items.Rows[0]["Quantity"] = quantity;
+            items.Rows[0]["Price"] = price;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+        }
+
+        [Fact]
+        public void B8_CreateTransactionPostsTheMaterialsAndTheProductOfAStoredExecution()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int product = NewItem(db, "00001");
+                int material = NewItem(db, "00002");
+                Receive(db, material, 10, 2);
+                long wip = Convert.ToInt64(demo.Scalar("INSERT INTO OA_Accounts (Account,Name,ParentID,Level,Leaf,Type,Category,WriteOffMethod,Close,Nonbalance,EnableMinusStockBalance) VALUES ('8110','Work in process',0,0,1,0,0,0,0,0,0); SELECT last_insert_rowid()"));
+                long order = Convert.ToInt64(demo.Scalar("INSERT INTO OA_ManufacturingExecutionOrder (Date,NumericDocumentNumber,OA_AccountsID,RedistributeTotalCost) VALUES ('2026-02-01 00:00:00',1," + wip + ",0); SELECT last_insert_rowid()"));
+                long exec = Convert.ToInt64(demo.Scalar("INSERT INTO OA_Transactions (OA_TransactionTypesID,TransactionDate,IsStartBalance,Delay,HasEntries,OA_ItemsID,OA_StockUnitsID,Quantity,OA_CostCentreID,OA_ManufacturingExecutionOrderID) " +
+                    "SELECT OA_TransactionTypesID,'" + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd") + " 00:00:00',0,0,0," + product + ",1,1,1," + order + " FROM OA_TransactionTypes WHERE GUID='B5D522B1-79EE-432C-BAB3-FA42A677128E'; SELECT last_insert_rowid()"));
+                demo.Scalar("INSERT INTO OA_ManagerialEntries (OA_TransactionsID,SequenceNumber,OA_ItemsID,OA_StockUnitsID,Quantity,QuantityForOneProduct,OA_CostCentreID) VALUES (" + exec + ",1," + material + ",1,3,3,1)");
+
+                Assert.True(new ManufacturingExecution().CreateTransaction((int)order, db), Errors(db));
+                // Materials leave stock at their cost (3 x 1.695 after the 18% VAT of the accept
+                // operation) into work in process, and the product takes that cost out of it.
+                Assert.Equal("8110:5.085:0.0 1610 2:-5.085:-3.0 8110:-5.085:0.0 1610 1:5.085:1.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Quantity, ' ') FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + exec + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+
+                // A posted execution is read back but no longer changed; clearing the order's
+                // entries opens it again.
+                ManufacturingExecution done = new ManufacturingExecution();
+                Assert.True(done.Get((int)exec, db), Errors(db));
+                Assert.True(done.HasEntries);
+                Assert.Equal("00001", done.Code);
+                done.ProducedQuantity = 5;
+                Assert.Equal(1, done.ProducedQuantity);
+                Assert.True(HasError(db, 51186), Errors(db));
+                Assert.True(done.ClearExecutionOrderEntries((int)order, db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Entries WHERE OA_TransactionsID=" + exec));
+                Assert.False(Convert.ToBoolean(demo.Scalar("SELECT HasEntries FROM OA_Transactions WHERE OA_TransactionsID=" + exec)));
+            }
+        }
+
         [Fact]
         public void B8_ManufacturingListAddNewGetAndLicenceRefusal()
         {
@@ -210,6 +265,9 @@ namespace OA.Tests
                 Assert.True(order.Get(orderID, db), Errors(db));
                 Assert.Equal("4:1610:stored", order.DocumentNumber + ":" + order.WorkInProcess_Account + ":" + order.Comment);
                 Assert.Equal(1, order.GetDataTable(db).Rows.Count);
+                Assert.True(order.AlreadyExistsNumericDocumentNumber(0, new DateTime(2026, 7, 1), 4));
+                Assert.False(order.AlreadyExistsNumericDocumentNumber(orderID, new DateTime(2026, 7, 1), 4));
+                Assert.False(order.AlreadyExistsNumericDocumentNumber(0, new DateTime(2025, 7, 1), 4));
                 Assert.False(order.Delete(orderID, db));
 
                 CostDriver driver = new CostDriver();
@@ -252,6 +310,8 @@ namespace OA.Tests
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Transactions"));
                 DataTable costs = exec.GetDataTableMaterialCosts(db);
                 Assert.True(costs.Columns.Contains("Code") && costs.Rows.Count == 0, Errors(db));
+                // Without an order of its own an execution would create one, which the licence refuses.
+                Assert.False(new ManufacturingExecution().AddNew(db, 0));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_ManufacturingExecutionOrder"));
             }
         }
