@@ -186,7 +186,16 @@ namespace OA.Tests
                 new Recalculate().PrimeCost(db, goods, period);
                 Assert.False(db.IsError(), Errors(db));
                 Assert.Equal("0.0:20.0,-5.0:-20.0", demo.Scalar(writeOff));
-                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate writeoff'"));
+                // The other write-off methods of the account: LIFO takes the receipt of the 10th,
+                // average costing (20 + 40) / 20 a unit.
+                demo.Scalar("UPDATE OA_Accounts SET WriteOffMethod=2 WHERE Account='" + goods + "'");
+                new Recalculate().PrimeCost(db, goods, period);
+                Assert.Equal("0.0:10.0,-5.0:-10.0", demo.Scalar(writeOff));
+                demo.Scalar("UPDATE OA_Accounts SET WriteOffMethod=3 WHERE Account='" + goods + "'");
+                new Recalculate().PrimeCost(db, goods, period);
+                Assert.Equal("0.0:15.0,-5.0:-15.0", demo.Scalar(writeOff));
+                Assert.False(db.IsError(), Errors(db));
+                Assert.Equal(3L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate writeoff'"));
             }
         }
 
