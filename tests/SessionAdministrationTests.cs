@@ -325,6 +325,14 @@ namespace OA.Tests
                 Assert.True(user.Update(), Errors(db));
                 Assert.Equal("Cash desk", demo.Scalar("SELECT Comment FROM OA_Users WHERE UserName='clerk'"));
                 Assert.Single(user.GetDataTable(db).Select("UserName='clerk'"));
+                DataBase session = Connect("clerk", "pw");
+                Assert.Equal(DemoDatabase.Path_, session.DatabaseName);
+                Users self = new Users();
+                Assert.True(self.Get("clerk", session), Errors(session));
+                self.Password = self.ConfirmPassword = "new";
+                Assert.True(self.Update(), Errors(session));
+                Assert.Equal("new", session.OA_UserPassword);
+                Connect("clerk", "new");
 
                 OperPeriods period = new OperPeriods();
                 period.OA_UsersID = user.ID;

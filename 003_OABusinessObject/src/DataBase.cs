@@ -120,7 +120,7 @@ namespace OA_BusinessObject
             if (!CheckUserAndPassword(OA_UserPassword, SaveError, pCheckAnswer, pAnswer)) return false;
 
             _OA_UserName = pOA_UserName;
-            if (OwnerApp != "") _DatabaseName = pDatabaseName.Replace(OwnerApp, "");
+            _DatabaseName = OwnerApp != "" ? pDatabaseName.Replace(OwnerApp, "") : pDatabaseName;
 
             //Setting the properties.
 
@@ -171,7 +171,7 @@ namespace OA_BusinessObject
             if (!CheckUserAndPassword(OA_UserPassword, SaveError, pCheckAnswer, pAnswer)) return false;
 
             _OA_UserName = pOA_UserName;
-            if (OwnerApp != "") _DatabaseName = pDatabaseName.Replace(OwnerApp, "");
+            _DatabaseName = OwnerApp != "" ? pDatabaseName.Replace(OwnerApp, "") : pDatabaseName;
            
             //Setting the properties.
 
