@@ -399,6 +399,10 @@ namespace OA.Tests
                 DataBase db = new DataBase();
                 Assert.False(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""));
                 Assert.Equal(51205, db.ErrorNumber(0));
+                // The SQL Server path is refused by the evaluation copy before any connection is made.
+                DataBase server = new DataBase();
+                Assert.False(server.DatabaseConnection("127.0.0.1", false, "user", "password", "Accounting", 5, 30, "sa", ""));
+                Assert.Equal(51205, server.ErrorNumber(0));
             }
         }
 
