@@ -107,6 +107,7 @@ namespace OA.Tests
                 Assert.True(permissions.ListFillData(db, ref list, ref fields), Errors(db));
                 permissions.Get(0, clerk, db);
                 Assert.True(permissions.SetTabelReadPermission(RowOf(permissions.TableListDataTable, "TABLE_NAME", "OA_Items")), Errors(db));
+                Assert.True(permissions.SetTabelInsertCondition(RowOf(permissions.TableListDataTable, "TABLE_NAME", "OA_Comments"), "<MainInfo SQL_WHERESring=\"[Comment] LIKE 'Note%'\" />"), Errors(db));
                 int view = RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Currencies");
                 permissions.ViewListDataTable.Rows[view]["XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Currency]='GEL'\" />";
                 Assert.True(permissions.UpdateViewPermission(), Errors(db));
@@ -123,9 +124,19 @@ namespace OA.Tests
                 Assert.True(session.IsTableReadable("OA_Accounts"));
                 Assert.Equal("WHERE ([Currency]='GEL') AND (Name<>'')", session.GetViewPermission("ViewOA_Currencies", "Name<>''"));
                 Assert.False(session.IsActionEnable(ActionTypeENUM.ActionType_Addnew, "ViewOA_Items", "OA_Items"));
+                Comments comment = new Comments();
+                Assert.True(comment.AddNew(session), Errors(session));
+                comment.Comment = "Secret";
+                Assert.False(comment.Update());
+                Assert.Equal(51018, session.ErrorNumber(session.ErrorsCount() - 1));
+                comment.Comment = "Note: cash desk";
+                Assert.True(comment.Update(), Errors(session));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Comments"));
                 Assert.Equal("Reports", session.TaskMenu.Rows[0]["MenuText"]);
                 Assert.Equal(1, session.TaskMenu.Rows.Count);
                 Assert.Equal(0, new Macros().GetDataTable(session).Rows.Count);
+                Assert.True(permissions.RestoreTablePermissions() && permissions.RestoreViewPermissions() && permissions.RestoreTaskPermissions() && permissions.RestoreMacroPermissions(), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT (SELECT COUNT(*) FROM OA_TablePermissions)+(SELECT COUNT(*) FROM OA_ViewPermissions)+(SELECT COUNT(*) FROM OA_MenuDesable)+(SELECT COUNT(*) FROM OA_MacroDesable)"));
             }
         }
 
