@@ -59,6 +59,11 @@ namespace OA.Tests
                 Assert.True(centre.Update(), Errors(db));
                 Assert.Equal("0100:1:1", demo.Scalar("SELECT Zip || ':' || Level || ':' || Leaf FROM OA_CostCentre WHERE OA_CostCentreID=" + shop));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT Leaf FROM OA_CostCentre WHERE OA_CostCentreID=1")));
+                // Moved to the top, the shop leaves the warehouse a leaf again.
+                Assert.True(centre.Get(shop, db), Errors(db));
+                centre.CostCentreParentID = 0;
+                Assert.True(centre.Update(), Errors(db));
+                Assert.Equal("1:0", demo.Scalar("SELECT (SELECT Leaf FROM OA_CostCentre WHERE OA_CostCentreID=1) || ':' || Level FROM OA_CostCentre WHERE OA_CostCentreID=" + shop));
                 Assert.Single(centre.GetDataTable(db, 0, "[Name]='Shop 1'").Rows);
                 Assert.True(centre.Delete(shop, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentre WHERE Name='Shop 1'")));

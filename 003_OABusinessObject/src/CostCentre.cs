@@ -385,11 +385,9 @@ namespace OA_BusinessObject
             if (DataTable_.Rows.Count > 0)
             {
                 _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
-                // PreviousParentID is set to this record's own ID here, not to the loaded
-                // ParentID; Update passes it to SetLeafAndLevelProperties as the old parent, so
-                // changing this assignment changes which records get their leaf and level
-                // recalculated.
-                PreviousParentID = _ID;
+                // The loaded ParentID; Update passes it to SetLeafAndLevelProperties as the old
+                // parent, whose leaf flag is recalculated when the parent changes.
+                PreviousParentID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["ParentID"].ToString());
                 CostCentreComment = DataTable_.Rows[0]["Comment"].ToString().Trim();
                 // The ParentID read here is overwritten by FillParentProperties at the end of
                 // GetProperties, which takes the parent from the separate parent query, so the

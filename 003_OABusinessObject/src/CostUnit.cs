@@ -207,7 +207,7 @@ namespace OA_BusinessObject
             if (DataTable_.Rows.Count >= 0)
             {
                 _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
-                PreviousParentID = _ID;
+                PreviousParentID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["ParentID"].ToString());
                 CostUnitComment = DataTable_.Rows[0]["Comment"].ToString().Trim();
                 CostUnitParentID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["ParentID"].ToString());
                 CostUnitName = DataTable_.Rows[0]["Name"].ToString().Trim();

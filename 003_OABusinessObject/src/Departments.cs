@@ -275,9 +275,8 @@ public class Departments
             // Reads row 0 unconditionally; on an add with no matching row this indexer throws,
             // because the guard above only returns early for non-add actions.
             _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
-            // PreviousParentID receives the record's own ID here, not its parent's;
-            // SetLeafAndLevelProperties later receives this value as the old parent.
-            PreviousParentID = _ID;
+            // The loaded ParentID; SetLeafAndLevelProperties later receives it as the old parent.
+            PreviousParentID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["ParentID"].ToString());
             DepartmentComment = DataTable_.Rows[0]["Comment"].ToString().Trim();
             DepartmentParentID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["ParentID"].ToString());
             DepartmentName = DataTable_.Rows[0]["Name"].ToString().Trim();

@@ -252,7 +252,7 @@ namespace OA_BusinessObject
                 if (DataTable_.Rows.Count != 0)
                 {
                     _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
-                    PreviousParentID = _ID;
+                    PreviousParentID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["ParentID"].ToString().Trim());
                     Name = DataTable_.Rows[0]["Name"].ToString().Trim();
                     ParentID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["ParentID"].ToString().Trim());
                     Comment = DataTable_.Rows[0]["Comment"].ToString().Trim();
