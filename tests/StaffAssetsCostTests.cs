@@ -317,7 +317,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B12_DepartmentTreeAndPositionRulesRefuse()
+        public void B12_StaffAndPayrollRulesRefuse()
         {
             using (var demo = new DemoDatabase())
             {
@@ -372,6 +372,20 @@ namespace OA.Tests
                 DataTable over = new DataTable();
                 Assert.False(salary.CheckAALessThanJEmployees(over));
                 Assert.Equal("John Smith:25", over.Rows[0]["Name"] + ":" + over.Rows[0]["J"]);
+
+                // A default salary account keeps its name and can't be deleted.
+                SalaryAccounts account = new SalaryAccounts();
+                Assert.True(account.AddNew(db), Errors(db));
+                account.Name = "Salary payable";
+                Assert.True(account.Update(), Errors(db));
+                demo.Scalar("UPDATE OA_SalaryAccounts SET IsDefault=1 WHERE OA_SalaryAccountsID=" + account.ID);
+                Assert.True(account.Get(account.ID, db), Errors(db));
+                account.Name = "Renamed";
+                Assert.False(account.Update());
+                Assert.Equal("51239", LastError(db));
+                Assert.False(account.Delete(account.ID, db));
+                Assert.Equal("51239", LastError(db));
+                Assert.Equal("Salary payable", demo.Scalar("SELECT Name FROM OA_SalaryAccounts WHERE OA_SalaryAccountsID=" + account.ID));
             }
         }
 
