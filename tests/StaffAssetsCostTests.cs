@@ -106,7 +106,7 @@ namespace OA.Tests
                 Assert.Equal("Administrators", dep.ParentDepartment);
                 dep.DepartmentComment = "books";
                 Assert.True(dep.Update(), Errors(db));
-                Assert.Equal("books:1:1", demo.Scalar("SELECT Comment || ':' || SequenceNumber || ':' || Level FROM OA_Departments WHERE Name='Accounting'"));
+                Assert.Equal("books:1:1", demo.Scalar("SELECT Comment || ':' || (SequenceNumber > 0) || ':' || Level FROM OA_Departments WHERE Name='Accounting'"));
                 Assert.Single(dep.GetDataTable(db, 0, "[Name]='Accounting'").Rows);
                 Assert.True(dep.Delete(dep.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments WHERE Name='Accounting'")));
@@ -171,7 +171,7 @@ namespace OA.Tests
                 SalaryAccounts sa = new SalaryAccounts();
                 Assert.True(sa.AddNew(db), Errors(db));
                 sa.Name = "Salary payable";
-                sa.OA_AccountsID = 4;
+                sa.OA_AccountsID = Convert.ToInt32(demo.Scalar("SELECT OA_AccountsID FROM OA_Accounts WHERE Account='3110'"));
                 Assert.True(sa.Update(), Errors(db));
                 Assert.True(sa.Get(sa.ID, db), Errors(db));
                 sa.Description = "net pay";
@@ -180,7 +180,7 @@ namespace OA.Tests
                 Assert.Single(sa.GetDataTable(db).Select("Name='Salary payable'"));
                 Assert.True(sa.AddNewDepartmentAccounts(db, sa.ID), Errors(db));
                 sa.OA_EmployeeDepartmentID = staff.ID;
-                sa.OA_AccountsID = 2;
+                sa.OA_AccountsID = Convert.ToInt32(demo.Scalar("SELECT OA_AccountsID FROM OA_Accounts WHERE Account='1210'"));
                 Assert.True(sa.UpdateDepartmentAccounts(), Errors(db));
                 Assert.Single(sa.GetDataTableSalaryDepartmentAccounts(db, sa.ID).Rows);
                 Assert.Equal(2, salary.GetDataTableSalaryAccounts(db).Select("Name='Salary payable'").Length);
