@@ -219,6 +219,10 @@ namespace OA.Tests
                 Assert.Single(result.GetDataTable(db, 0, "[Name]='NET'").Rows);
                 Assert.True(new Tools().DBTableAddField(db, "OA_SalaryResults", "NET", "float", ""), Errors(db));
                 demo.Scalar("INSERT INTO OA_ViewFields (OA_ViewsID,SequenceNumber,Field,Description) SELECT OA_ViewsID,7,'NET','NET' FROM OA_Views WHERE ViewName='ViewOA_SalaryResults'");
+                // Payroll formulas sum and average a result over the months before the one calculated.
+                demo.Scalar("INSERT INTO OA_SalaryResults (OA_EmployeeID,Year,Month,OA_MacrosID,ReportNumber,NET) VALUES (" + emp.ID + ",2025,12,0,'1',50),(" + emp.ID + ",2026,1,0,'1',100),(" + emp.ID + ",2026,2,0,'1',200)");
+                Assert.True(salary.GetEmployeeMonthAccruedsAndResults(db, emp.ID, 2026, 3, 0, "1"), Errors(db));
+                Assert.Equal("300:350:150", salary.SUM(db, "NET") + ":" + salary.SUM(db, "NET", 3) + ":" + salary.AVARAGE(db, "NET"));
                 Assert.True(result.Delete("NET", db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryResults') WHERE name='NET'")));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResultFields WHERE Name='NET'")));
