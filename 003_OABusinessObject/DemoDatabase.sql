@@ -1430,7 +1430,8 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 -- depreciation formulas are one row a depreciation method (OA_FixedAssetsFormulaID = the method,
 -- 1 Taxation .. 6 Budgetary), which FixedAssetsFormula reads and updates but never adds, so the
 -- six rows are here (letters: see FixedAssets.Calculate; A balance cost, R liquidation value,
--- J service life, C charging months, B year coefficient, G total wear, D depreciation cost).
+-- J service life, K/L production quantity of the service life/of the charging period, M remained
+-- months, B year coefficient, C charging months, G total wear, E depreciation accrue amount).
 CREATE TABLE [OA_FixedAssetsFormula] (
   [OA_FixedAssetsFormulaID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
