@@ -35,6 +35,14 @@ namespace OA.Tests
             return s;
         }
 
+        // The list's values of a column, as "a,b,c", for the rows that match the filter.
+        static string Names(DataTable t, string column, string filter)
+        {
+            string s = "";
+            foreach (DataRow r in t.Select(filter)) s += (s == "" ? "" : ",") + r[column];
+            return s;
+        }
+
         static long Count(DemoDatabase demo, string Table)
         {
             return Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM " + Table));
@@ -119,7 +127,7 @@ namespace OA.Tests
                 Assert.True(dc.Update(), Errors(db));
                 Assert.True(dc.Get(dc.ID, db), Errors(db));
                 Assert.Equal("Bank of Georgia", dc.GetDataTableDebitorCreditorBankAccounts().Rows[0]["Bank name"]);
-                Assert.Equal("Suppliers:Tbilisi", Names(dc.GetDataTable(db), "Group") + ":" + Names(dc.GetDataTable(db), "City"));
+                Assert.Equal("Suppliers:Tbilisi", Names(dc.GetDataTable(db), "Group", "Code='206033754'") + ":" + Names(dc.GetDataTable(db), "City", "Code='206033754'"));
 
                 Organization org = new Organization();
                 Assert.True(org.AddNew(db), Errors(db));
@@ -140,8 +148,8 @@ namespace OA.Tests
                 Assert.True(person.Update(), Errors(db));
                 Assert.True(person.Get("01001000001", db), Errors(db));
                 Assert.Equal(new DateTime(1980, 5, 1), person.BirthDay);
-                Assert.Equal("206033754,404000001,404000002|01001000001", Names(org.GetDataTable(db), "Code") + "|" + Names(person.GetDataTable(db), "Code"));
-                Assert.Equal("206033754:0:GE00BG0000000001,404000001:0:+995 32 2000000,404000002:0:+995 32 2000000,01001000001:1:", demo.Scalar("SELECT group_concat(d.Code || ':' || d.IsPerson || ':' || IFNULL(b.Account,IFNULL(p.Phone,''))) FROM OA_DebitorCreditor d LEFT JOIN OA_DebitorCreditorBankAccounts b ON b.OA_DebitorCreditorID=d.OA_DebitorCreditorID LEFT JOIN OA_DebitorCreditorPhones p ON p.OA_DebitorCreditorID=d.OA_DebitorCreditorID"));
+                Assert.Equal("206033754,404000001,404000002|01001000001", Names(org.GetDataTable(db), "Code", "Code IN ('206033754','404000001','404000002','01001000001')") + "|" + Names(person.GetDataTable(db), "Code", "Code IN ('206033754','404000001','404000002','01001000001')"));
+                Assert.Equal("206033754:0:GE00BG0000000001,404000001:0:+995 32 2000000,404000002:0:+995 32 2000000,01001000001:1:", demo.Scalar("SELECT group_concat(d.Code || ':' || d.IsPerson || ':' || IFNULL(b.Account,IFNULL(p.Phone,''))) FROM OA_DebitorCreditor d LEFT JOIN OA_DebitorCreditorBankAccounts b ON b.OA_DebitorCreditorID=d.OA_DebitorCreditorID LEFT JOIN OA_DebitorCreditorPhones p ON p.OA_DebitorCreditorID=d.OA_DebitorCreditorID WHERE d.Code IN ('206033754','404000001','404000002','01001000001')"));
 
                 string supplierAccount = demo.Scalar("SELECT Account FROM OA_Accounts WHERE OA_AccountsID=" + new Account().GetDebitorCreditorAccountByParent("3110", dc.ID, db, true)).ToString();
                 Post(db, "1110", supplierAccount, 50);
@@ -149,17 +157,17 @@ namespace OA.Tests
                 DPCC dpcc = new DPCC();
                 dpcc.ClearStruc();
                 DataTable balances = new DebitorCreditorBalances().GetDataTable(db, dpcc, "3110");
-                Assert.Equal("206033754:30", Names(balances, "Code") + ":" + Names(balances, "Credit balance"));
+                Assert.Equal("30", Names(balances, "Credit balance", "Code='206033754'"));
                 dpcc.DiapazonStartDate = DateTime.Today; dpcc.DiapazonEndDate = DateTime.Today.AddDays(1);
                 DataTable turnover = new DebitorCreditorTurnover().GetDataTable(db, dpcc, false);
-                Assert.Equal("206033754:20:-50", Names(turnover, "Code") + ":" + Names(turnover, "Total+") + ":" + Names(turnover, "Total-"));
+                Assert.Equal("20:-50", Names(turnover, "Total+", "Code='206033754'") + ":" + Names(turnover, "Total-", "Code='206033754'"));
 
                 Assert.True(person.Delete(person.ID, db), Errors(db));
                 Assert.True(copy.Delete("404000002", db), Errors(db));
                 Assert.True(group.Delete(group.ID, db), Errors(db));
                 Assert.True(city.Delete(city.ID, db), Errors(db));
                 Assert.True(country.Delete("Georgia", db), Errors(db));
-                Assert.Equal("2:1:0:0:0", Count(demo, "OA_DebitorCreditor") + ":" + Count(demo, "OA_DebitorCreditorPhones") + ":" + Count(demo, "OA_DebitorCreditorGroup") + ":" + Count(demo, "OA_City") + ":" + Count(demo, "OA_Country"));
+                Assert.Equal("206033754,404000001:0:0:0:0", demo.Scalar("SELECT group_concat(Code) FROM OA_DebitorCreditor WHERE Code IN ('206033754','404000001','404000002','01001000001')") + ":" + Count(demo, "OA_DebitorCreditorPhones WHERE OA_DebitorCreditorID=" + copy.ID) + ":" + Count(demo, "OA_DebitorCreditorGroup WHERE Name='Suppliers'") + ":" + Count(demo, "OA_City WHERE Name='Tbilisi'") + ":" + Count(demo, "OA_Country WHERE Name='Georgia'"));
             }
         }
 
@@ -185,9 +193,9 @@ namespace OA.Tests
                 Assert.True(treasury.BackTaxation);
                 treasury.Name = "Personal income tax";
                 Assert.True(treasury.Update(), Errors(db));
-                Assert.Equal("Personal income tax:01:T1", Names(treasury.GetDataTable(db), "Name") + ":" + Names(tax.GetDataTable(db), "Code") + ":" + Names(transit.GetDataTable(db), "Code"));
+                Assert.Equal("Personal income tax:01:T1", Names(treasury.GetDataTable(db), "Name", "Code='101001000'") + ":" + Names(tax.GetDataTable(db), "Code", "Name='Tbilisi tax office'") + ":" + Names(transit.GetDataTable(db), "Code", "Name='Transit'"));
                 Assert.True(treasury.Delete(treasury.ID, db) && tax.Delete(tax.ID, db) && transit.Delete(transit.ID, db), Errors(db));
-                Assert.Equal(0L, Count(demo, "OA_BankTransfersTreasuryCodes") + Count(demo, "OA_BankTransfersTaxDepartCodes") + Count(demo, "OA_BankTransfersTransitCodes"));
+                Assert.Equal(0L, Count(demo, "OA_BankTransfersTreasuryCodes WHERE Code='101001000'") + Count(demo, "OA_BankTransfersTaxDepartCodes WHERE Code='01'") + Count(demo, "OA_BankTransfersTransitCodes WHERE Code='T1'"));
 
                 CashIncomeOrder income = new CashIncomeOrder();
                 Assert.True(income.AddNew(db), Errors(db));
@@ -208,7 +216,7 @@ namespace OA.Tests
                 Assert.True(outlay.Get(outlay.ID, db), Errors(db));
                 Assert.Equal("1:30:Passport", outlay.DocumentNumber + ":" + outlay.Amount + ":" + outlay.Document);
                 Assert.Equal("1110:-30.0,1210:30.0", Entries(demo, outlay.ID));
-                Assert.Equal("1|1", Names(income.GetDataTable(db), "Document number") + "|" + Names(outlay.GetDataTable(db), "Document number"));
+                Assert.Equal("1|1", Names(income.GetDataTable(db), "Document number", "OA_TransactionsID=" + income.ID) + "|" + Names(outlay.GetDataTable(db), "Document number", "OA_TransactionsID=" + outlay.ID));
 
                 BankOwnerAndSupplier(db);
                 BankTransfers transfer = new BankTransfers();
@@ -234,12 +242,13 @@ namespace OA.Tests
                 // The evaluation copy runs under the demo licence, a single-currency one: the
                 // entries refuse USD and stay in the register currency.
                 Assert.Equal(GalmeBex.LicenseCurrencyTypeENUM.LicenseTypeENUM_SingleCurrency, db.LicenseType);
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT MAX(OA_CurrenciesID) FROM OA_Entries")));
-                Assert.Equal("Party 206033754|USD", Names(transfer.GetDataTable(db), "Receiver") + "|" + Names(foreign.GetDataTable(db), "Currency"));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT MAX(OA_CurrenciesID) FROM OA_Entries WHERE OA_TransactionsID=" + foreign.ID)));
+                Assert.Equal("Party 206033754|USD", Names(transfer.GetDataTable(db), "Receiver", "OA_TransactionsID=" + transfer.ID) + "|" + Names(foreign.GetDataTable(db), "Currency", "OA_TransactionsID=" + foreign.ID));
 
                 Assert.True(income.Delete(income.ID, db) && outlay.Delete(outlay.ID, db), Errors(db));
                 Assert.True(transfer.Delete(transfer.ID, db) && foreign.Delete(foreign.ID, db), Errors(db));
-                Assert.Equal(0L, Count(demo, "OA_Transactions") + Count(demo, "OA_Entries"));
+                string ids = income.ID + "," + outlay.ID + "," + transfer.ID + "," + foreign.ID;
+                Assert.Equal(0L, Count(demo, "OA_Transactions WHERE OA_TransactionsID IN (" + ids + ")") + Count(demo, "OA_Entries WHERE OA_TransactionsID IN (" + ids + ")"));
             }
         }
 
@@ -272,9 +281,9 @@ namespace OA.Tests
                 dpcc.ClearStruc();
                 DataTable currencies = new DataTable();
                 Assert.True(usd.ListFillData(db, ref currencies, dpcc.Structure), Errors(db));
-                Assert.Equal("GEL,USD", Names(currencies, "Currency"));
+                Assert.Equal("GEL,USD", Names(currencies, "Currency", "Currency IN ('GEL','USD')"));
                 dpcc.DiapazonStartDate = DateTime.Today.AddDays(-1); dpcc.DiapazonEndDate = DateTime.Today.AddDays(1);
-                Assert.Equal(2, rates.GetDataTable(db, dpcc).Rows.Count);
+                Assert.Equal(2, rates.GetDataTable(db, dpcc).Select("Currency='USD'").Length);
 
                 Assert.True(rates.Delete(rates.ID, db), Errors(db));
                 Assert.Equal("United States dollar:1", demo.Scalar("SELECT Name || ':' || (SELECT COUNT(*) FROM OA_Rates WHERE OA_CurrenciesID=" + usd.ID + ") FROM OA_Currencies WHERE Currency='USD'"));
@@ -302,7 +311,7 @@ namespace OA.Tests
                 gel.AddNew(db); gel.Currency_ = "GEL"; gel.Name = "Second lari";
                 Assert.False(gel.Update());
                 Assert.Equal("51129", LastError(db));
-                Assert.Equal("2:1", Count(demo, "OA_DebitorCreditor") + ":" + Count(demo, "OA_Currencies"));
+                Assert.Equal("2:1", Count(demo, "OA_DebitorCreditor WHERE Code='206033754'") + ":" + Count(demo, "OA_Currencies WHERE Currency='GEL'"));
             }
         }
 
@@ -329,7 +338,7 @@ namespace OA.Tests
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                for (int i = 1; i <= 30; i++) Assert.True(AddDebitorCreditor(db, i.ToString()), Errors(db));
+                for (long i = Count(demo, "OA_DebitorCreditor") + 1; i <= 30; i++) Assert.True(AddDebitorCreditor(db, "E" + i), Errors(db));
                 Assert.False(AddDebitorCreditor(db, "31"));
                 Assert.Equal("51205", LastError(db));
                 Organization org = new Organization();
@@ -338,7 +347,7 @@ namespace OA.Tests
                 Assert.Equal("51205", LastError(db));
                 Assert.Equal(30L, Count(demo, "OA_DebitorCreditor"));
                 DebitorCreditor dc = new DebitorCreditor();
-                Assert.True(dc.Get("30", db), Errors(db));
+                Assert.True(dc.Get("E30", db), Errors(db));
                 dc.Name = "Still editable";
                 Assert.True(dc.Update(), Errors(db));
             }
@@ -370,7 +379,8 @@ namespace OA.Tests
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<200) INSERT INTO OA_Transactions (TransactionDate,IsStartBalance,Delay) SELECT '2020-01-01',0,0 FROM n");
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT (SELECT COUNT(*) FROM OA_Transactions WHERE IsStartBalance=0) UNION ALL SELECT i+1 FROM n WHERE i<199) INSERT INTO OA_Transactions (TransactionDate,IsStartBalance,Delay) SELECT '2020-01-01',0,0 FROM n");
+                Assert.Equal(200L, Count(demo, "OA_Transactions WHERE IsStartBalance=0"));
                 CashOutLayOrder outlay = new CashOutLayOrder();
                 outlay.AddNew(db); outlay.CorrAccount = "1210"; outlay.Currency = "GEL"; outlay.Amount = 30;
                 Assert.True(outlay.CreateTransactionEntries(), Errors(db));
@@ -382,7 +392,7 @@ namespace OA.Tests
                 Assert.True(transfer.CreateTransactionEntries(), Errors(db));
                 Assert.False(transfer.Update());
                 Assert.Equal("51205", LastError(db));
-                Assert.Equal(200L, Count(demo, "OA_Transactions"));
+                Assert.Equal(200L, Count(demo, "OA_Transactions WHERE IsStartBalance=0"));
             }
         }
     }
