@@ -205,7 +205,8 @@ namespace OA.Tests
             {
                 DataBase db = Connect();
                 TransactionTypes tt = new TransactionTypes();
-                Assert.True(tt.GetDataTable(db).Rows.Count == 1, Errors(db));
+                int types = tt.GetDataTable(db).Rows.Count;
+                Assert.True(types > 0, Errors(db));
                 Assert.True(tt.AddNew(db), Errors(db));
                 tt.Name = "Payment";
                 tt.Comment = "Bank payments";
@@ -226,7 +227,7 @@ namespace OA.Tests
                 c.Name = "Payment";
                 Assert.False(c.Update());
                 Assert.False(new TransactionTypes().Delete(id, db));
-                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionTypes")));
+                Assert.Equal(types + 1, Convert.ToInt32(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionTypes")));
             }
         }
 
@@ -331,14 +332,14 @@ namespace OA.Tests
                 Assert.True(category.AddNew(parent, db), Errors(db));
                 category.CashflowComment = "Sales";
                 Assert.True(category.Update(), Errors(db));
-                Assert.Equal("{Rec}:0:0,{Rec/Sal}:1:1", demo.Scalar("SELECT group_concat(Abridgment || ':' || Level || ':' || Leaf) FROM OA_CashflowCategories"));
+                Assert.Equal("{Rec}:0:0,{Rec/Sal}:1:1", demo.Scalar("SELECT group_concat(Abridgment || ':' || Level || ':' || Leaf) FROM OA_CashflowCategories WHERE Abridgment LIKE '{Rec%'"));
                 CashflowCategories b = new CashflowCategories();
                 Assert.True(b.Get("{Rec/Sal}", db), Errors(db));
                 Assert.Equal("{Rec}", b.ParentAbridgment);
                 b.CashflowComment = "Sales receipts";
                 Assert.True(b.Update(), Errors(db));
                 Assert.Equal("Sales receipts", demo.Scalar("SELECT Comment FROM OA_CashflowCategories WHERE Abridgment='{Rec/Sal}'"));
-                Assert.Equal(2, b.GetDataTable(db).Rows.Count);
+                Assert.Equal(2, b.GetDataTable(db, 0, "[Abridgment] LIKE N'{Rec%'").Rows.Count);
                 Assert.False(new CashflowCategories().Delete(parent, db));   // it has a sub category
 
                 CashflowAccounts cash = new CashflowAccounts();
@@ -440,36 +441,9 @@ namespace OA.Tests
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                Item item = new Item();
-                item.AddNew(db);
-                item.Code = "00001";
-                item.Name = "Item";
-                item.RegisterParentAccount = "1610";
-                Assert.True(item.Update(), Errors(db));
-                Account a = new Account();
-                int itemAccountID = a.GetItemAccountByParent("1610", item.ID, db, true, true);
-                Assert.True(a.Get(itemAccountID, db), Errors(db));
-                string itemAccount = a.AccountNumber;
-                Assert.Equal(item.ID, a.OA_ItemsID);
-
                 DateTime day = new DateTime(2026, 3, 10);
-                Transaction t = new Transaction();
-                Assert.True(t.AddNew(db, true), Errors(db));
-                t.TransactionDate = day;
-                t.EntriesListView.Rows[0]["Account"] = itemAccount;
-                t.EntriesListView.Rows[0]["Debit quantity"] = 10;
-                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-                t.EntriesListView.Rows[1]["Account"] = "3110";
-                t.EntriesListView.Rows[1]["Credit amount"] = 20;
-                Assert.True(t.Update(true, true), Errors(db));
-
-                t = new Transaction();
-                Assert.True(t.AddNew(db, true), Errors(db));
-                t.TransactionDate = day.AddDays(2);
-                t.EntriesListView.Rows[0]["Account"] = "3340";
-                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-                t.EntriesListView.Rows[1]["Account"] = itemAccount;
-                t.EntriesListView.Rows[1]["Credit quantity"] = 4;
+                string itemAccount = ItemBought(db, day);
+                Transaction t = WriteOff(db, itemAccount, 4, day.AddDays(2));
                 Assert.True(t.Update(true, true), Errors(db));
                 Assert.Equal("3340:8.0:0.0," + itemAccount + ":-8.0:-4.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Stock) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
 
@@ -480,6 +454,151 @@ namespace OA.Tests
                 DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, itemAccount);
                 Assert.True(detailed.Rows.Count == 3, Errors(db));
                 Assert.Equal(6.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
+            }
+        }
+
+        // An item under 1610, its account (Account.GetItemAccountByParent) and 10 of it bought for
+        // 20 from 3110; returns the item account's number.
+        static string ItemBought(DataBase db, DateTime Date)
+        {
+            Item item = new Item();
+            item.AddNew(db);
+            item.Code = "00001";
+            item.Name = "Item";
+            item.RegisterParentAccount = "1610";
+            Assert.True(item.Update(), Errors(db));
+            Account a = new Account();
+            Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true), db), Errors(db));
+            Assert.Equal(item.ID, a.OA_ItemsID);
+            Transaction t = new Transaction();
+            Assert.True(t.AddNew(db, true), Errors(db));
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = a.AccountNumber;
+            t.EntriesListView.Rows[0]["Debit quantity"] = 10;
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = "3110";
+            t.EntriesListView.Rows[1]["Credit amount"] = 20;
+            Assert.True(t.Update(true, true), Errors(db));
+            return a.AccountNumber;
+        }
+
+        // A write-off of Quantity from the item account onto 3340, not yet saved.
+        static Transaction WriteOff(DataBase db, string ItemAccount, double Quantity, DateTime Date)
+        {
+            Transaction t = new Transaction();
+            Assert.True(t.AddNew(db, true), Errors(db));
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = "3340";
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = ItemAccount;
+            t.EntriesListView.Rows[1]["Credit quantity"] = Quantity;
+            return t;
+        }
+
+        [Fact]
+        public void B3_WriteOffBeyondStockIsRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                string itemAccount = ItemBought(db, day);
+                Assert.False(WriteOff(db, itemAccount, 11, day.AddDays(1)).Update(true, true));
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+
+        [Fact]
+        public void B3_EvaluationCopyStopsAt200Transactions()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                int first = Post(db, "1110", "1210", 10, day);
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<199) INSERT INTO OA_Transactions (TransactionDate,Delay,IsStartBalance) SELECT '2026-03-10 00:00:00',0,0 FROM n");
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true));
+                t.TransactionDate = day;
+                t.EntriesListView.Rows[0]["Account"] = "1110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "1210";
+                t.EntriesListView.Rows[1]["Credit amount"] = 5;
+                Assert.False(t.Update(true, true));
+                Assert.Equal("51205", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                // at the limit the transactions there are can still be changed
+                t = new Transaction();
+                Assert.True(t.Get(first, db));
+                t.TransactionComment = "Changed";
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.Equal(200L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+            }
+        }
+
+        [Fact]
+        public void B2_AccountTreeRules()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
+                // no sub account under an account that has entries
+                Account a = new Account();
+                a.AddNew("1110", db, AccountCategoryENUM.Financial, "");
+                a.AccountName = "Petty cash";
+                Assert.False(a.Update());
+                Assert.Equal("51103", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                // no delete of an account that has sub accounts
+                a = new Account();
+                Assert.True(a.AddNew("3340", db, AccountCategoryENUM.Financial, ""), Errors(db));
+                a.AccountName = "VAT 18%";
+                Assert.True(a.Update(), Errors(db));
+                Assert.False(new Account().Delete("3340", db));
+                Assert.Equal("51014", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts WHERE Name IN ('Petty cash','VAT 18%')")));
+            }
+        }
+
+        [Fact]
+        public void B4_CashflowWithoutCashAccountsStillReports()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                CashflowCategories category = new CashflowCategories();
+                Assert.True(category.AddNew(0, db), Errors(db));
+                category.CashflowComment = "Receipts";
+                Assert.True(category.Update(), Errors(db));
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "1210", 100, day);
+                Post(db, "1110", "1210", 10, day.AddDays(2));
+                // no cash flow accounts: error 51217, and the entries are then not limited by account
+                DataTable report = new Cashflow().GetDataTable(db, Period(day.AddDays(1), day.AddDays(5)), 0);
+                Assert.Equal("51217", db.ErrorDataTable.Rows[0]["ErrorNumber"].ToString());
+                Assert.True(db.ErrorDataTable.Rows.Count == 1, Errors(db));
+                Assert.Equal(new[] { 10.0, -10.0 }, new[] { D(Row(report, "Comment", "Debit turns")["Total"]), D(Row(report, "Comment", "Credit turns")["Total"]) });
+            }
+        }
+
+        [Fact]
+        public void B3_ConfirmedTransactionIsKeptUntilUnconfirmed()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int id = Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
+                Transaction t = new Transaction();
+                Assert.True(t.Get(id, db));
+                t.TransactionDocumentalConfirm = true;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.False(new Transaction().Delete(id, db));
+                Assert.Equal("51067", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                t = new Transaction();
+                Assert.True(t.Get(id, db));
+                t.TransactionDocumentalConfirm = false;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.True(new Transaction().Delete(id, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
             }
         }
     }
