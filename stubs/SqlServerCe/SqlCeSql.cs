@@ -262,7 +262,6 @@ namespace System.Data.SqlServerCe
             return list;
         }
 
-
         private static bool IsWordChar(char c) { return char.IsLetterOrDigit(c) || c == '_' || c == '#' || c == '$'; }
 
         // The next (or previous) token that is not white space.
