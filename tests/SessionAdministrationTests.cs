@@ -79,6 +79,18 @@ namespace OA.Tests
             {
                 DataBase db = Connect();
                 int clerk = AddClerk(db);
+                TaskMenu menu = new TaskMenu();
+                foreach (string text in new[] { "Reports", "Journal" })
+                {
+                    Assert.True(menu.AddNew(0, db), Errors(db));
+                    menu.MenuText = text;
+                    Assert.True(menu.Update(), Errors(db));
+                }
+                Macros macros = new Macros();
+                Assert.True(macros.AddNew(0, db), Errors(db));
+                macros.Name = "Month end";
+                Assert.True(macros.Update(), Errors(db));
+                db = Connect();
                 Permissions permissions = new Permissions();
                 DataTable list = new DataTable(), fields = new DataTable();
                 Assert.True(permissions.ListFillData(db, ref list, ref fields), Errors(db));
@@ -87,6 +99,10 @@ namespace OA.Tests
                 int view = RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Currencies");
                 permissions.ViewListDataTable.Rows[view]["XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Currency]='GEL'\" />";
                 Assert.True(permissions.UpdateViewPermission(), Errors(db));
+                Assert.True(permissions.SetTaskPemission(RowOf(permissions.TaskListDataTable, "MenuText", "Journal")), Errors(db));
+                Assert.True(permissions.UpdateTaskPermission(), Errors(db));
+                Assert.True(permissions.SetMacrosPemission(RowOf(permissions.MacroListDataTable, "Name", "Month end")), Errors(db));
+                Assert.True(permissions.UpdateMacroPermission(), Errors(db));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_TablePermissions WHERE TableName='OA_Items' AND DenyRead=1 AND OA_UsersID=" + clerk));
 
                 DataBase session = Connect("clerk", "pw");
@@ -96,6 +112,9 @@ namespace OA.Tests
                 Assert.True(session.IsTableReadable("OA_Accounts"));
                 Assert.Equal("WHERE ([Currency]='GEL') AND (Name<>'')", session.GetViewPermission("ViewOA_Currencies", "Name<>''"));
                 Assert.False(session.IsActionEnable(ActionTypeENUM.ActionType_Addnew, "ViewOA_Items", "OA_Items"));
+                Assert.Equal("Reports", session.TaskMenu.Rows[0]["MenuText"]);
+                Assert.Equal(1, session.TaskMenu.Rows.Count);
+                Assert.Equal(0, new Macros().GetDataTable(session).Rows.Count);
             }
         }
 
@@ -187,10 +206,17 @@ namespace OA.Tests
                 diary.Done = true;
                 Assert.True(diary.Update(), Errors(db));
                 Assert.Equal(1L, Count(demo, "SELECT Done FROM OA_Diary"));
-                Assert.True(diary.AddNew_DiaryDedicatedDays(db), Errors(db));
-                diary.DiaryDedicatedDaysDate = new DateTime(2026, 1, 1);
-                Assert.True(diary.Update_DiaryDedicatedDays(), Errors(db));
-                Assert.Equal(new DateTime(2026, 1, 1), demo.Scalar("SELECT Date FROM OA_DiaryDedicatedDays"));
+                foreach (int day in new[] { 1, 2 })
+                {
+                    Assert.True(diary.AddNew_DiaryDedicatedDays(db), Errors(db));
+                    diary.DiaryDedicatedDaysDate = new DateTime(2026, 1, day);
+                    Assert.True(diary.Update_DiaryDedicatedDays(), Errors(db));
+                }
+                Assert.Equal(diaryID, diary.ID);
+                Assert.True(diary.Get_DiaryDedicatedDays(db), Errors(db));
+                Assert.Equal(2, diary.DiaryDedicatedDaysDataTable.Rows.Count);
+                Assert.True(diary.Delete_DiaryDedicatedDays(diary.IDDiaryDedicatedDays, db), Errors(db));
+                Assert.Equal(new DateTime(2026, 1, 2), demo.Scalar("SELECT Date FROM OA_DiaryDedicatedDays"));
                 Assert.Equal(1, diary.GetDataTable(db).Rows.Count);
                 Assert.True(diary.Delete(diaryID, db), Errors(db));
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Diary"));
@@ -327,6 +353,87 @@ namespace OA.Tests
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Users WHERE UserName='clerk'"));
             }
         }
+        [Fact]
+        public void B1_EvaluationCopyRefusesADatabaseOverItsLimits()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                demo.Scalar("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<31) INSERT INTO OA_DebitorCreditor (Code,Name) SELECT 'D' || i, 'Party ' || i FROM n");
+                DataBase db = new DataBase();
+                Assert.False(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""));
+                Assert.Equal(51205, db.ErrorNumber(0));
+            }
+        }
+
+        [Fact]
+        public void B15_UsersRefuseTheAdministratorsDepartmentAMismatchedPasswordAndSelfDeletion()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Users user = new Users();
+                Assert.True(user.AddNew(db), Errors(db));
+                user.UserName = "boss";
+                Assert.False(user.Update());
+                Assert.Equal(51083, db.ErrorNumber(0));
+                user.OA_DepartmentsID = 2;
+                user.Password = "a";
+                user.ConfirmPassword = "b";
+                Assert.False(user.Update());
+                Assert.Equal(51082, db.ErrorNumber(1));
+                Assert.False(user.Delete("sa", db));
+                Assert.Equal(51084, db.ErrorNumber(2));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Users"));
+            }
+        }
+
+        [Fact]
+        public void B15_OperationPeriodOfAUserBindsItsDatesAndItsChanges()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                OperPeriods period = new OperPeriods();
+                period.OA_UsersID = AddClerk(db);
+                Assert.True(period.AddNew(db), Errors(db));
+                period.Type = "M";
+                Assert.True(period.Update(), Errors(db));
+
+                DataBase session = Connect("clerk", "pw");
+                OperationPeriod check = new OperationPeriod();
+                Assert.True(check.CheckDate(DateTime.Now, session), Errors(session));
+                Assert.False(check.CheckDate(DateTime.Now.AddMonths(-2), session));
+                Assert.Equal(51071, session.ErrorNumber(0));
+                Assert.True(period.Get(period.ID, session), Errors(session));
+                period.Type = "U";
+                Assert.False(period.Update());
+                Assert.Equal(51072, session.ErrorNumber(1));
+                Assert.Equal("M", demo.Scalar("SELECT Type FROM OA_OperPeriods WHERE OA_UsersID=" + period.OA_UsersID));
+            }
+        }
+
+        [Fact]
+        public void B16_RecalculationRefusesEntriesOfConfirmedDocuments()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Transaction t = new Transaction();
+                t.AddNew(db, true);
+                t.TransactionDate = new DateTime(2026, 1, 10);
+                t.TransactionDocumentalConfirm = true;
+                t.EntriesListView.Rows[0]["Account"] = "1110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "1210";
+                t.EntriesListView.Rows[1]["Credit amount"] = 50;
+                Assert.True(t.Update(true, true), Errors(db));
+                DPCC period = new DPCC { DiapazonStartDate = new DateTime(2026, 1, 1), DiapazonEndDate = new DateTime(2026, 2, 1) };
+                new Recalculate().Equivalents(db, period, "1");
+                Assert.Equal(51173, db.ErrorNumber(0));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate Equivalens'"));
+            }
+        }
+
         // HASP_Tools is internal to GalmeBex and the evaluation copy never calls it, so the test
         // reaches its HASP_Detect by reflection, as DORVOTRO_Tools.HASP_Detect would for a licensed copy.
         static bool HaspDetect(bool IsLocal, string IPAddress, out string Error)
