@@ -338,6 +338,8 @@ namespace OA.Tests
                 Assert.Single(user.GetDataTable(db).Select("UserName='clerk'"));
                 DataBase session = Connect("clerk", "pw");
                 Assert.Equal(DemoDatabase.Path_, session.DatabaseName);
+                Assert.Equal("clerk", new Users().GetDataTable(session).Rows[0]["UserName"]);
+                Assert.Single(new Users().GetDataTable(session).Rows);
                 Users self = new Users();
                 Assert.True(self.Get("clerk", session), Errors(session));
                 self.Password = self.ConfirmPassword = "new";
@@ -395,7 +397,9 @@ namespace OA.Tests
                 Assert.Equal("Reports", menu.Parent);
                 Assert.Equal(2, menu.GetDataTable(db).Rows.Count);
                 Assert.Equal(2, Connect().TaskMenu.Rows.Count);
+                Assert.False(new TaskMenu().Delete(parent, db));
                 Assert.True(menu.Delete(menu.ID, db), Errors(db));
+                Assert.True(menu.Delete(parent, db), Errors(db));
                 Assert.True(macros.Delete(macros.ID, db), Errors(db));
                 Assert.True(user.Delete("clerk", db), Errors(db));
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Users WHERE UserName='clerk'"));
