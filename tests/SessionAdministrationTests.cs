@@ -10,10 +10,11 @@ namespace OA.Tests
 {
     public class SessionAdministrationTests
     {
-        static DataBase Connect(string User = "sa", string Password = "", bool ReadTaskNames = true)
+        // Connects as Form1 does, reading the task menu too.
+        static DataBase Connect(string User = "sa", string Password = "")
         {
             DataBase db = new DataBase();
-            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, User, Password, ReadTaskNames, true, 0x0FFB, 0, false, false, ""), Errors(db));
+            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, User, Password, true, true, 0x0FFB, 0, false, false, ""), Errors(db));
             return db;
         }
 
@@ -56,6 +57,7 @@ namespace OA.Tests
                 Assert.Equal(51017, refused.ErrorNumber(0));
             }
         }
+
         // Users are added only below the administrators' own department (Users.CheckProperties).
         static int AddDepartment(DataBase db)
         {
@@ -66,11 +68,11 @@ namespace OA.Tests
             return department.ID;
         }
 
-        static int AddClerk(DataBase db, string Name = "clerk")
+        static int AddClerk(DataBase db)
         {
             Users user = new Users();
             Assert.True(user.AddNew(db), Errors(db));
-            user.UserName = Name;
+            user.UserName = "clerk";
             user.Password = user.ConfirmPassword = "pw";
             user.OA_DepartmentsID = AddDepartment(db);
             Assert.True(user.Update(), Errors(db));
