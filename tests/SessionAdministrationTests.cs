@@ -10,7 +10,7 @@ namespace OA.Tests
 {
     public class SessionAdministrationTests
     {
-        // Connects as Form1 does, reading the task menu too.
+        // Connects on the SQL Server Compact path and reads the task menu too.
         static DataBase Connect(string User = "sa", string Password = "")
         {
             DataBase db = new DataBase();
@@ -369,6 +369,8 @@ namespace OA.Tests
                 parameters.ComboButtonListItemsCount = 20;
                 Assert.True(parameters.Update(), Errors(db));
                 Assert.Equal(20L, Count(demo, "SELECT ComboButtonListItemsCount FROM OA_Parameters"));
+                Assert.True(parameters.ClearLog(db), Errors(db));
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='LogIn'"));
 
                 Log log = new Log();
                 log.AddNew(db, "Test", "A comment", "Tests", "OA_Users");
