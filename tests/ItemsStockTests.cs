@@ -131,6 +131,7 @@ namespace OA.Tests
             items.Rows[0]["Quantity"] = Quantity;
             items.Rows[0]["Price"] = Price;
             items.Rows[0]["VATRate"] = 18;
+            items.Rows[0]["Supplier item code"] = "S-" + ItemID;
             Assert.True(op.CreateTransactionEntries(), Errors(db));
             Assert.True(op.Update(), Errors(db));
             return op.ID;
@@ -266,9 +267,10 @@ namespace OA.Tests
                 op.SellerCode = "206033754";
                 DataTable items = op.GetDataTableItems();
                 items.Rows.Add();
-                items.Rows[0]["OA_ItemsID"] = item;
+                // The supplier's own code finds the item and its last price from that supplier.
+                items.Rows[0]["Supplier item code"] = "S-" + item;
+                Assert.Equal(item + " 2", items.Rows[0]["OA_ItemsID"] + " " + items.Rows[0]["Price"]);
                 items.Rows[0]["Quantity"] = 3;
-                items.Rows[0]["Price"] = 2;
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
