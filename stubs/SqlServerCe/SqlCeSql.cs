@@ -235,13 +235,17 @@ namespace System.Data.SqlServerCe
                 }
                 else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
                 {
-                    while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '.')) i++;
-                    // A number run straight into a word ("...<>0AND ...") is two tokens for SQL
-                    // Server; SQLite needs the space.
-                    Match m = NumberThenWord.Match(sql.Substring(start, i - start));
-                    if (m.Success) i = start + m.Groups[1].Length;
+                    // a number ends where its digits do (0AND reads as 0 AND, as SQL Server reads it);
+                    // 0x... binary and 1E5 exponents stay whole
+                    if (c == '0' && i + 1 < n && (sql[i + 1] == 'x' || sql[i + 1] == 'X')) { i += 2; while (i < n && Uri.IsHexDigit(sql[i])) i++; }
+                    else
+                    {
+                        while (i < n && (char.IsDigit(sql[i]) || sql[i] == '.')) i++;
+                        if (i + 1 < n && (sql[i] == 'e' || sql[i] == 'E') && (char.IsDigit(sql[i + 1]) || ((sql[i + 1] == '-' || sql[i + 1] == '+') && i + 2 < n && char.IsDigit(sql[i + 2]))))
+                            for (i += 2; i < n && char.IsDigit(sql[i]); ) i++;
+                    }
                     list.Add(new Tok(K.Num, sql.Substring(start, i - start)));
-                    if (m.Success) list.Add(new Tok(K.Space, " "));
+                    if (i < n && IsWordChar(sql[i])) list.Add(new Tok(K.Space, " "));
                 }
                 else if (IsWordChar(c))
                 {
@@ -258,7 +262,6 @@ namespace System.Data.SqlServerCe
             return list;
         }
 
-        private static readonly Regex NumberThenWord = new Regex(@"^((?>0[xX][0-9A-Fa-f]+|\d*\.?\d+(?:[eE][+-]?\d+)?))([A-Za-z_].*)$");
 
         private static bool IsWordChar(char c) { return char.IsLetterOrDigit(c) || c == '_' || c == '#' || c == '$'; }
 
@@ -350,6 +353,7 @@ namespace System.Data.SqlServerCe
                 }
             }
 
+            NestedJoins(t);
             Statements(t, connection);
 
             var sb = new StringBuilder(sql.Length + 16);
@@ -385,6 +389,31 @@ namespace System.Data.SqlServerCe
                 else if (depth == 0 && (t[j].IsSym(";") || t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT"))) { end = j; break; }
             }
             t.Insert(end, new Tok(K.Word, " LIMIT " + count + " "));
+        }
+
+        // A JOIN B JOIN C ON c2 ON c1 (the ONs closing the inner joins first) -> A JOIN (B JOIN C ON c2) ON c1.
+        // A JOIN met while an earlier JOIN of the same level still waits for its ON nests in its right side.
+        private static void NestedJoins(List<Tok> t)
+        {
+            var open = new List<List<int[]>> { new List<int[]>() }; // per level: {right side start, nested}
+            for (int i = 0; i < t.Count; i++)
+            {
+                List<int[]> level = open[open.Count - 1];
+                if (t[i].IsSym("(")) open.Add(new List<int[]>());
+                else if (t[i].IsSym(")")) { if (open.Count > 1) open.RemoveAt(open.Count - 1); }
+                else if (t[i].Is("JOIN") && !At(t, Prev(t, i), "CROSS"))
+                {
+                    if (level.Count > 0) level[level.Count - 1][1] = 1;
+                    level.Add(new[] { Next(t, i), 0 });
+                }
+                else if (t[i].Is("ON") && level.Count > 0)
+                {
+                    int[] join = level[level.Count - 1];
+                    level.RemoveAt(level.Count - 1);
+                    if (join[1] == 1 && join[0] < t.Count) { t[join[0]].Text = "(" + t[join[0]].Text; t[i].Text = ") " + t[i].Text; }
+                }
+                else if (t[i].Is("SELECT") || t[i].Is("WHERE") || t[i].Is("GROUP") || t[i].Is("ORDER") || t[i].Is("UNION")) level.Clear();
+            }
         }
 
         // Statement forms: DELETE without FROM, INSERT with DEFAULT values, identity reseed.
