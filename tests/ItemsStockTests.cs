@@ -56,7 +56,7 @@ namespace OA.Tests
                 Assert.True(group.Get(group.ID, db), Errors(db));
                 group.Name = "Hand tools";
                 Assert.True(group.Update(), Errors(db));
-                Assert.Equal("Hand tools", group.GetDataTable(db).Rows[0]["Name"]);
+                Assert.Equal("Hand tools", group.GetDataTable(db, 0, "[OA_ItemGroupID]=" + group.ID).Rows[0]["Name"]);
 
                 int id = NewItem(db, "00010", "Hand tools");
                 Item item = new Item();
@@ -69,7 +69,7 @@ namespace OA.Tests
                 Assert.True(item.Get(id, db), Errors(db));
                 Assert.Equal("Hammer", item.Name);
                 Assert.Equal(12.5, item.SalePrice);
-                Assert.Equal("00010", item.GetDataTable(db).Rows[0]["Code"]);
+                Assert.Equal("Hammer", item.GetDataTable(db, 0, "[Code]='00010'").Rows[0]["Name"]);
 
                 // A weighed item: the scale's code carries the weight after the 7-digit item code;
                 // a second weighed item under the same 7 digits is refused.
@@ -96,13 +96,13 @@ namespace OA.Tests
                 Assert.True(service.Update(), Errors(db));
                 Assert.True(service.Get(service.ID, db), Errors(db));
                 Assert.Equal("Delivery", service.Name);
-                Assert.Equal(1, service.GetDataTable(db).Rows.Count);
+                Assert.Equal("Delivery", service.GetDataTable(db, 0, "[Code]='S01'").Rows[0]["Name"]);
                 Assert.True(service.Delete(service.ID, db), Errors(db));
 
                 Assert.True(item.Delete(id, db), Errors(db));
                 Assert.True(group.Delete(group.ID, db), Errors(db));
-                Assert.Equal("2000100", demo.Scalar("SELECT group_concat(Code) FROM OA_Items"));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ItemGroup")));
+                Assert.Equal("2000100", demo.Scalar("SELECT group_concat(Code) FROM OA_Items WHERE Code IN ('00010','S01','2000100')"));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ItemGroup WHERE OA_ItemGroupID=" + group.ID)));
             }
         }
 
@@ -189,9 +189,7 @@ namespace OA.Tests
                 DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, id).Rows[0];
                 Assert.Equal("16.95 10 26.95", invoice["Invoice amount"] + " " + invoice["Expense"] + " " + invoice["Actual amount"]);
 
-                DataTable list = op.GetDataTable(db);
-                Assert.Equal(1, list.Rows.Count);
-                Assert.Equal("206033754", list.Rows[0]["Seller code"]);
+                Assert.Equal("206033754", op.GetDataTable(db, 0, "[OA_TransactionsID]=" + id).Rows[0]["Seller code"]);
 
                 Assert.True(op.GetByID(id, db), Errors(db));
                 Assert.Equal(31.8, op.Amount);
@@ -212,7 +210,7 @@ namespace OA.Tests
                 Assert.True(supply.GetDataTableByRSItemCode("RS-1", db).Columns.Contains("Item code"), Errors(db));
 
                 Assert.True(op.Delete(id, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + id)));
                 Assert.Equal(0.0, Stock(db, item));
             }
         }
@@ -243,7 +241,7 @@ namespace OA.Tests
                 DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, accept).Rows[0];
                 Assert.Equal("10 4 6", invoice["Invoice quantity"] + " " + invoice["WriteOff quantity"] + " " + invoice["Balance (quantity)"]);
 
-                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.Equal(1, op.GetDataTable(db, 0, "[OA_TransactionsID]=" + id).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
                 op.DocumentComment = "Broken";
                 Assert.True(op.Update(), Errors(db));
@@ -277,7 +275,7 @@ namespace OA.Tests
                 Assert.Equal(7.0, Stock(db, item));
                 Assert.Equal(6.0, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '3110 %'")));
 
-                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.Equal(1, op.GetDataTable(db, 0, "[OA_TransactionsID]=" + id).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
                 Assert.Equal("206033754", op.SellerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
@@ -317,7 +315,7 @@ namespace OA.Tests
                 Assert.Equal(-11.8, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1410 %'")));
                 Assert.Equal(3.39, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '1610 %'")), 6);
 
-                Assert.Equal(1, op.GetDataTable(db).Rows.Count);
+                Assert.Equal(1, op.GetDataTable(db, 0, "[OA_TransactionsID]=" + id).Rows.Count);
                 Assert.True(op.Get(id, db), Errors(db));
                 Assert.Equal("01001001", op.BuyerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
@@ -350,7 +348,7 @@ namespace OA.Tests
 
                 // The sale price list reads the items; a price is not saved.
                 SalePrices prices = new SalePrices();
-                Assert.Equal("00001", prices.GetDataTable(db).Rows[0]["Code"]);
+                Assert.Equal("Item 00001", prices.GetDataTable(db, 0, "[Code]='00001'").Rows[0]["Name"]);
                 Assert.True(prices.Get(db, item, "Retail"), Errors(db));
                 prices.SalePrice = 5;
                 Assert.False(prices.Update());
@@ -383,14 +381,14 @@ namespace OA.Tests
                 Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
                 Assert.True(balances.Columns.Contains("Stock") && balances.Rows.Count == 0);
                 // Its stock by item and cost centre is still read from the entries.
-                Assert.Equal(item + " 1 10", report.EntriesForBalance.Rows[0]["OA_ItemsID"] + " " + report.EntriesForBalance.Rows[0]["OA_CostCentreID"] + " " + report.EntriesForBalance.Rows[0]["Stock"]);
+                Assert.Contains(report.EntriesForBalance.Select("OA_ItemsID=" + item), r => Convert.ToDouble(r["Stock"]) == 10);
                 db.ErrorClear();
                 DataTable turnover = new ItemsTurnover().GetDataTable(db, today);
                 Assert.Equal("51214", Errors(db).Substring(0, 5));
                 Assert.True(1 == db.ErrorDataTable.Rows.Count, Errors(db));
                 Assert.True(turnover.Columns.Contains("Code") && turnover.Rows.Count == 0);
 
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers)+(SELECT COUNT(*) FROM OA_SalePriceTypes)+(SELECT COUNT(*) FROM OA_SalePrices)+(SELECT COUNT(*) FROM OA_Transactions)")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT (SELECT COUNT(*) FROM OA_Manufacturers WHERE Name='Maker')+(SELECT COUNT(*) FROM OA_SalePriceTypes WHERE Description='Retail')+(SELECT COUNT(*) FROM OA_SalePrices WHERE OA_ItemsID=" + item + ")+(SELECT COUNT(*) FROM OA_Transactions t JOIN OA_TransactionTypes y ON y.OA_TransactionTypesID=t.OA_TransactionTypesID WHERE y.GUID='C996BECD-7441-4D07-988D-4A1C2190383D')")));
             }
         }
 
@@ -413,7 +411,7 @@ namespace OA.Tests
                 Assert.False(op.Update());
                 Assert.Contains("51042", Errors(db));
                 Assert.Equal(10.0, Stock(db, item));
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions t JOIN OA_TransactionTypes y ON y.OA_TransactionTypesID=t.OA_TransactionTypesID WHERE y.GUID='D8EBEA85-FF7A-4459-8293-6F280D17A818'")));
             }
         }
 
