@@ -1189,26 +1189,22 @@ SELECT [OA_ViewsID],[F],[N],[D],'','','',0,0,0 FROM [OA_Views],
  (SELECT 'OA_ItemsID' AS [F],1 AS [N],'OA_ItemsID' AS [D] UNION ALL SELECT 'Code',2,'Code' UNION ALL SELECT 'Name',3,'Name')
  WHERE [ViewName]='ViewOA_Items';
 
-
-
 -- Write-off operations: transaction type, options and expense account 7110.
 INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
 ('7110','Cost of goods written off','',0,0,1,0,0,0,0,0,0);
 INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
 ('Write off operation','D8EBEA85-FF7A-4459-8293-6F280D17A818',1,'');
 INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES (NULL,'Write off operations',NULL,NULL);
-INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) VALUES
-((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Expense account for item write off','7110'),
-((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Expense account for fixed asset write off','7110'),
-((SELECT MAX([OA_SystemOptionsID]) FROM [OA_SystemOptions] WHERE [SectionName]='Write off operations'),NULL,'Always reflect information in accounting entries after performing a managerial operation','True');
+INSERT INTO [OA_SystemOptions] ([ParentID],[SectionName],[KeyName],[ValueString]) SELECT [OA_SystemOptionsID],NULL,[K],[V] FROM [OA_SystemOptions],
+ (SELECT 'Expense account for item write off' AS [K],'7110' AS [V] UNION ALL SELECT 'Expense account for fixed asset write off','7110'
+  UNION ALL SELECT 'Always reflect information in accounting entries after performing a managerial operation','True')
+ WHERE [SectionName]='Write off operations';
 
 INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) VALUES
 ('ViewOA_WriteOffOperations','OA_Transactions','Write off operations',
  'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[CC].[Name] AS [Cost centre],[A1].[Account] AS [Expense account for item write off],[A2].[Account] AS [Expense account for fixed asset write off],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseForWriteOffAccountsID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_ExpenseAccountForFixedAssetWriteOffID] WHERE [OA_TransactionTypes].[GUID]=''D8EBEA85-FF7A-4459-8293-6F280D17A818'''),
 ('ViewOA_WriteOffOperationItems','OA_ManagerialEntries','Write off operation items',
  'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
-
-
 
 -- Return to supplier operations: transaction type, options; the price difference goes to 7120.
 INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
@@ -1228,8 +1224,6 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_ReturnToSupplierOperationItems','OA_ManagerialEntries','Return to supplier operation items',
  (SELECT [ViewDeclaration] FROM [OA_Views] WHERE [ViewName]='ViewOA_AcceptOperationItems'));
 
-
-
 -- Return from customer operations: transaction type, options, buyers' account 1410, revenue 6110.
 INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
 ('1410','Receivables from buyers','',0,0,1,0,0,0,0,0,0),
@@ -1248,8 +1242,6 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
  'SELECT [OA_Transactions].[OA_TransactionsID],[OA_Transactions].[DocumentDate] AS [Document date],[OA_Transactions].[NumericDocumentNumber] AS [Document number],[OA_Transactions].[DocumentalConfirm] AS [Documental confirm],[B].[Code] AS [Buyer code],[B].[Name] AS [Buyer name],[R].[Code] AS [Receiver code],[R].[Name] AS [Receiver name],[CC].[Name] AS [Cost centre],[C].[Currency],[A1].[Account] AS [Parent account for a buyer],[A2].[Account] AS [Income account for equalize],[A3].[Account] AS [Incomes account for zero VAT return],[A4].[Account] AS [Incomes account for untaxed return],[A5].[Account] AS [Returned good loss account],[A6].[Account] AS [Payed VAT account],[A7].[Account] AS [Payed excise account],[OA_Transactions].[Amount],[OA_Transactions].[VAT],[OA_Transactions].[Excise],[OA_Transactions].[DocumentComment] AS [Comment] FROM [OA_Transactions] LEFT JOIN [OA_TransactionTypes] ON [OA_TransactionTypes].[OA_TransactionTypesID]=[OA_Transactions].[OA_TransactionTypesID] LEFT JOIN [OA_DebitorCreditor] AS [B] ON [B].[OA_DebitorCreditorID]=[OA_Transactions].[BuyerID] LEFT JOIN [OA_DebitorCreditor] AS [R] ON [R].[OA_DebitorCreditorID]=[OA_Transactions].[ReceiverID] LEFT JOIN [OA_CostCentre] AS [CC] ON [CC].[OA_CostCentreID]=[OA_Transactions].[OA_CostCentreID] LEFT JOIN [OA_Currencies] AS [C] ON [C].[OA_CurrenciesID]=[OA_Transactions].[OA_CurrenciesID] LEFT JOIN [OA_Accounts] AS [A1] ON [A1].[OA_AccountsID]=[OA_Transactions].[OA_ParentAccountForBuyerID] LEFT JOIN [OA_Accounts] AS [A2] ON [A2].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForEqualizeID] LEFT JOIN [OA_Accounts] AS [A3] ON [A3].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForZeroVATID] LEFT JOIN [OA_Accounts] AS [A4] ON [A4].[OA_AccountsID]=[OA_Transactions].[OA_IncomeAccountForUntaxedID] LEFT JOIN [OA_Accounts] AS [A5] ON [A5].[OA_AccountsID]=[OA_Transactions].[OA_ReturnedGoodLossAccountID] LEFT JOIN [OA_Accounts] AS [A6] ON [A6].[OA_AccountsID]=[OA_Transactions].[OA_PayedVATAccountID] LEFT JOIN [OA_Accounts] AS [A7] ON [A7].[OA_AccountsID]=[OA_Transactions].[OA_PayedExciseAccountID] WHERE [OA_TransactionTypes].[GUID]=''D535E216-9A2E-4049-AF77-70B03859F948'''),
 ('ViewOA_ReturnFromCustomerOperationItems','OA_ManagerialEntries','Return from customer operation items',
  'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[UnitPrimeCost] AS [Unit prime cost],[M].[PrimeCost] AS [Prime cost],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID],[M].[ItemCode] AS [RS item code],[M].[Item] AS [RS item name],[M].[Unit] AS [RS item unit],[M].[RSItemVATType] AS [RS item VAT type] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
-
-
 
 -- Orders of transfers (between cost centres): transaction type and views.
 INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
