@@ -431,5 +431,40 @@ namespace OA.Tests
                 Assert.Equal(30L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Items")));
             }
         }
+
+        [Fact]
+        public void AcceptedBoxesAreStockedInTheItemsRegisterUnit()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                demo.Scalar("INSERT INTO OA_StockUnits (Unit) VALUES ('box')");
+                Item item = new Item();
+                Assert.True(item.AddNew(db), Errors(db));
+                item.Code = "00001";
+                item.Name = "Nails";
+                item.RegisterParentAccount = "1610";
+                DataRow box = item.ItemUnitsView.NewRow();
+                item.ItemUnitsView.Rows.Add(box);
+                box["Related unit"] = "box";
+                box["Measure"] = 10;            // 1 box = 10 pcs
+                Assert.True(item.Update(), Errors(db));
+                Assert.Equal(10.0, Convert.ToDouble(demo.Scalar("SELECT StockRegisterRate FROM OA_ItemStockUnits WHERE OA_ItemsID=" + item.ID)));
+
+                NewParty(db, "206033754");
+                AcceptOperation op = new AcceptOperation();
+                Assert.True(op.AddNew(db), Errors(db));
+                op.SellerCode = "206033754";
+                DataTable items = op.GetDataTableItems();
+                items.Rows.Add(items.NewRow());
+                items.Rows[0]["OA_ItemsID"] = item.ID;
+                items.Rows[0]["Unit"] = "box";
+                items.Rows[0]["Quantity"] = 2;
+                items.Rows[0]["Price"] = 11.8;
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                Assert.Equal(20.0, Stock(db, item.ID));
+            }
+        }
     }
 }
