@@ -246,7 +246,15 @@ namespace OA.Tests
                 op.DocumentComment = "Broken";
                 Assert.True(op.Update(), Errors(db));
                 Assert.Equal("Broken", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
-                Assert.True(op.Delete(id, db), Errors(db));
+
+                // A copy as a new document, numbered next, takes 4 more.
+                WriteOffOperation copy = new WriteOffOperation();
+                Assert.True(copy.Duplicate(db, id), Errors(db));
+                Assert.True(copy.CreateTransactionEntries() && copy.Update(), Errors(db));
+                Assert.Equal("1 2", op.DocumentNumber + " " + copy.DocumentNumber);
+                Assert.Equal(2.0, Stock(db, item));
+
+                Assert.True(op.Delete(id, db) && copy.Delete(copy.ID, db), Errors(db));
                 Assert.Equal(10.0, Stock(db, item));
             }
         }
