@@ -123,7 +123,7 @@ namespace OA.Tests
             AcceptOperation op = new AcceptOperation();
             Assert.True(op.AddNew(db), Errors(db));
             op.SellerCode = "206033754";
-            // A minute back: stock is read up to a later document's date, to the second.
+            // A minute back: a later document reads the stock up to its own date, in whole seconds.
             op.DocumentDate = DateTime.Now.AddMinutes(-1);
             DataTable items = op.GetDataTableItems();
             items.Rows.Add();
@@ -235,7 +235,7 @@ namespace OA.Tests
                 int id = op.ID;
                 Assert.Equal(6.0, Stock(db, item));
                 // At cost: 4 of the 10 accepted for 16.95 net of VAT.
-                Assert.Equal(6.78, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.Account='7110'")));
+                Assert.Equal(6.78, Convert.ToDouble(demo.Scalar("SELECT SUM(e.Amount) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE a.Account='7110' AND e.OA_TransactionsID=" + id)));
 
                 // The accepted invoice line, and what FIFO has taken from it.
                 DataRow invoice = new InvoiceItemsAndExpenses().GetDataTable(db, accept).Rows[0];
