@@ -362,8 +362,14 @@ namespace OA.Tests
                 Assert.False(prices.Update());
                 Assert.Equal("51214", LastError(db));
 
+                CostCentre shop = new CostCentre();
+                Assert.True(shop.AddNew(1, db), Errors(db));
+                shop.CostCentreName = "Shop";
+                Assert.True(shop.Update(), Errors(db));
                 OrdersOfTransfers order = new OrdersOfTransfers();
                 Assert.True(order.AddNew(db), Errors(db));
+                order.CostCentreTo = "Shop";
+                Assert.Equal(shop.ID, order.ToOA_CostCentreID);
                 DataTable items = order.GetDataTableItems();
                 items.Rows.Add();
                 items.Rows[0]["OA_ItemsID"] = item;
