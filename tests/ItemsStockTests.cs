@@ -309,13 +309,13 @@ namespace OA.Tests
                 items.Rows[0]["OA_ItemsID"] = item;
                 items.Rows[0]["Quantity"] = 2;
                 items.Rows[0]["Price"] = 5.9;
-                // The subscribed handler is asked before prime costs are reset (they come from the
-                // stock report, which the evaluation copy refuses, so the cost is given here).
+                // The subscribed handler is asked, then the prime cost comes from the stock's
+                // balance: 16.95 for 10.
                 PrimeCostChangingReasonENUM reason = 0;
                 op.BeforeReturnFromCustomerResetPrices += (sender, e) => reason = e.ResetPrimeCostReason;
                 op.SetNewPrimeCosts(PrimeCostChangingReasonENUM.ResetPrimeCostReason_DocumentDate);
                 Assert.Equal(PrimeCostChangingReasonENUM.ResetPrimeCostReason_DocumentDate, reason);
-                items.Rows[0]["Unit prime cost"] = 1.695;
+                Assert.Equal(1.695, Convert.ToDouble(items.Rows[0]["Unit prime cost"]), 8);
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
