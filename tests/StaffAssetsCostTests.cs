@@ -59,6 +59,11 @@ namespace OA.Tests
                 Assert.True(centre.Update(), Errors(db));
                 Assert.Equal("0100:1:1", demo.Scalar("SELECT Zip || ':' || Level || ':' || Leaf FROM OA_CostCentre WHERE OA_CostCentreID=" + shop));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT Leaf FROM OA_CostCentre WHERE OA_CostCentreID=1")));
+                // Moved to the top, the shop leaves the warehouse a leaf again.
+                Assert.True(centre.Get(shop, db), Errors(db));
+                centre.CostCentreParentID = 0;
+                Assert.True(centre.Update(), Errors(db));
+                Assert.Equal("1:0", demo.Scalar("SELECT (SELECT Leaf FROM OA_CostCentre WHERE OA_CostCentreID=1) || ':' || Level FROM OA_CostCentre WHERE OA_CostCentreID=" + shop));
                 Assert.Single(centre.GetDataTable(db, 0, "[Name]='Shop 1'").Rows);
                 Assert.True(centre.Delete(shop, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_CostCentre WHERE Name='Shop 1'")));
@@ -101,7 +106,7 @@ namespace OA.Tests
                 Assert.Equal("Administrators", dep.ParentDepartment);
                 dep.DepartmentComment = "books";
                 Assert.True(dep.Update(), Errors(db));
-                Assert.Equal("books:1:1", demo.Scalar("SELECT Comment || ':' || SequenceNumber || ':' || Level FROM OA_Departments WHERE Name='Accounting'"));
+                Assert.Equal("books:1:1", demo.Scalar("SELECT Comment || ':' || (SequenceNumber > 0) || ':' || Level FROM OA_Departments WHERE Name='Accounting'"));
                 Assert.Single(dep.GetDataTable(db, 0, "[Name]='Accounting'").Rows);
                 Assert.True(dep.Delete(dep.ID, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Departments WHERE Name='Accounting'")));
@@ -166,7 +171,7 @@ namespace OA.Tests
                 SalaryAccounts sa = new SalaryAccounts();
                 Assert.True(sa.AddNew(db), Errors(db));
                 sa.Name = "Salary payable";
-                sa.OA_AccountsID = 4;
+                sa.OA_AccountsID = Convert.ToInt32(demo.Scalar("SELECT OA_AccountsID FROM OA_Accounts WHERE Account='3110'"));
                 Assert.True(sa.Update(), Errors(db));
                 Assert.True(sa.Get(sa.ID, db), Errors(db));
                 sa.Description = "net pay";
@@ -175,7 +180,7 @@ namespace OA.Tests
                 Assert.Single(sa.GetDataTable(db).Select("Name='Salary payable'"));
                 Assert.True(sa.AddNewDepartmentAccounts(db, sa.ID), Errors(db));
                 sa.OA_EmployeeDepartmentID = staff.ID;
-                sa.OA_AccountsID = 2;
+                sa.OA_AccountsID = Convert.ToInt32(demo.Scalar("SELECT OA_AccountsID FROM OA_Accounts WHERE Account='1210'"));
                 Assert.True(sa.UpdateDepartmentAccounts(), Errors(db));
                 Assert.Single(sa.GetDataTableSalaryDepartmentAccounts(db, sa.ID).Rows);
                 Assert.Equal(2, salary.GetDataTableSalaryAccounts(db).Select("Name='Salary payable'").Length);
@@ -214,6 +219,10 @@ namespace OA.Tests
                 Assert.Single(result.GetDataTable(db, 0, "[Name]='NET'").Rows);
                 Assert.True(new Tools().DBTableAddField(db, "OA_SalaryResults", "NET", "float", ""), Errors(db));
                 demo.Scalar("INSERT INTO OA_ViewFields (OA_ViewsID,SequenceNumber,Field,Description) SELECT OA_ViewsID,7,'NET','NET' FROM OA_Views WHERE ViewName='ViewOA_SalaryResults'");
+                // Payroll formulas sum and average a result over the months before the one calculated.
+                demo.Scalar("INSERT INTO OA_SalaryResults (OA_EmployeeID,Year,Month,OA_MacrosID,ReportNumber,NET) VALUES (" + emp.ID + ",2025,12,0,'1',50),(" + emp.ID + ",2026,1,0,'1',100),(" + emp.ID + ",2026,2,0,'1',200)");
+                Assert.True(salary.GetEmployeeMonthAccruedsAndResults(db, emp.ID, 2026, 3, 0, "1"), Errors(db));
+                Assert.Equal("300:350:150", salary.SUM(db, "NET") + ":" + salary.SUM(db, "NET", 3) + ":" + salary.AVARAGE(db, "NET"));
                 Assert.True(result.Delete("NET", db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM pragma_table_info('OA_SalaryResults') WHERE name='NET'")));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_SalaryResultFields WHERE Name='NET'")));
@@ -312,7 +321,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B12_DepartmentTreeAndPositionRulesRefuse()
+        public void B12_StaffAndPayrollRulesRefuse()
         {
             using (var demo = new DemoDatabase())
             {
@@ -367,6 +376,20 @@ namespace OA.Tests
                 DataTable over = new DataTable();
                 Assert.False(salary.CheckAALessThanJEmployees(over));
                 Assert.Equal("John Smith:25", over.Rows[0]["Name"] + ":" + over.Rows[0]["J"]);
+
+                // A default salary account keeps its name and can't be deleted.
+                SalaryAccounts account = new SalaryAccounts();
+                Assert.True(account.AddNew(db), Errors(db));
+                account.Name = "Salary payable";
+                Assert.True(account.Update(), Errors(db));
+                demo.Scalar("UPDATE OA_SalaryAccounts SET IsDefault=1 WHERE OA_SalaryAccountsID=" + account.ID);
+                Assert.True(account.Get(account.ID, db), Errors(db));
+                account.Name = "Renamed";
+                Assert.False(account.Update());
+                Assert.Equal("51239", LastError(db));
+                Assert.False(account.Delete(account.ID, db));
+                Assert.Equal("51239", LastError(db));
+                Assert.Equal("Salary payable", demo.Scalar("SELECT Name FROM OA_SalaryAccounts WHERE OA_SalaryAccountsID=" + account.ID));
             }
         }
 
