@@ -323,6 +323,42 @@ namespace OA.Tests
             }
         }
 
+        static int Post(DataBase db, DateTime Date)
+        {
+            Transaction t = new Transaction();
+            t.AddNew(db, true);
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = "1110";
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = "1210";
+            t.EntriesListView.Rows[1]["Credit amount"] = 5;
+            Assert.True(t.Update(true, true), Errors(db));
+            return t.ID;
+        }
+
+        [Fact]
+        public void B15_ToolsMoveATransactionUpAndDownWithinItsDay()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int first = Post(db, new DateTime(2026, 1, 10, 10, 0, 0)), second = Post(db, new DateTime(2026, 1, 10, 10, 0, 5));
+                DataTable list = new DataTable();
+                list.Columns.Add("OA_TransactionsID", typeof(int));
+                list.Columns.Add("Transaction date", typeof(DateTime));
+                list.Columns.Add("SortType", typeof(int));
+                list.Rows.Add(first, new DateTime(2026, 1, 10, 10, 0, 0), 1);
+                list.Rows.Add(second, new DateTime(2026, 1, 10, 10, 0, 5), 1);
+                string warning = "", order = "SELECT group_concat(OA_TransactionsID) FROM (SELECT * FROM OA_Transactions ORDER BY TransactionDate)";
+                Assert.True(new Tools().MoveTransactionUp(db, list, 1, ref warning), warning + Errors(db));
+                Assert.Equal(second + "," + first, demo.Scalar(order));
+                list.Rows[0].ItemArray = new object[] { second, new DateTime(2026, 1, 10, 10, 0, 0), 1 };
+                list.Rows[1].ItemArray = new object[] { first, new DateTime(2026, 1, 10, 10, 0, 1), 1 };
+                Assert.True(new Tools().MoveTransactionDown(db, list, 0, ref warning), warning + Errors(db));
+                Assert.Equal(first + "," + second, demo.Scalar(order));
+            }
+        }
+
         [Fact]
         public void B15_UsersOperPeriodsParametersLogMenuAndMacros()
         {
