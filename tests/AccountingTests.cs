@@ -37,6 +37,99 @@ namespace OA.Tests
             return t.ID;
         }
 
+        // The report criteria (DPCC) for the period From..To, balances at To.
+        static DPCC Period(DateTime From, DateTime To)
+        {
+            DPCC p = new DPCC();
+            p.ClearStruc();
+            GalmeBex.DPCCstruct s = p.Structure;
+            s.Date = To;
+            s.DiapazonStartDate = From;
+            s.DiapazonEndDate = To;
+            s.CostCentreIDs = "";
+            s.CostUnitIDs = "";
+            p.Structure = s;
+            return p;
+        }
+
+        // The report row whose Column holds Value.
+        static DataRow Row(DataTable t, string Column, object Value)
+        {
+            foreach (DataRow r in t.Rows) if (r.RowState != DataRowState.Deleted && Value.Equals(r[Column])) return r;
+            Assert.Fail(Column + "=" + Value + " not in the report");
+            return null;
+        }
+
+        static double D(object v) { return v is DBNull ? 0 : Convert.ToDouble(v); }
+
+        // Item 00001 registered under 1610.
+        static Item NewItem(DataBase db)
+        {
+            Item item = new Item();
+            item.AddNew(db);
+            item.Code = "00001";
+            item.Name = "Item";
+            item.RegisterParentAccount = "1610";
+            Assert.True(item.Update(), Errors(db));
+            return item;
+        }
+
+        // An accept operation from supplier 206033754 of one item for 20, as Form1 makes it.
+        static int AcceptOperation(DataBase db, DateTime Date)
+        {
+            DebitorCreditor dc = new DebitorCreditor();
+            dc.AddNew(db);
+            dc.Code = "206033754";
+            dc.Name = "Supplier";
+            Assert.True(dc.Update(), Errors(db));
+            Item item = NewItem(db);
+            AcceptOperation op = new AcceptOperation();
+            op.AddNew(db);
+            op.SellerCode = "206033754";
+            op.DocumentDate = Date;
+            DataTable items = op.GetDataTableItems();
+            items.Rows.Add();
+            items.Rows[0]["OA_ItemsID"] = item.ID;
+            items.Rows[0]["Quantity"] = 10;
+            items.Rows[0]["Price"] = 2;
+            Assert.True(op.CreateTransactionEntries(), Errors(db));
+            Assert.True(op.Update(), Errors(db));
+            return op.ID;
+        }
+
+        // An item under 1610, its account (Account.GetItemAccountByParent) and 10 of it bought for
+        // 20 from 3110; returns the item account's number.
+        static string ItemBought(DataBase db, DateTime Date)
+        {
+            Item item = NewItem(db);
+            Account a = new Account();
+            Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true), db), Errors(db));
+            Assert.Equal(item.ID, a.OA_ItemsID);
+            Transaction t = new Transaction();
+            Assert.True(t.AddNew(db, true), Errors(db));
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = a.AccountNumber;
+            t.EntriesListView.Rows[0]["Debit quantity"] = 10;
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = "3110";
+            t.EntriesListView.Rows[1]["Credit amount"] = 20;
+            Assert.True(t.Update(true, true), Errors(db));
+            return a.AccountNumber;
+        }
+
+        // A write-off of Quantity from the item account onto 3340, not yet saved.
+        static Transaction WriteOff(DataBase db, string ItemAccount, double Quantity, DateTime Date)
+        {
+            Transaction t = new Transaction();
+            Assert.True(t.AddNew(db, true), Errors(db));
+            t.TransactionDate = Date;
+            t.EntriesListView.Rows[0]["Account"] = "3340";
+            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+            t.EntriesListView.Rows[1]["Account"] = ItemAccount;
+            t.EntriesListView.Rows[1]["Credit quantity"] = Quantity;
+            return t;
+        }
+
         [Fact]
         public void B2_Accounts()
         {
@@ -66,29 +159,6 @@ namespace OA.Tests
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts WHERE OA_AccountsID=" + id)));
             }
         }
-
-        static DPCC Period(DateTime From, DateTime To)
-        {
-            DPCC p = new DPCC();
-            p.ClearStruc();
-            GalmeBex.DPCCstruct s = p.Structure;
-            s.Date = To;
-            s.DiapazonStartDate = From;
-            s.DiapazonEndDate = To;
-            s.CostCentreIDs = "";
-            s.CostUnitIDs = "";
-            p.Structure = s;
-            return p;
-        }
-
-        static DataRow Row(DataTable t, string Column, object Value)
-        {
-            foreach (DataRow r in t.Rows) if (r.RowState != DataRowState.Deleted && Value.Equals(r[Column])) return r;
-            Assert.Fail(Column + "=" + Value + " not in the report");
-            return null;
-        }
-
-        static double D(object v) { return v is DBNull ? 0 : Convert.ToDouble(v); }
 
         [Fact]
         public void B2_AccountBalancesAndStatements()
@@ -228,6 +298,28 @@ namespace OA.Tests
                 Assert.False(c.Update());
                 Assert.False(new TransactionTypes().Delete(id, db));
                 Assert.Equal(types + 1, Convert.ToInt32(demo.Scalar("SELECT COUNT(*) FROM OA_TransactionTypes")));
+            }
+        }
+
+        [Fact]
+        public void B3_StockEntriesWriteOffByFIFO()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                string itemAccount = ItemBought(db, day);
+                Transaction t = WriteOff(db, itemAccount, 4, day.AddDays(2));
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.Equal("3340:8.0:0.0," + itemAccount + ":-8.0:-4.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Stock) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+
+                DPCC period = Period(day.AddDays(1), day.AddDays(5));
+                DataTable balances = new AccountBalances().GetDataTable(db, period, 0, 0, "[Account]=N'" + itemAccount + "'");
+                Assert.True(balances.Rows.Count == 1, Errors(db));
+                Assert.Equal(new[] { 12.0, 6.0, 2.0 }, new[] { D(balances.Rows[0]["Debit balance"]), D(balances.Rows[0]["Stock balance"]), D(balances.Rows[0]["Unit cost"]) });
+                DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, itemAccount);
+                Assert.True(detailed.Rows.Count == 3, Errors(db));
+                Assert.Equal(6.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
             }
         }
 
@@ -375,34 +467,6 @@ namespace OA.Tests
             }
         }
 
-        // An accept operation from supplier 206033754 of one item for 20, as Form1 makes it.
-        static int AcceptOperation(DataBase db, DateTime Date)
-        {
-            DebitorCreditor dc = new DebitorCreditor();
-            dc.AddNew(db);
-            dc.Code = "206033754";
-            dc.Name = "Supplier";
-            Assert.True(dc.Update(), Errors(db));
-            Item item = new Item();
-            item.AddNew(db);
-            item.Code = "00001";
-            item.Name = "Item";
-            item.RegisterParentAccount = "1610";
-            Assert.True(item.Update(), Errors(db));
-            AcceptOperation op = new AcceptOperation();
-            op.AddNew(db);
-            op.SellerCode = "206033754";
-            op.DocumentDate = Date;
-            DataTable items = op.GetDataTableItems();
-            items.Rows.Add();
-            items.Rows[0]["OA_ItemsID"] = item.ID;
-            items.Rows[0]["Quantity"] = 10;
-            items.Rows[0]["Price"] = 2;
-            Assert.True(op.CreateTransactionEntries(), Errors(db));
-            Assert.True(op.Update(), Errors(db));
-            return op.ID;
-        }
-
         [Fact]
         public void B4_PaymentAnalize()
         {
@@ -436,63 +500,27 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_StockEntriesWriteOffByFIFO()
+        public void B2_AccountTreeRules()
         {
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                DateTime day = new DateTime(2026, 3, 10);
-                string itemAccount = ItemBought(db, day);
-                Transaction t = WriteOff(db, itemAccount, 4, day.AddDays(2));
-                Assert.True(t.Update(true, true), Errors(db));
-                Assert.Equal("3340:8.0:0.0," + itemAccount + ":-8.0:-4.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Stock) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
-
-                DPCC period = Period(day.AddDays(1), day.AddDays(5));
-                DataTable balances = new AccountBalances().GetDataTable(db, period, 0, 0, "[Account]=N'" + itemAccount + "'");
-                Assert.True(balances.Rows.Count == 1, Errors(db));
-                Assert.Equal(new[] { 12.0, 6.0, 2.0 }, new[] { D(balances.Rows[0]["Debit balance"]), D(balances.Rows[0]["Stock balance"]), D(balances.Rows[0]["Unit cost"]) });
-                DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, itemAccount);
-                Assert.True(detailed.Rows.Count == 3, Errors(db));
-                Assert.Equal(6.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
+                Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
+                // no sub account under an account that has entries
+                Account a = new Account();
+                a.AddNew("1110", db, AccountCategoryENUM.Financial, "");
+                a.AccountName = "Petty cash";
+                Assert.False(a.Update());
+                Assert.Equal("51103", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                // no delete of an account that has sub accounts
+                a = new Account();
+                Assert.True(a.AddNew("3340", db, AccountCategoryENUM.Financial, ""), Errors(db));
+                a.AccountName = "VAT 18%";
+                Assert.True(a.Update(), Errors(db));
+                Assert.False(new Account().Delete("3340", db));
+                Assert.Equal("51014", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts WHERE Name IN ('Petty cash','VAT 18%')")));
             }
-        }
-
-        // An item under 1610, its account (Account.GetItemAccountByParent) and 10 of it bought for
-        // 20 from 3110; returns the item account's number.
-        static string ItemBought(DataBase db, DateTime Date)
-        {
-            Item item = new Item();
-            item.AddNew(db);
-            item.Code = "00001";
-            item.Name = "Item";
-            item.RegisterParentAccount = "1610";
-            Assert.True(item.Update(), Errors(db));
-            Account a = new Account();
-            Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true), db), Errors(db));
-            Assert.Equal(item.ID, a.OA_ItemsID);
-            Transaction t = new Transaction();
-            Assert.True(t.AddNew(db, true), Errors(db));
-            t.TransactionDate = Date;
-            t.EntriesListView.Rows[0]["Account"] = a.AccountNumber;
-            t.EntriesListView.Rows[0]["Debit quantity"] = 10;
-            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-            t.EntriesListView.Rows[1]["Account"] = "3110";
-            t.EntriesListView.Rows[1]["Credit amount"] = 20;
-            Assert.True(t.Update(true, true), Errors(db));
-            return a.AccountNumber;
-        }
-
-        // A write-off of Quantity from the item account onto 3340, not yet saved.
-        static Transaction WriteOff(DataBase db, string ItemAccount, double Quantity, DateTime Date)
-        {
-            Transaction t = new Transaction();
-            Assert.True(t.AddNew(db, true), Errors(db));
-            t.TransactionDate = Date;
-            t.EntriesListView.Rows[0]["Account"] = "3340";
-            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-            t.EntriesListView.Rows[1]["Account"] = ItemAccount;
-            t.EntriesListView.Rows[1]["Credit quantity"] = Quantity;
-            return t;
         }
 
         [Fact]
@@ -536,26 +564,24 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B2_AccountTreeRules()
+        public void B3_ConfirmedTransactionIsKeptUntilUnconfirmed()
         {
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
-                // no sub account under an account that has entries
-                Account a = new Account();
-                a.AddNew("1110", db, AccountCategoryENUM.Financial, "");
-                a.AccountName = "Petty cash";
-                Assert.False(a.Update());
-                Assert.Equal("51103", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
-                // no delete of an account that has sub accounts
-                a = new Account();
-                Assert.True(a.AddNew("3340", db, AccountCategoryENUM.Financial, ""), Errors(db));
-                a.AccountName = "VAT 18%";
-                Assert.True(a.Update(), Errors(db));
-                Assert.False(new Account().Delete("3340", db));
-                Assert.Equal("51014", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Accounts WHERE Name IN ('Petty cash','VAT 18%')")));
+                int id = Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
+                Transaction t = new Transaction();
+                Assert.True(t.Get(id, db));
+                t.TransactionDocumentalConfirm = true;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.False(new Transaction().Delete(id, db));
+                Assert.Equal("51067", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
+                t = new Transaction();
+                Assert.True(t.Get(id, db));
+                t.TransactionDocumentalConfirm = false;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.True(new Transaction().Delete(id, db), Errors(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
             }
         }
 
@@ -577,28 +603,6 @@ namespace OA.Tests
                 Assert.Equal("51217", db.ErrorDataTable.Rows[0]["ErrorNumber"].ToString());
                 Assert.True(db.ErrorDataTable.Rows.Count == 1, Errors(db));
                 Assert.Equal(new[] { 10.0, -10.0 }, new[] { D(Row(report, "Comment", "Debit turns")["Total"]), D(Row(report, "Comment", "Credit turns")["Total"]) });
-            }
-        }
-
-        [Fact]
-        public void B3_ConfirmedTransactionIsKeptUntilUnconfirmed()
-        {
-            using (var demo = new DemoDatabase())
-            {
-                DataBase db = Connect();
-                int id = Post(db, "1110", "1210", 10, new DateTime(2026, 3, 10));
-                Transaction t = new Transaction();
-                Assert.True(t.Get(id, db));
-                t.TransactionDocumentalConfirm = true;
-                Assert.True(t.Update(true, true), Errors(db));
-                Assert.False(new Transaction().Delete(id, db));
-                Assert.Equal("51067", db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString());
-                t = new Transaction();
-                Assert.True(t.Get(id, db));
-                t.TransactionDocumentalConfirm = false;
-                Assert.True(t.Update(true, true), Errors(db));
-                Assert.True(new Transaction().Delete(id, db), Errors(db));
-                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
             }
         }
     }
