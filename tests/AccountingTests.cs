@@ -605,5 +605,23 @@ namespace OA.Tests
                 Assert.Equal(new[] { 10.0, -10.0 }, new[] { D(Row(report, "Comment", "Debit turns")["Total"]), D(Row(report, "Comment", "Credit turns")["Total"]) });
             }
         }
+
+        [Fact]
+        public void B4_TrialBalanceReportsNegativeBalances()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1210", "1110", 50, day);   // cash (active) goes below zero
+                TrialBalance tb = new TrialBalance();
+                int detected = 0;
+                tb.NegativeBalanceDetected += (m, e) => { detected++; m.CancelFurtherCalculations = true; };
+                DataTable report = tb.GetDataTable(db, Period(day.AddDays(1), day.AddDays(2)));
+                Assert.Equal(1, detected);
+                Assert.Equal(0, report.Rows.Count);   // the listener stopped the calculation
+                Assert.Equal(-50.0, D(Row(tb.NegativeBalances, "Account", "1110")["Balance"]));
+            }
+        }
     }
 }
