@@ -219,6 +219,11 @@ namespace OA.Tests
                 Assert.NotEqual(first, copy.ID);
                 Assert.Equal("50.0,-50.0", demo.Scalar("SELECT group_concat(Amount) FROM (SELECT Amount FROM OA_Entries WHERE OA_TransactionsID=" + copy.ID + " ORDER BY SequenceNumber)"));
 
+                // the revenue service document numbers
+                Assert.True(t.SetVAT(db, second, 5, "V-5") && t.SetWaybill(db, second, 6, "W-6") && t.SetTaxDocument(db, second, 7, "T-7"), Errors(db));
+                Assert.Equal("5:V-5:6:W-6:7:T-7", demo.Scalar("SELECT RS_VAT_ID || ':' || RS_VAT_Number || ':' || RS_Waybill_ID || ':' || RS_Waybill_Number || ':' || RS_TaxDocument_ID || ':' || RS_TaxDocument_Number FROM OA_Transactions WHERE OA_TransactionsID=" + second));
+                Assert.False(t.SetVAT(db, 999, 5, "V-5"));
+
                 Assert.True(new Transaction().Delete(first, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Entries WHERE OA_TransactionsID=" + first)));
                 Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
