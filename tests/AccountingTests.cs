@@ -97,23 +97,28 @@ namespace OA.Tests
             return op.ID;
         }
 
-        // An item under 1610, its account (Account.GetItemAccountByParent) and 10 of it bought for
-        // 20 from 3110; returns the item account's number.
-        static string ItemBought(DataBase db, DateTime Date)
+        // An item under 1610, its account (Account.GetItemAccountByParent) written off by Method,
+        // 10 of it bought for 20 on Date and 10 for 30 the day after; returns the account's number.
+        static string ItemBought(DataBase db, DateTime Date, AccountWriteOffMethodENUM Method = AccountWriteOffMethodENUM.FIFO)
         {
             Item item = NewItem(db);
             Account a = new Account();
             Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true), db), Errors(db));
             Assert.Equal(item.ID, a.OA_ItemsID);
-            Transaction t = new Transaction();
-            Assert.True(t.AddNew(db, true), Errors(db));
-            t.TransactionDate = Date;
-            t.EntriesListView.Rows[0]["Account"] = a.AccountNumber;
-            t.EntriesListView.Rows[0]["Debit quantity"] = 10;
-            t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
-            t.EntriesListView.Rows[1]["Account"] = "3110";
-            t.EntriesListView.Rows[1]["Credit amount"] = 20;
-            Assert.True(t.Update(true, true), Errors(db));
+            a.AccountWriteOffMethodInt = (int)Method;
+            Assert.True(a.Update(), Errors(db));
+            for (int i = 0; i < 2; i++)
+            {
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true), Errors(db));
+                t.TransactionDate = Date.AddDays(i);
+                t.EntriesListView.Rows[0]["Account"] = a.AccountNumber;
+                t.EntriesListView.Rows[0]["Debit quantity"] = 10;
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = "3110";
+                t.EntriesListView.Rows[1]["Credit amount"] = 20 + 10 * i;
+                Assert.True(t.Update(true, true), Errors(db));
+            }
             return a.AccountNumber;
         }
 
@@ -306,25 +311,28 @@ namespace OA.Tests
             }
         }
 
-        [Fact]
-        public void B3_StockEntriesWriteOffByFIFO()
+        [Theory]
+        [InlineData(AccountWriteOffMethodENUM.FIFO, 26.0)]      // 10 at 2 + 2 at 3
+        [InlineData(AccountWriteOffMethodENUM.LIFO, 34.0)]      // 10 at 3 + 2 at 2
+        [InlineData(AccountWriteOffMethodENUM.Avarage, 30.0)]   // 12 at 2.5
+        public void B3_StockEntriesWrittenOff(AccountWriteOffMethodENUM Method, double Cost)
         {
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
                 DateTime day = new DateTime(2026, 3, 10);
-                string itemAccount = ItemBought(db, day);
-                Transaction t = WriteOff(db, itemAccount, 4, day.AddDays(2));
+                string itemAccount = ItemBought(db, day, Method);
+                Transaction t = WriteOff(db, itemAccount, 12, day.AddDays(2));
                 Assert.True(t.Update(true, true), Errors(db));
-                Assert.Equal("3340:8.0:0.0," + itemAccount + ":-8.0:-4.0", demo.Scalar("SELECT group_concat(a.Account || ':' || e.Amount || ':' || e.Stock) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+                Assert.Equal("3340:" + Cost + ":0," + itemAccount + ":" + -Cost + ":-12", demo.Scalar("SELECT group_concat(a.Account || ':' || CAST(e.Amount AS int) || ':' || CAST(e.Stock AS int)) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
 
-                DPCC period = Period(day.AddDays(1), day.AddDays(5));
+                DPCC period = Period(day.AddDays(2), day.AddDays(5));
                 DataTable balances = new AccountBalances().GetDataTable(db, period, 0, 0, "[Account]=N'" + itemAccount + "'");
                 Assert.True(balances.Rows.Count == 1, Errors(db));
-                Assert.Equal(new[] { 12.0, 6.0, 2.0 }, new[] { D(balances.Rows[0]["Debit balance"]), D(balances.Rows[0]["Stock balance"]), D(balances.Rows[0]["Unit cost"]) });
+                Assert.Equal(new[] { 50 - Cost, 8.0, (50 - Cost) / 8 }, new[] { D(balances.Rows[0]["Debit balance"]), D(balances.Rows[0]["Stock balance"]), D(balances.Rows[0]["Unit cost"]) });
                 DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, itemAccount);
                 Assert.True(detailed.Rows.Count == 3, Errors(db));
-                Assert.Equal(6.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
+                Assert.Equal(8.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
             }
         }
 
@@ -536,8 +544,8 @@ namespace OA.Tests
                 DataBase db = Connect();
                 DateTime day = new DateTime(2026, 3, 10);
                 string itemAccount = ItemBought(db, day);
-                Assert.False(WriteOff(db, itemAccount, 11, day.AddDays(1)).Update(true, true));
-                Assert.Equal(1L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
+                Assert.False(WriteOff(db, itemAccount, 21, day.AddDays(2)).Update(true, true));
+                Assert.Equal(2L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions")));
             }
         }
 
