@@ -46,8 +46,6 @@ namespace OA.Tests
             s.Date = To;
             s.DiapazonStartDate = From;
             s.DiapazonEndDate = To;
-            s.CostCentreIDs = "";
-            s.CostUnitIDs = "";
             p.Structure = s;
             return p;
         }

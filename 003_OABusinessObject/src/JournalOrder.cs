@@ -1168,11 +1168,11 @@ namespace OA_BusinessObject
                     RetVal = RetVal + @" AND " + BQParentFilter;
                 }
             }
-            if ((pDPCCstruct.CostCentreIDs.Trim()) != "")
+            if ((MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CostCentreIDs).Trim()) != "")
             {
                 RetVal = RetVal + @" AND BQ.[OA_CostCentreID] IN(" + SafeIDList(pDPCCstruct.CostCentreIDs) + @")";
             }
-            if ((pDPCCstruct.CostUnitIDs.Trim()) != "")
+            if ((MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CostUnitIDs).Trim()) != "")
             {
                 RetVal = RetVal + @" AND BQ.[OA_CostUnitID] IN(" + SafeIDList(pDPCCstruct.CostUnitIDs) + @")";
             }
