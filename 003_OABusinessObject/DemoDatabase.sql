@@ -1160,6 +1160,9 @@ SELECT [V].[OA_ViewsID],0,[F].[N],[F].[Field],[F].[Field],'','','',0,0 FROM [OA_
   UNION ALL SELECT 5,'Abridgment' UNION ALL SELECT 6,'Comment' UNION ALL SELECT 7,'AlternativeComment') AS [F]
 WHERE [V].[ViewName]='ViewOA_CashflowCategories';
 
+-- Cashflow lays its report out on the category rows, so one category ships with the database.
+INSERT INTO [OA_CashflowCategories] ([ParentID],[Level],[Leaf],[Abridgment],[Comment],[AlternativeComment]) VALUES (0,0,1,'{Ope}','Operating activities','');
+
 
 -- Items and stock documents (B5, B6) ------------------------------------------------------------
 

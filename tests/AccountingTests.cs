@@ -602,10 +602,6 @@ namespace OA.Tests
             using (var demo = new DemoDatabase())
             {
                 DataBase db = Connect();
-                CashflowCategories category = new CashflowCategories();
-                Assert.True(category.AddNew(0, db), Errors(db));
-                category.CashflowComment = "Receipts";
-                Assert.True(category.Update(), Errors(db));
                 DateTime day = new DateTime(2026, 3, 10);
                 Post(db, "1110", "1210", 100, day);
                 Post(db, "1110", "1210", 10, day.AddDays(2));
