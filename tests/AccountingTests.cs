@@ -4,24 +4,12 @@ using System;
 using System.Data;
 using OA_BusinessObject;
 using Xunit;
+using static OA.Tests.DemoDatabase;
 
 namespace OA.Tests
 {
     public class AccountingTests
     {
-        static DataBase Connect()
-        {
-            DataBase db = new DataBase();
-            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""), Errors(db));
-            return db;
-        }
-
-        static string Errors(DataBase db)
-        {
-            string s = "";
-            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + " " + r["Command"] + "\n";
-            return s;
-        }
 
         // Posts debit DebitAccount / credit CreditAccount for Amount, as Form1 does.
         static int Post(DataBase db, string DebitAccount, string CreditAccount, double Amount, DateTime Date)

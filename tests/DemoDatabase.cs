@@ -1,8 +1,11 @@
 // Test helper: a fresh demo database made from 003_OABusinessObject/DemoDatabase.sql in a temporary
 // folder that SQLCE_ROOT points at, so that the program's own path (c:\...\Default.sdf) opens it.
 using System;
+using System.Data;
 using System.IO;
 using Mono.Data.Sqlite;
+using OA_BusinessObject;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -36,6 +39,26 @@ namespace OA.Tests
                 c.Open();
                 using (var cmd = new SqliteCommand(sql, c)) return cmd.ExecuteScalar();
             }
+        }
+
+        // Logs in to the demo database as Form1 does (user sa, no password).
+        public static DataBase Connect()
+        {
+            DataBase db = new DataBase();
+            Assert.True(db.DatabaseConnection(Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""), Errors(db));
+            return db;
+        }
+
+        public static string Errors(DataBase db)
+        {
+            string s = "";
+            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + " " + r["Command"] + "\n";
+            return s;
+        }
+
+        public static string LastError(DataBase db)
+        {
+            return db.ErrorDataTable.Rows.Count == 0 ? "" : db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString();
         }
 
         static string RepoRoot()

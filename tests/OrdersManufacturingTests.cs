@@ -6,24 +6,12 @@ using System;
 using System.Data;
 using OA_BusinessObject;
 using Xunit;
+using static OA.Tests.DemoDatabase;
 
 namespace OA.Tests
 {
     public class OrdersManufacturingTests
     {
-        static DataBase Connect()
-        {
-            DataBase db = new DataBase();
-            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""));
-            return db;
-        }
-
-        static string Errors(DataBase db)
-        {
-            string s = "";
-            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
-            return s;
-        }
 
         static bool HasError(DataBase db, int number)
         {

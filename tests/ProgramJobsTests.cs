@@ -5,6 +5,7 @@ using System.Data;
 using System.Windows.Forms;
 using OA_BusinessObject;
 using Xunit;
+using static OA.Tests.DemoDatabase;
 
 namespace OA.Tests
 {
@@ -19,21 +20,6 @@ namespace OA.Tests
                 Assert.Equal(new[] { "Create supply managerial operation", "Create cash transaction" },
                     new[] { form.Controls[0].Text, form.Controls[1].Text });
             }
-        }
-
-        static DataBase Connect(string Password = "")
-        {
-            DataBase db = new DataBase();
-            bool ok = db.DatabaseConnection(DemoDatabase.Path_, "sa", Password, false, true, 0x0FFB, 0, false, false, "");
-            Assert.True(ok || Password != "", ok ? "" : db.ErrorDataTable.Rows[0]["ErrorNumber"] + " " + db.ErrorDataTable.Rows[0]["Description"] + " " + db.ErrorDataTable.Rows[0]["Comment"]);
-            return db;
-        }
-
-        static string Errors(DataBase db)
-        {
-            string s = "";
-            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
-            return s;
         }
 
         static int CashTransaction(DataBase db)

@@ -5,6 +5,7 @@ using System.Data;
 using GalmeBex;
 using OA_BusinessObject;
 using Xunit;
+using static OA.Tests.DemoDatabase;
 
 namespace OA.Tests
 {
@@ -16,13 +17,6 @@ namespace OA.Tests
             DataBase db = new DataBase();
             Assert.True(db.DatabaseConnection(DemoDatabase.Path_, User, Password, true, true, 0x0FFB, 0, false, false, ""), Errors(db));
             return db;
-        }
-
-        static string Errors(DataBase db)
-        {
-            string s = "";
-            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
-            return s;
         }
 
         static long Count(DemoDatabase demo, string sql) { return Convert.ToInt64(demo.Scalar(sql)); }

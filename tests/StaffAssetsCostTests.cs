@@ -5,29 +5,12 @@ using System.Data;
 using GalmeBex;
 using OA_BusinessObject;
 using Xunit;
+using static OA.Tests.DemoDatabase;
 
 namespace OA.Tests
 {
     public class StaffAssetsCostTests
     {
-        static DataBase Connect()
-        {
-            DataBase db = new DataBase();
-            Assert.True(db.DatabaseConnection(DemoDatabase.Path_, "sa", "", false, true, 0x0FFB, 0, false, false, ""), Errors(db));
-            return db;
-        }
-
-        static string Errors(DataBase db)
-        {
-            string s = "";
-            foreach (DataRow r in db.ErrorDataTable.Rows) s += r["ErrorNumber"] + " " + r["Description"] + " " + r["Comment"] + "\n";
-            return s;
-        }
-
-        static string LastError(DataBase db)
-        {
-            return db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1]["ErrorNumber"].ToString();
-        }
 
         [Fact]
         public void B14_CostCentresGroupsAndUnits()
