@@ -10,7 +10,6 @@ namespace OA.Tests
 {
     public class AccountingTests
     {
-
         // Posts debit DebitAccount / credit CreditAccount for Amount, as Form1 does.
         static int Post(DataBase db, string DebitAccount, string CreditAccount, double Amount, DateTime Date)
         {

@@ -11,7 +11,6 @@ namespace OA.Tests
 {
     public class ItemsStockTests
     {
-
         static int NewItem(DataBase db, string Code, string Group = "")
         {
             Item item = new Item();

@@ -12,7 +12,6 @@ namespace OA.Tests
 {
     public class OrdersManufacturingTests
     {
-
         static bool HasError(DataBase db, int number)
         {
             foreach (DataRow r in db.ErrorDataTable.Rows) if (r["ErrorNumber"].ToString() == number.ToString()) return true;

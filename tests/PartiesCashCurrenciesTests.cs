@@ -10,7 +10,6 @@ namespace OA.Tests
 {
     public class PartiesCashCurrenciesTests
     {
-
         static string Names(DataTable t, string column)
         {
             string s = "";

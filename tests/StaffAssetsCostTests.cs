@@ -11,7 +11,6 @@ namespace OA.Tests
 {
     public class StaffAssetsCostTests
     {
-
         [Fact]
         public void B14_CostCentresGroupsAndUnits()
         {
