@@ -68,6 +68,6 @@ namespace OA.Tests
             return d;
         }
 
-        public void Dispose() { if (Environment.GetEnvironmentVariable("OA_KEEP") != null) return; try { Directory.Delete(Root, true); } catch (IOException) { } }
+        public void Dispose() { try { Directory.Delete(Root, true); } catch (IOException) { } }
     }
 }
