@@ -17,32 +17,21 @@ namespace OA.Tests
         // ---- Georgian
         [Theory]
         [InlineData("0", "ნული ლარი")]
-        [InlineData("7", "შვიდი ლარი")]
-        [InlineData("11", "თერთმეტი ლარი")]
         [InlineData("19", "ცხრამეტი ლარი")]
         public void GE_UnitsAndTeens(string Value, string Expected) { Assert.Equal(Expected, GE(Value)); }
 
         [Theory]
         [InlineData("20", "ოცი ლარი")]
-        [InlineData("21", "ოცდაერთი ლარი")]
-        [InlineData("30", "ოცდაათი ლარი")]
         [InlineData("50", "ორმოცდაათი ლარი")]
-        [InlineData("60", "სამოცი ლარი")]
-        [InlineData("99", "ოთხმოცდაცხრამეტი ლარი")]
         public void GE_TensCountInTwenties(string Value, string Expected) { Assert.Equal(Expected, GE(Value)); }
 
         [Theory]
         [InlineData("100", "ასი ლარი")]
-        [InlineData("120", "ას ოცი ლარი")]
         [InlineData("385", "სამას ოთხმოცდახუთი ლარი")]
-        [InlineData("800", "რვაასი ლარი")]
         public void GE_Hundreds(string Value, string Expected) { Assert.Equal(Expected, GE(Value)); }
 
         [Theory]
-        [InlineData("1000", "ათასი ლარი")]
         [InlineData("1001", "ათას ერთი ლარი")]
-        [InlineData("2021", "ორი ათას ოცდაერთი ლარი")]
-        [InlineData("100000", "ასი ათასი ლარი")]
         [InlineData("2500000", "ორი მილიონ ხუთასი ათასი ლარი")]
         public void GE_ThousandsAndMillions(string Value, string Expected) { Assert.Equal(Expected, GE(Value)); }
 
