@@ -503,6 +503,28 @@ namespace OA.Tests
         }
 
         [Fact]
+        public void B15_CommentsListRefreshTakesItsFilterWithinTheUsersComments()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Comments comment = new Comments();
+                foreach (string text in new[] { "VAT 18%", "Close the month" })
+                {
+                    Assert.True(comment.AddNew(db), Errors(db));
+                    comment.Comment = text;
+                    Assert.True(comment.Update(), Errors(db));
+                }
+                demo.Scalar("INSERT INTO OA_Comments (OA_UsersID,Comment) VALUES (2,'VAT of another user')");
+                DataTable list = comment.GetDataTable(db);
+                Assert.Equal(2, list.Rows.Count);
+                Assert.True(comment.ListRefresh(ref list, "[Comment] LIKE 'VAT%'", ""), Errors(db));
+                Assert.Single(list.Rows);
+                Assert.Equal("VAT 18%", list.Rows[0]["Comment"]);
+            }
+        }
+
+        [Fact]
         public void B16_RecalculationRefusesEntriesOfConfirmedDocuments()
         {
             using (var demo = new DemoDatabase())

@@ -62,7 +62,7 @@ namespace OA_BusinessObject
 			}
 			else
 			{
-				MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, MySaveDataToDatabaseForList[0].WHERE_String);
+				MySaveDataToDatabaseForList[0].WHERE_String = ActiveDatabase.GetViewPermission(ViewName, ((Filter_String.Trim() == "") ? "" : Filter_String.Trim() + " AND ") + "[OA_UsersID]" + " = " + ActiveDatabase.OA_UsersID);
 			}
 			
 			if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
