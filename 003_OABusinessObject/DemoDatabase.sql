@@ -759,7 +759,7 @@ INSERT INTO [OA_Users] ([OA_UsersID],[UserName],[Password],[OA_DepartmentsID],[Q
 INSERT INTO [OA_OperPeriods] ([OA_UsersID],[OA_DepartmentsID],[Type],[DateFrom],[DateTo],[CanChangeOperationPeriod],[Comment]) VALUES (1,NULL,'F','2000-01-01 00:00:00','2100-01-01 00:00:00',1,'Open period');
 
 INSERT INTO [OA_Currencies] ([OA_CurrenciesID],[Currency],[Name]) VALUES (1,'GEL','Georgian lari');
-INSERT INTO [OA_Rates] ([OA_CurrenciesID],[Date],[Rate],[NumberOfUnits]) VALUES (1,'2000-01-01 00:00:00',1,1);
+INSERT INTO [OA_Rates] ([OA_CurrenciesID],[Date],[Rate],[NumberOfUnits],[Rate2],[NumberOfUnits2]) VALUES (1,'2000-01-01 00:00:00',1,1,0,1);
 INSERT INTO [OA_CostCentre] ([OA_CostCentreID],[Name],[OA_CostCentreGroupID],[ParentID],[Leaf],[Level]) VALUES (1,'Main warehouse',NULL,0,1,0);
 INSERT INTO [OA_StockUnits] ([OA_StockUnitsID],[Unit]) VALUES (1,'pcs');
 

@@ -525,7 +525,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B16_RecalculationRefusesEntriesOfConfirmedDocuments()
+        public void B16_RecalculateEquivalentsRefusesConfirmedDocumentsAndRecalculatesTheOthers()
         {
             using (var demo = new DemoDatabase())
             {
@@ -543,6 +543,15 @@ namespace OA.Tests
                 new Recalculate().Equivalents(db, period, "1");
                 Assert.Equal(51173, db.ErrorNumber(0));
                 Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate Equivalens'"));
+
+                // Unconfirmed, the entries are recalculated at the register currency's rate of 1.
+                db.ErrorClear();
+                demo.Scalar("UPDATE OA_Transactions SET DocumentalConfirm=0");
+                demo.Scalar("UPDATE OA_Entries SET Equivalent=0");
+                new Recalculate().Equivalents(db, period, "1");
+                Assert.Equal("", Errors(db));
+                Assert.Equal("50.0,-50.0", demo.Scalar("SELECT group_concat(Equivalent) FROM (SELECT Equivalent FROM OA_Entries ORDER BY SequenceNumber)"));
+                Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='Recalculate Equivalens'"));
             }
         }
 
