@@ -584,6 +584,22 @@ namespace OA.Tests
         }
 
         [Fact]
+        public void B3_UnknownTransactionTypeIsNotInTable()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true), Errors(db));
+                t.TransactionType = "No such type";
+                Assert.Equal("51113", LastError(db));
+                t.OA_TransactionTypesID = 999;
+                Assert.Equal(2, db.ErrorDataTable.Select("ErrorNumber=51113").Length);
+                Assert.Equal(0, t.OA_TransactionTypesID);
+            }
+        }
+
+        [Fact]
         public void B4_CashflowWithoutCashAccountsStillReports()
         {
             using (var demo = new DemoDatabase())
@@ -615,6 +631,23 @@ namespace OA.Tests
                 Assert.Equal(1, detected);
                 Assert.Equal(0, report.Rows.Count);   // the listener stopped the calculation
                 Assert.Equal(-50.0, D(Row(tb.NegativeBalances, "Account", "1110")["Balance"]));
+            }
+        }
+
+        [Fact]
+        public void B4_TrialBalanceZeroLineMovesTheLinesBelowUp()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                DateTime day = new DateTime(2026, 3, 10);
+                Post(db, "1110", "3110", 100, day);
+                // on each side bank (no balance) above the line with a balance: cash, suppliers
+                demo.Scalar("INSERT INTO OA_TrialBalanceAccounts (Type,SequenceNumber,OA_AccountsID,Comment1,Comment2) VALUES (0,1,2,'',''),(0,2,1,'',''),(1,1,2,'',''),(1,2,4,'','')");
+                DataTable tb = new TrialBalance().GetDataTable(db, Period(day.AddDays(1), day.AddDays(2)));
+                Assert.True(tb.Select().Length == 3, Errors(db));   // cash | suppliers, Sum | Sum, Total | Total
+                Assert.Equal(100.0, D(Row(tb, "Account1", "1110")["Balance1"]));
+                Assert.Equal(100.0, D(Row(tb, "Account2", "3110")["Balance2"]));
             }
         }
     }

@@ -367,9 +367,7 @@ namespace OA_BusinessObject
                 if (unchecked(value.Trim() != ""))
                 {
                     DataTable TableTemp = new DataTable();
-                    // Takes Rows[0] when the fill succeeds; the GUID setter below checks the row
-                    // count explicitly.
-                    if (MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT " + "OA_TransactionTypesID" + "," + "GUID" + " FROM " + "OA_TransactionTypes" + " WHERE " + "Name" + " =N'" + value.Trim().Replace("'", "''") + "'", TableTemp, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans))
+                    if (MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT " + "OA_TransactionTypesID" + "," + "GUID" + " FROM " + "OA_TransactionTypes" + " WHERE " + "Name" + " =N'" + value.Trim().Replace("'", "''") + "'", TableTemp, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans) && TableTemp.Rows.Count > 0)
                     {
                         _OA_TransactionTypesID = MyDORVOTRO_Tools.GetIntValue(TableTemp.Rows[0]["OA_TransactionTypesID"].ToString());
                         _TransactionTypeGUID = TableTemp.Rows[0]["GUID"].ToString();
@@ -433,7 +431,7 @@ namespace OA_BusinessObject
                 if (value != 0)
                 {
                     DataTable TableTemp = new DataTable();
-                    if (MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT " + "GUID" + "," + "Name" + " FROM " + "OA_TransactionTypes" + " WHERE " + "OA_TransactionTypesID" + "=" + value.ToString(), TableTemp, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans))
+                    if (MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT " + "GUID" + "," + "Name" + " FROM " + "OA_TransactionTypes" + " WHERE " + "OA_TransactionTypesID" + "=" + value.ToString(), TableTemp, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans) && TableTemp.Rows.Count > 0)
                     {
                         _TransactionType = TableTemp.Rows[0]["Name"].ToString();
                         _OA_TransactionTypesID = value;

@@ -900,10 +900,9 @@ namespace OA_BusinessObject
                     SeekingNumber++;
                 }
 
-                // A position behind the write point is cleared, since its entry has been moved up
-                // or dropped. The check runs after the increment, so an entry moved by one
-                // position stays in place.
-                if (i > SeekingNumber)
+                // A position at or behind the write point is cleared, since its entry has been
+                // moved up or dropped.
+                if (i >= SeekingNumber)
                 {
                     ListDatatable.Rows[i]["Account1"] = "";
                     ListDatatable.Rows[i]["Comment1"] = "";
@@ -939,7 +938,7 @@ namespace OA_BusinessObject
                     SeekingNumber++;
                 }
 
-                if (i > SeekingNumber) 
+                if (i >= SeekingNumber) 
                 {
                     ListDatatable.Rows[i]["Account2"] = "";
                     ListDatatable.Rows[i]["Comment2"] = "";
