@@ -183,8 +183,7 @@ namespace OA.Tests
                 Assert.True(op.Update(), Errors(db));
                 Assert.Equal("Checked", demo.Scalar("SELECT DocumentComment FROM OA_Transactions WHERE OA_TransactionsID=" + id));
 
-                // SupplyOperation has no document life cycle of its own in any of its files; its
-                // revenue-service marks work on a saved transaction.
+                // SupplyOperation's revenue-service marks work on any saved transaction.
                 SupplyOperation supply = new SupplyOperation();
                 Assert.True(supply.SetVAT(db, id, 7, "V'7") && supply.SetWaybill(db, id, 8, "W8") && supply.SetTaxDocument(db, id, 9, "T9"), Errors(db));
                 Assert.Equal("7 V'7 8 W8 9 T9", demo.Scalar("SELECT RS_VAT_ID||' '||RS_VAT_Number||' '||RS_Waybill_ID||' '||RS_Waybill_Number||' '||RS_TaxDocument_ID||' '||RS_TaxDocument_Number FROM OA_Transactions WHERE OA_TransactionsID=" + id));
@@ -310,6 +309,77 @@ namespace OA.Tests
                 Assert.Equal("01001001", op.BuyerCode);
                 Assert.True(op.Delete(id, db), Errors(db));
                 Assert.Equal(10.0, Stock(db, item));
+            }
+        }
+
+        // A sale as a caller makes it: the buyer, two rows at 5.9 (VAT 18% within).
+        static SupplyOperation Sell(DataBase db, int Item1, int Item2)
+        {
+            NewParty(db, "01001001");
+            DebitorCreditor buyer = new DebitorCreditor();
+            Assert.True(buyer.Get("01001001", db), Errors(db));
+            SupplyOperation op = new SupplyOperation();
+            Assert.True(op.AddNew(db), Errors(db));
+            op.BuyerID = buyer.ID;
+            op.DocumentComment = "Sale";
+            DataTable items = op.GetDataTableItems();
+            object[][] lines = { new object[] { Item1, 4 }, new object[] { Item2, 2 } };
+            foreach (object[] line in lines)
+            {
+                DataRow row = items.NewRow();
+                items.Rows.Add(row);
+                row["OA_ItemsID"] = line[0];
+                row["Quantity"] = line[1];
+                row["Price"] = 5.9;
+            }
+            return op;
+        }
+
+        [Fact]
+        public void B6_SupplyOperationSellsStockToABuyer()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                int item1 = NewItem(db, "00001"), item2 = NewItem(db, "00002");
+                Accept(db, item1, 10, 2);
+                Accept(db, item2, 10, 2);
+
+                SupplyOperation op = Sell(db, item1, item2);
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.True(op.Update(), Errors(db));
+                int id = op.ID;
+                Assert.Equal("6 8", Stock(db, item1) + " " + Stock(db, item2));
+                // 35.4 to the buyer, 30 revenue and 5.4 VAT; at cost 6 of the 20 accepted for 1.695 each.
+                Func<string, double> Posted = account => Convert.ToDouble(demo.Scalar("SELECT ROUND(SUM(e.Amount),2) FROM OA_Entries e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID WHERE e.OA_TransactionsID=" + id + " AND a.Account LIKE '" + account + "'"));
+                Assert.Equal("35.4 -30 -5.4 -10.17 10.17", Posted("1410 %") + " " + Posted("6110") + " " + Posted("3330") + " " + Posted("1610 %") + " " + Posted("7110"));
+
+                DataTable list = null;
+                Assert.True(op.ListFillData(db, ref list, 0, "[OA_TransactionsID]=" + id), Errors(db));
+                Assert.Equal("01001001", list.Rows[0]["Buyer code"]);
+                SupplyOperation read = new SupplyOperation();
+                Assert.True(read.Get(id, db), Errors(db));
+                Assert.Equal("Sale 2", read.DocumentComment + " " + read.GetDataTableItems().Rows.Count);
+                Assert.Equal(op.BuyerID, read.BuyerID);
+
+                Assert.True(read.Delete(id, db), Errors(db));
+                Assert.Equal("10 10", Stock(db, item1) + " " + Stock(db, item2));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + id)));
+            }
+        }
+
+        [Fact]
+        public void ASupplyDueBeforeItsDateIsRefused()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                SupplyOperation op = Sell(db, NewItem(db, "00001"), NewItem(db, "00002"));
+                op.DueDate = op.DocumentDate.AddDays(-1);
+                Assert.True(op.CreateTransactionEntries(), Errors(db));
+                Assert.False(op.Update());
+                Assert.Equal("51234", LastError(db));
+                Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_Transactions t JOIN OA_TransactionTypes y ON y.OA_TransactionTypesID=t.OA_TransactionTypesID WHERE y.GUID='51FB3A8D-1B84-4668-B7F9-1F69D269E9B6'")));
             }
         }
 

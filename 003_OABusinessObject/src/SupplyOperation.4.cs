@@ -39,12 +39,26 @@ namespace OA_BusinessObject
         private bool ResetingFlag;
         private DataTable ItemDT;
         private DateTime _DocumentDate;
-        public DateTime DocumentDate { get { return _DocumentDate; } }
+        public DateTime DocumentDate
+        {
+            get { return _DocumentDate; }
+            // A rate that is not fixed is read again for the new date.
+            set
+            {
+                DateTime PrevDate = _DocumentDate;
+                _DocumentDate = value;
+                if (PrevDate != _DocumentDate && !_IsRateFixed) OA_CurrenciesID = _OA_CurrenciesID;
+            }
+        }
         public string DocumentComment;
         public int DocumentNumber;
         private DateTime _DueDate;
         public bool IsDueDateNULL;
-        public DateTime DueDate { get { return _DueDate; } }
+        public DateTime DueDate
+        {
+            get { return _DueDate; }
+            set { _DueDate = value; IsDueDateNULL = false; }
+        }
         private double _Rate;
         private bool _IsRateFixed;
         private int _OA_CurrenciesID;
@@ -56,9 +70,41 @@ namespace OA_BusinessObject
         public int OwnerVATType { get { return _OwnerVATType; } }
         public int DebitorCreditorVATType { get { return _DebitorCreditorVATType; } }
         private int _BuyerID;
-        public int BuyerID { get { return _BuyerID; } }
+        public int BuyerID
+        {
+            get { return _BuyerID; }
+            // The buyer's VAT type decides the VAT rate and the net price of the rows set after it.
+            set
+            {
+                _BuyerID = 0;
+                if (MyDebitorCreditor.GetByID(value, ActiveDatabase))
+                {
+                    _BuyerID = value;
+                    _DebitorCreditorVATType = (int)MyDebitorCreditor.VATType;
+                }
+                else if (value != 0)
+                {
+                    ActiveDatabase.ErrorAdd(51190, "", RecordVisualizer() + "[BuyerID]=" + value.ToString(), MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "set property", "DORVOTRO_Accounting", 0);
+                }
+            }
+        }
         private int _OA_CostCentreID;
-        public int OA_CostCentreID { get { return _OA_CostCentreID; } }
+        public int OA_CostCentreID
+        {
+            get { return _OA_CostCentreID; }
+            set
+            {
+                _OA_CostCentreID = 0;
+                if (new CostCentre().GetByID(value, ActiveDatabase))
+                {
+                    _OA_CostCentreID = value;
+                }
+                else if (value != 0)
+                {
+                    ActiveDatabase.ErrorAdd(51190, "", RecordVisualizer() + "[OA_CostCentreID]=" + value.ToString(), MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "set property", "DORVOTRO_Accounting", 0);
+                }
+            }
+        }
         private double _Amount;
         private double _VAT;
         private double _Excise;
