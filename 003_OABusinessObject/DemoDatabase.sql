@@ -35,7 +35,7 @@ CREATE TABLE [OA_Users] (
   [OA_UsersID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [UserName] nvarchar(100),
   [Password] image,
-  [OA_DepartmentsID] int,
+  [OA_DepartmentsID] int REFERENCES [OA_Departments]([OA_DepartmentsID]),
   [Question] int,
   [Answer] image,
   [Disable] bit,
@@ -121,8 +121,8 @@ CREATE TABLE [OA_Parameters] (
   [OwnerFirstPerson] nvarchar(100),
   [OwnerSecondPerson] nvarchar(100),
   [OwnerZip] nvarchar(20),
-  [OA_CityID] int,
-  [OA_CountryID] int,
+  [OA_CityID] int REFERENCES [OA_City]([OA_CityID]),
+  [OA_CountryID] int REFERENCES [OA_Country]([OA_CountryID]),
   [VATType] int
 );
 
@@ -148,15 +148,15 @@ CREATE TABLE [OA_Rates] (
 CREATE TABLE [OA_CostCentre] (
   [OA_CostCentreID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
-  [OA_CostCentreGroupID] int,
+  [OA_CostCentreGroupID] int REFERENCES [OA_CostCentreGroup]([OA_CostCentreGroupID]),
   [ParentID] int,
   [Leaf] bit,
   [Level] int,
   [Comment] nvarchar(255),
   [Address] nvarchar(255),
-  [OA_CityID] int,
+  [OA_CityID] int REFERENCES [OA_City]([OA_CityID]),
   [Zip] nvarchar(20),
-  [OA_SalePriceTypesID] int
+  [OA_SalePriceTypesID] int REFERENCES [OA_SalePriceTypes]([OA_SalePriceTypesID])
 );
 
 CREATE TABLE [OA_CostUnit] (
@@ -228,7 +228,7 @@ CREATE TABLE [OA_Country] (
 CREATE TABLE [OA_City] (
   [OA_CityID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
-  [OA_CountryID] int
+  [OA_CountryID] int REFERENCES [OA_Country]([OA_CountryID])
 );
 
 CREATE TABLE [OA_Banks] (
@@ -239,17 +239,17 @@ CREATE TABLE [OA_Banks] (
 
 CREATE TABLE [OA_OwnerBankAccounts] (
   [OA_OwnerBankAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_ParametersID] int,
+  [OA_ParametersID] int REFERENCES [OA_Parameters]([OA_ParametersID]),
   [SequenceNumber] int,
   [Account] nvarchar(50),
-  [OA_BanksID] int,
-  [OA_AccountsID] int,
+  [OA_BanksID] int REFERENCES [OA_Banks]([OA_BanksID]),
+  [OA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [Comment] nvarchar(255)
 );
 
 CREATE TABLE [OA_OwnerPhones] (
   [OA_OwnerPhonesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_ParametersID] int,
+  [OA_ParametersID] int REFERENCES [OA_Parameters]([OA_ParametersID]),
   [SequenceNumber] int,
   [Phone] nvarchar(50),
   [Comment] nvarchar(255)
@@ -257,11 +257,11 @@ CREATE TABLE [OA_OwnerPhones] (
 
 CREATE TABLE [OA_OwnerAddresses] (
   [OA_OwnerAddressesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_ParametersID] int,
+  [OA_ParametersID] int REFERENCES [OA_Parameters]([OA_ParametersID]),
   [SequenceNumber] int,
   [Address] nvarchar(255),
-  [OA_CityID] int,
-  [OA_CountryID] int,
+  [OA_CityID] int REFERENCES [OA_City]([OA_CityID]),
+  [OA_CountryID] int REFERENCES [OA_Country]([OA_CountryID]),
   [Zip] nvarchar(20),
   [Comment] nvarchar(255)
 );
@@ -285,10 +285,10 @@ CREATE TABLE [OA_DebitorCreditor] (
   [Name] nvarchar(255),
   [IsPerson] bit,
   [IsForeigner] bit,
-  [OA_DebitorCreditorGroupID] int,
-  [OA_SalePriceTypesID] int,
-  [OA_CityID] int,
-  [OA_CountryID] int,
+  [OA_DebitorCreditorGroupID] int REFERENCES [OA_DebitorCreditorGroup]([OA_DebitorCreditorGroupID]),
+  [OA_SalePriceTypesID] int REFERENCES [OA_SalePriceTypes]([OA_SalePriceTypesID]),
+  [OA_CityID] int REFERENCES [OA_City]([OA_CityID]),
+  [OA_CountryID] int REFERENCES [OA_Country]([OA_CountryID]),
   [BirthDay] datetime,
   [ClockNumber] nvarchar(50),
   [Address] nvarchar(255),
@@ -305,7 +305,7 @@ CREATE TABLE [OA_DebitorCreditor] (
 
 CREATE TABLE [OA_DebitorCreditorBankAccounts] (
   [OA_DebitorCreditorBankAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_DebitorCreditorID] int,
+  [OA_DebitorCreditorID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
   [SequenceNumber] int,
   [Account] nvarchar(50),
   [OA_BanksID] int,
@@ -314,18 +314,18 @@ CREATE TABLE [OA_DebitorCreditorBankAccounts] (
 
 CREATE TABLE [OA_DebitorCreditorAddresses] (
   [OA_DebitorCreditorAddressesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_DebitorCreditorID] int,
+  [OA_DebitorCreditorID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
   [SequenceNumber] int,
   [Address] nvarchar(255),
-  [OA_CityID] int,
-  [OA_CountryID] int,
+  [OA_CityID] int REFERENCES [OA_City]([OA_CityID]),
+  [OA_CountryID] int REFERENCES [OA_Country]([OA_CountryID]),
   [Zip] nvarchar(20),
   [Comment] nvarchar(255)
 );
 
 CREATE TABLE [OA_DebitorCreditorPhones] (
   [OA_DebitorCreditorPhonesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_DebitorCreditorID] int,
+  [OA_DebitorCreditorID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
   [SequenceNumber] int,
   [Phone] nvarchar(50),
   [Comment] nvarchar(255)
@@ -333,7 +333,7 @@ CREATE TABLE [OA_DebitorCreditorPhones] (
 
 CREATE TABLE [OA_LegalIdentifiers] (
   [OA_LegalIdentifiersID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_DebitorCreditorID] int,
+  [OA_DebitorCreditorID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
   [SequenceNumber] int,
   [Number] nvarchar(50),
   [Date] datetime,
@@ -366,13 +366,13 @@ CREATE TABLE [OA_Items] (
   [Name] nvarchar(255),
   [CodeContainsWeight] bit,
   [HasDoubleRegisterUnit] bit,
-  [OA_AccountsID] int,
-  [OA_ItemGroupID] int,
-  [OA_ManufacturersID] int,
-  [OA_CurrenciesID] int,
-  [OA_StockUnitsID] int,
-  [OA_StockUnitsID_SaleUnit] int,
-  [OA_StockUnitsID_ExciseUnit] int,
+  [OA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_ItemGroupID] int REFERENCES [OA_ItemGroup]([OA_ItemGroupID]),
+  [OA_ManufacturersID] int REFERENCES [OA_Manufacturers]([OA_ManufacturersID]),
+  [OA_CurrenciesID] int REFERENCES [OA_Currencies]([OA_CurrenciesID]),
+  [OA_StockUnitsID] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
+  [OA_StockUnitsID_SaleUnit] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
+  [OA_StockUnitsID_ExciseUnit] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
   [InventoryNumber] nvarchar(50),
   [ManufacturerNumber] nvarchar(50),
   [Comment] nvarchar(255),
@@ -407,10 +407,10 @@ CREATE TABLE [OA_Items] (
   [ClosedByDesintegration] bit,
   [ClosedByIntegration] bit,
   [NotValuable] bit,
-  [TotalWearOA_AccountsID] int,
-  [OA_EmployeeDepartmentID] int,
-  [OA_DebitorCreditorID] int,
-  [OA_CostCentreID] int,
+  [TotalWearOA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_EmployeeDepartmentID] int REFERENCES [OA_EmployeeDepartment]([OA_EmployeeDepartmentID]),
+  [OA_DebitorCreditorID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
+  [OA_CostCentreID] int REFERENCES [OA_CostCentre]([OA_CostCentreID]),
   [TechnicalDatas] ntext,
   [FieldBoolean] bit,
   [FieldDouble] float,
@@ -419,9 +419,9 @@ CREATE TABLE [OA_Items] (
 
 CREATE TABLE [OA_ItemStockUnits] (
   [OA_ItemStockUnitsID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_ItemsID] int,
+  [OA_ItemsID] int REFERENCES [OA_Items]([OA_ItemsID]),
   [SequenceNumber] int,
-  [RelatedOA_StockUnitsID] int,
+  [RelatedOA_StockUnitsID] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
   [RelatedUnitQuantity] float,
   [Measure] float,
   [StockRegisterRate] float
@@ -444,7 +444,7 @@ CREATE TABLE [OA_Accounts] (
   [Nonbalance] bit,
   [EnableMinusStockBalance] bit,
   [OA_ItemsID] int,
-  [OA_DebitorCreditorID] int
+  [OA_DebitorCreditorID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID])
 );
 
 -- Transactions and entries ---------------------------------------------------------------------
@@ -468,8 +468,8 @@ CREATE TABLE [OA_Transactions] (
   [IsStartBalance] bit,
   [HasEntries] bit,
   [Amount] float,
-  [OA_CurrenciesID] int,
-  [OA_TransactionTypesID] int,
+  [OA_CurrenciesID] int REFERENCES [OA_Currencies]([OA_CurrenciesID]),
+  [OA_TransactionTypesID] int REFERENCES [OA_TransactionTypes]([OA_TransactionTypesID]),
   [OA_UsersID] int,
   [OA_DepartmentsID] int,
   [CreateDate] datetime,
@@ -478,38 +478,38 @@ CREATE TABLE [OA_Transactions] (
   [DueDate] datetime,
   [NumericDocumentNumber] int,
   [DocumentComment] nvarchar(255),
-  [SellerID] int,
-  [SupplierID] int,
+  [SellerID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
+  [SupplierID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
   [SupplierAddress] nvarchar(255),
   [SupplierAddressID] int,
   [Receiver] nvarchar(255),
   [ReceiverAddress] nvarchar(255),
   [ReceiverAddressID] int,
-  [OA_CostCentreID] int,
+  [OA_CostCentreID] int REFERENCES [OA_CostCentre]([OA_CostCentreID]),
   [Rate] float,
   [IsRateFixed] bit,
   [VAT] float,
   [Excise] float,
   [RedistributableInvoiceExpense] float,
-  [OA_ParentAccountForSellerID] int,
-  [OA_PayedVATAccountID] int,
-  [OA_PayedExciseAccountID] int,
-  [OA_IncomeAccountForFreeSupplyID] int,
-  [OA_ExpenseForWriteOffAccountsID] int,
-  [ToOA_CostCentreID] int,
-  [OA_SalePriceTypesID] int,
-  [BuyerID] int,
-  [ReceiverID] int,
+  [OA_ParentAccountForSellerID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_PayedVATAccountID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_PayedExciseAccountID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_IncomeAccountForFreeSupplyID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_ExpenseForWriteOffAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [ToOA_CostCentreID] int REFERENCES [OA_CostCentre]([OA_CostCentreID]),
+  [OA_SalePriceTypesID] int REFERENCES [OA_SalePriceTypes]([OA_SalePriceTypesID]),
+  [BuyerID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
+  [ReceiverID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
   [Supplier] nvarchar(255),
-  [OA_ParentAccountForBuyerID] int,
-  [OA_IncomeAccountForEqualizeID] int,
-  [OA_IncomeAccountForZeroVATID] int,
-  [OA_IncomeAccountForUntaxedID] int,
-  [OA_ReturnedGoodLossAccountID] int,
-  [OA_ParentAccountOfSupplierID] int,
-  [OA_PurchasedItemReturnAccountID] int,
-  [OA_PayedExciseAccountsID] int,
-  [OA_ExpenseAccountForFixedAssetWriteOffID] int,
+  [OA_ParentAccountForBuyerID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_IncomeAccountForEqualizeID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_IncomeAccountForZeroVATID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_IncomeAccountForUntaxedID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_ReturnedGoodLossAccountID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_ParentAccountOfSupplierID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_PurchasedItemReturnAccountID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_PayedExciseAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_ExpenseAccountForFixedAssetWriteOffID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [DebitorCreditorVATType] int,
   [OwnerVATType] int,
   [RS_Waybill_ID] int,
@@ -526,9 +526,9 @@ CREATE TABLE [OA_Transactions] (
   [ReceiverCode] nvarchar(50),
   [ReceiverName] nvarchar(255),
 -- Cash orders and bank transfers (B10).
-  [OA_CashflowCategoriesID] int,
+  [OA_CashflowCategoriesID] int REFERENCES [OA_CashflowCategories]([OA_CashflowCategoriesID]),
   [AdditionalInfo] nvarchar(255),
-  [PayerID] int,
+  [PayerID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
   [Payer] nvarchar(255),
   [PayerCode] nvarchar(50),
   [PayerAddress] nvarchar(255),
@@ -542,19 +542,19 @@ CREATE TABLE [OA_Transactions] (
   [ReceiverBankCode] nvarchar(50),
   [ReceiverBankName] nvarchar(255),
   [ReceiverBankAccount] nvarchar(50),
-  [OA_ItemsID] int,
-  [OA_StockUnitsID] int,
+  [OA_ItemsID] int REFERENCES [OA_Items]([OA_ItemsID]),
+  [OA_StockUnitsID] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
   [Quantity] float,
-  [OA_ManufacturingExecutionOrderID] int,
+  [OA_ManufacturingExecutionOrderID] int REFERENCES [OA_ManufacturingExecutionOrder]([OA_ManufacturingExecutionOrderID]),
   [ReceiverBankSWIFT] nvarchar(50),
   [IntermediateBankName] nvarchar(255),
   [IntermediateBankSWIFT] nvarchar(50),
   [IntermediateBankServiceType] nvarchar(50),
   [OA_AccountsID] int,
-  [BankAccountsID] int,
-  [ReceiverParentAccountsID] int,
-  [TransactionReceiverCashAccountInRegisterCurrencyID] int,
-  [TransactionReceiverCashAccountInOtherCurrencyID] int,
+  [BankAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [ReceiverParentAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [TransactionReceiverCashAccountInRegisterCurrencyID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [TransactionReceiverCashAccountInOtherCurrencyID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [PurposeCode] nvarchar(50),
   [TreasuryCode] nvarchar(50),
   [Document] nvarchar(255),
@@ -572,12 +572,12 @@ CREATE TABLE [OA_Transactions] (
 -- the other way round when IsReverseEntry is set (Transaction.SetEntryOneRow).
 CREATE TABLE [OA_Entries] (
   [OA_EntriesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_TransactionsID] int,
+  [OA_TransactionsID] int REFERENCES [OA_Transactions]([OA_TransactionsID]),
   [SequenceNumber] int,
   [MainEntry] bit,
   [MainEntryID] int,
-  [OA_AccountsID] int,
-  [OA_CurrenciesID] int,
+  [OA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_CurrenciesID] int REFERENCES [OA_Currencies]([OA_CurrenciesID]),
   [Rate] float,
   [Rate2] float,
   [IsRateFixed] bit,
@@ -594,7 +594,7 @@ CREATE TABLE [OA_Entries] (
   [Comment] nvarchar(255),
   [OA_CostCentreID] int,
   [OA_CostUnitID] int,
-  [OA_CashflowCategoriesID] int,
+  [OA_CashflowCategoriesID] int REFERENCES [OA_CashflowCategories]([OA_CashflowCategoriesID]),
   [RelatedOA_EntriesID] int,
   [RelatedOA_TransactionsID] int,
   [RelatedSequenceNumber] int,
@@ -638,7 +638,7 @@ CREATE TABLE [OA_FIFOLIFO] (
 -- Item rows of managerial operations (accept operation).
 CREATE TABLE [OA_ManagerialEntries] (
   [OA_ManagerialEntriesID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_TransactionsID] int,
+  [OA_TransactionsID] int REFERENCES [OA_Transactions]([OA_TransactionsID]),
   [SequenceNumber] int,
   [OA_ItemsID] int,
   [OA_StockUnitsID] int,
@@ -803,7 +803,7 @@ CREATE TABLE [OA_TaskMenu] (
   [Level] int,
   [Leaf] bit,
   [OA_StylesID] int,
-  [OA_MacrosID] int,
+  [OA_MacrosID] int REFERENCES [OA_Macros]([OA_MacrosID]),
   [IsDefault] bit,
   [FormOptionType] int
 );
@@ -1042,7 +1042,7 @@ CREATE TABLE [OA_TrialBalanceAccounts] (
   [OA_TrialBalanceAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Type] int,
   [SequenceNumber] int,
-  [OA_AccountsID] int,
+  [OA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [Comment1] nvarchar(255),
   [Comment2] nvarchar(255)
 );
@@ -1181,7 +1181,7 @@ CREATE TABLE [OA_ManufacturingExecutionOrder] (
   [OA_ManufacturingExecutionOrderID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Date] datetime,
   [NumericDocumentNumber] int,
-  [OA_AccountsID] int,
+  [OA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [RedistributeTotalCost] bit,
   [Comment] nvarchar(255)
 );
@@ -1194,36 +1194,36 @@ CREATE TABLE [OA_ManufacturingAccounts] (
 
 CREATE TABLE [OA_ManufacturingDesign] (
   [OA_ManufacturingDesignID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_ItemsID] int,
-  [OA_StockUnitsID] int,
+  [OA_ItemsID] int REFERENCES [OA_Items]([OA_ItemsID]),
+  [OA_StockUnitsID] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
   [Quantity] float,
   [Comment] nvarchar(255)
 );
 
 CREATE TABLE [OA_ManufacturingDesignBOM] (
   [OA_ManufacturingDesignBOMID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_ManufacturingDesignID] int,
+  [OA_ManufacturingDesignID] int REFERENCES [OA_ManufacturingDesign]([OA_ManufacturingDesignID]),
   [SequenceNumber] int,
-  [OA_ItemsID] int,
-  [OA_StockUnitsID] int,
+  [OA_ItemsID] int REFERENCES [OA_Items]([OA_ItemsID]),
+  [OA_StockUnitsID] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
   [Quantity] float,
-  [OA_CostDriverID] int
+  [OA_CostDriverID] int REFERENCES [OA_CostDriver]([OA_CostDriverID])
 );
 
 -- FieldDouble: ManufacturingExecution.CreateTransaction reads it as the driver's working columns.
 CREATE TABLE [OA_CostDriver] (
   [OA_CostDriverID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_ItemsID] int,
+  [OA_ItemsID] int REFERENCES [OA_Items]([OA_ItemsID]),
   [Description] nvarchar(255),
   [FieldDouble] float
 );
 
 CREATE TABLE [OA_CostDriverProducts] (
   [OA_CostDriverProductsID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_CostDriverID] int,
+  [OA_CostDriverID] int REFERENCES [OA_CostDriver]([OA_CostDriverID]),
   [SequenceNumber] int,
-  [OA_ItemsID] int,
-  [OA_StockUnitsID] int,
+  [OA_ItemsID] int REFERENCES [OA_Items]([OA_ItemsID]),
+  [OA_StockUnitsID] int REFERENCES [OA_StockUnits]([OA_StockUnitsID]),
   [Quantity] float,
   [Coefficient] float
 );
@@ -1389,20 +1389,20 @@ CREATE TABLE [OA_EmployeeDepartment] (
 
 CREATE TABLE [OA_EmployeePositionTitle] (
   [OA_EmployeePositionTitleID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_EmployeeDepartmentID] int,
+  [OA_EmployeeDepartmentID] int REFERENCES [OA_EmployeeDepartment]([OA_EmployeeDepartmentID]),
   [SequenceNumber] int,
   [Name] nvarchar(100)
 );
 
 CREATE TABLE [OA_Employee] (
   [OA_EmployeeID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_DebitorCreditorID] int,
-  [OA_EmployeeDepartmentID] int,
-  [OA_EmployeePositionTitleID] int,
-  [OA_DebitorCreditorPhonesID] int,
-  [OA_DebitorCreditorBankAccountsID] int,
-  [OA_LegalIdentifiersID] int,
-  [OA_CostCentreID] int,
+  [OA_DebitorCreditorID] int REFERENCES [OA_DebitorCreditor]([OA_DebitorCreditorID]),
+  [OA_EmployeeDepartmentID] int REFERENCES [OA_EmployeeDepartment]([OA_EmployeeDepartmentID]),
+  [OA_EmployeePositionTitleID] int REFERENCES [OA_EmployeePositionTitle]([OA_EmployeePositionTitleID]),
+  [OA_DebitorCreditorPhonesID] int REFERENCES [OA_DebitorCreditorPhones]([OA_DebitorCreditorPhonesID]),
+  [OA_DebitorCreditorBankAccountsID] int REFERENCES [OA_DebitorCreditorBankAccounts]([OA_DebitorCreditorBankAccountsID]),
+  [OA_LegalIdentifiersID] int REFERENCES [OA_LegalIdentifiers]([OA_LegalIdentifiersID]),
+  [OA_CostCentreID] int REFERENCES [OA_CostCentre]([OA_CostCentreID]),
   [ValidFrom] datetime,
   [CloseDate] datetime,
   [Comment] nvarchar(255)
@@ -1432,7 +1432,7 @@ CREATE TABLE [OA_SalaryAccruedFields] (
 
 CREATE TABLE [OA_SalaryAccrueds] (
   [OA_SalaryAccruedsID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_EmployeeID] int,
+  [OA_EmployeeID] int REFERENCES [OA_Employee]([OA_EmployeeID]),
   [Year] int,
   [Month] int,
   [AA] float,
@@ -1460,16 +1460,16 @@ CREATE TABLE [OA_SalaryAccounts] (
   [OA_SalaryAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
   [Name] nvarchar(100),
   [Description] nvarchar(255),
-  [OA_AccountsID] int,
+  [OA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [CreateSubAccounts] bit,
   [IsDefault] bit
 );
 
 CREATE TABLE [OA_SalaryDepartmentAccounts] (
   [OA_SalaryDepartmentAccountsID] INTEGER PRIMARY KEY AUTOINCREMENT,
-  [OA_SalaryAccountsID] int,
-  [OA_EmployeeDepartmentID] int,
-  [OA_AccountsID] int,
+  [OA_SalaryAccountsID] int REFERENCES [OA_SalaryAccounts]([OA_SalaryAccountsID]),
+  [OA_EmployeeDepartmentID] int REFERENCES [OA_EmployeeDepartment]([OA_EmployeeDepartmentID]),
+  [OA_AccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [CreateSubAccounts] bit DEFAULT 0
 );
 

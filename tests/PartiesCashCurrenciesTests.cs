@@ -75,6 +75,16 @@ namespace OA.Tests
             Assert.True(t.Update(true, true), Errors(db));
         }
 
+        // A delete the database refuses because other rows still point at the record: error 51109
+        // with the code's text for native error 25025.
+        static void RefusedAsInUse(DataBase db)
+        {
+            DataRow last = db.ErrorDataTable.Rows[db.ErrorDataTable.Rows.Count - 1];
+            Assert.Equal("51109", last["ErrorNumber"].ToString());
+            Assert.Contains("<T>Exist relation to another table.</T>", last["Comment"].ToString());
+            Assert.Contains("[25025]", last["Comment"].ToString());
+        }
+
         [Fact]
         public void B9_Parties()
         {
@@ -146,6 +156,9 @@ namespace OA.Tests
 
                 Assert.True(person.Delete(person.ID, db), Errors(db));
                 Assert.True(copy.Delete("404000002", db), Errors(db));
+                // A group and a city are deleted once no party points at them.
+                dc.OA_DebitorCreditorGroupID = 0; dc.OA_CityID = 0;
+                Assert.True(dc.Update(), Errors(db));
                 Assert.True(group.Delete(group.ID, db), Errors(db));
                 Assert.True(city.Delete(city.ID, db), Errors(db));
                 Assert.True(country.Delete("Georgia", db), Errors(db));
@@ -311,6 +324,33 @@ namespace OA.Tests
                 person.GetDataTablePersonBankAccounts().Rows.Add(account);
                 account["Bank code"] = "NOSUCHBANK";
                 Assert.Equal("51201::", LastError(db) + ":" + account["Bank code"] + ":" + account["OA_BanksID"]);
+            }
+        }
+
+        [Fact]
+        public void B9_RecordsInUseAreNotDeleted()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                BankOwnerAndSupplier(db);
+                DebitorCreditor dc = new DebitorCreditor();
+                Assert.True(dc.Get("206033754", db), Errors(db));
+                Post(db, "1110", demo.Scalar("SELECT Account FROM OA_Accounts WHERE OA_AccountsID=" + new Account().GetDebitorCreditorAccountByParent("3110", dc.ID, db, true)).ToString(), 50);
+                City city = new City();
+                city.AddNew(db); city.Name = "Tbilisi";
+                Assert.True(city.Update(), Errors(db));
+                Person person = new Person();
+                person.AddNew(db); person.Code = "01001000001"; person.Name = "John Smith"; person.OA_CityID = city.ID;
+                Assert.True(person.Update(), Errors(db));
+
+                Assert.False(new DebitorCreditor().Delete("206033754", db));
+                RefusedAsInUse(db);
+                Assert.False(new Banks().Delete("BAGAGE22", db));
+                RefusedAsInUse(db);
+                Assert.False(city.Delete(city.ID, db));
+                RefusedAsInUse(db);
+                Assert.Equal("1:1:1", Count(demo, "OA_DebitorCreditor WHERE Code='206033754'") + ":" + Count(demo, "OA_Banks WHERE Code='BAGAGE22'") + ":" + Count(demo, "OA_City WHERE Name='Tbilisi'"));
             }
         }
 
