@@ -510,6 +510,11 @@ CREATE TABLE [OA_Transactions] (
   [OA_PurchasedItemReturnAccountID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [OA_PayedExciseAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [OA_ExpenseAccountForFixedAssetWriteOffID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_ParentForBuyerAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_IncomesAccountForSupplyID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_ExpenseAccountForFreeSupplyID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_PayableVATAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
+  [OA_PayableExciseAccountsID] int REFERENCES [OA_Accounts]([OA_AccountsID]),
   [DebitorCreditorVATType] int,
   [OwnerVATType] int,
   [RS_Waybill_ID] int,
@@ -1161,13 +1166,7 @@ INSERT INTO [OA_Views] ([ViewName],[TableName],[Description],[ViewDeclaration]) 
 ('ViewOA_ReturnFromCustomerOperationItems','OA_ManagerialEntries','Return from customer operation items',
  'SELECT [M].[OA_ManagerialEntriesID],[M].[OA_TransactionsID],[M].[SequenceNumber],[M].[OA_ItemsID],[I].[Code],[I].[Name] AS [Item],[M].[OA_StockUnitsID],[S].[Unit],[M].[Quantity],[M].[Price],[M].[Amount],[M].[VATRate],[M].[VAT],[M].[ExciseRate],[M].[Excise],[M].[UnitPrimeCost] AS [Unit prime cost],[M].[PrimeCost] AS [Prime cost],[M].[OA_AccountsID],[A].[Account] AS [Register parent account],[M].[ItemType] AS [Item type],[M].[ItemVATType] AS [Item VAT type],[I].[HasDoubleRegisterUnit] AS [Has a double registration unit],[SR].[Unit] AS [Register unit],[I].[OA_StockUnitsID] AS [OA_StockUnitsIDRegisterUnit],[M].[QuantityInRegisterUnit] AS [Quantity in register unit],[M].[OA_EntriesID],[M].[ItemCode] AS [RS item code],[M].[Item] AS [RS item name],[M].[Unit] AS [RS item unit],[M].[RSItemVATType] AS [RS item VAT type] FROM [OA_ManagerialEntries] AS [M] LEFT JOIN [OA_Items] AS [I] ON [I].[OA_ItemsID]=[M].[OA_ItemsID] LEFT JOIN [OA_StockUnits] AS [S] ON [S].[OA_StockUnitsID]=[M].[OA_StockUnitsID] LEFT JOIN [OA_StockUnits] AS [SR] ON [SR].[OA_StockUnitsID]=[I].[OA_StockUnitsID] LEFT JOIN [OA_Accounts] AS [A] ON [A].[OA_AccountsID]=[M].[OA_AccountsID]');
 
--- Supply (sale) operations: the account columns of its row, transaction type, options (payable
--- VAT to 3330) and views.
-ALTER TABLE [OA_Transactions] ADD COLUMN [OA_ParentForBuyerAccountsID] int;
-ALTER TABLE [OA_Transactions] ADD COLUMN [OA_IncomesAccountForSupplyID] int;
-ALTER TABLE [OA_Transactions] ADD COLUMN [OA_ExpenseAccountForFreeSupplyID] int;
-ALTER TABLE [OA_Transactions] ADD COLUMN [OA_PayableVATAccountsID] int;
-ALTER TABLE [OA_Transactions] ADD COLUMN [OA_PayableExciseAccountsID] int;
+-- Supply (sale) operations: transaction type, options (payable VAT to 3330) and views.
 INSERT INTO [OA_Accounts] ([Account],[Name],[Comment],[ParentID],[Level],[Leaf],[Type],[Category],[WriteOffMethod],[Close],[Nonbalance],[EnableMinusStockBalance]) VALUES
 ('3330','VAT payable','',0,0,1,1,0,0,0,0,0);
 INSERT INTO [OA_TransactionTypes] ([Name],[GUID],[ContainsManagerialInformation],[Comment]) VALUES
