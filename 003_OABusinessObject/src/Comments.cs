@@ -40,7 +40,6 @@ namespace OA_BusinessObject
 			MySaveDataToDatabaseForList[0].TableName = ViewName;
 			MySaveDataToDatabaseForList[0].ID_FieldName = IDFieldName;
 
-			MySaveDataToDatabaseForList[0].WHERE_String = ((Filter_String.Trim() == "") ? "" : Filter_String.Trim() + " AND ") + "[OA_UsersID]" + " = " + ActiveDatabase.OA_UsersID;
 			MySaveDataToDatabaseForList[0].SELECT_TOP_RecordsCount = SELECT_TOP_RecordsCount;
 
 			return ListRefresh(ref ListDataTable, Filter_String, SORT_String);

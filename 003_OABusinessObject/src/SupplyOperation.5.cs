@@ -104,9 +104,7 @@ namespace OA_BusinessObject
 
         public bool GetByID(int pID, DataBase pActiveDataBase)
         {
-            _ID = pID;
-            ActiveDatabase = pActiveDataBase;
-            return GetProperties(ActionTypeENUM.ActionType_Update);
+            return Get(pID, pActiveDataBase);
         }
 
         /// <summary>Fills the document, its item rows and its transaction from the database.</summary>
