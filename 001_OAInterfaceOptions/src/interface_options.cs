@@ -48,6 +48,7 @@ namespace OA_InterfaceOptions
 
             if (local_RM_Name == PreviousFindRM_Name) return PreviousFindGlobalRMIndex;
 
+            if (GlobalRM == null) return -1;
             for (int i = 0; i < GlobalRM.Length; i++)
             {
                 if (GlobalRM[i] != null)
@@ -141,7 +142,7 @@ namespace OA_InterfaceOptions
             }
             catch
             {                    // if conteroler is in another thread
-                ProgressEx = ProgressValue;
+                ProgressEx = ProgressValue == -1 ? ProgressBarValue : ProgressValue;
             }
         }
 
@@ -289,6 +290,7 @@ namespace OA_InterfaceOptions
                 MyFormProgress.progressBar1.Maximum = MaxVelue;
                 if (StatusBarLabelText != "") MyFormProgress.label1.Text = StatusBarLabelText;
                 MyFormProgress.progressBar1.Value = 0;
+                ProgressBarValue = 0;
                 Application.DoEvents();
             }
             Cursor.Current = Cursors.WaitCursor;
@@ -353,7 +355,7 @@ namespace OA_InterfaceOptions
                         {
                             ProgressBarValue = ProgressBar.Value;
 
-                            StatusBarIsVisible = true;
+                            StatusBarIsVisible = StatusBarLabel.Visible;
 
                         }));
 
@@ -362,7 +364,7 @@ namespace OA_InterfaceOptions
                 {
                     {
                         ProgressBarValue = ProgressBar.Value;
-                        StatusBarIsVisible = true;
+                        StatusBarIsVisible = StatusBarLabel.Visible;
 
                     }
                 }
