@@ -499,7 +499,7 @@ namespace OA_BusinessObject
 							_Rate=1/HelpRate;
 
 						if (MyCurrency.NumberOfUnits!=0)
-							_Rate/=MyCurrency.NumberOfUnits;
+							_Rate*=MyCurrency.NumberOfUnits;
 					}
 				}
 				else
@@ -890,19 +890,19 @@ namespace OA_BusinessObject
                     // The compact edition runs the view declaration inline, so the related lines
                     // are filtered through the same filter as the main list.
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM (" + Table_ViewDeclaration + ") AS " +  ViewName + " "
-                                        + MyDORVOTRO_Tools.GlueWHERE(Filter_String)
+                                        + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)
                                         + ")";
                     MySaveDataToDatabaseForList[2].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM (" + Table_ViewDeclaration + ") AS " + ViewName + " "
-                                        + MyDORVOTRO_Tools.GlueWHERE(Filter_String)
+                                        + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)
                                         + ")";
                 }
                 else
                 {            
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " "
-                                        + MyDORVOTRO_Tools.GlueWHERE(Filter_String)
+                                        + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)
                                         + ")";
                     MySaveDataToDatabaseForList[2].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " "
-                                        + MyDORVOTRO_Tools.GlueWHERE(Filter_String)
+                                        + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)
                                         + ")";
                 }
 				MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
@@ -1238,10 +1238,10 @@ namespace OA_BusinessObject
 			else
 			{
 				BOTransaction.AddNew(ActiveDatabase,false);
-                // The number is taken from the source document's date, before that date is
-                // replaced with today's date.
-                DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
+                // The date is replaced with today's date first, so the number is taken from
+                // the copy's own year.
                 _DocumentDate = MyTools.GetServerDateTime(ActiveDatabase).Date;
+                DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
 				_DocumentalConfirm=false;
 				RS_Waybill_ID = 0;
 				RS_Waybill_Number = "";
@@ -1803,10 +1803,9 @@ namespace OA_BusinessObject
 				return false;
 			}
 
-			// The commit is called with false for external rather than with
-			// IsExternalDBTransaction, so it always commits, even when the transaction was opened
-			// outside this method.
-			MyDORVOTRO_Tools.DB_CommitTransaction(false,ActiveDatabase.isDBCompactEdition,ref ActiveDatabase.oCeTrans,ref ActiveDatabase.oTrans);
+			// The commit is called with IsExternalDBTransaction, so a transaction opened outside
+			// this method is left for its owner to commit.
+			MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction,ActiveDatabase.isDBCompactEdition,ref ActiveDatabase.oCeTrans,ref ActiveDatabase.oTrans);
 			return true;
 		}
 
@@ -1913,9 +1912,11 @@ namespace OA_BusinessObject
 		/// </summary>
 		private void ReasignSequenceNumberSequenceNumber()
 		{
+			int n=0;
 			for(int i=0;i<ItemsView.Rows.Count;i++)
 			{
-				ItemsView.Rows[i]["SequenceNumber"]=i+1;
+				if (ItemsView.Rows[i].RowState!=DataRowState.Deleted)
+					ItemsView.Rows[i]["SequenceNumber"]=++n;
 			}
 			ItemsView.AcceptChanges();
 		}
@@ -3025,6 +3026,8 @@ namespace OA_BusinessObject
                 BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["ManagerialSequenceNumber"] = -1;
 				BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count-1]["OA_AccountsID"]=_OA_PayedExciseAccountID;
 				BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count-1]["Debit amount"]=_Excise;
+				BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count-1]["OA_CurrenciesID"]=_OA_CurrenciesID;
+				BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count-1]["OA_CostCentreID"] = _OA_CostCentreID;//the same as first
 				if (IsRateFixed && _OA_CurrenciesID!=ActiveDatabase.RegisterCurrenciesID)
 				{
 					BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count-1]["Is rate fixed"]=true;
