@@ -1400,13 +1400,10 @@ namespace OA_BusinessObject
 
         private bool CheckParentInProgeny()
         {
-            if (ActiveDatabase.isDBCompactEdition==true)
+            if (MyDORVOTRO_Tools.ExistsIDInProgeny(this._AccountParentID, this.TableName, this.IDFieldName, this._ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == true)
             {
-                if (MyDORVOTRO_Tools.ExistsIDInProgeny(this._AccountParentID, this.TableName, this.IDFieldName, this._ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == true)
-                {
-                    ActiveDatabase.ErrorAdd(51006, "", "<T>Descendant could not be as parent!</T>\n<T>Account</T> [" + this.AccountNumber + "]\n<T>Parent</T> [" + MyDORVOTRO_Tools.GetValue("Account", "OA_Accounts", "OA_AccountsID=" + this._AccountParentID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans) + "]", "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
-                    return false;
-                }
+                ActiveDatabase.ErrorAdd(51006, "", "<T>Descendant could not be as parent!</T>\n<T>Account</T> [" + this.AccountNumber + "]\n<T>Parent</T> [" + MyDORVOTRO_Tools.GetValue("Account", "OA_Accounts", "OA_AccountsID=" + this._AccountParentID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans) + "]", "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
+                return false;
             }
             
             return true;
