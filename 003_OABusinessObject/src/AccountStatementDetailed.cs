@@ -199,8 +199,7 @@ namespace OA_BusinessObject
                                 CurretWHERE = "";
                                 MySaveDataToDatabaseForList[0].SQL_SELECT_String = "SELECT * FROM (" +
                                     MyDORVOTRO_Tools.GetViewDescription(ViewName, 0, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout) +
-                                    ConstrucesEntriesWHERE(pDPCCstruct, CurretWHERE, pExcludeOA_TransactionsID, IncludeBalanceDateTransactions) +
-                                    ActiveDatabase.GetViewPermission(ViewName, MySaveDataToDatabaseForList[0].WHERE_String, -1) +
+                                    ActiveDatabase.GetViewPermission(ViewName, ConstrucesEntriesWHERE(pDPCCstruct, CurretWHERE, pExcludeOA_TransactionsID, IncludeBalanceDateTransactions), -1) +
                                     ") AS [E1]  JOIN (SELECT [OA_AccountsID] AS [OA_AccountsID2] FROM [OA_Accounts] WHERE [ParentID] IN(" + AccountDataTable.Rows[0]["ParentIDs"].ToString() + ")) AS [E2] ON [E1].[OA_AccountsID]=[E2].[OA_AccountsID2]";
                             }
                         }
@@ -639,10 +638,9 @@ namespace OA_BusinessObject
                 }
 
                 // Values of "", "0" and "-1" for the currency mean that no currency filter is
-                // applied. The currency uses = while the other IDs use IN, so a list of several
-                // currencies would produce invalid SQL.
+                // applied. The currency, like the other IDs, is matched with IN.
                 tGeneralWHERE +=
-                (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "" && MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "0" && MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "-1" ? " AND [" + ViewName + "].[OA_CurrenciesID] =" + GetIDList(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs)) : "") +
+                (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "" && MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "0" && MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "-1" ? " AND [" + ViewName + "].[OA_CurrenciesID] IN (" + GetIDList(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs)) + ")" : "") +
                 (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CostCentreIDs) != "" ?
                 " AND [" + ViewName + "].[OA_CostCentreID] IN (" + GetIDList(MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CostCentreIDs)) + ")" : "")
                 + (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CostUnitIDs) != "" ?
