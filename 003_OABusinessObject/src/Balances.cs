@@ -379,9 +379,11 @@ namespace OA_BusinessObject {
                     if (ParentID == IDValue) {
                         return true;
                     } else if (ParentID > IDValue) {
+                        StartParentIDIndex = iL - 1;
                         return false;
                     }
                 } else if (LevelParentID > ProgenyLevel) {
+                    StartParentIDIndex = iL - 1;
                     return false;
                 }
             }
