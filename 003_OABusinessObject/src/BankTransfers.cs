@@ -512,6 +512,7 @@ namespace OA_BusinessObject
                         ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand,
                                                          ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name,
                                                          "PrepareNewProperties", "DORVOTRO_Accounting", 0);
+                        return false;
                     }
                     DataTable_ = WorkingDataTable[0];
                     
@@ -841,7 +842,7 @@ namespace OA_BusinessObject
                             false, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, 0, "", "", 0);
 
 
-                    MyDORVOTRO_Tools.DB_CommitTransaction(false, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+                    MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
 
 
                     return true;
