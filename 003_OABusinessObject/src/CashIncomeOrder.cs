@@ -595,8 +595,8 @@ namespace OA_BusinessObject
         public bool Update()
         {
             // SetProperties runs before the permission check so that IsActionEnable sees the row
-            // as it will be saved. Its own failure result is not examined here.
-            SetProperties();
+            // as it will be saved. A failure there stops the save before anything is written.
+            if (!SetProperties()) return false;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;
 
