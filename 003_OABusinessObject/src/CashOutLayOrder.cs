@@ -426,9 +426,9 @@ namespace OA_BusinessObject
             OA_CurrenciesID = 0;
             OA_CostCentreID = 0;
             DocumentNumber = 0;
-            // The Receiver setter only stores the text. ReceiverID is cleared on the next lines of
-            // GetProperties, where its field is read directly.
+            // The Receiver setter only stores the text, so ReceiverID is cleared here as well.
             Receiver = "";
+            _ReceiverID = 0;
             PurposeCode = "";
 
             CashAccountInRegisterCurrencyID = 0;
@@ -701,7 +701,10 @@ namespace OA_BusinessObject
 
         public bool Update()
         {
-            SetProperties();
+            if (!SetProperties())
+            {
+                return false;
+            }
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
