@@ -186,6 +186,7 @@ namespace OA_BusinessObject
             if (!MyDORVOTRO_Tools.ReadDataFromDatabase(1, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DORVOTRO_Accounting", 0);
+                return false;
             }
 
             DataTable_ = WorkingDataTable[0];
@@ -272,6 +273,7 @@ namespace OA_BusinessObject
             UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables(GetAccountInfoByID);
+            _ID = 0;
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2];
             WorkingDataTable = new DataTable[2];
