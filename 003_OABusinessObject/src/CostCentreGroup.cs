@@ -256,6 +256,7 @@ namespace OA_BusinessObject
 
             // Clear Public Varibles.
             ClearPublicVariables(GetByID);
+            _ID = 0;
 
             // Define tables
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
