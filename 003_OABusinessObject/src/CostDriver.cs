@@ -183,14 +183,14 @@ namespace OA_BusinessObject
                                                               ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
 
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM (" + ViewString + ") AS "
-                                                                    + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                                    + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 else
                 {
                     // Product rows are limited to drivers that pass the same filter as the main
                     // list, which keeps both tables in the data set consistent.
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " "
-                                                                + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                                + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
 
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
@@ -620,6 +620,7 @@ namespace OA_BusinessObject
             bool IsNewRecord = false;
             for (int i = 0; i < CostDriverProductsView.Rows.Count; i++)
             {
+                if (CostDriverProductsView.Rows[i].RowState == DataRowState.Deleted) continue;
                 IsNewRecord = false;
                 int PositionInOriginal = -1;
                 // Edited rows with an ID of 0 or less are always added as new rows. Rows with a
@@ -779,9 +780,10 @@ namespace OA_BusinessObject
             int MaxSequenceNumber = 0;
             for (int i = 0; i < CostDriverProductsView.Rows.Count; i++)
             {
-                if (MyDORVOTRO_Tools.GetIntValue(CostDriverProductsView.Rows[i]["SequenceNumber"].ToString()) > MaxSequenceNumber)
+                DataRowVersion Version = CostDriverProductsView.Rows[i].RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default;
+                if (MyDORVOTRO_Tools.GetIntValue(CostDriverProductsView.Rows[i]["SequenceNumber", Version].ToString()) > MaxSequenceNumber)
                 {
-                    MaxSequenceNumber = MyDORVOTRO_Tools.GetIntValue(CostDriverProductsView.Rows[i]["SequenceNumber"].ToString());
+                    MaxSequenceNumber = MyDORVOTRO_Tools.GetIntValue(CostDriverProductsView.Rows[i]["SequenceNumber", Version].ToString());
                 }
             }
             // The next number is one above the highest in the table. For example, 1, 2 and 5 give
