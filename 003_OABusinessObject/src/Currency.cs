@@ -821,7 +821,7 @@ namespace OA_BusinessObject
 
                 WorkingDataTableForRate[0].Rows[NewRowIndex]["NumberOfUnits2"] = NumberOfUnits2;
                 if (Rate1 != 0)
-                    WorkingDataTableForRate[0].Rows[NewRowIndex]["Rate2"] = 1 / Rate1;
+                    WorkingDataTableForRate[0].Rows[NewRowIndex]["Rate2"] = NumberOfUnits2 / Rate1;
                 else
                     WorkingDataTableForRate[0].Rows[NewRowIndex]["Rate2"] = 0; 
   
@@ -1057,20 +1057,20 @@ namespace OA_BusinessObject
              // of the target's rate. Example: a target rate of 4 gives 0.25.
              if(pFromCurrency == pActiveDatabase.RegisterCurrency )
              {
-                 double dTemp = GetRate(pToCurrency, Date, pActiveDatabase);
+                 double dTemp = GetRate(pToCurrency, Date, pActiveDatabase) != 0 ? CurrencyRate : 0;
                  if (dTemp != 0)
                      return 1 / dTemp;                 
              }
              else
                  if (pToCurrency == pActiveDatabase.RegisterCurrency )
-                     return GetRate(pFromCurrency, Date, pActiveDatabase);
+                     return GetRate(pFromCurrency, Date, pActiveDatabase) != 0 ? CurrencyRate : 0;
                  else
                  {
                      // A cross rate goes through the first base currency. Example: from-rate 3 and
                      // to-rate 1.5 give 2. A missing or zero to-rate makes the result 0.
-                     double dTemp = GetRate(pToCurrency,  Date, pActiveDatabase);
+                     double dTemp = GetRate(pToCurrency,  Date, pActiveDatabase) != 0 ? CurrencyRate : 0;
                      if( dTemp != 0)
-                        return GetRate(pFromCurrency, Date, pActiveDatabase) / dTemp;	
+                        return (GetRate(pFromCurrency, Date, pActiveDatabase) != 0 ? CurrencyRate : 0) / dTemp;	
      
                  }
             return 0;
