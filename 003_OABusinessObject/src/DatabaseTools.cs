@@ -57,7 +57,7 @@ namespace OA_BusinessObject
         {
             if (DBCeConnection != null)
                 return DBTableNames(DBCeConnection);
-            if (DBConnection != null)
+            if (DBConnection != null && DBConnection.State == ConnectionState.Open)
                 return DBTableNames(DBConnection);
             return null;
         }
