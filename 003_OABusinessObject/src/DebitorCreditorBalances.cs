@@ -102,7 +102,7 @@ namespace OA_BusinessObject
                 string ParentAccountID = MyDORVOTRO_Tools.GetValue("OA_AccountsID", "OA_Accounts", "[Account]=N'" + ParentAccounts[i - 1].Replace("'", "''") + "'", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
                 // The IDs of all accounts below the parent are collected, so that entries on
                 // sub-accounts at any depth count toward that parent.
-                MyDORVOTRO_Tools.GetProgenyParents(ref AllCombineParenIDs, "OA_Accounts", "OA_AccountsID", ParentAccountID, ActiveDatabase.DBCeConnection, null, ActiveDatabase.DBConnection, null, ActiveDatabase.ConnectionTimeout);
+                MyDORVOTRO_Tools.GetProgenyParents(ref AllCombineParenIDs, "OA_Accounts", "OA_AccountsID", ParentAccountID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.ConnectionTimeout);
                 MySaveDataToDatabaseForList[i].SQL_SELECT_String = ConstrucesEntriesSELECTForBalances(pDPCCstruct, true, AllCombineParenIDs);
             }
 
