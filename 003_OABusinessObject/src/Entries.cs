@@ -63,7 +63,7 @@ namespace OA_BusinessObject
                 SELECT_TOP_RecordsCount,
                 Filter_String,
                 SORT_String,
-                false
+                ReadStartBalanceRecords
             );
   
             return ListDataTable;
@@ -284,11 +284,11 @@ namespace OA_BusinessObject
                     }
                     if (AddMINUS)
                     {
-                        WHEREstring += " AND " + CurretWHERE.Trim().Substring(6);
+                        WHEREstring += " AND (" + CurretWHERE.Trim().Substring(6) + ")";
                     }
                     else
                     {
-                        WHEREstring += " AND " + CurretWHERE.Trim();
+                        WHEREstring += " AND (" + CurretWHERE.Trim() + ")";
                     }
                 }
 
