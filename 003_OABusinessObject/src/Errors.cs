@@ -116,9 +116,9 @@ namespace OA_BusinessObject
         public int ErrorNumber(DataBase ActiveDatabase, int RowIndex = 0)
         {
             // RowIndex is 1-based: 0 means the most recently added row, 1 the first row, and an
-            // out-of-range index returns -1. As written, the last row is reachable only through 0,
-            // because an index equal to the row count fails this check.
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            // out-of-range index returns -1. The last row is reachable through 0 and through an
+            // index equal to the row count.
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
@@ -137,7 +137,7 @@ namespace OA_BusinessObject
 
         public string ErrorDescription(DataBase ActiveDatabase, int RowIndex = 0)
         {
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
@@ -154,7 +154,7 @@ namespace OA_BusinessObject
 
         public string ErrorComment(DataBase ActiveDatabase, int RowIndex = 0)
         {
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
@@ -172,7 +172,7 @@ namespace OA_BusinessObject
 
         public ErrorTypeENUM ErrorType(DataBase ActiveDatabase, int RowIndex = 0)
         {
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
@@ -196,7 +196,7 @@ namespace OA_BusinessObject
 
         public string ErrorSource(DataBase ActiveDatabase, int RowIndex = 0)
         {
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
@@ -213,7 +213,7 @@ namespace OA_BusinessObject
 
         public string ErrorClass(DataBase ActiveDatabase, int RowIndex = 0)
         {
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
@@ -230,7 +230,7 @@ namespace OA_BusinessObject
 
         public string ErrorEntryPoint(DataBase ActiveDatabase, int RowIndex = 0)
         {
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
@@ -248,7 +248,7 @@ namespace OA_BusinessObject
 
         public string ResourceDLL_ForTranslation(DataBase ActiveDatabase, int RowIndex = 0)
         {
-            if ((RowIndex >= 0) && (RowIndex < ActiveDatabase.ErrorDataTable.Rows.Count))
+            if ((RowIndex >= 0) && (RowIndex <= ActiveDatabase.ErrorDataTable.Rows.Count) && (ActiveDatabase.ErrorDataTable.Rows.Count > 0))
             {
                 if (RowIndex == 0)
                 {
