@@ -518,28 +518,34 @@ namespace OA_BusinessObject
                 if (_DebitBalance > 0)
                 {
                     item["Debit balance"] = _DebitBalance;
+                    item["Credit balance"] = DBNull.Value;
                 }
                 else
                 {
                     item["Credit balance"] = -_DebitBalance;
+                    item["Debit balance"] = DBNull.Value;
                 }
 
                 if (_DebitEquivalentBalance > 0)
                 {
                     item["Debit equivalent balance"] = _DebitEquivalentBalance;
+                    item["Credit equivalent balance"] = DBNull.Value;
                 }
                 else
                 {
                     item["Credit equivalent balance"] = -_DebitEquivalentBalance;
+                    item["Debit equivalent balance"] = DBNull.Value;
                 }
 
                 if (_DebitEquivalent2Balance > 0)
                 {
                     item["Debit equivalent2 balance"] = _DebitEquivalent2Balance;
+                    item["Credit equivalent2 balance"] = DBNull.Value;
                 }
                 else
                 {
                     item["Credit equivalent2 balance"] = -_DebitEquivalent2Balance;
+                    item["Debit equivalent2 balance"] = DBNull.Value;
                 }
 
                 // The stock balance is kept as one signed value, not split between debit and
