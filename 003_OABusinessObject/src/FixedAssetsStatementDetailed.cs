@@ -195,31 +195,36 @@ namespace OA_BusinessObject
 
                 // A positive net value goes to the debit column. Zero or a negative value goes to
                 // the credit column as its absolute value, so -20 is written as credit 20 and 0 as
-                // credit 0. Only one side is written, and the other side keeps whatever value the
-                // row already had.
+                // credit 0. The other side of the row is set to 0.
                 if (DebitBalance > 0)
                 {
                     dr["Debit balance"] = DebitBalance;
+                    dr["Credit balance"] = 0.0;
                 }
                 else
                 {
                     dr["Credit balance"] = -DebitBalance;
+                    dr["Debit balance"] = 0.0;
                 }
                 if (DebitEquiv > 0)
                 {
                     dr["Debit equivalent balance"] = DebitEquiv;
+                    dr["Credit equivalent balance"] = 0.0;
                 }
                 else
                 {
                     dr["Credit equivalent balance"] = -DebitEquiv;
+                    dr["Debit equivalent balance"] = 0.0;
                 }
                 if (DebitEquiv2 > 0)
                 {
                     dr["Debit equivalent2 balance"] = DebitEquiv2;
+                    dr["Credit equivalent2 balance"] = 0.0;
                 }
                 else
                 {
                     dr["Credit equivalent2 balance"] = -DebitEquiv2;
+                    dr["Debit equivalent2 balance"] = 0.0;
                 }
 
                 // Quantity is kept as a single signed balance and is not split into debit and
