@@ -495,7 +495,10 @@ namespace OA_BusinessObject
                      
                     }
 
-                    return false;
+                    if (_ID == 0)
+                    {
+                        return false;
+                    }
                 }
         
                 _ExistingItemsCount = MyDORVOTRO_Tools.GetIntValue(MyDORVOTRO_Tools.GetValue( "SELECT COUNT(*) FROM [OA_Items]" +
@@ -776,7 +779,6 @@ namespace OA_BusinessObject
             }
             else
             {
-                CurrentRow["RelatedOA_StockUnitsID"] = DBNull.Value;
                 return false;
             }
             return true;
