@@ -388,11 +388,14 @@ namespace OA_BusinessObject
 
                     if (WorkingDataTableForPreList[1].Rows.Count > 1) //We have more CostCentre
                     {
-                        ItemRows[ItemRows_Index]["Stock " + CostCentreName] = qua;
+                        bool HasCostCentreColumns = ListDataTable.Columns.Contains("Stock " + CostCentreName);
+                        if (HasCostCentreColumns)
+                            ItemRows[ItemRows_Index]["Stock " + CostCentreName] = qua;
                         ItemRows[ItemRows_Index]["Stock"] = MyDORVOTRO_Tools.GetDoubleValue(ItemRows[ItemRows_Index]["Stock"].ToString()) + qua;
-                        ItemRows[ItemRows_Index]["Cost " + CostCentreName] = amo;
+                        if (HasCostCentreColumns)
+                            ItemRows[ItemRows_Index]["Cost " + CostCentreName] = amo;
                         ItemRows[ItemRows_Index]["Cost"] = MyDORVOTRO_Tools.GetDoubleValue(ItemRows[ItemRows_Index]["Cost"].ToString()) + amo;
-                        if (qua != 0)
+                        if (qua != 0 && HasCostCentreColumns)
                         {
                             ItemRows[ItemRows_Index]["Unit cost " + CostCentreName] = amo / qua;
                         }
