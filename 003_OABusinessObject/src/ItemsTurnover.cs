@@ -407,7 +407,7 @@ namespace OA_BusinessObject
             {
                 if (Filter != "")
                 {
-                    retval += @" WHERE [A].[OA_ItemsID] IN (SELECT [OA_ItemsID] FROM [ViewOA_Items] " + Filter + ") AND ";
+                    retval += @" WHERE [A].[OA_ItemsID] IN (SELECT [OA_ItemsID] FROM [ViewOA_Items] " + MyDORVOTRO_Tools.GlueWHERE(Filter) + ") AND ";
                 }
                 else
                 {
@@ -480,7 +480,7 @@ namespace OA_BusinessObject
             }
             else if (IsEnd)
             {
-                retval += " AND [T].[TransactionDate]<" + MyDORVOTRO_Tools.SQLDateTime(pDPCCstruct.DiapazonEndDate.AddDays(1), ActiveDatabase.isDBCompactEdition);
+                retval += " AND [T].[TransactionDate]<" + MyDORVOTRO_Tools.SQLDateTime(pDPCCstruct.DiapazonEndDate, ActiveDatabase.isDBCompactEdition);
             }
 
             if ((MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "") && (pDPCCstruct.CurrenciesIDs != "0") && (pDPCCstruct.CurrenciesIDs != "-1"))
