@@ -392,7 +392,7 @@ namespace OA_BusinessObject
                             ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                             MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                             MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                            if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                            if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                             {
                                 return false;
                             }
@@ -431,7 +431,7 @@ namespace OA_BusinessObject
                                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                                 MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                                 MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                                if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                                if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                                 {
                                     return false;
                                 }
@@ -505,7 +505,7 @@ namespace OA_BusinessObject
                                     ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                                     MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                                     MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                                    if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                                     {
                                         return false;
                                     }
@@ -572,7 +572,7 @@ namespace OA_BusinessObject
                                     ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                                     MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                                     MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                                    if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                                     {
                                         return false;
                                     }
@@ -645,7 +645,7 @@ namespace OA_BusinessObject
                                     ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                                     MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                                     MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                                    if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                                     {
                                         return false;
                                     }
@@ -709,7 +709,7 @@ namespace OA_BusinessObject
                                     ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                                     MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                                     MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                                    if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                                     {
                                         return false;
                                     }
@@ -787,7 +787,7 @@ namespace OA_BusinessObject
                                     ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                                     MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                                     MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                                    if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                                     {
                                         return false;
                                     }
@@ -850,7 +850,7 @@ namespace OA_BusinessObject
                                     ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, @"Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, @"ListRefresh", @"DORVOTRO_Accounting");
                                     MySaveDataToDatabaseForList[0].WHERE_String = @"1=2";
                                     MySaveDataToDatabaseForList[0].ORDERBY_String = @"";
-                                    if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
+                                    if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, null, ActiveDatabase.DBConnection, ref DBSqlDataAdapter, null, ActiveDatabase.CommandTimeout))
                                     {
                                         return false;
                                     }
@@ -1390,8 +1390,7 @@ namespace OA_BusinessObject
                         // previous match, within this period, and receives the row's amounts
                         // rounded to 8 decimals. The walk stops when ParentID is 0 or less.
                         k = ListDataTable.Rows.Count - 2;
-                        // If an ancestor row is not found in this block, the loop keeps rescanning
-                        // with the same ParentID.
+                        // If an ancestor row is not found in this block, the walk stops there.
                         while (CurrentParentID > 0)
                         {
                             for (i = k; i >= StartListDataTableRows; i--)
@@ -1412,6 +1411,7 @@ namespace OA_BusinessObject
                                     break;
                                 }
                             }
+                            if (i < StartListDataTableRows) break;
                         }
                     }
 
