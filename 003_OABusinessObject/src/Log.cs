@@ -196,7 +196,9 @@ namespace OA_BusinessObject
 
             DataTable_ = WorkingDataTable[0];
             // Everything below reads Rows[0], so the requested ID must exist. An empty result
-            // makes Rows[0] throw.
+            // returns false.
+            if (DataTable_ == null || DataTable_.Rows.Count == 0)
+                return false;
             _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
                     
             Action  = DataTable_.Rows[0]["Action"].ToString().Trim();
@@ -440,7 +442,7 @@ namespace OA_BusinessObject
                                       {"<OA_CurrenciesID>","</OA_CurrenciesID>", "Currency", "OA_Currencies", "OA_CurrenciesID"},
                                       {"<OA_DepartmentsID>","</OA_DepartmentsID>", "Name", "OA_Departments", "OA_DepartmentsID"},
                                       {"<OA_ItemsID>","</OA_ItemsID>", "Name", "OA_Items", "OA_ItemsID"},
-                                      {"<OA_DebitorCreditorID>","</OA_DebitorCreditorID>", "Name", "OA_DebitorCreditor", "OA_DebitorCreditor"},
+                                      {"<OA_DebitorCreditorID>","</OA_DebitorCreditorID>", "Name", "OA_DebitorCreditor", "OA_DebitorCreditorID"},
                                       {"<OA_StockUnitsID>","</OA_StockUnitsID>", "Unit", "OA_StockUnits", "OA_StockUnitsID"},
                                       {"<OA_TransactionTypesID>","</OA_TransactionTypesID>", "Name", "OA_TransactionTypes", "OA_TransactionTypesID"},
                                       {"<OA_UsersID>", "</OA_UsersID>", "UserName", "OA_Users", "OA_UsersID"},
