@@ -315,8 +315,8 @@ namespace OA_BusinessObject
             if (UpdateAction == ActionTypeENUM.ActionType_Update && DataTable_.Rows.Count != 0)
             {
                 _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString().Trim());
-                _OA_ItemsID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["OA_ItemsID"].ToString().Trim());
-                _OA_StockUnitsID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["OA_StockUnitsID"].ToString().Trim());
+                OA_ItemsID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["OA_ItemsID"].ToString().Trim());
+                OA_StockUnitsID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0]["OA_StockUnitsID"].ToString().Trim());
                 Quantity = MyDORVOTRO_Tools.GetDoubleValue(DataTable_.Rows[0]["Quantity"].ToString().Trim(), 8);
                 Comment = MyDORVOTRO_Tools.GetStringValue(DataTable_.Rows[0]["Comment"].ToString());
             }
@@ -525,6 +525,10 @@ namespace OA_BusinessObject
             // ID, or whose ID is not found, is added as a new stored row.
             for (int i = 0; i < ManufacturingDesignBOMView.Rows.Count; i++)
             {
+                if (ManufacturingDesignBOMView.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
                 IsNew = false;
                 j = -1;
                 if (MyDORVOTRO_Tools.GetIntValue(ManufacturingDesignBOMView.Rows[i]["OA_ManufacturingDesignBOMID"].ToString()) > 0)
@@ -707,6 +711,10 @@ namespace OA_BusinessObject
             int MaxSequenceNumber = 0;
             for (int i = 0; i < ManufacturingDesignBOMView.Rows.Count; i++)
             {
+                if (ManufacturingDesignBOMView.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
                 if (MyDORVOTRO_Tools.GetIntValue(ManufacturingDesignBOMView.Rows[i]["SequenceNumber"].ToString()) > MaxSequenceNumber)
                 {
                     MaxSequenceNumber = MyDORVOTRO_Tools.GetIntValue(ManufacturingDesignBOMView.Rows[i]["SequenceNumber"].ToString());
