@@ -1835,7 +1835,7 @@ namespace OA_BusinessObject
                             // costing 90 with driver coefficients 1 and 2 (total 3) gives 30 and
                             // 60. TotalCoefficient is summed only over drivers whose product
                             // appears in the run, so the shares add up to the material total.
-                            Drivers[i]["Prime cost"] = Math.Round(MaterialOA_ItemsIDTotalPrimeCost * MyDORVOTRO_Tools.GetDoubleValue(Drivers[i]["Coefficient in register unit"].ToString(), 8) / TotalCoefficient, 8);
+                            Drivers[i]["Prime cost"] = TotalCoefficient != 0 ? Math.Round(MaterialOA_ItemsIDTotalPrimeCost * MyDORVOTRO_Tools.GetDoubleValue(Drivers[i]["Coefficient in register unit"].ToString(), 8) / TotalCoefficient, 8) : 0;
                             Products[0]["Prime cost by cost driver"] = Math.Round(MyDORVOTRO_Tools.GetDoubleValue(Products[0]["Prime cost by cost driver"].ToString(), 8)
                                                 + MyDORVOTRO_Tools.GetDoubleValue(Drivers[i]["Prime cost"].ToString(), 8), 8);
 
