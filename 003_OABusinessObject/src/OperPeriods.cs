@@ -812,7 +812,7 @@ namespace OA_BusinessObject
             // or a user of a parent department.
             if (!ActiveDatabase.UserIsAdministrator)
             {
-                if (UserDepartmentsID == ActiveDatabase.OA_DepartmentsID)
+                if (UserDepartmentsID == ActiveDatabase.OA_DepartmentsID || (OA_DepartmentsID > 0 && OA_DepartmentsID == ActiveDatabase.OA_DepartmentsID))
                 {
                     if (OA_UsersID != ActiveDatabase.OA_UsersID || OA_DepartmentsID > 0)
                     {
