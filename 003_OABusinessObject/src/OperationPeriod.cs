@@ -86,6 +86,8 @@ namespace OA_BusinessObject
 				else
 					MyDORVOTRO_Tools.FillDataTableFromDatabase(mySQLCommand3, OperPeriod, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oTrans);
 			}
+			else
+				OperPeriod.Reset();
 
 			//now check these periods if a transaction is within (if it is then show an error mesage)
 			return ErrorAddOperPeriod(pActiveDataBase, OperPeriod);
@@ -267,11 +269,10 @@ namespace OA_BusinessObject
 			//check first if any period is set for the current user
 			int index = MyDORVOTRO_Tools.FindInDataTable(OperPeriod, "OA_UsersID", ActiveDatabase.OA_UsersID.ToString(), 0);
 			if (index != -1)
-			{
 				CheckPeriod(index, false);
-
+			{
 				//if it is still open search for departments
-				if (OperPeriod.Rows[index]["Type"].ToString().Trim() == "")
+				if (index == -1 || OperPeriod.Rows[index]["Type"].ToString().Trim() == "")
 				{
 					string[] DepartmentIDs = ActiveDatabase.DepartmentAncestryIDs.Split(',');
 					for (int i = 0; i < DepartmentIDs.Length; i++)
@@ -347,9 +348,9 @@ namespace OA_BusinessObject
 			string tVal = "";
 
 			if (ActiveDatabase.isDBCompactEdition)
-				tVal = MyDORVOTRO_Tools.GetValue("SELECT " + SQLForGetDate, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, (SqlCeTransaction)null);
+				tVal = MyDORVOTRO_Tools.GetValue("SELECT " + SQLForGetDate, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
 			else
-				tVal = MyDORVOTRO_Tools.GetValue("SELECT " + SQLForGetDate, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, (SqlTransaction)null);
+				tVal = MyDORVOTRO_Tools.GetValue("SELECT " + SQLForGetDate, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oTrans);
 
 			tRet = DateTime.Parse(tVal).Date;
 			return tRet;
