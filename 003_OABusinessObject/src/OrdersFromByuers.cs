@@ -1634,6 +1634,7 @@ namespace OA_BusinessObject
             TransactionLinks.ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString());
             if (!TransactionLinks.Update())
             {
+                MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
                 return false;
             }
 
@@ -1694,7 +1695,7 @@ namespace OA_BusinessObject
             MyDORVOTRO_Tools.RunSQLCommand("DELETE [OA_TransactionLinks] WHERE [OA_TransactionsIDLink]=" + _ID + " OR [OA_TransactionsID]=" + _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection,
                 ActiveDatabase.ConnectionTimeout, false, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
 
-            MyDORVOTRO_Tools.DB_CommitTransaction(false, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+            MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
             return (true);
         }
 
@@ -2409,7 +2410,7 @@ namespace OA_BusinessObject
                     {
                         NewValue = 1 / hRate; 
                     }
-                    if (MyCurrency.NumberOfUnits != 0) NewValue = NewValue / MyCurrency.NumberOfUnits;
+                    if (MyCurrency.NumberOfUnits != 0) NewValue = NewValue * MyCurrency.NumberOfUnits;
                 }
             }
             else if (ToCurrencyID == RegisterCurrenciesID)
@@ -2731,6 +2732,10 @@ namespace OA_BusinessObject
             bool hfindinDB;
             for (int i = 0; i < ItemsView.Rows.Count; i++)
             {
+                if (ItemsView.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
                 hfindinDB = false;
                 int hRowIndex = -1;
 
