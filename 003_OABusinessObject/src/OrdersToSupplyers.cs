@@ -1163,6 +1163,8 @@ namespace OA_BusinessObject
 
 			if (!TransactionLinks.Update())
 			{
+				// Rollback database transaction for the external transaction
+				MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
 				return false;
 			}
 
@@ -1214,7 +1216,7 @@ namespace OA_BusinessObject
 				ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, false, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, 0, "", "", 0);
 
 			// Commit database transaction
-			MyDORVOTRO_Tools.DB_CommitTransaction(false, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+			MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
 			return true;
 		}
 
@@ -1298,9 +1300,11 @@ namespace OA_BusinessObject
 
 		private void ReasignSequenceNumberSequenceNumber()
 		{
+			int SequenceNumber = 0;
 			for (int i = 0; i < ItemsView.Rows.Count; i++)
 			{
-				int SequenceNumber = i + 1;
+				if (ItemsView.Rows[i].RowState == DataRowState.Deleted) continue;
+				SequenceNumber++;
 				ItemsView.Rows[i]["SequenceNumber"] = SequenceNumber;
 			}
 			ItemsView.AcceptChanges();
