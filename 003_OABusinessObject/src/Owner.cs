@@ -282,6 +282,8 @@ namespace OA_BusinessObject
             // rows unchanged.
             for (int i = 0; i < DestTable.Rows.Count; i++)
             {
+                if (DestTable.Rows[i].RowState == DataRowState.Deleted)
+                    continue;
                 // New grid rows have no database ID until the save. The reread source is searched
                 // for the same SequenceNumber, and that row's ID is copied in. A grid row with no
                 // match keeps its ID as it was.
@@ -384,6 +386,8 @@ namespace OA_BusinessObject
             // give new grid rows their database IDs. For example, a new row in third place gets 3.
             for (int i = 0; i < OwnerBankAccountsView.Rows.Count; i++)
             {
+                if (OwnerBankAccountsView.Rows[i].RowState == DataRowState.Deleted)
+                    continue;
                 NewRowNeeded = false;
                 Int32 ii = -1;
                 // Only positive IDs are searched. A zero or blank ID always adds a new row.
