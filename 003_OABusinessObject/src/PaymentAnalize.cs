@@ -242,19 +242,21 @@ namespace OA_BusinessObject
         private void fillIDs(ref DataTable ListDataTable, ref int MaxID)
         {
             int FirstOperationID = 0;
+            int FirstRowIndex = 0;
 
             for (int rowC = 0; rowC < ListDataTable.Rows.Count; rowC++)
             {
                 DataRow DR = ListDataTable.Rows[rowC];
                 if (MyDORVOTRO_Tools.GetIntValue(DR["OA_TransactionsID"].ToString()) == FirstOperationID)
                 {
-                    ListDataTable.Rows[rowC - 1]["Amount"] = MyDORVOTRO_Tools.GetDoubleValue(ListDataTable.Rows[rowC - 1]["Amount"].ToString(), MainCurrencyCalcPrecision) +
+                    ListDataTable.Rows[FirstRowIndex]["Amount"] = MyDORVOTRO_Tools.GetDoubleValue(ListDataTable.Rows[FirstRowIndex]["Amount"].ToString(), MainCurrencyCalcPrecision) +
                         MyDORVOTRO_Tools.GetDoubleValue(ListDataTable.Rows[rowC]["Amount"].ToString(), MainCurrencyCalcPrecision);
                     DR.Delete();
                 }
                 else
                 {
                     FirstOperationID = MyDORVOTRO_Tools.GetIntValue(DR["OA_TransactionsID"].ToString());
+                    FirstRowIndex = rowC;
                     DR["ID"] = MaxID++;
                 }
             }
