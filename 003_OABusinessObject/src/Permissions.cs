@@ -1028,8 +1028,8 @@ namespace OA_BusinessObject
             // Read data for all mother departments
             if (ActiveDatabase.isDBCompactEdition)
             {
-                // This read fills the same WorkingDataTable that already holds the first pass. The
-                // loop below therefore also meets those earlier rows.
+                // This read clears the rows of the first pass, so the loop below meets only the
+                // ancestor rows.
                 MyDORVOTRO_Tools.FillDataTableFromDatabase(Commandstring, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
             }
             else
@@ -1435,9 +1435,8 @@ namespace OA_BusinessObject
             // Read data for all mother departments
             if (ActiveDatabase.isDBCompactEdition)
             {
-                // This read fills the same table as the first pass. Earlier GUID rows carry no
-                // OA_DepartmentsID, so they get an empty blocking department and parse to 0, which
-                // does not count as a block.
+                // This read clears the rows of the first pass, so the loop below meets only the
+                // ancestor rows.
                 MyDORVOTRO_Tools.FillDataTableFromDatabase(Commandstring, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
             }
             else
@@ -1567,8 +1566,8 @@ namespace OA_BusinessObject
                 return;
             }
 
-            // This read fills the same table as the first pass, so the loop below also runs over
-            // the first-pass name rows.
+            // This read clears the rows of the first pass, so the loop below runs only over
+            // the ancestor rows.
             Commandstring = "SELECT Name,OA_DepartmentsID FROM OA_MacroDesable WHERE OA_DepartmentsID in(" + RecordsOnAnchestryString + ")";
 
             
@@ -2063,19 +2062,17 @@ namespace OA_BusinessObject
 
                             DBCeSQLCommand.Parameters.Add("@ViewName", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["ViewName"].ToString());
                             DBCeSQLCommand.Parameters.Add("@Wherestring", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["XML_WHERE"].ToString());
-                            // Deny is the inverse of the list's Allow flag. The inherited-deny
-                            // columns are not checked here, so a deny inherited from a parent is
-                            // also written for this target.
-                            DBCeSQLCommand.Parameters.Add("@DenyRead", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Read"].ToString());
-                            DBCeSQLCommand.Parameters.Add("@DenyInsert", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Insert"].ToString());
-                            DBCeSQLCommand.Parameters.Add("@DenyUpdate", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Update"].ToString());
-                            DBCeSQLCommand.Parameters.Add("@DenyDelete", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Delete"].ToString());
+                            // Deny is the inverse of the list's Allow flag. A deny inherited from
+                            // a parent is not written for this target.
+                            DBCeSQLCommand.Parameters.Add("@DenyRead", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent read exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Read"].ToString());
+                            DBCeSQLCommand.Parameters.Add("@DenyInsert", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent insert exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Insert"].ToString());
+                            DBCeSQLCommand.Parameters.Add("@DenyUpdate", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent update exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Update"].ToString());
+                            DBCeSQLCommand.Parameters.Add("@DenyDelete", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent delete exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Delete"].ToString());
                             DBCeSQLCommand.Parameters.Add("@XML_InsertCondition", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["Insert condition XML_WHERE"].ToString());
                             DBCeSQLCommand.Parameters.Add("@XML_UpdateCondition", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["Update condition XML_WHERE"].ToString());
                             DBCeSQLCommand.Parameters.Add("@XML_DeleteCondition", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["Delete condition XML_WHERE"].ToString());
-                            // A failed insert is recorded through ErrorAdd, and OK is left
-                            // unchanged. The loop carries on, and the other rows are still
-                            // committed.
+                            // A failed insert is recorded through ErrorAdd and clears OK, so the
+                            // transaction is rolled back.
                             try
                             {
                                 DBCeSQLCommand.Transaction = ActiveDatabase.oCeTrans;
@@ -2086,6 +2083,7 @@ namespace OA_BusinessObject
                             }
                             catch (System.Data.SqlServerCe.SqlCeException e)
                             {
+                                OK = false;
                                 ActiveDatabase.ErrorAdd(51078, "", e.Message, "", OA_BusinessObject.ErrorTypeENUM.ErrorType_Permission, "OA_BusinessObject", "Permissions", "CheckProperties", "DORVOTRO_Accounting", 0);
                             }
                         }
@@ -2095,10 +2093,10 @@ namespace OA_BusinessObject
 
                             DBSqlCommand.Parameters.Add("@ViewName", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["ViewName"].ToString());
                             DBSqlCommand.Parameters.Add("@Wherestring", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["XML_WHERE"].ToString());
-                            DBSqlCommand.Parameters.Add("@DenyRead", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Read"].ToString());
-                            DBSqlCommand.Parameters.Add("@DenyInsert", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Insert"].ToString());
-                            DBSqlCommand.Parameters.Add("@DenyUpdate", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Update"].ToString());
-                            DBSqlCommand.Parameters.Add("@DenyDelete", System.Data.SqlDbType.Bit).Value = !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Delete"].ToString());
+                            DBSqlCommand.Parameters.Add("@DenyRead", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent read exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Read"].ToString());
+                            DBSqlCommand.Parameters.Add("@DenyInsert", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent insert exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Insert"].ToString());
+                            DBSqlCommand.Parameters.Add("@DenyUpdate", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent update exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Update"].ToString());
+                            DBSqlCommand.Parameters.Add("@DenyDelete", System.Data.SqlDbType.Bit).Value = DBNull.Value.Equals(ViewListDataTable.Rows[RowsIndex]["Parent delete exists departmentsID"]) && !MyDORVOTRO_Tools.GetBooleanValue(ViewListDataTable.Rows[RowsIndex]["Delete"].ToString());
                             DBSqlCommand.Parameters.Add("@XML_InsertCondition", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["Insert condition XML_WHERE"].ToString());
                             DBSqlCommand.Parameters.Add("@XML_UpdateCondition", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["Update condition XML_WHERE"].ToString());
                             DBSqlCommand.Parameters.Add("@XML_DeleteCondition", System.Data.SqlDbType.NText).Value = MyDORVOTRO_Tools.GetStringValue(ViewListDataTable.Rows[RowsIndex]["Delete condition XML_WHERE"].ToString());
@@ -2109,6 +2107,7 @@ namespace OA_BusinessObject
                             }
                             catch (System.Data.SqlClient.SqlException e)
                             {
+                                OK = false;
                                 ActiveDatabase.ErrorAdd(51078, "", e.Message, "", OA_BusinessObject.ErrorTypeENUM.ErrorType_Permission, "OA_BusinessObject", "Permissions", "CheckProperties", "DORVOTRO_Accounting", 0);
                             }
                         }
@@ -2405,6 +2404,7 @@ namespace OA_BusinessObject
                             }
                             catch (System.Data.SqlServerCe.SqlCeException e)
                             {
+                                OK = false;
                                 ActiveDatabase.ErrorAdd(51078, "", e.Message, "", OA_BusinessObject.ErrorTypeENUM.ErrorType_Permission, "OA_BusinessObject", "Permissions", "CheckProperties", "DORVOTRO_Accounting", 0);
                             }
                         }
@@ -2428,6 +2428,7 @@ namespace OA_BusinessObject
                             }
                             catch (System.Data.SqlClient.SqlException e)
                             {
+                                OK = false;
                                 ActiveDatabase.ErrorAdd(51078, "", e.Message, "", OA_BusinessObject.ErrorTypeENUM.ErrorType_Permission, "OA_BusinessObject", "Permissions", "CheckProperties", "DORVOTRO_Accounting", 0);
                             }
                         }
