@@ -188,7 +188,7 @@ namespace OA_BusinessObject
 
         public void ListSynchronizeOneRecord(DataBase ActiveDataBase, DataTable ListDataTable, string ViewName, string ID_FieldName, int ID_Values)
         {
-            MyDORVOTRO_Tools.SynchronizeDataTableOneRecord(ListDataTable, ViewName, IDFieldName, ID_Values, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout);
+            MyDORVOTRO_Tools.SynchronizeDataTableOneRecord(ListDataTable, ViewName, ID_FieldName, ID_Values, ActiveDataBase.DBCeConnection, ActiveDataBase.DBConnection, ActiveDataBase.oCeTrans, ActiveDataBase.oTrans, ActiveDataBase.CommandTimeout);
         }
 
 
@@ -832,7 +832,7 @@ namespace OA_BusinessObject
                     return;
                 }
 
-                _OA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(MyDORVOTRO_Tools.GetValue("OA_SalePriceTypesID", "OA_SalePriceTypes", "[OA_SalePriceTypesID]=N'" + value.Replace("'", "''") + "' ", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans));
+                _OA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(MyDORVOTRO_Tools.GetValue("OA_SalePriceTypesID", "OA_SalePriceTypes", "[Description]=N'" + value.Replace("'", "''") + "' ", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans));
 
                 if (_OA_SalePriceTypesID != 0)
                 {
