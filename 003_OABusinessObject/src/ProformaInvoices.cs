@@ -542,6 +542,10 @@ namespace OA_BusinessObject
             _OA_SalePriceTypesID = NewOA_SalePriceTypesID;
             foreach (DataRow Row in this.ItemsView.Rows)
             {
+                if (Row.RowState == System.Data.DataRowState.Deleted)
+                {
+                    continue;
+                }
                 // The unit is captured first, because resetting the item switches the line to the
                 // item's sale unit.
                 int CurrentOA_StockUnitsID = MyDORVOTRO_Tools.GetIntValue(Row["OA_StockUnitsID"].ToString());
@@ -721,12 +725,12 @@ namespace OA_BusinessObject
                 {
                     string ViewDeclaration = MyDORVOTRO_Tools.GetValue("[ViewDeclaration]", "[OA_Views]", " [ViewName] =N'" + ViewName + "'", ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
 
-                    MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM (" + ViewDeclaration + ") AS " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                    MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM (" + ViewDeclaration + ") AS " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
 
                 }
                 else
                 {
-                    MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                    MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
             }
@@ -1032,7 +1036,7 @@ namespace OA_BusinessObject
         /// </summary>
         private bool PrepareNewProperties(bool GetByID)
         {
-            if (!TransactionLinks.GetByID(_ID, ActiveDatabase))
+            if (!TransactionLinks.GetByID(0, ActiveDatabase))
             {
                 return false;
             }
@@ -1307,9 +1311,10 @@ namespace OA_BusinessObject
                 return false;
             }
             TransactionLinks.ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString());
-            // If the link update fails, this method returns without committing or rolling back.
+            // If the link update fails, the transaction is rolled back.
             if (!TransactionLinks.Update())
             {
+                MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
                 return false;
             }
             MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
@@ -1863,11 +1868,11 @@ namespace OA_BusinessObject
                     {
                         PriceRate = 1 / Rate;
                     }
-                    // The factor is divided by the currency's NumberOfUnits, the value left by the
+                    // The factor is multiplied by the currency's NumberOfUnits, the value left by the
                     // last GetRate call, when that value is not 0.
                     if (MyCurrency.NumberOfUnits != 0)
                     {
-                        PriceRate /= MyCurrency.NumberOfUnits;
+                        PriceRate *= MyCurrency.NumberOfUnits;
                     }
                 }
             }
