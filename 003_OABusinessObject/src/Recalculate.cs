@@ -355,7 +355,7 @@ private bool ReCalculateEquivalens()
     }
     // Runs only when the loop has ended with a real date, which is the case when no sentinel was
     // added; the final span then reaches DateTime.MaxValue.
-    if (PeriodEndDate != DateTime.MaxValue)
+    if ((DateTime)RatesForRecalcEquivalens.Rows[RatesForRecalcEquivalens.Rows.Count - 1]["Date"] != DateTime.MaxValue)
     {
         PeriodEndDate = DateTime.MaxValue;
         if (!RecalcEquivalensInPeriod(PeriodStartDate, PeriodEndDate, CurrentRate, CurrentRate2))
