@@ -1217,8 +1217,8 @@ namespace OA_BusinessObject
             }
 
             BOTransaction.AddNew(ActiveDatabase, false);
-            DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             _DocumentDate = MyTools.GetServerDateTime(ActiveDatabase).Date;
+            DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             _DocumentalConfirm = false;
             RS_Waybill_ID = 0;
             RS_Waybill_Number = "";
@@ -1875,7 +1875,7 @@ namespace OA_BusinessObject
 
             MyDORVOTRO_Tools.DB_CommitTransaction
             (
-            false,
+            IsExternalDBTransaction,
             ActiveDatabase.isDBCompactEdition,
             ref ActiveDatabase.oCeTrans,
             ref ActiveDatabase.oTrans
@@ -2068,7 +2068,7 @@ namespace OA_BusinessObject
                         }
                         args.Row["Unit prime cost"] = 0;
                         args.Row["Prime cost"] = 0;
-                        GetPrimeCost(args.ProposedValue.ToString(), args.Row);
+                        GetPrimeCost(MyDORVOTRO_Tools.GetIntValue(args.Row["OA_ItemsID"].ToString()).ToString(), args.Row);
                         args.Row["VAT"] = 0;
                         args.Row["VATRate"] = GenerateVATRate(_OwnerVATType, MyDORVOTRO_Tools.GetIntValue(args.Row["Item VAT type"].ToString()), _DebitorCreditorVATType);
                         if (MyDORVOTRO_Tools.GetDoubleValue(args.Row["VATRate"].ToString(), 8) != 0)
@@ -2824,6 +2824,7 @@ namespace OA_BusinessObject
                 BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["ManagerialSequenceNumber"] = -1;
                 BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["OA_AccountsID"] = OA_PayedExciseAccountID;
                 BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["Debit amount"] = TotalExcise;
+                BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["OA_CurrenciesID"] = _OA_CurrenciesID;
                 if (IsRateFixed && _OA_CurrenciesID != ActiveDatabase.RegisterCurrenciesID)
                 {
                     BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["Is rate fixed"] = true;
