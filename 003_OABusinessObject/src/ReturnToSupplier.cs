@@ -1102,8 +1102,8 @@ namespace OA_BusinessObject
                 return false;
 
             BOTransaction.AddNew(ActiveDatabase,false);
-            DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             _DocumentDate = MyTools.GetServerDateTime(ActiveDatabase);
+            DocumentNumber = GetNewNumericDocumentNumber(_DocumentDate);
             _DocumentalConfirm = false;
             
             RS_Waybill_ID=0;
@@ -1588,7 +1588,7 @@ namespace OA_BusinessObject
             }
 
             //----------------------ITEMS END------------------------
-            MyDORVOTRO_Tools.DB_CommitTransaction(false, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+            MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
             return true;
         }
 
@@ -1656,6 +1656,7 @@ namespace OA_BusinessObject
         private void OnRowDelete(object sender, DataRowChangeEventArgs args)
         {
             RiseTotalsEvent();
+            ItemsView.AcceptChanges();
             //recalculation of SequenceNumber
             for (int i = 0; i < ItemsView.Rows.Count; i++)
             {
@@ -2312,9 +2313,9 @@ namespace OA_BusinessObject
                     double NewRate = 1;                    
                     double BufPrice = MyDORVOTRO_Tools.GetDoubleValue(MyDORVOTRO_Tools.GetValue("[SalePrice]", "[OA_Items]", "[OA_ItemsID]=" + Row["OA_ItemsID"].ToString(), ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans));
                     if (BufPrice == 0)
-                        return;
+                        continue;
                     if (!CalculateUnitRate(Row, ref PrevRate, ref NewRate))
-                        return;
+                        continue;
                     ResetingFlag = false;
                     BufPrice = BufPrice / PrevRate *NewRate;
                     Row["Price"] = (OwnerVATType == 0 && MyDORVOTRO_Tools.GetDoubleValue(Row["Item VAT type"].ToString()) == 0 && (DebitorCreditorVATType == 1 || DebitorCreditorVATType == 2)) ? BufPrice / 1.18 : BufPrice;
@@ -2485,7 +2486,7 @@ namespace OA_BusinessObject
                 {
                     NewRow = BOTransaction.EntriesListView.NewRow();
                     BOTransaction.EntriesListView.Rows.Add(NewRow);
-                    BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["ManagerialSequenceNumber"] = Index_B++;
+                    BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["ManagerialSequenceNumber"] = ItemsView.Rows.IndexOf(Rows[j]);
                     BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["OA_AccountsID"] = MyAccount.GetAccountByParent(MyDORVOTRO_Tools.GetIntValue(Rows[j]["OA_AccountsID"].ToString()), AccountCategoryENUM.Item,
                                                                                                                                                         MyDORVOTRO_Tools.GetIntValue(Rows[j]["OA_ItemsID"].ToString()), ActiveDatabase, true, false);
                     BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["OA_CostCentreID"] = OA_CostCentreID;
@@ -2534,7 +2535,7 @@ namespace OA_BusinessObject
                         TempDebitQuantity = MyDORVOTRO_Tools.GetDoubleValue(AccountDatatable.Rows[0]["Debit equivalent"].ToString());
                         TempCreditQuantityToStock = MyDORVOTRO_Tools.GetDoubleValue(AccountDatatable.Rows[0]["Debit equivalent2"].ToString());
                     }
-                    BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["ManagerialSequenceNumber"] = Index_B++;
+                    BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["ManagerialSequenceNumber"] = ItemsView.Rows.IndexOf(Rows[j]);
                     BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["OA_AccountsID"] = CurrentOA_AccountsID;
                     BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["Main entry"] = true;
                     BOTransaction.EntriesListView.Rows[BOTransaction.EntriesListView.Rows.Count - 1]["Credit amount"] = TempDebitQuantity;
