@@ -650,6 +650,8 @@ namespace OA_BusinessObject
         #region "Employee List".....................
         public DataTable GetDatatableEmployeeList(DataBase pActiveDataBase, int SELECT_TOP_RecordsCount = 0, string Filter_String = "", string SORT_String = "", int Year = 0, int Month = 0)
         {
+            ActiveDatabase = pActiveDataBase;
+
             MySaveDataToDatabaseEL = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
             WorkingDataTableEL = new DataTable[1];
 
