@@ -506,13 +506,13 @@ namespace OA_BusinessObject
                     System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name,
                     "ListRefreshSalaryDepartmentAccounts", "DORVOTRO_Accounting", 0);
 
-                MySaveDataToDatabaseForList[0].WHERE_String = "1=2";
-                MySaveDataToDatabaseForList[0].ORDERBY_String = "";
-                if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForList, WorkingDataTableForList,
+                MySaveDataToDatabaseForListDA[0].WHERE_String = "1=2";
+                MySaveDataToDatabaseForListDA[0].ORDERBY_String = "";
+                if (MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForListDA, WorkingDataTableForListDA,
                     ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter, ActiveDatabase.oCeTrans,
                     ActiveDatabase.DBConnection, ref DBSqlDataAdapter, ActiveDatabase.oTrans,
                     ActiveDatabase.CommandTimeout))
-                    ListDataTable = WorkingDataTableForList[0];
+                    ListDataTable = WorkingDataTableForListDA[0];
 
                 return false;
             }
@@ -532,6 +532,12 @@ namespace OA_BusinessObject
                     string Values = MyDORVOTRO_Tools.GetValue("[OA_AccountsID]", "[OA_Accounts]", "[Account]=N'" + args.ProposedValue.ToString().Replace("'", "''") + "'",
                         ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans,
                         ActiveDatabase.oTrans);
+
+                    if (Values=="")
+                    {
+                        args.Row["OA_AccountsID"] = DBNull.Value;
+                        return;
+                    }
 
                     args.Row["OA_AccountsID"] = Values;
 
@@ -773,7 +779,7 @@ namespace OA_BusinessObject
         {
             UpdateActionDepartmentAccount = ActionTypeENUM.ActionType_Delete;
 
-            if (!ActiveDatabase.IsActionEnable(UpdateActionDepartmentAccount, "ViewOA_SalaryDepartmentAccounts", "OA_SalaryDepartmentAccounts", DataTable_))
+            if (!ActiveDatabase.IsActionEnable(UpdateActionDepartmentAccount, "ViewOA_SalaryDepartmentAccounts", "OA_SalaryDepartmentAccounts", DataTableDA_))
                 return false;
 
             MyDORVOTRO_Tools.DB_BeginTransaction(ref IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ActiveDatabase.DBCeConnection,
