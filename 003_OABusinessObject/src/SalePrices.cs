@@ -363,9 +363,9 @@ namespace OA_BusinessObject
         // InsertResultFieldsIntoItemsView
         private string InsertResultFieldsIntoItemsView()
         {
-            // Records the column count of ItemsList before the price columns are added, so callers
+            // Records the number of view fields in ItemsList before the price columns are added, so callers
             // can tell base columns from the added price columns.
-            BaseTableColumnsCount = ItemsList.Columns.Count;
+            BaseTableColumnsCount = ItemsList.Rows.Count;
 
             string Result = "";
             string ColumnName = "";
@@ -550,7 +550,7 @@ namespace OA_BusinessObject
             // A currency ID of 0 is written as NULL. SQLNumber formats the price for the SQL text.
             if (UpdateAction == ActionTypeENUM.ActionType_Addnew)
             {
-                MyDORVOTRO_Tools.RunSQLCommand("INSERT INTO [OA_SalePrices] (OA_ItemsID,OA_SalePriceTypesID,SalePrice,OA_CurrenciesID) "+
+                if (!MyDORVOTRO_Tools.RunSQLCommand("INSERT INTO [OA_SalePrices] (OA_ItemsID,OA_SalePriceTypesID,SalePrice,OA_CurrenciesID) "+
                         "VALUES(" + OA_ItemsID + "," + OA_SalePriceTypesID + "," + MyDORVOTRO_Tools.SQLNumber(SalePrice.ToString()) +","+(_OA_CurrenciesID==0?"NULL":_OA_CurrenciesID.ToString())+")",
                         ActiveDatabase.DBCeConnection,
                         ActiveDatabase.DBConnection,
@@ -559,11 +559,12 @@ namespace OA_BusinessObject
                         ActiveDatabase.oCeTrans,
                         ActiveDatabase.oTrans,
                         ActiveDatabase.OA_UsersID,
-                        "BO_SalePrices", "OA_SalePrices", this.OA_ItemsID);
+                        "BO_SalePrices", "OA_SalePrices", this.OA_ItemsID))
+                    return false;
             }
             else if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
-                 MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_SalePrices] Set SalePrice = "+MyDORVOTRO_Tools.SQLNumber(SalePrice.ToString())+",OA_CurrenciesID = "+(_OA_CurrenciesID==0?"NULL":_OA_CurrenciesID.ToString())+" WHERE [OA_SalePricesID]=" + _ID,
+                 if (!MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_SalePrices] Set SalePrice = "+MyDORVOTRO_Tools.SQLNumber(SalePrice.ToString())+",OA_CurrenciesID = "+(_OA_CurrenciesID==0?"NULL":_OA_CurrenciesID.ToString())+" WHERE [OA_SalePricesID]=" + _ID,
                         ActiveDatabase.DBCeConnection,
                         ActiveDatabase.DBConnection,
                         ActiveDatabase.CommandTimeout,
@@ -571,11 +572,11 @@ namespace OA_BusinessObject
                         ActiveDatabase.oCeTrans,
                         ActiveDatabase.oTrans,
                         ActiveDatabase.OA_UsersID,
-                        "BO_SalePrices", "OA_SalePrices", this.OA_ItemsID);
+                        "BO_SalePrices", "OA_SalePrices", this.OA_ItemsID))
+                    return false;
             }
             
-            // This returns true once the command has been issued. RunSQLCommand's own result is
-            // not checked here.
+            // This returns true once the command has succeeded.
             return true;
         }
         #endregion Update
