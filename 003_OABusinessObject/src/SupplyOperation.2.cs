@@ -234,7 +234,7 @@ namespace OA_BusinessObject
 
                     if (MyCurrency.NumberOfUnits != 0)
                     {
-                        Rate = Rate / MyCurrency.NumberOfUnits;
+                        Rate = Rate * MyCurrency.NumberOfUnits;
                     }
                 }
             }
