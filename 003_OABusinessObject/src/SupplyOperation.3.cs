@@ -173,7 +173,7 @@ namespace OA_BusinessObject
 
 
             //Četrta temeljnica, brez pravice do odbitka DDV kupec je podjetje z posebej uvedenim režimom:
-            if (UntaxedAmountSum > 0.0)
+            if (UntaxedAmountSum != 0.0)
             {
                 NewDR = BOTransaction.EntriesListView.NewRow();
                 BOTransaction.EntriesListView.Rows.Add(NewDR);
