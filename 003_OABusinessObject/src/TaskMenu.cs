@@ -352,7 +352,7 @@ namespace OA_BusinessObject
         #region PrepareNew
         /// <summary>
         /// Prepares a new entry under the parent with this GUID. The parent must exist, unless
-        /// Parent is empty.
+        /// the GUID is empty.
         /// </summary>
         public bool AddNew(string pParentGUID, DataBase pActiveDataBase)
         {
@@ -410,10 +410,10 @@ namespace OA_BusinessObject
             if (ParentDataTable_.Rows.Count == 0)
             {
                 // A missing parent is an error only when one was actually requested, meaning a
-                // positive ID or a non-empty parent name.
-                if (GetByID && ParentID > 0 || !GetByID && Parent.Trim() != "")
+                // positive ID or a non-empty parent GUID.
+                if (GetByID && ParentID > 0 || !GetByID && !string.IsNullOrWhiteSpace(ParentGUID))
                 {
-                    ActiveDatabase.ErrorAdd(51001, "", (GetByID ? "ParentID :" + ParentID : "<T>Parent</T> :" + Parent.Trim()) + "\n <T>Record does not exist in table.</T>[" + TableName + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DorvotroAccountingDemo");
+                    ActiveDatabase.ErrorAdd(51001, "", (GetByID ? "ParentID :" + ParentID : "<T>Parent</T> :" + ParentGUID.Trim()) + "\n <T>Record does not exist in table.</T>[" + TableName + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DorvotroAccountingDemo");
                     return false;
                 }
             }
@@ -471,6 +471,10 @@ namespace OA_BusinessObject
         /// </summary>
         public bool Update()
         {
+            if (!CheckEnableUpdateEnableProgramming())
+            {
+                return false;
+            }
             GetProperties();
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
             {
