@@ -23,7 +23,7 @@ namespace OA_BusinessObject
                                       };
         DORVOTRO_Tools MyDORVOTRO_Tools = new DORVOTRO_Tools();
 
-        string DecimalSeparator = ".";
+        string DecimalSeparator = "";
         public Tools()
         {
             if (DecimalSeparator == "")
@@ -396,7 +396,7 @@ namespace OA_BusinessObject
             {
                 return EndDate;
             }
-            return new DateTime(ReturnDate.Year, ReturnDate.Month, (ReturnDate.Day / 5) * 5 + 1);
+            return new DateTime(ReturnDate.Year, ReturnDate.Month, 1).AddDays((ReturnDate.Day / 5) * 5);
         }
 
         /// <summary>
@@ -846,6 +846,7 @@ namespace OA_BusinessObject
             if (FormmtStr == "dd") { DayPart = int.Parse(PartStr); }
             if (FormmtStr == "MM") { MonthPart = int.Parse(PartStr); }
             if (FormmtStr == "yyyy") { YearPart = int.Parse(PartStr); }
+            if (FormmtStr == "yy") { YearPart = System.Globalization.CultureInfo.InvariantCulture.Calendar.ToFourDigitYear(int.Parse(PartStr)); }
         }
         /// <summary>
         /// Fill Clock Part
@@ -1108,9 +1109,8 @@ namespace OA_BusinessObject
 
                     else
                     {
-                        if (stack.Count > 0)
-                            if (GetPriority(input[i]) <= GetPriority(stack.Peek()))
-                                sPostfixNotation += stack.Pop().ToString() + " ";
+                        while (stack.Count > 0 && GetPriority(input[i]) <= GetPriority(stack.Peek()))
+                            sPostfixNotation += stack.Pop().ToString() + " ";
 
                         stack.Push(char.Parse(input[i].ToString()));
                     }
