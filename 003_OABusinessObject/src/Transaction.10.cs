@@ -37,7 +37,7 @@ namespace OA_BusinessObject
             // The current transaction's unsaved write-offs and returns are merged in after
             // sorting, so they come after the booked rows.
             FIFO_WriteOfFromCurrentTransaction(ref DatabaseDataBufferTable[0], OA_AccountsID, OA_CostCentreID, OA_CostCentreGroupID, IndexInEntriesList, AccountWriteOffMethodENUM.LIFO, true);
-            FIFO_ReturnFromCurrentTransaction(ref DatabaseDataBufferTable[0], OA_AccountsID, OA_CostCentreID, OA_CostCentreGroupID, IndexInEntriesList, AccountWriteOffMethodENUM.LIFO);
+            FIFO_ReturnFromCurrentTransaction(ref DatabaseDataBufferTable[1], OA_AccountsID, OA_CostCentreID, OA_CostCentreGroupID, IndexInEntriesList, AccountWriteOffMethodENUM.LIFO);
             // Write-offs and returns are stored with a negative sign. Flipping the signs lets
             // CalculateLIFO use the same positive-stock logic it uses for purchases.
             SetPositiveValues(ref DatabaseDataBufferTable[0], ref DatabaseDataBufferTable[1]);
