@@ -91,6 +91,8 @@ namespace OA_BusinessObject
             int Index = FIFOLIFODataTable.Rows.Count - 1;
 
             FIFOLIFODataTable.Rows[Index]["SequenceNumber"] = IndexInEntriesList;
+            if (OA_EntriesID > 0)
+                FIFOLIFODataTable.Rows[Index]["OA_EntriesID"] = OA_EntriesID;
             FIFOLIFODataTable.Rows[Index]["InvoiceOA_EntriesID"] = InvoicesDR["OA_EntriesID"];
             // Only invoices taken from the transaction being edited carry InvoiceSequenceNumber;
             // rows loaded from earlier transactions lack the column.
@@ -269,10 +271,10 @@ namespace OA_BusinessObject
                     // The row's position in the copied table plus one is its sequence number,
                     // which expenses reference through RelatedSequenceNumber.
                     Invoices.Rows[Index]["InvoiceSequenceNumber"] = Row.Table.Rows.IndexOf(Row) + 1;
-                    Invoices.Rows[Index]["InvoiceQuantity"] = Row["Credit stock"];
-                    Invoices.Rows[Index]["Stock"] = Row["Credit stock"];
-                    Invoices.Rows[Index]["ActualAmount"] = Row["Credit equivalent"];
-                    Invoices.Rows[Index]["ActualAmount2"] = Row["Credit equivalent2"];
+                    Invoices.Rows[Index]["InvoiceQuantity"] = Row["Debit stock"];
+                    Invoices.Rows[Index]["Stock"] = Row["Debit stock"];
+                    Invoices.Rows[Index]["ActualAmount"] = Row["Debit equivalent"];
+                    Invoices.Rows[Index]["ActualAmount2"] = Row["Debit equivalent2"];
                     if (FillAdditionalFields)
                         Invoices.Rows[Index]["DocumentNumber"] = _TransactionDocumentNumber;
                 }
@@ -449,9 +451,10 @@ namespace OA_BusinessObject
             {
                 WriteOf.Rows.Add();
                 int Index = WriteOf.Rows.Count - 1;
-                // The credit stock is negated, so an ordinary debit receipt with no credit stock
-                // gives 0 here.
-                WriteOf.Rows[Index]["Stock"] = Math.Round(MyDORVOTRO_Tools.GetDoubleValue(Row["Credit stock"].ToString()) * -1, 8);
+                // Debit stock minus credit stock, so an ordinary debit receipt gives its debit stock
+                // and a reversal credit gives its negated credit stock.
+                WriteOf.Rows[Index]["Stock"] = Math.Round(MyDORVOTRO_Tools.GetDoubleValue(Row["Debit stock"].ToString()) -
+                    MyDORVOTRO_Tools.GetDoubleValue(Row["Credit stock"].ToString()), 8);
                 WriteOf.Rows[Index]["CurrentSequenceNumber"] = Row.Table.Rows.IndexOf(Row) + 1;
                 WriteOf.Rows[Index]["TransactionDate"] = TransactionDate;
             }
