@@ -254,10 +254,10 @@ namespace OA_BusinessObject
                             // balances only the non-main entries between it and the next main
                             // entry by higher index.
                             ClearVariablesForSUM();
-                            // PrevMainEntryIndex takes the old IndexOfMainEntry before it is
-                            // overwritten, so DisbalanceAction for the next main entry (lower
+                            // PrevMainEntryIndex takes the row just before this main entry, so
+                            // DisbalanceAction for the next main entry (lower
                             // index) gets the bounds of the group it owns.
-                            PrevMainEntryIndex = IndexOfMainEntry;
+                            PrevMainEntryIndex = i - 1;
                             IndexOfMainEntry = i;
                         }
                     }
