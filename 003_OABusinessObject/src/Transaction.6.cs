@@ -34,8 +34,8 @@ namespace OA_BusinessObject
                 return;
             }
 
-            // Any exception thrown by a setter is swallowed. The proposed value then stands as the
-            // user typed it, because the revert inside the case is skipped.
+            // Any exception thrown by a setter is swallowed. The catch then resets the proposed
+            // value to the stored one, because the revert inside the case is skipped.
             try
             {
                 // Matching is by exact column caption, including spaces and case. Renaming a
@@ -269,7 +269,7 @@ namespace OA_BusinessObject
                     case "Amount calculation type":
                         // Only the first character of the proposed value is passed on. An empty
                         // proposed value makes Substring throw; the catch below swallows it and
-                        // the value is kept as typed.
+                        // the edit is reverted.
                         SetAmountCalculationType(args.ProposedValue.ToString().Substring(0, 1), args.Row);
                         break;
                     case "Action in case disbalance":
@@ -281,11 +281,13 @@ namespace OA_BusinessObject
                         }
                         break;
                     case "OA_ItemsID":
-                        // OA_ItemsID cannot be edited directly. An error is logged, but the
-                        // proposed value is not reverted, so the edit still goes through. The
+                        // OA_ItemsID cannot be edited directly. An error is logged and the
+                        // proposed value is reverted, so the edit does not go through. The
                         // intended route is through Account or OA_AccountsID, whose setters derive
                         // the item.
                         ActiveDatabase.ErrorAdd(51048, "", "Use [OA_Accounts] or [Account] fields for update [OA_ItemsID]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "OnColumnChanging", "DORVOTRO_Accounting", 0);
+                        args.ProposedValue = args.Row[args.Column.ColumnName];
+                        SecondSetValue = true;
                         break;
                     case "Related OA_EntriesID":
                         if (SetRelatedOA_EntriesID(args.ProposedValue.ToString(), args.Row) == false)
@@ -325,7 +327,9 @@ namespace OA_BusinessObject
                 }
             }
             catch
-            { }
+            {
+                args.ProposedValue = args.Row[args.Column.ColumnName];
+            }
 
             // Cleared in every path after the switch, including after a swallowed exception, so
             // the next user edit is validated again.
@@ -415,8 +419,8 @@ namespace OA_BusinessObject
         /// <summary>
         /// Looks up the account by its code and validates it. It then writes OA_AccountsID and the
         /// copied account attributes, and re-derives the item, stock unit and amount. Clearing the
-        /// code also clears those fields, and the method returns false so the Account cell keeps
-        /// its old text.
+        /// code also clears those fields, and the method returns true so the Account cell is
+        /// cleared as well.
         /// </summary>
         private bool SetEntryAccount(string NewValue, DataRow CurrentRow)
         {
@@ -456,7 +460,7 @@ namespace OA_BusinessObject
                 CurrentRow["OA_AccountsID"] = System.DBNull.Value;
                 ClearRestOfAccountFields(CurrentRow);
                 ClearIsRateFixed(CurrentRow);
-                return false;
+                return true;
             }
 
             // Runs after SetRestOfAccountFields, so it sees the new account's item. A zero or null
@@ -706,7 +710,7 @@ namespace OA_BusinessObject
         /// <summary>
         /// Sets the stock unit by its name. The row must pass the stock account and cost centre
         /// checks, and the unit must be one SetStockUnit accepts for the current item. An empty
-        /// value or "0" nulls OA_StockUnitsID but is still rejected.
+        /// value or "0" nulls OA_StockUnitsID and is accepted.
         /// </summary>
         private bool SetEntryUnit(string NewValue, DataRow CurrentRow)
         {
@@ -715,7 +719,7 @@ namespace OA_BusinessObject
             if (NewValue == "0" || NewValue == "")
             {
                 CurrentRow["OA_StockUnitsID"] = System.DBNull.Value;
-                return false;
+                return true;
             }
 
             if (CheckStockAccont(NewValue, CurrentRow, "Unit") == false)
@@ -728,10 +732,14 @@ namespace OA_BusinessObject
                 return false;
             }
 
-            // GetValue returns the ID as text. An unknown unit name gives text that int.Parse
-            // cannot read, so it throws; the handler swallows the exception and keeps the typed
-            // name.
+            // GetValue returns the ID as text, or an empty string for an unknown unit name, which
+            // is rejected.
             string _NewValue = MyDORVOTRO_Tools.GetValue("OA_StockUnitsID", "OA_StockUnits", "Unit =N'" + NewValue.Replace("'", "''") + "'", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
+
+            if (_NewValue == "")
+            {
+                return false;
+            }
 
             // The item properties are reloaded for the row's current item, because SetStockUnit
             // reads MyItemProperties.
