@@ -299,10 +299,10 @@ namespace OA_BusinessObject
                 {
                     string lWhere = "";
                     // The invoice entry is only filled from the grid when no OA_EntriesID is
-                    // stored yet and InvoiceSequenceNumber is at least 1 and below the row count.
+                    // stored yet and InvoiceSequenceNumber is at least 1 and at most the row count.
                     if ((MyDORVOTRO_Tools.GetIntValue(lCurrentRow["InvoiceOA_EntriesID"].ToString()) == 0) &&
                         (MyDORVOTRO_Tools.GetIntValue(lCurrentRow["InvoiceSequenceNumber"].ToString()) > 0) &&
-                        (MyDORVOTRO_Tools.GetIntValue(lCurrentRow["InvoiceSequenceNumber"].ToString()) < EntriesListView.Rows.Count))
+                        (MyDORVOTRO_Tools.GetIntValue(lCurrentRow["InvoiceSequenceNumber"].ToString()) <= EntriesListView.Rows.Count))
                     {
                         string lInvoiceSequenceNumber = lCurrentRow["InvoiceSequenceNumber"].ToString();
                         SQLCommands.Rows.Add(new object[] {"UPDATE [OA_FIFOLIFO] SET [InvoiceOA_EntriesID]=" +
@@ -413,6 +413,8 @@ namespace OA_BusinessObject
             ForUpdateEntriesMainEntryID = 0;
             ForUpdateEntriesOA_AccountsID = 0;
             ForUpdateEntriesSaveNonMainEntriesID = "";
+            OA_EntriesIDForTransferWithinCostCentreGroup = "";
+            OA_EntriesIDForInternalTurnOver = "";
             IsTransferWithinCostCentreGroup = false;
             IsInternalTurnOver = false;
         }
