@@ -116,7 +116,7 @@ namespace OA_BusinessObject
     public DataTable GetDataTable(DataBase pActiveDataBase, DPCC pDPCC, int SELECT_TOP_RecordsCount = 0, string Filter_String = "", string SORT_String = "", bool ReadStartBalanceRecord = false)
     {
       DataTable DataTable_ = new DataTable();
-      ListFillData(pActiveDataBase, ref DataTable_, pDPCC.Structure, SELECT_TOP_RecordsCount, Filter_String, SORT_String);
+      ListFillData(pActiveDataBase, ref DataTable_, pDPCC.Structure, SELECT_TOP_RecordsCount, Filter_String, SORT_String, false, ReadStartBalanceRecord);
       return DataTable_;
     }
     /// <summary>
