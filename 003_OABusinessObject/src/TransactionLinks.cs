@@ -202,7 +202,7 @@ namespace OA_BusinessObject
       }
 
       //--- Delete Loop -- self referenceces
-      foreach (DataRow dr in DataTable_.Rows)
+      foreach (DataRow dr in DataTable_.Select())
       {
         if (MyDORVOTRO_Tools.GetIntValue(dr["OA_TransactionsID"].ToString()) == _ID &&
           MyDORVOTRO_Tools.GetIntValue(dr["OA_TransactionsIDLink"].ToString()) == _ID)
