@@ -183,11 +183,12 @@ namespace OA_BusinessObject
       {
         linkedTrans += (linkedTrans == "" ? "" : ",") + MyDORVOTRO_Tools.GetIntValue(drLine["OA_TransactionsIDLink"].ToString());
       }
+      string ChildWhere = MyDORVOTRO_Tools.GlueWHERE(ActiveDatabase.GetViewPermission(ViewName, "[ViewOA_TransactionsLinks].[OA_TransactionsID] IN (" + linkedTrans + ")", -1));
       MySaveDataToDatabaseForListChild[0].SQL_SELECT_String = "SELECT * FROM (" + ViewDescr + ") AS [ViewOA_TransactionsLinks] " +
-         "WHERE [ViewOA_TransactionsLinks].[OA_TransactionsID] IN (" + linkedTrans + ")";
+         ChildWhere;
 
       MySaveDataToDatabaseForListChild[1].SQL_SELECT_String = "SELECT [OA_TransactionsID],[OA_TransactionsIDLink] FROM [OA_TransactionLinks] WHERE [OA_TransactionsID] IN " +
-        "(SELECT [OA_TransactionsID] FROM (" + ViewDescr + ") AS [ViewOA_TransactionsLinks] WHERE [ViewOA_TransactionsLinks].[OA_TransactionsID] IN (" + linkedTrans + "))";
+        "(SELECT [OA_TransactionsID] FROM (" + ViewDescr + ") AS [ViewOA_TransactionsLinks] " + ChildWhere + ")";
 
 
       if (!MyDORVOTRO_Tools.ReadDataFromDatabase(-1, MySaveDataToDatabaseForListChild, WorkingDataTableForListChild, ActiveDatabase.DBCeConnection, ref DBCeSqlCeDataAdapter,
