@@ -276,10 +276,11 @@ namespace OA_BusinessObject
             {
                 //بروز رسانی قبل از تغییر ردیف ها
                 MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_TrialBalanceAccounts] SET [SequenceNumber]=[SequenceNumber]+1 WHERE [Type]=0 AND [SequenceNumber]>=" + SequenceNumber.ToString(), ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, ActiveDatabase.OA_UsersID, GetType().Name, TableName, 0);
-                // This path returns without rolling back the transaction opened above.
+                // This path rolls back the transaction opened above before returning.
                 if (MyDORVOTRO_Tools.ErrorNumber > 0)
                 {
                     ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Error!", RecordVisualizer() + MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "Update", "DORVOTRO_Administrate", 0);
+                    MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
                     return false;
                 }
             }
@@ -375,10 +376,11 @@ namespace OA_BusinessObject
             // Closes the gap left by the deleted row. For example, deleting 3 from 1 to 5 moves 4
             // and 5 up to 3 and 4.
             MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_TrialBalanceAccounts] SET [SequenceNumber]=[SequenceNumber]-1 WHERE [Type]=0 AND [SequenceNumber]>" + SequenceNumber.ToString(), ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans, ActiveDatabase.OA_UsersID, GetType().Name, TableName, 0);
-            // This path returns without committing or rolling back the open transaction.
+            // This path rolls back the open transaction before returning.
             if (MyDORVOTRO_Tools.ErrorNumber > 0)
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Error!", RecordVisualizer() + MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "Update", "DORVOTRO_Administrate", 0);
+                MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
                 return false;
             }
 
