@@ -224,7 +224,10 @@ namespace GalmeBex
                 if (sqlResult != null)
                     retVal = GetIntValue(sqlResult.ToString());
                 if (retVal == -1)
+                {
+                    retVal = 0;
                     throw new Exception("Parent doesn't exist.");
+                }
                 sqlCmd.Dispose();
 
             }
@@ -487,12 +490,14 @@ namespace GalmeBex
             {
                 do
                 {
+                    int cur = par;
                     par = -1;
                     for (int i = 0; i < FieldsRecordSet.Rows.Count; i++)
                     {
-                        if (int.Parse(FieldsRecordSet.Rows[i]["ID"].ToString()) == par)
+                        if (int.Parse(FieldsRecordSet.Rows[i]["ID"].ToString()) == cur)
                         {
-                            par = int.Parse(FieldsRecordSet.Rows[CurrentRowIndex]["ParentID"].ToString());
+                            par = int.Parse(FieldsRecordSet.Rows[i]["ParentID"].ToString());
+                            CurrentRowIndex = i;
                             break;
                         }
                     }
