@@ -514,7 +514,7 @@ namespace GalmeBex
             // table.
             if (UpdateAction == 2)
             {
-                for (int x = 0; x < ToDataTable.Rows.Count; x++)
+                for (int x = ToDataTable.Rows.Count - 1; x >= 0; x--)
                 {
                     try
                     {
