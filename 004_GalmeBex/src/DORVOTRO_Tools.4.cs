@@ -373,6 +373,10 @@ namespace GalmeBex
                             {
                                 if (CheckViewPermission(MainID_Value, a, DBConnection, oTrans, CommandTimeout, DataStruct, WorkingDataTable) == false)
                                 {
+                                    if (oTrans == null)
+                                    {
+                                        trans.Rollback();
+                                    }
                                     return false;
                                 }
                             }
@@ -452,6 +456,10 @@ namespace GalmeBex
                                     }
                                     catch (Exception e)
                                     {
+                                        if (oTrans == null)
+                                        {
+                                            trans.Rollback();
+                                        }
                                         ErrorNumber = 51109;
                                         ErrorDescription = e.Message;
                                         return (false);
@@ -462,6 +470,10 @@ namespace GalmeBex
                             {
                                 trans.Commit();
                             }
+                        }
+                        else if (oTrans == null)
+                        {
+                            trans.Rollback();
                         }
                         for (int a = 0; a < DataStruct.Length; a++)
                         {
@@ -688,6 +700,10 @@ namespace GalmeBex
                             // the transaction.
                             if (CheckViewPermission(MainID_Value, a, DBConnection, oTrans, CommandTimeout, DataStruct, WorkingDataTable) == false)
                             {
+                                if (oTrans == null)
+                                {
+                                    trans.Rollback();
+                                }
                                 return false;
                             }
                         }
@@ -723,6 +739,10 @@ namespace GalmeBex
             {
                 ErrorNumber = 51109;
                 ErrorDescription = e.Message;
+                if (oTrans == null)
+                {
+                    trans.Rollback();
+                }
                 return (false);
             }
 
