@@ -64,6 +64,7 @@ namespace GalmeBex
                     if (WorkingDataTable[0].Rows.Count != 0)
                     {
                         string values = "";
+                        string usedFields = "";
                         for (var i = 0; i < columnNames.Length; ++i)
                         {
                             // A column whose value cannot be formatted is left out of the value
@@ -71,6 +72,7 @@ namespace GalmeBex
                             try
                             {
                                 values = values + GetFieldValueByColumnType(WorkingDataTable[0], columnNames[i]) + ",";
+                                usedFields = usedFields + columnNames[i] + ",";
                             }
                             catch
                             {
@@ -78,9 +80,10 @@ namespace GalmeBex
                         }
 
                         // Removes the trailing comma. For example, "1,'a'," becomes "1,'a'".
-                        values = values.Substring(0, values.Length - 1);
+                        values = values == "" ? "" : values.Substring(0, values.Length - 1);
+                        usedFields = usedFields == "" ? fieldNames : usedFields.Substring(0, usedFields.Length - 1);
                         MainID_Value = InsertIntoDB(DataStruct[0].TableName, DataStruct[0].ID_FieldName,
-                            fieldNames, values, DBCeConnection, transaction, CommandTimeout);
+                            usedFields, values, DBCeConnection, transaction, CommandTimeout);
                     }
                     else
                     {
@@ -128,7 +131,7 @@ namespace GalmeBex
                         // before anything is removed, so a denial leaves the data untouched.
                         if (DataStruct[0].ID_FieldName != "" && MainID_Value != 0)
                         {
-                            for (var i = 0; i < DataStruct.Length - 1; ++i)
+                            for (var i = 0; i < DataStruct.Length; ++i)
                             {
                                 if (!DataStruct[i].TableIsNotForUpdate &&
                                     !CheckViewPermission(MainID_Value, i, DBCeConnection, oCeTrans, CommandTimeout,
@@ -181,8 +184,7 @@ namespace GalmeBex
                                             var ceCommand = new SqlCeCommand(cmdText, DBCeConnection);
                                             try
                                             {
-                                                if (oCeTrans != null)
-                                                    ceCommand.Transaction = oCeTrans;
+                                                ceCommand.Transaction = transaction;
                                                 ceCommand.ExecuteNonQuery();
                                             }
                                             finally
@@ -445,10 +447,14 @@ namespace GalmeBex
 
                             // The view permission is checked after this table's rows are written,
                             // inside the same transaction, so the count query sees the new values.
-                            // A false result returns with the transaction left as it is.
-                            if (!CheckViewPermission(MainID_Value, i, DBCeConnection, oCeTrans, CommandTimeout,
+                            // A false result rolls back a transaction this method opened.
+                            if (!CheckViewPermission(MainID_Value, i, DBCeConnection, transaction, CommandTimeout,
                                 DataStruct, WorkingDataTable))
+                            {
+                                if (oCeTrans == null)
+                                    transaction.Rollback();
                                 return false;
+                            }
                         }
                     }
                 }
@@ -477,6 +483,8 @@ namespace GalmeBex
             }
             catch (Exception ex)
             {
+                if (oCeTrans == null)
+                    transaction.Rollback();
                 ErrorNumber = 51109;
                 ErrorDescription = ex.Message;
                 result = false;
