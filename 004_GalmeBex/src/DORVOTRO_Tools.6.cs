@@ -701,7 +701,7 @@ namespace GalmeBex
             try
             {
                 DateTime? x = SourceValue;
-                if (x.HasValue && x.Value <= DateTime.MaxValue && x.Value >= DateTime.MinValue) return SourceValue;
+                if (x.HasValue && x.Value <= DateTime.MaxValue && x.Value > DateTime.MinValue) return SourceValue;
 
             }
             catch (Exception Ex)
