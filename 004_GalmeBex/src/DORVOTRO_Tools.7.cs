@@ -98,18 +98,20 @@ namespace GalmeBex
         {
             // A fixed custom format is used, but ':' and '-' are taken literally.
             // isDBCompactEdition does not change the output.
-            return "'" + SourceDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            return "'" + SourceDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
         }
         /// <summary>
         /// Converts decimal separators to a regional independent string.
         /// </summary>
         public string SQLNumber(string SourceNumber)
         {
-            // The decimal separator is replaced before group separators are removed. For example,
-            // "1.234,5" with ',' as the decimal separator becomes "1.234.5" and then "1234.5" only
-            // if the group separator is '.'.
+            // Group separators are removed before the decimal separator is replaced. For example,
+            // "1.234,5" with ',' as the decimal separator and '.' as the group separator becomes
+            // "1234,5" and then "1234.5". A group separator equal to the decimal separator (the UI
+            // culture differs from the formatting culture) is not removed.
+            if (groupSeparator != DecimalSeparator)
+                SourceNumber = SourceNumber.Replace(groupSeparator, "");
             SourceNumber = SourceNumber.Replace(DecimalSeparator, ".");
-            SourceNumber = SourceNumber.Replace(groupSeparator, "");
             return SourceNumber;
         }
         /// <summary>
