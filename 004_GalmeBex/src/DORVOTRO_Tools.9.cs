@@ -102,9 +102,8 @@ public partial class DORVOTRO_Tools
                 return;
             }
         }
-        // With OA_UsersID 0 the lookup adds no user condition, so it can match a key row stored
-        // for any user.
-        SectionID = GetValue("[OA_SystemOptionsID]", "[OA_SystemOptions]", "ParentID=" + ParentID + " AND KeyName = '" + SafeKeyName + (OA_UsersID != 0 ? "' AND OA_UsersID=" + OA_UsersID.ToString() : "'"), DBConnection, CommandTimeout, oTrans);
+        // With OA_UsersID 0 the lookup matches only key rows whose OA_UsersID is NULL or 0.
+        SectionID = GetValue("[OA_SystemOptionsID]", "[OA_SystemOptions]", "ParentID=" + ParentID + " AND KeyName = '" + SafeKeyName + (OA_UsersID != 0 ? "' AND OA_UsersID=" + OA_UsersID.ToString() : "' AND ISNULL(OA_UsersID,0)=0"), DBConnection, CommandTimeout, oTrans);
         if (SectionID != "" && int.Parse(SectionID) > 0)
         {
             SqlCommand oSqlCommand;
@@ -399,8 +398,11 @@ public partial class DORVOTRO_Tools
             {
                 oTrans.Commit();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
+                oCeTrans = null;
+                oTrans = null;
+                throw;
             }
         oCeTrans = null;
         oTrans = null;
@@ -453,7 +455,7 @@ public partial class DORVOTRO_Tools
         {
             if (SourceDataColumn.DataType == typeof(short) || SourceDataColumn.DataType == typeof(int) || SourceDataColumn.DataType == typeof(long) || SourceDataColumn.DataType == typeof(UInt16) || SourceDataColumn.DataType == typeof(UInt32) || SourceDataColumn.DataType == typeof(UInt64) || SourceDataColumn.DataType == typeof(System.SByte) || SourceDataColumn.DataType == typeof(System.Byte) || SourceDataColumn.DataType == typeof(System.SByte) || SourceDataColumn.DataType == typeof(float) || SourceDataColumn.DataType == typeof(decimal) || SourceDataColumn.DataType == typeof(double))
                 return SQLNumber(SourceDataTable.Rows[0][columnName].ToString());
-            else if (SourceDataColumn.DataType == typeof(System.DateTime) || SourceDataColumn.DataType == typeof(System.TimeSpan))
+            else if (SourceDataColumn.DataType == typeof(System.DateTime))
                 return SQLDateTime(GetDateTimeValue((DateTime)SourceDataTable.Rows[0][columnName], true), true);
             else if (SourceDataColumn.DataType == typeof(System.Boolean))
                 return SQLBoolean(GetBooleanValue(SourceDataTable.Rows[0][columnName].ToString()));
