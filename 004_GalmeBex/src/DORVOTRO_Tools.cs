@@ -843,8 +843,8 @@ namespace GalmeBex
                         // adds no join.
                         if (TabFldDscSorted.Rows[i]["RelatedTable"].ToString().ToUpper().IndexOf(" AS ") != -1)
                         {
-                            RightJoin = TabFldDscSorted.Rows[i]["RelatedTable"].ToString() + " RIGHT JOIN " + LineIndention(RightJoinTableCount) + " (" + RightJoin + ") " +
-                            LineIndention(RightJoinTableCount) + "ON " + TabFldDscSorted.Rows[i]["RelationCriteria"].ToString();
+                            RightJoin = TabFldDscSorted.Rows[i]["RelatedTable"].ToString() + " RIGHT JOIN " + (RightJoinTableCount != 0 ? LineIndention(RightJoinTableCount) + " (" + RightJoin + ") " +
+                            LineIndention(RightJoinTableCount) : "[" + BaseTableName + "]" + LineIndention(RightJoinTableCount)) + "ON " + TabFldDscSorted.Rows[i]["RelationCriteria"].ToString();
                             RightJoinTableCount++;
                         }
                     }
