@@ -123,6 +123,8 @@ namespace GalmeBex
       }
       catch (System.Exception exp)
       {
+        if (oTrans == null)
+          oT.Rollback();
         this.ErrorNumber = 51109;  // System Error
         this.ErrorDescription = exp.Message;
         bFlag = false;
@@ -288,6 +290,8 @@ namespace GalmeBex
       }
       catch (System.Exception exp)
       {
+        if (oCeTrans == null)
+          oT.Rollback();
         this.ErrorNumber = 51109;  // System Error
         this.ErrorDescription = exp.Message;
         bFlag = false;
@@ -417,7 +421,7 @@ namespace GalmeBex
     {
       if (SourceString != null && SourceString != "")
       {
-        if (SourceString.Length > 5)
+        if (SourceString.TrimStart().Length > 5)
         {
           // The keyword is recognised only with a trailing space, in any case and after leading
           // blanks. "where a=1" is returned unchanged, while "a=1" becomes "WHERE a=1".
@@ -432,7 +436,7 @@ namespace GalmeBex
     {
       if (SourceString != null && SourceString != "")
       {
-        if (SourceString.Length > 8)
+        if (SourceString.TrimStart().Length > 8)
         {
           // The same rule applies with the nine characters of "GROUP BY ".
           string FW6 = SourceString.TrimStart().Substring(0, 9).ToUpper();
@@ -446,7 +450,7 @@ namespace GalmeBex
     {
       if (SourceString != null && SourceString != "")
       {
-        if (SourceString.Length > 8)
+        if (SourceString.TrimStart().Length > 8)
         {
           // The same rule applies with the nine characters of "ORDER BY ".
           string FW6 = SourceString.TrimStart().Substring(0, 9).ToUpper();
@@ -515,7 +519,7 @@ namespace GalmeBex
                             GlueORDERBY(DataStruct[i].ORDERBY_String) + @"; ";  
         }
         else
-          SQLSelectString = SQLSelectString + DataStruct[i].SQL_SELECT_String.Trim()  + 
+          SQLSelectString = SQLSelectString + DataStruct[i].SQL_SELECT_String.Trim()  + " " +
                             GlueWHERE(DataStruct[i].WHERE_String) + " " + 
                             GlueGROUPBY(DataStruct[i].GROUPBY_String) + " " +
                             GlueORDERBY(DataStruct[i].ORDERBY_String) + @"; ";  
