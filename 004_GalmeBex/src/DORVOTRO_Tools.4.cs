@@ -301,6 +301,7 @@ namespace GalmeBex
                     if (WorkingDataTable[0].Rows.Count != 0)
                     {
                         string FieldValues = "";
+                        string UsedFields = "";
                         for (int b = 0; b < FieldArr.Length; b++)
                         {
                             // A column that cannot be formatted from the working row is silently
@@ -309,14 +310,16 @@ namespace GalmeBex
                             {
                                 FieldValues = FieldValues +
                                               GetFieldValueByColumnType(WorkingDataTable[0], FieldArr[b]) + ",";
+                                UsedFields = UsedFields + FieldArr[b] + ",";
                             }
                             catch
                             {
                             }
                         }
                         // This drops the trailing comma; for example "1,'A'," becomes "1,'A'".
-                        FieldValues = FieldValues.Substring(0, FieldValues.Length - 1);
-                        MainID_Value = InsertIntoDB(DataStruct[0].TableName, DataStruct[0].ID_FieldName, FieldNames, FieldValues, DBConnection, trans, CommandTimeout);
+                        FieldValues = FieldValues == "" ? "" : FieldValues.Substring(0, FieldValues.Length - 1);
+                        UsedFields = UsedFields == "" ? FieldNames : UsedFields.Substring(0, UsedFields.Length - 1);
+                        MainID_Value = InsertIntoDB(DataStruct[0].TableName, DataStruct[0].ID_FieldName, UsedFields, FieldValues, DBConnection, trans, CommandTimeout);
                     }
                     else
                     {
@@ -363,11 +366,11 @@ namespace GalmeBex
                     DataSet TempDataSetForDelete = new DataSet();
 
                     // Fast delete path, taken only when the master ID field is named and an ID is
-                    // known. Permission is checked for every updatable table except the last one
-                    // before anything is deleted.
+                    // known. Permission is checked for every updatable table before anything is
+                    // deleted.
                     if (DataStruct[0].ID_FieldName != "" && MainID_Value != 0)
                     {
-                        for (int a = 0; a < DataStruct.Length - 1; a++)
+                        for (int a = 0; a < DataStruct.Length; a++)
                         {
                             if (DataStruct[a].TableIsNotForUpdate == false)
                             {
@@ -698,7 +701,7 @@ namespace GalmeBex
 
                             // View permission is checked after each table is written, still inside
                             // the transaction.
-                            if (CheckViewPermission(MainID_Value, a, DBConnection, oTrans, CommandTimeout, DataStruct, WorkingDataTable) == false)
+                            if (CheckViewPermission(MainID_Value, a, DBConnection, trans, CommandTimeout, DataStruct, WorkingDataTable) == false)
                             {
                                 if (oTrans == null)
                                 {
