@@ -136,7 +136,11 @@ namespace GalmeBex
                                 if (!DataStruct[i].TableIsNotForUpdate &&
                                     !CheckViewPermission(MainID_Value, i, DBCeConnection, oCeTrans, CommandTimeout,
                                         DataStruct, WorkingDataTable))
+                                {
+                                    if (oCeTrans == null)
+                                        transaction.Rollback();
                                     return false;
+                                }
                             }
 
                             // With OnlyCheckPermissions set, the method only checks permissions
@@ -218,6 +222,8 @@ namespace GalmeBex
                                         }
                                         catch (Exception ex)
                                         {
+                                            if (oCeTrans == null)
+                                                transaction.Rollback();
                                             ErrorNumber = 51109;
                                             ErrorDescription = ex.Message;
                                             ErrorCommand = cmdText;
@@ -229,6 +235,8 @@ namespace GalmeBex
                                 if (oCeTrans == null)
                                     transaction.Commit();
                             }
+                            else if (oCeTrans == null)
+                                transaction.Rollback();
 
                             for (var i = 0; i < DataStruct.Length; ++i)
                                 dbTables[i].Dispose();
