@@ -960,7 +960,7 @@ namespace GalmeBex
             }
 
             _Value = this.GetValue(@"[OA_SystemOptionsID]", @"[OA_SystemOptions]",
-                                    "ParentID=" + ParentID_ForKeySave + " AND KeyName = '" + KeyNameSql + "'" + (OA_UsersID == 0 ? @"" : @" AND OA_UsersID=" + OA_UsersID.ToString()),
+                                    "ParentID=" + ParentID_ForKeySave + " AND KeyName = '" + KeyNameSql + "'" + (OA_UsersID == 0 ? @" AND (OA_UsersID IS NULL OR OA_UsersID=0)" : @" AND OA_UsersID=" + OA_UsersID.ToString()),
                                     DBCeConnection, CommandTimeout, oCeTrans);
 
             if ((_Value != "") && (int.Parse(_Value) > 0))
