@@ -284,6 +284,9 @@ namespace OA.Tests
                 Tools tools = new Tools();
                 tools.SetSetting("Tests", "Key", "Value", db);
                 Assert.Equal("Value", tools.GetSetting("Tests", "Key", "", db));
+                tools.SetSetting("Tests", "Key", "Everyone", db, false);   // the global value leaves the user's own
+                Assert.Equal("Value", tools.GetSetting("Tests", "Key", "", db));
+                Assert.Equal("Everyone", tools.GetSetting("Tests", "Key", "", db, false, false));
                 Assert.Equal("GEL", tools.GetValue("Currency", "OA_Currencies", "OA_CurrenciesID=1", db));
                 Assert.True(tools.IsRecordExists("OA_Currencies", "Currency='GEL'", db));
                 Assert.Single(tools.GetDataTable(db, "ViewOA_Currencies").Select("Currency='GEL'"));
