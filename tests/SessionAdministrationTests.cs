@@ -293,6 +293,19 @@ namespace OA.Tests
                 Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='Lari' WHERE OA_CurrenciesID=1"));
                 Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies WHERE Currency='GEL'"));
                 Assert.True(tools.DBTableFieldExists(db, "OA_Currencies", "Currency"));
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture, uiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+                try
+                {   // a German number, with German or English texts, keeps its fraction in SQL
+                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
+                    Assert.Equal("1234.5", new Tools().SQLNumber(1234.5.ToString()));
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+                    Assert.Equal("1234.5", new Tools().SQLNumber(1234.5.ToString()));
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = uiCulture;
+                }
                 tools.DBBeginTransaction(db);
                 Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='X'"));
                 tools.DBRollbackTransaction(db);
