@@ -135,7 +135,7 @@ namespace OA_BusinessObject
 
             if (pFromCurrency == pActiveDatabase.RegisterCurrency)
             {
-                double Rate2value = GetRate(pToCurrency, Date, pActiveDatabase);
+                double Rate2value = GetRate(pToCurrency, Date, pActiveDatabase) != 0 ? CurrencyRate : 0;
 
                 if (Rate2value != 0)
                 {
@@ -145,14 +145,14 @@ namespace OA_BusinessObject
             }
             else if (pToCurrency == pActiveDatabase.RegisterCurrency)
             {
-                return GetRate(pFromCurrency, Date, pActiveDatabase);
+                return GetRate(pFromCurrency, Date, pActiveDatabase) != 0 ? CurrencyRate : 0;
             }
             else
             {
-                double Rate2value = GetRate(pToCurrency, Date, pActiveDatabase);
+                double Rate2value = GetRate(pToCurrency, Date, pActiveDatabase) != 0 ? CurrencyRate : 0;
                 if (Rate2value != 0)
                 {
-                    return GetRate(pFromCurrency, Date, pActiveDatabase) / Rate2value;
+                    return (GetRate(pFromCurrency, Date, pActiveDatabase) != 0 ? CurrencyRate : 0) / Rate2value;
                 }
             }
 
