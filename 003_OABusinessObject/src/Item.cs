@@ -163,7 +163,7 @@ namespace OA_BusinessObject
                         IDFieldName + " FROM (" +
                         SQLCeCommandString + ") AS " +
                         ViewName + " " +
-                        MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                        MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 else
                 {
@@ -172,7 +172,7 @@ namespace OA_BusinessObject
                                                          IDFieldName + " IN (SELECT " +
                                                          IDFieldName + " FROM " +
                                                          ViewName + " " +
-                                                         MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                         MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
              
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
