@@ -638,12 +638,12 @@ namespace OA_BusinessObject
                     // read side by side.
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName +
                                                                   " FROM (" + _SQLSelectForList + ") AS " + ViewName + " " +
-                                                                  MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                                  MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 else
                 {
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName +
-                                                                " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) +
+                                                                " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) +
                                                                 ")";
                 }
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
