@@ -253,11 +253,11 @@ namespace OA_BusinessObject
 				if (ActiveDatabase.isDBCompactEdition)
 				{
 					string ViewDeclaration=MyDORVOTRO_Tools.GetValue("[ViewDeclaration]","[OA_Views]"," [ViewName] =N'"+ViewName+"'", ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
-					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM ("+ViewDeclaration+") AS "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(Filter_String)+")";
+					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM ("+ViewDeclaration+") AS "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)+")";
 				}
 				else
 				{
-					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(Filter_String)+")";
+					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)+")";
 				}
 				MySaveDataToDatabaseForList[1].ORDERBY_String=MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
 			}
