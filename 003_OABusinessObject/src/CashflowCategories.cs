@@ -494,15 +494,10 @@ namespace OA_BusinessObject
 
         private bool CheckParentInProgeny()
         {
-            // The check that the new parent is not among this record's descendants runs only on
-            // the Compact edition. On other editions this method always returns true.
-            if (ActiveDatabase.isDBCompactEdition)
+            if (MyDORVOTRO_Tools.ExistsIDInProgeny(CashflowParentID, TableName, IDFieldName, _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
-                if (MyDORVOTRO_Tools.ExistsIDInProgeny(CashflowParentID, TableName, IDFieldName, _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
-                {
-                    ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + CashflowParentID + "\n<T>Cashflow</T> [" + CashflowAbridgment + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
-                    return false;
-                }
+                ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + CashflowParentID + "\n<T>Cashflow</T> [" + CashflowAbridgment + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
+                return false;
             }
 
             return true;
