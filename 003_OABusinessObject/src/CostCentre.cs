@@ -715,22 +715,17 @@ namespace OA_BusinessObject
         
         private bool CheckParentInProgeny()
         {
-            // The descendant check runs only on the Compact edition; on the server database this
-            // method always returns true.
-            if (ActiveDatabase.isDBCompactEdition)
+            if (MyDORVOTRO_Tools.ExistsIDInProgeny(CostCentreParentID, TableName, IDFieldName, _ID,
+                                                ActiveDatabase.DBCeConnection,
+                                                ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection,
+                                                ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
-                if (MyDORVOTRO_Tools.ExistsIDInProgeny(CostCentreParentID, TableName, IDFieldName, _ID,
-                                                    ActiveDatabase.DBCeConnection,
-                                                    ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection,
-                                                    ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
-                {
-                    ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>" + "\n" +
-                                            "<T>Parent ID</T> " + CostCentreParentID.ToString() + "\n" +
-                                            "<T>CostCentre</T> " + "[" + CostCentreName + "]", "",
-                                        ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location),
-                                        GetType().Name, "CheckParentInProgeny", "DORVOTRO_Accounting");
-                    return false;
-                }
+                ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>" + "\n" +
+                                        "<T>Parent ID</T> " + CostCentreParentID.ToString() + "\n" +
+                                        "<T>CostCentre</T> " + "[" + CostCentreName + "]", "",
+                                    ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location),
+                                    GetType().Name, "CheckParentInProgeny", "DORVOTRO_Accounting");
+                return false;
             }
             return true;
         } // End function CheckParentInProgeny
