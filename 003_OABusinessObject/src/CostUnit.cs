@@ -469,15 +469,11 @@ namespace OA_BusinessObject
         }
         private bool CheckParentInProgeny()
         {
-            // The descendant test is done here only on the compact edition.
-            if (ActiveDatabase.isDBCompactEdition == true)
+            if (MyDORVOTRO_Tools.ExistsIDInProgeny(CostUnitParentID, TableName, IDFieldName, ID,
+                        ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == true)
             {
-                if (MyDORVOTRO_Tools.ExistsIDInProgeny(CostUnitParentID, TableName, IDFieldName, ID,
-                            ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == true)
-                {
-                    ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + CostUnitParentID + "\n<T>CostUnit</T> [" + CostUnitName + "]", "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
-                    return false;
-                }
+                ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + CostUnitParentID + "\n<T>CostUnit</T> [" + CostUnitName + "]", "", ErrorTypeENUM.ErrorType_Error, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), this.GetType().Name, "CheckProperties", "DORVOTRO_Accounting");
+                return false;
             }
             return true;
         }
