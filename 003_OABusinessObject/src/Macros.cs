@@ -723,13 +723,10 @@ namespace OA_BusinessObject
         /// <returns>If not bad ret urn TRUE </returns>
         private bool CheckParentInProgeny()
         {
-            if (ActiveDatabase.isDBCompactEdition)
+            if (MyDORVOTRO_Tools.ExistsIDInProgeny(ParentID, TableName, IDFieldName, _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
-                if (MyDORVOTRO_Tools.ExistsIDInProgeny(ParentID, TableName, IDFieldName, _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans,ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
-                {
-                    ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + ParentID.ToString() + "\n<T>Parent</T> [" + Parent + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DorvotroAccountingDemo", 0);
-                    return false;
-                }
+                ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + ParentID.ToString() + "\n<T>Parent</T> [" + Parent + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DorvotroAccountingDemo", 0);
+                return false;
             }
             return true;
         }
