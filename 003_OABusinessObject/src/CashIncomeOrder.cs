@@ -368,6 +368,7 @@ namespace OA_BusinessObject
             OA_CostCentreID = 0;
             DocumentNumber = 0;
             _Payer = "";
+            _PayerID = 0;
             PurposeCode = "";
             CashAccountInRegisterCurrencyID = 0;
             CashAccountInOtherCurrencyID = 0;
