@@ -481,6 +481,7 @@ namespace OA_BusinessObject
             // passes it to the permission check and the save routine.
             UpdateAction = ActionTypeENUM.ActionType_Addnew;  // Insert new record         
             ClearPublicVariables(GetByID);  // Set to blank, keeping read only properties
+            _ID = 0;
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2];
             WorkingDataTable = new System.Data.DataTable[2];
