@@ -267,6 +267,7 @@ namespace OA_BusinessObject
         {
             UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(GetByID);
+            _ID = 0;
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2]; //First one is this working database, and other is parent which not for update
             WorkingDataTable = new System.Data.DataTable[2];
