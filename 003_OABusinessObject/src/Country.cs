@@ -210,6 +210,7 @@ namespace OA_BusinessObject
         {
             UpdateAction = ActionTypeENUM.ActionType_Addnew;
             ClearPublicVariables(GetByID);
+            _ID = 0;
 
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[1];
