@@ -709,7 +709,7 @@ namespace OA_BusinessObject
             if (!CheckParent()) { return false; }
             if (UpdateAction == ActionTypeENUM.ActionType_Update)
             {
-                // The descendant check runs only for updates and only on the Compact edition. A
+                // The descendant check runs only for updates. A
                 // new record has no descendants.
                 if (!CheckParentInProgeny()) { return false; }
             }
