@@ -271,6 +271,10 @@ namespace OA.Tests
                 Assert.True(rates.Get(rates.ID, db), Errors(db));
                 Assert.Equal(2.8, rates.CurrencyRate);
                 Assert.Equal(2.7, new Currency().GetCrossRate(DateTime.Today.AddDays(-1), "USD", "GEL", db));
+                // Today's rate is quoted per 10 units: 28 for 10 USD is 2.8 GEL for one.
+                Assert.Equal(2.8, new Currency().GetCrossRate(DateTime.Today, "USD", "GEL", db), 8);
+                Assert.Equal(1 / 2.8, new Currency().GetCrossRate(DateTime.Today, "GEL", "USD", db), 8);
+                Assert.Equal(2.8, new CurrencyRates().GetCrossRate(DateTime.Today, "USD", "GEL", db), 8);
 
                 DPCC dpcc = new DPCC();
                 dpcc.ClearStruc();
