@@ -177,6 +177,13 @@ namespace OA.Tests
                 DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, "1210");
                 Assert.True(detailed.Rows.Count == 3, Errors(db));
                 Assert.Equal(30.0, D(Row(detailed, "Correspondent account", "Final")["Credit balance"]));
+
+                // Two currencies picked in the filter.
+                GalmeBex.DPCCstruct s = period.Structure;
+                s.CurrenciesIDs = "1,2";
+                period.Structure = s;
+                Assert.True(new AccountStatement().GetDataTable(db, period, "1110").Rows.Count == 3, Errors(db));
+                Assert.True(new AccountStatementDetailed().GetDataTable(db, period, "1210").Rows.Count == 3, Errors(db));
             }
         }
 
