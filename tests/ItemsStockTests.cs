@@ -190,6 +190,12 @@ namespace OA.Tests
                 Assert.False(supply.SetVAT(db, id + 1, 1, "none"));
                 Assert.True(supply.GetDataTableByRSItemCode("RS-1", db).Columns.Contains("Item code"), Errors(db));
 
+                // Removing a saved line renumbers the one left.
+                AcceptOperation edit = new AcceptOperation();
+                Assert.True(edit.GetByID(id, db), Errors(db));
+                edit.GetDataTableItems().Rows[0].Delete();
+                Assert.Equal("1:" + delivery.ID, edit.GetDataTableItems().Rows[0]["SequenceNumber"] + ":" + edit.GetDataTableItems().Rows[0]["OA_ItemsID"]);
+
                 Assert.True(op.Delete(id, db), Errors(db));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT COUNT(*) FROM OA_ManagerialEntries WHERE OA_TransactionsID=" + id)));
                 Assert.Equal(0.0, Stock(db, item));
