@@ -1475,7 +1475,7 @@ namespace OA_BusinessObject
                 }
                 if (MyCurrency.NumberOfUnits != 0)
                 {
-                    Corrector = Corrector / MyCurrency.NumberOfUnits;
+                    Corrector = Corrector * MyCurrency.NumberOfUnits;
                 }
             }
             else if (ToCurrencyID == RegisterCurrenciesID)
