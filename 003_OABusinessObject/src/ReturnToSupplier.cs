@@ -515,7 +515,7 @@ namespace OA_BusinessObject
                         if (RateToBase != 0)
                             Corrector = 1 / RateToBase;
                         if (MyCurrency.NumberOfUnits != 0)
-                            Corrector = Corrector / MyCurrency.NumberOfUnits;
+                            Corrector = Corrector * MyCurrency.NumberOfUnits;
                     }
                 }
                 else
