@@ -581,7 +581,7 @@ namespace OA_BusinessObject
                     }
                     if (cur.NumberOfUnits != 0) 
                     {
-                        d /= cur.NumberOfUnits;
+                        d *= cur.NumberOfUnits;
                     }
                 }
             }
