@@ -359,11 +359,11 @@ namespace OA_BusinessObject
 
                     if (SimpleCycle == true)
                     {
-                        Res = Res + " AND " + CurretWHERE.Trim().Substring(6);
+                        Res = Res + " AND (" + CurretWHERE.Trim().Substring(6) + ")";
                     }
                     else
                     {
-                        Res = Res + " AND " + CurretWHERE.Trim();
+                        Res = Res + " AND (" + CurretWHERE.Trim() + ")";
                     }
                 }
             }
