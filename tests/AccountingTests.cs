@@ -242,6 +242,9 @@ namespace OA.Tests
                 DataTable entries = new Entries().GetDataTable(db, period, 0, "[ViewOA_Entries].[Account]=N'1110'");
                 Assert.True(entries.Rows.Count == 2, Errors(db));
                 Assert.Equal(new[] { 50.0, 20.0 }, new[] { D(Row(entries, "OA_TransactionsID", first)["Debit amount"]), D(Row(entries, "OA_TransactionsID", second)["Credit amount"]) });
+                // a filter with OR stays inside the period: the entries of day 10 are not read
+                DataTable either = new Entries().GetDataTable(db, period, 0, "[ViewOA_Entries].[Account]=N'1110' OR [ViewOA_Entries].[Account]=N'1210'");
+                Assert.True(either.Rows.Count == 4, Errors(db) + either.Rows.Count);
 
                 // memorial 1 on the non-main entry of the first transaction
                 Transaction t = new Transaction();
