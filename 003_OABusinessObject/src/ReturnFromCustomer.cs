@@ -1957,6 +1957,7 @@ namespace OA_BusinessObject
         private void OnRowDelete(System.Object sender, System.Data.DataRowChangeEventArgs args)
         {
             RiseTotalsEvent();
+            ItemsView.AcceptChanges();
             // Rewrite SequenceNumber
             for (int x = 0; x < ItemsView.Rows.Count; x++)
             {
