@@ -472,7 +472,7 @@ namespace OA_BusinessObject
 					}
 					if (MyCurrency.NumberOfUnits != 0)
 					{
-						Result = Result / MyCurrency.NumberOfUnits;
+						Result = Result * MyCurrency.NumberOfUnits;
 					}
 				}
 			}
