@@ -313,6 +313,12 @@ namespace OA.Tests
                 DataTable months = new DataTable();
                 Assert.True(tools.GetSplitPeriods("Month", new DateTime(2026, 1, 1), new DateTime(2026, 4, 1), ref months));
                 Assert.Equal("2026.01,2026.02,2026.03,Total", string.Join(",", Array.ConvertAll(months.Select(), r => r["Description"].ToString())));
+                // A five-day split that starts on the 25th of a 30-day month.
+                DataTable fiveDays = new DataTable();
+                Assert.True(tools.GetSplitPeriods("FiveDay", new DateTime(2026, 4, 25), new DateTime(2026, 5, 10), ref fiveDays));
+                Assert.Equal(new DateTime(2026, 5, 1), fiveDays.Rows[1]["FromDate"]);
+                // Multiplication binds before the subtraction and addition around it.
+                Assert.Equal("5", Tools.Calculate("10-2*3+1"));
                 Assert.Equal("[A]=1", tools.GetWHERE_From_FilterXML("<MainInfo SQL_WHERESring=\"[A]=1\" />"));
 
                 DatabaseTools databaseTools = new DatabaseTools();
