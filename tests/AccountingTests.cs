@@ -332,6 +332,37 @@ namespace OA.Tests
         }
 
         [Fact]
+        public void B3_StockReceivedAndWrittenOffInOneTransaction()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Item item = NewItem(db);
+                Account a = new Account();
+                Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true), db), Errors(db));
+                a.AccountWriteOffMethodInt = (int)AccountWriteOffMethodENUM.FIFO;
+                Assert.True(a.Update(), Errors(db));
+                // 10 bought for 20, then 4 of them written off onto 3340, in one transaction
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true), Errors(db));
+                t.TransactionDate = new DateTime(2026, 3, 10);
+                t.EntriesListView.Rows[0]["Account"] = "3110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = a.AccountNumber;
+                t.EntriesListView.Rows[1]["Debit quantity"] = 10;
+                t.EntriesListView.Rows[1]["Debit amount"] = 20;
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[2]["Account"] = "3340";
+                t.EntriesListView.Rows[2]["Main entry"] = 1;
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[3]["Account"] = a.AccountNumber;
+                t.EntriesListView.Rows[3]["Credit quantity"] = 4;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.Equal("3110:-20:0," + a.AccountNumber + ":20:10,3340:8:0," + a.AccountNumber + ":-8:-4", demo.Scalar("SELECT group_concat(a.Account || ':' || CAST(e.Amount AS int) || ':' || CAST(e.Stock AS int)) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
+            }
+        }
+
+        [Fact]
         public void B4_TurnoverAndJournalOrder()
         {
             using (var demo = new DemoDatabase())
