@@ -270,6 +270,19 @@ namespace OA.Tests
                 Assert.True(tree.Rows.Count == 2, Errors(db));
                 Assert.Equal(first, Convert.ToInt32(tree.Rows[1]["OA_TransactionsID"]));
                 Assert.Equal(1, Convert.ToInt32(tree.Rows[1]["Level"]));
+
+                // a link of the first transaction to itself is dropped, the other one is kept
+                links = new TransactionLinks();
+                Assert.True(links.GetByID(first, db), Errors(db));
+                related = links.GetDataTableRelatedTransactions();
+                foreach (int id in new[] { first, second })
+                {
+                    r = related.NewRow();
+                    r["OA_TransactionsID"] = id;
+                    related.Rows.Add(r);
+                }
+                Assert.True(links.Update(), Errors(db));
+                Assert.Equal(second.ToString(), Convert.ToString(demo.Scalar("SELECT group_concat(OA_TransactionsIDLink) FROM OA_TransactionLinks WHERE OA_TransactionsID=" + first)));
             }
         }
 
