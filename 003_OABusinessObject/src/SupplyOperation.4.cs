@@ -158,6 +158,10 @@ namespace OA_BusinessObject
             // Rows whose stock unit reads as zero are skipped and keep their current values.
             foreach (DataRow Row in ItemsView.Rows)
             {
+                if (Row.RowState == System.Data.DataRowState.Deleted)
+                {
+                    continue;
+                }
                 intValue = MyDORVOTRO_Tools.GetIntValue(Row["OA_StockUnitsID"].ToString());
                 if (intValue != 0)
                 {
