@@ -2957,6 +2957,10 @@ namespace OA_BusinessObject
 
             foreach (DataRow hRow in ItemsView.Rows)
             {
+                if (hRow.RowState == System.Data.DataRowState.Deleted)
+                {
+                    continue;
+                }
                 int hOA_StockUnitsID = MyDORVOTRO_Tools.GetIntValue(hRow["OA_StockUnitsID"].ToString());
                 if (hOA_StockUnitsID != 0)
                 {
