@@ -1800,6 +1800,10 @@ namespace OA_BusinessObject
             int _OA_StockUnitsID;
             foreach (DataRow curRow in ItemsView.Rows)
             {
+                if (curRow.RowState == System.Data.DataRowState.Deleted)
+                {
+                    continue;
+                }
                 // The unit is read before the item is reassigned, because SetOA_ItemsID resets the
                 // unit to the item's default.
                 _OA_StockUnitsID = MyDORVOTRO_Tools.GetIntValue(curRow["OA_StockUnitsID"].ToString());
