@@ -367,6 +367,9 @@ namespace OA.Tests
                 Assert.True(read.Get(id, db), Errors(db));
                 Assert.Equal("Sale 2", read.DocumentComment + " " + read.GetDataTableItems().Rows.Count);
                 Assert.Equal(op.BuyerID, read.BuyerID);
+                // A line removed on the screen stays in the table as deleted; resetting the prices passes it by.
+                read.GetDataTableItems().Rows[1].Delete();
+                read.ResetPrices(0, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
 
                 Assert.True(read.Delete(id, db), Errors(db));
                 Assert.Equal("10 10", Stock(db, item1) + " " + Stock(db, item2));
