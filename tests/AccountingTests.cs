@@ -177,6 +177,13 @@ namespace OA.Tests
                 DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, "1210");
                 Assert.True(detailed.Rows.Count == 3, Errors(db));
                 Assert.Equal(30.0, D(Row(detailed, "Correspondent account", "Final")["Credit balance"]));
+
+                // Two currencies picked in the filter.
+                GalmeBex.DPCCstruct s = period.Structure;
+                s.CurrenciesIDs = "1,2";
+                period.Structure = s;
+                Assert.True(new AccountStatement().GetDataTable(db, period, "1110").Rows.Count == 3, Errors(db));
+                Assert.True(new AccountStatementDetailed().GetDataTable(db, period, "1210").Rows.Count == 3, Errors(db));
             }
         }
 
@@ -235,6 +242,9 @@ namespace OA.Tests
                 DataTable entries = new Entries().GetDataTable(db, period, 0, "[ViewOA_Entries].[Account]=N'1110'");
                 Assert.True(entries.Rows.Count == 2, Errors(db));
                 Assert.Equal(new[] { 50.0, 20.0 }, new[] { D(Row(entries, "OA_TransactionsID", first)["Debit amount"]), D(Row(entries, "OA_TransactionsID", second)["Credit amount"]) });
+                // a filter with OR stays inside the period: the entries of day 10 are not read
+                DataTable either = new Entries().GetDataTable(db, period, 0, "[ViewOA_Entries].[Account]=N'1110' OR [ViewOA_Entries].[Account]=N'1210'");
+                Assert.True(either.Rows.Count == 4, Errors(db) + either.Rows.Count);
 
                 // memorial 1 on the non-main entry of the first transaction
                 Transaction t = new Transaction();
@@ -260,6 +270,19 @@ namespace OA.Tests
                 Assert.True(tree.Rows.Count == 2, Errors(db));
                 Assert.Equal(first, Convert.ToInt32(tree.Rows[1]["OA_TransactionsID"]));
                 Assert.Equal(1, Convert.ToInt32(tree.Rows[1]["Level"]));
+
+                // a link of the first transaction to itself is dropped, the other one is kept
+                links = new TransactionLinks();
+                Assert.True(links.GetByID(first, db), Errors(db));
+                related = links.GetDataTableRelatedTransactions();
+                foreach (int id in new[] { first, second })
+                {
+                    r = related.NewRow();
+                    r["OA_TransactionsID"] = id;
+                    related.Rows.Add(r);
+                }
+                Assert.True(links.Update(), Errors(db));
+                Assert.Equal(second.ToString(), Convert.ToString(demo.Scalar("SELECT group_concat(OA_TransactionsIDLink) FROM OA_TransactionLinks WHERE OA_TransactionsID=" + first)));
             }
         }
 
@@ -318,6 +341,37 @@ namespace OA.Tests
                 DataTable detailed = new AccountStatementDetailed().GetDataTable(db, period, itemAccount);
                 Assert.True(detailed.Rows.Count == 3, Errors(db));
                 Assert.Equal(8.0, D(Row(detailed, "Correspondent account", "Final")["Stock balance"]));
+            }
+        }
+
+        [Fact]
+        public void B3_StockReceivedAndWrittenOffInOneTransaction()
+        {
+            using (var demo = new DemoDatabase())
+            {
+                DataBase db = Connect();
+                Item item = NewItem(db);
+                Account a = new Account();
+                Assert.True(a.Get(a.GetItemAccountByParent("1610", item.ID, db, true), db), Errors(db));
+                a.AccountWriteOffMethodInt = (int)AccountWriteOffMethodENUM.FIFO;
+                Assert.True(a.Update(), Errors(db));
+                // 10 bought for 20, then 4 of them written off onto 3340, in one transaction
+                Transaction t = new Transaction();
+                Assert.True(t.AddNew(db, true), Errors(db));
+                t.TransactionDate = new DateTime(2026, 3, 10);
+                t.EntriesListView.Rows[0]["Account"] = "3110";
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[1]["Account"] = a.AccountNumber;
+                t.EntriesListView.Rows[1]["Debit quantity"] = 10;
+                t.EntriesListView.Rows[1]["Debit amount"] = 20;
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[2]["Account"] = "3340";
+                t.EntriesListView.Rows[2]["Main entry"] = 1;
+                t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                t.EntriesListView.Rows[3]["Account"] = a.AccountNumber;
+                t.EntriesListView.Rows[3]["Credit quantity"] = 4;
+                Assert.True(t.Update(true, true), Errors(db));
+                Assert.Equal("3110:-20:0," + a.AccountNumber + ":20:10,3340:8:0," + a.AccountNumber + ":-8:-4", demo.Scalar("SELECT group_concat(a.Account || ':' || CAST(e.Amount AS int) || ':' || CAST(e.Stock AS int)) FROM (SELECT * FROM OA_Entries WHERE OA_TransactionsID=" + t.ID + " ORDER BY SequenceNumber) e JOIN OA_Accounts a ON a.OA_AccountsID=e.OA_AccountsID"));
             }
         }
 

@@ -284,12 +284,28 @@ namespace OA.Tests
                 Tools tools = new Tools();
                 tools.SetSetting("Tests", "Key", "Value", db);
                 Assert.Equal("Value", tools.GetSetting("Tests", "Key", "", db));
+                tools.SetSetting("Tests", "Key", "Everyone", db, false);   // the global value leaves the user's own
+                Assert.Equal("Value", tools.GetSetting("Tests", "Key", "", db));
+                Assert.Equal("Everyone", tools.GetSetting("Tests", "Key", "", db, false, false));
                 Assert.Equal("GEL", tools.GetValue("Currency", "OA_Currencies", "OA_CurrenciesID=1", db));
                 Assert.True(tools.IsRecordExists("OA_Currencies", "Currency='GEL'", db));
                 Assert.Single(tools.GetDataTable(db, "ViewOA_Currencies").Select("Currency='GEL'"));
                 Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='Lari' WHERE OA_CurrenciesID=1"));
                 Assert.Equal("Lari", demo.Scalar("SELECT Name FROM OA_Currencies WHERE Currency='GEL'"));
                 Assert.True(tools.DBTableFieldExists(db, "OA_Currencies", "Currency"));
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture, uiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+                try
+                {   // a German number, with German or English texts, keeps its fraction in SQL
+                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
+                    Assert.Equal("1234.5", new Tools().SQLNumber(1234.5.ToString()));
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+                    Assert.Equal("1234.5", new Tools().SQLNumber(1234.5.ToString()));
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = uiCulture;
+                }
                 tools.DBBeginTransaction(db);
                 Assert.True(tools.RunSQLCommand(db, "UPDATE OA_Currencies SET Name='X'"));
                 tools.DBRollbackTransaction(db);
@@ -297,6 +313,12 @@ namespace OA.Tests
                 DataTable months = new DataTable();
                 Assert.True(tools.GetSplitPeriods("Month", new DateTime(2026, 1, 1), new DateTime(2026, 4, 1), ref months));
                 Assert.Equal("2026.01,2026.02,2026.03,Total", string.Join(",", Array.ConvertAll(months.Select(), r => r["Description"].ToString())));
+                // A five-day split that starts on the 25th of a 30-day month.
+                DataTable fiveDays = new DataTable();
+                Assert.True(tools.GetSplitPeriods("FiveDay", new DateTime(2026, 4, 25), new DateTime(2026, 5, 10), ref fiveDays));
+                Assert.Equal(new DateTime(2026, 5, 1), fiveDays.Rows[1]["FromDate"]);
+                // Multiplication binds before the subtraction and addition around it.
+                Assert.Equal("5", Tools.Calculate("10-2*3+1"));
                 Assert.Equal("[A]=1", tools.GetWHERE_From_FilterXML("<MainInfo SQL_WHERESring=\"[A]=1\" />"));
 
                 DatabaseTools databaseTools = new DatabaseTools();

@@ -368,6 +368,7 @@ namespace OA_BusinessObject
             OA_CostCentreID = 0;
             DocumentNumber = 0;
             _Payer = "";
+            _PayerID = 0;
             PurposeCode = "";
             CashAccountInRegisterCurrencyID = 0;
             CashAccountInOtherCurrencyID = 0;
@@ -595,8 +596,8 @@ namespace OA_BusinessObject
         public bool Update()
         {
             // SetProperties runs before the permission check so that IsActionEnable sees the row
-            // as it will be saved. Its own failure result is not examined here.
-            SetProperties();
+            // as it will be saved. A failure there stops the save before anything is written.
+            if (!SetProperties()) return false;
 
             if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;
 

@@ -186,6 +186,7 @@ namespace OA_BusinessObject
             if (!MyDORVOTRO_Tools.ReadDataFromDatabase(1, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
                 ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Can not get data!", MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "GetProperties", "DORVOTRO_Accounting", 0);
+                return false;
             }
 
             DataTable_ = WorkingDataTable[0];
@@ -272,6 +273,7 @@ namespace OA_BusinessObject
             UpdateAction = ActionTypeENUM.ActionType_Addnew;
 
             ClearPublicVariables(GetAccountInfoByID);
+            _ID = 0;
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2];
             WorkingDataTable = new DataTable[2];
@@ -492,15 +494,10 @@ namespace OA_BusinessObject
 
         private bool CheckParentInProgeny()
         {
-            // The check that the new parent is not among this record's descendants runs only on
-            // the Compact edition. On other editions this method always returns true.
-            if (ActiveDatabase.isDBCompactEdition)
+            if (MyDORVOTRO_Tools.ExistsIDInProgeny(CashflowParentID, TableName, IDFieldName, _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
-                if (MyDORVOTRO_Tools.ExistsIDInProgeny(CashflowParentID, TableName, IDFieldName, _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
-                {
-                    ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + CashflowParentID + "\n<T>Cashflow</T> [" + CashflowAbridgment + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
-                    return false;
-                }
+                ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>\n<T>Parent ID</T> " + CashflowParentID + "\n<T>Cashflow</T> [" + CashflowAbridgment + "]", "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location), GetType().Name, "CheckProperties", "DORVOTRO_Accounting", 0);
+                return false;
             }
 
             return true;

@@ -481,6 +481,7 @@ namespace OA_BusinessObject
             // passes it to the permission check and the save routine.
             UpdateAction = ActionTypeENUM.ActionType_Addnew;  // Insert new record         
             ClearPublicVariables(GetByID);  // Set to blank, keeping read only properties
+            _ID = 0;
 
             MySaveDataToDatabase = new DORVOTRO_Tools.SaveDataToDatabasestruct[2];
             WorkingDataTable = new System.Data.DataTable[2];
@@ -715,22 +716,17 @@ namespace OA_BusinessObject
         
         private bool CheckParentInProgeny()
         {
-            // The descendant check runs only on the Compact edition; on the server database this
-            // method always returns true.
-            if (ActiveDatabase.isDBCompactEdition)
+            if (MyDORVOTRO_Tools.ExistsIDInProgeny(CostCentreParentID, TableName, IDFieldName, _ID,
+                                                ActiveDatabase.DBCeConnection,
+                                                ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection,
+                                                ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
             {
-                if (MyDORVOTRO_Tools.ExistsIDInProgeny(CostCentreParentID, TableName, IDFieldName, _ID,
-                                                    ActiveDatabase.DBCeConnection,
-                                                    ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection,
-                                                    ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout))
-                {
-                    ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>" + "\n" +
-                                            "<T>Parent ID</T> " + CostCentreParentID.ToString() + "\n" +
-                                            "<T>CostCentre</T> " + "[" + CostCentreName + "]", "",
-                                        ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location),
-                                        GetType().Name, "CheckParentInProgeny", "DORVOTRO_Accounting");
-                    return false;
-                }
+                ActiveDatabase.ErrorAdd(51006, "", "<T>Parent can not be descendant!</T>" + "\n" +
+                                        "<T>Parent ID</T> " + CostCentreParentID.ToString() + "\n" +
+                                        "<T>CostCentre</T> " + "[" + CostCentreName + "]", "",
+                                    ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location),
+                                    GetType().Name, "CheckParentInProgeny", "DORVOTRO_Accounting");
+                return false;
             }
             return true;
         } // End function CheckParentInProgeny

@@ -163,7 +163,7 @@ namespace OA_BusinessObject
                         IDFieldName + " FROM (" +
                         SQLCeCommandString + ") AS " +
                         ViewName + " " +
-                        MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                        MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 else
                 {
@@ -172,7 +172,7 @@ namespace OA_BusinessObject
                                                          IDFieldName + " IN (SELECT " +
                                                          IDFieldName + " FROM " +
                                                          ViewName + " " +
-                                                         MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                         MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
              
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
@@ -495,7 +495,10 @@ namespace OA_BusinessObject
                      
                     }
 
-                    return false;
+                    if (_ID == 0)
+                    {
+                        return false;
+                    }
                 }
         
                 _ExistingItemsCount = MyDORVOTRO_Tools.GetIntValue(MyDORVOTRO_Tools.GetValue( "SELECT COUNT(*) FROM [OA_Items]" +
@@ -776,7 +779,6 @@ namespace OA_BusinessObject
             }
             else
             {
-                CurrentRow["RelatedOA_StockUnitsID"] = DBNull.Value;
                 return false;
             }
             return true;

@@ -383,13 +383,13 @@ namespace OA_BusinessObject
                     string ViewDeclaration = MyDORVOTRO_Tools.GetValue("[ViewDeclaration]", "[OA_Views]", " [ViewName] =N'" + ViewName + "'", ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName
                                                                     + " IN (SELECT " + IDFieldName + " FROM (" + ViewDeclaration + ") AS "
-                                                                    + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                                    + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 else
                 {
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName
                                                                     + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " "
-                                                                    + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                                    + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
 
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
@@ -1835,7 +1835,7 @@ namespace OA_BusinessObject
                             // costing 90 with driver coefficients 1 and 2 (total 3) gives 30 and
                             // 60. TotalCoefficient is summed only over drivers whose product
                             // appears in the run, so the shares add up to the material total.
-                            Drivers[i]["Prime cost"] = Math.Round(MaterialOA_ItemsIDTotalPrimeCost * MyDORVOTRO_Tools.GetDoubleValue(Drivers[i]["Coefficient in register unit"].ToString(), 8) / TotalCoefficient, 8);
+                            Drivers[i]["Prime cost"] = TotalCoefficient != 0 ? Math.Round(MaterialOA_ItemsIDTotalPrimeCost * MyDORVOTRO_Tools.GetDoubleValue(Drivers[i]["Coefficient in register unit"].ToString(), 8) / TotalCoefficient, 8) : 0;
                             Products[0]["Prime cost by cost driver"] = Math.Round(MyDORVOTRO_Tools.GetDoubleValue(Products[0]["Prime cost by cost driver"].ToString(), 8)
                                                 + MyDORVOTRO_Tools.GetDoubleValue(Drivers[i]["Prime cost"].ToString(), 8), 8);
 

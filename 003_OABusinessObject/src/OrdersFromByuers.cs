@@ -938,12 +938,12 @@ namespace OA_BusinessObject
                 {
                     string ViewDeclaration = MyDORVOTRO_Tools.GetValue("[ViewDeclaration]", "[OA_Views]", " [ViewName] =N'" + ViewName + "'", ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM (" + ViewDeclaration + ") AS " + ViewName +
-                        " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                        " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
 
                 }
                 else
                 {
-                    MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                    MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName + " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
             }
@@ -1634,6 +1634,7 @@ namespace OA_BusinessObject
             TransactionLinks.ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString());
             if (!TransactionLinks.Update())
             {
+                MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
                 return false;
             }
 
@@ -1694,7 +1695,7 @@ namespace OA_BusinessObject
             MyDORVOTRO_Tools.RunSQLCommand("DELETE [OA_TransactionLinks] WHERE [OA_TransactionsIDLink]=" + _ID + " OR [OA_TransactionsID]=" + _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection,
                 ActiveDatabase.ConnectionTimeout, false, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
 
-            MyDORVOTRO_Tools.DB_CommitTransaction(false, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+            MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
             return (true);
         }
 
@@ -2409,7 +2410,7 @@ namespace OA_BusinessObject
                     {
                         NewValue = 1 / hRate; 
                     }
-                    if (MyCurrency.NumberOfUnits != 0) NewValue = NewValue / MyCurrency.NumberOfUnits;
+                    if (MyCurrency.NumberOfUnits != 0) NewValue = NewValue * MyCurrency.NumberOfUnits;
                 }
             }
             else if (ToCurrencyID == RegisterCurrenciesID)
@@ -2731,6 +2732,10 @@ namespace OA_BusinessObject
             bool hfindinDB;
             for (int i = 0; i < ItemsView.Rows.Count; i++)
             {
+                if (ItemsView.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
                 hfindinDB = false;
                 int hRowIndex = -1;
 
@@ -2952,6 +2957,10 @@ namespace OA_BusinessObject
 
             foreach (DataRow hRow in ItemsView.Rows)
             {
+                if (hRow.RowState == System.Data.DataRowState.Deleted)
+                {
+                    continue;
+                }
                 int hOA_StockUnitsID = MyDORVOTRO_Tools.GetIntValue(hRow["OA_StockUnitsID"].ToString());
                 if (hOA_StockUnitsID != 0)
                 {

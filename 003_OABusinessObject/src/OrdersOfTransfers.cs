@@ -638,12 +638,12 @@ namespace OA_BusinessObject
                     // read side by side.
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName +
                                                                   " FROM (" + _SQLSelectForList + ") AS " + ViewName + " " +
-                                                                  MyDORVOTRO_Tools.GlueWHERE(Filter_String) + ")";
+                                                                  MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) + ")";
                 }
                 else
                 {
                     MySaveDataToDatabaseForList[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT " + IDFieldName +
-                                                                " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(Filter_String) +
+                                                                " FROM " + ViewName + " " + MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String) +
                                                                 ")";
                 }
                 MySaveDataToDatabaseForList[1].ORDERBY_String = MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
@@ -1157,7 +1157,11 @@ namespace OA_BusinessObject
 
             // After an insert the header row holds the new key, which the links are saved under.
             TransactionLinks.ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString());
-            if (!TransactionLinks.Update()) return false;
+            if (!TransactionLinks.Update())
+            {
+                MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+                return false;
+            }
             MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
 
             _ID = MyDORVOTRO_Tools.GetIntValue(DataTable_.Rows[0][IDFieldName].ToString());
@@ -1202,7 +1206,7 @@ namespace OA_BusinessObject
             // The links are removed only after the document delete succeeded. Links pointing to
             // this document from other documents are removed as well.
             MyDORVOTRO_Tools.RunSQLCommand("DELETE [OA_TransactionLinks] WHERE [OA_TransactionsIDLink]=" + _ID + " OR [OA_TransactionsID]=" + _ID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, false, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-            MyDORVOTRO_Tools.DB_CommitTransaction(false, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+            MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
             return true;
         }
 
@@ -1475,7 +1479,7 @@ namespace OA_BusinessObject
                 }
                 if (MyCurrency.NumberOfUnits != 0)
                 {
-                    Corrector = Corrector / MyCurrency.NumberOfUnits;
+                    Corrector = Corrector * MyCurrency.NumberOfUnits;
                 }
             }
             else if (ToCurrencyID == RegisterCurrenciesID)
@@ -1796,6 +1800,10 @@ namespace OA_BusinessObject
             int _OA_StockUnitsID;
             foreach (DataRow curRow in ItemsView.Rows)
             {
+                if (curRow.RowState == System.Data.DataRowState.Deleted)
+                {
+                    continue;
+                }
                 // The unit is read before the item is reassigned, because SetOA_ItemsID resets the
                 // unit to the item's default.
                 _OA_StockUnitsID = MyDORVOTRO_Tools.GetIntValue(curRow["OA_StockUnitsID"].ToString());

@@ -253,11 +253,11 @@ namespace OA_BusinessObject
 				if (ActiveDatabase.isDBCompactEdition)
 				{
 					string ViewDeclaration=MyDORVOTRO_Tools.GetValue("[ViewDeclaration]","[OA_Views]"," [ViewName] =N'"+ViewName+"'", ActiveDatabase.DBCeConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans);
-					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM ("+ViewDeclaration+") AS "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(Filter_String)+")";
+					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM ("+ViewDeclaration+") AS "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)+")";
 				}
 				else
 				{
-					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(Filter_String)+")";
+					MySaveDataToDatabaseForList[1].WHERE_String="WHERE "+IDFieldName+" IN (SELECT "+IDFieldName+" FROM "+ViewName+" "+MyDORVOTRO_Tools.GlueWHERE(MySaveDataToDatabaseForList[0].WHERE_String)+")";
 				}
 				MySaveDataToDatabaseForList[1].ORDERBY_String=MyDORVOTRO_Tools.GlueORDERBY(IDFieldName);
 			}
@@ -827,7 +827,7 @@ namespace OA_BusinessObject
 				return false;
 			}
 
-			MyDORVOTRO_Tools.DB_CommitTransaction(false, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+			MyDORVOTRO_Tools.DB_CommitTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
 			return true;
 		}
 
