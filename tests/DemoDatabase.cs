@@ -1,4 +1,4 @@
-// Test helper: a fresh demo database made from 003_OABusinessObject/DemoDatabase.sql in a temporary
+// Test helper: a fresh demo database made from OA_BusinessObject/DemoDatabase.sql in a temporary
 // folder that SQLCE_ROOT points at, so that the program's own path (c:\...\Default.sdf) opens it.
 using System;
 using System.Data;
@@ -22,7 +22,7 @@ namespace OA.Tests
             string dir = Path.Combine(Root, "c", "DORVOTRO Accounting 7.0 demo", "Data");
             Directory.CreateDirectory(dir);
             File_ = Path.Combine(dir, "Default.sdf");
-            string sql = File.ReadAllText(Path.Combine(RepoRoot(), "003_OABusinessObject", "DemoDatabase.sql"));
+            string sql = File.ReadAllText(Path.Combine(RepoRoot(), "OA_BusinessObject", "DemoDatabase.sql"));
             using (var c = new SqliteConnection("Data Source=" + File_ + ";Version=3"))
             {
                 c.Open();

@@ -1,7 +1,7 @@
 -- DemoDatabase.sql: schema and starting rows of the demo database (Default.sdf), in SQLite SQL.
 -- The SQL Server Compact stand-in (stubs/SqlServerCe) hands all work on to SQLite, so the demo
 -- database is a SQLite file made from this script:
---     sqlite3 <folder>/Default.sdf < 003_OABusinessObject/DemoDatabase.sql
+--     sqlite3 <folder>/Default.sdf < OA_BusinessObject/DemoDatabase.sql
 -- Only the tables, columns and views that the program's jobs read and write are here: login
 -- (DataBase.DatabaseConnection), cash transaction (Transaction, Entries) and supply operation
 -- (DebitorCreditor, Item, Account, AcceptOperation).
