@@ -365,7 +365,6 @@ namespace OA_BusinessObject
             OA_BanksID = MyDORVOTRO_Tools.GetIntValue(DataView_.Rows[0]["OA_BanksID"].ToString().Trim());
 
             _OA_CostCentreID = MyDORVOTRO_Tools.GetIntValue(DataView_.Rows[0]["OA_CostCentreID"].ToString().Trim());
-            //issue:00559-B
             if (string.IsNullOrEmpty(DataView_.Rows[0]["Valid from"].ToString()))
             {
                 IsValidFromNULL = true;
@@ -398,9 +397,8 @@ namespace OA_BusinessObject
             BankCode = DataView_.Rows[0]["Bank code"].ToString().Trim();
             BankName = DataView_.Rows[0]["Bank name"].ToString().Trim();
 
-            _CostCentre = DataView_.Rows[0]["Cost centre"].ToString();//issue:00559-B
+            _CostCentre = DataView_.Rows[0]["Cost centre"].ToString();
 
-            //issue:00559-A
             if (DataView_.Rows[0]["Close date"].ToString() == "")
             {
                 IsCloseDateNULL = true;
@@ -461,7 +459,6 @@ namespace OA_BusinessObject
             _OA_CostCentreID = 0;
             OA_BanksID = 0;
 
-            //issue:00559-B
             this.ValidFrom = MyTools.GetServerDateTime(ActiveDatabase);
             this.Comment = "";
             this._IdentityNumber = "";
