@@ -1,4 +1,4 @@
-// Jobs B2 (accounts), B3 (transactions) and B4 (accounting reports) against a fresh demo database:
+// Accounts, transactions and accounting reports against a fresh demo database:
 // each class through its own public methods, as the program would call them.
 using System;
 using System.Data;
@@ -121,7 +121,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B2_Accounts()
+        public void Accounts()
         {
             using (var demo = new DemoDatabase())
             {
@@ -151,7 +151,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B2_AccountBalancesAndStatements()
+        public void AccountBalancesAndStatements()
         {
             using (var demo = new DemoDatabase())
             {
@@ -188,7 +188,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_Transactions()
+        public void Transactions()
         {
             using (var demo = new DemoDatabase())
             {
@@ -228,7 +228,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_EntriesMemorialAndLinks()
+        public void EntriesMemorialAndLinks()
         {
             using (var demo = new DemoDatabase())
             {
@@ -287,7 +287,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_TransactionTypes()
+        public void TransactionTypes()
         {
             using (var demo = new DemoDatabase())
             {
@@ -323,7 +323,7 @@ namespace OA.Tests
         [InlineData(AccountWriteOffMethodENUM.FIFO, 26.0)]      // 10 at 2 + 2 at 3
         [InlineData(AccountWriteOffMethodENUM.LIFO, 34.0)]      // 10 at 3 + 2 at 2
         [InlineData(AccountWriteOffMethodENUM.Avarage, 30.0)]   // 12 at 2.5
-        public void B3_StockEntriesWrittenOff(AccountWriteOffMethodENUM Method, double Cost)
+        public void StockEntriesWrittenOff(AccountWriteOffMethodENUM Method, double Cost)
         {
             using (var demo = new DemoDatabase())
             {
@@ -345,7 +345,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_StockReceivedAndWrittenOffInOneTransaction()
+        public void StockReceivedAndWrittenOffInOneTransaction()
         {
             using (var demo = new DemoDatabase())
             {
@@ -376,7 +376,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B4_TurnoverAndJournalOrder()
+        public void TurnoverAndJournalOrder()
         {
             using (var demo = new DemoDatabase())
             {
@@ -403,7 +403,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B4_TrialBalance()
+        public void TrialBalance()
         {
             using (var demo = new DemoDatabase())
             {
@@ -462,7 +462,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B4_Cashflow()
+        public void Cashflow()
         {
             using (var demo = new DemoDatabase())
             {
@@ -520,7 +520,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B4_PaymentAnalize()
+        public void PaymentAnalize()
         {
             using (var demo = new DemoDatabase())
             {
@@ -552,7 +552,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B2_AccountTreeRules()
+        public void AccountTreeRules()
         {
             using (var demo = new DemoDatabase())
             {
@@ -576,7 +576,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_WriteOffBeyondStockIsRefused()
+        public void WriteOffBeyondStockIsRefused()
         {
             using (var demo = new DemoDatabase())
             {
@@ -589,7 +589,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_EvaluationCopyStopsAt200Transactions()
+        public void EvaluationCopyStopsAt200Transactions()
         {
             using (var demo = new DemoDatabase())
             {
@@ -616,7 +616,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_ConfirmedTransactionIsKeptUntilUnconfirmed()
+        public void ConfirmedTransactionIsKeptUntilUnconfirmed()
         {
             using (var demo = new DemoDatabase())
             {
@@ -638,7 +638,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B3_UnknownTransactionTypeIsNotInTable()
+        public void UnknownTransactionTypeIsNotInTable()
         {
             using (var demo = new DemoDatabase())
             {
@@ -654,7 +654,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B4_CashflowWithoutCashAccountsStillReports()
+        public void CashflowWithoutCashAccountsStillReports()
         {
             using (var demo = new DemoDatabase())
             {
@@ -671,7 +671,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B4_TrialBalanceReportsNegativeBalances()
+        public void TrialBalanceReportsNegativeBalances()
         {
             using (var demo = new DemoDatabase())
             {
@@ -689,7 +689,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B4_TrialBalanceZeroLineMovesTheLinesBelowUp()
+        public void TrialBalanceZeroLineMovesTheLinesBelowUp()
         {
             using (var demo = new DemoDatabase())
             {

@@ -85,9 +85,9 @@ namespace OA.Tests
             Assert.Equal("[##|  ]", Interface.TextualProgress(5, 2, 5, "#"));
         }
 
-        // ---- I1: progress and status on the host's status strip, and on the progress window
+        // ---- Progress and status on the host's status strip, and on the progress window
         [Fact]
-        public void I1_ProgressAndStatusOnTheStripAndOnTheProgressWindow()
+        public void ProgressAndStatusOnTheStripAndOnTheProgressWindow()
         {
             using (Form Host = new Form())
             {
@@ -124,9 +124,9 @@ namespace OA.Tests
             }
         }
 
-        // ---- I2: the other texts
+        // ---- The other texts
         [Fact]
-        public void I2_ErrorDescriptionsResourceLookupAndGridRefresh()
+        public void ErrorDescriptionsResourceLookupAndGridRefresh()
         {
             Assert.StartsWith("<T>Import file", Interface.GetInterfaceErrorDescription(1));
             Assert.Equal("", Interface.GetInterfaceErrorDescription(2));

@@ -1,4 +1,4 @@
-// Jobs B5 (items) and B6 (stock documents): each class through its own public methods against a
+// Items and stock documents: each class through its own public methods against a
 // fresh demo database, asserting what lands in the database; then the rules those jobs rest on.
 using System;
 using System.Data;
@@ -25,7 +25,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B5_ItemsGroupsAndServices()
+        public void ItemsGroupsAndServices()
         {
             using (var demo = new DemoDatabase())
             {
@@ -98,7 +98,7 @@ namespace OA.Tests
             Assert.True(dc.Update(), Errors(db));
         }
 
-        // An accept operation as Form1's P3 posts it: Quantity of the item at Price (VAT 18%).
+        // An accept operation as Form1's supply button posts it: Quantity of the item at Price (VAT 18%).
         static int Accept(DataBase db, int ItemID, double Quantity, double Price)
         {
             NewParty(db, "206033754");
@@ -135,7 +135,7 @@ namespace OA.Tests
 
         // An accept operation with a delivery service shared onto the goods as invoice expense.
         [Fact]
-        public void B6_AcceptOperationWithInvoiceExpenseListGetUpdateResetPricesDelete()
+        public void AcceptOperationWithInvoiceExpenseListGetUpdateResetPricesDelete()
         {
             using (var demo = new DemoDatabase())
             {
@@ -203,7 +203,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B6_WriteOffOperationTakesStockOutOfTheInvoiceLine()
+        public void WriteOffOperationTakesStockOutOfTheInvoiceLine()
         {
             using (var demo = new DemoDatabase())
             {
@@ -247,7 +247,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B6_ReturnToSupplierSendsStockBack()
+        public void ReturnToSupplierSendsStockBack()
         {
             using (var demo = new DemoDatabase())
             {
@@ -279,7 +279,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B6_ReturnFromCustomerBringsStockIn()
+        public void ReturnFromCustomerBringsStockIn()
         {
             using (var demo = new DemoDatabase())
             {
@@ -342,7 +342,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B6_SupplyOperationSellsStockToABuyer()
+        public void SupplyOperationSellsStockToABuyer()
         {
             using (var demo = new DemoDatabase())
             {

@@ -1,4 +1,4 @@
-// Jobs B7 (orders: OrdersFromByuers, OrdersToSupplyers, ProformaInvoices) and B8 (manufacturing:
+// Orders (OrdersFromByuers, OrdersToSupplyers, ProformaInvoices) and manufacturing (
 // ManufacturingDesign, ManufacturingExecution, ManufacturingExecutionOrder, CostDriver) through
 // their own public methods against a fresh demo database. With no dongle the managerial accounting
 // and manufacturing licences are 0, so the classes that check them refuse to write (51214, 51228).
@@ -61,7 +61,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B7_OrdersListAddNewUpdateGetDelete()
+        public void OrdersListAddNewUpdateGetDelete()
         {
             using (var demo = new DemoDatabase())
             {
@@ -134,7 +134,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B7_WithoutLicenceOrderListsAreEmptyAndAProformaPriceTypeIsRefused()
+        public void WithoutLicenceOrderListsAreEmptyAndAProformaPriceTypeIsRefused()
         {
             using (var demo = new DemoDatabase())
             {
@@ -161,7 +161,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B7_EvaluationCopyRefusesTheTransactionAfterTwoHundred()
+        public void EvaluationCopyRefusesTheTransactionAfterTwoHundred()
         {
             using (var demo = new DemoDatabase())
             {
@@ -198,7 +198,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B8_CreateTransactionPostsTheMaterialsAndTheProductOfAStoredExecution()
+        public void CreateTransactionPostsTheMaterialsAndTheProductOfAStoredExecution()
         {
             using (var demo = new DemoDatabase())
             {
@@ -233,7 +233,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B8_ManufacturingListAddNewGetAndLicenceRefusal()
+        public void ManufacturingListAddNewGetAndLicenceRefusal()
         {
             using (var demo = new DemoDatabase())
             {

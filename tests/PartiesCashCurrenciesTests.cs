@@ -1,4 +1,4 @@
-// Jobs B9 (parties), B10 (cash and bank) and B11 (currencies): each class through its own public
+// Parties, cash and bank, and currencies: each class through its own public
 // methods against a fresh demo database, and the rules those jobs rest on.
 using System;
 using System.Data;
@@ -86,7 +86,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B9_Parties()
+        public void Parties()
         {
             using (var demo = new DemoDatabase())
             {
@@ -167,7 +167,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B10_CashAndBank()
+        public void CashAndBank()
         {
             using (var demo = new DemoDatabase())
             {
@@ -248,7 +248,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B11_CurrenciesAndRates()
+        public void CurrenciesAndRates()
         {
             using (var demo = new DemoDatabase())
             {
@@ -292,7 +292,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B9_DuplicateCodesAreRefused()
+        public void DuplicateCodesAreRefused()
         {
             using (var demo = new DemoDatabase())
             {
@@ -315,7 +315,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B9_UnknownBankCodeIsRefused()
+        public void UnknownBankCodeIsRefused()
         {
             using (var demo = new DemoDatabase())
             {
@@ -332,7 +332,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B9_RecordsInUseAreNotDeleted()
+        public void RecordsInUseAreNotDeleted()
         {
             using (var demo = new DemoDatabase())
             {
@@ -359,7 +359,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B9_EvaluationCopyKeepsToThirtyDebitorsCreditors()
+        public void EvaluationCopyKeepsToThirtyDebitorsCreditors()
         {
             using (var demo = new DemoDatabase())
             {
@@ -380,7 +380,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B10_CashOrderNumbersCountPerYear()
+        public void CashOrderNumbersCountPerYear()
         {
             using (var demo = new DemoDatabase())
             {
@@ -400,7 +400,7 @@ namespace OA.Tests
             }
         }
             [Fact]
-        public void B10_EvaluationCopyKeepsTo200Transactions()
+        public void EvaluationCopyKeepsTo200Transactions()
         {
             using (var demo = new DemoDatabase())
             {

@@ -1,4 +1,4 @@
-// The program's jobs (002): the window, and Form1's calls for the cash transaction and the supply
+// The program: the window, and Form1's calls for the cash transaction and the supply
 // operation against a fresh demo database.
 using System;
 using System.Data;
@@ -12,7 +12,7 @@ namespace OA.Tests
     public class ProgramJobsTests
     {
         [Fact]
-        public void P1_WindowOpensWithItsTwoButtons()
+        public void WindowOpensWithItsTwoButtons()
         {
             using (Form form = new UsingOABusinessObject.Form1())
             {
@@ -36,7 +36,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void P2_CashTransactionPostsDebit1110Credit1210()
+        public void CashTransactionPostsDebit1110Credit1210()
         {
             using (var demo = new DemoDatabase())
             {
@@ -97,7 +97,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void P3_SupplyOperationCreatesPartiesItemsAndEntries()
+        public void SupplyOperationCreatesPartiesItemsAndEntries()
         {
             using (var demo = new DemoDatabase())
             {
@@ -113,7 +113,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void P2_RefusedLoginAndMissingDatabaseShowTheError()
+        public void RefusedLoginAndMissingDatabaseShowTheError()
         {
             DataBase db = new DataBase();
             Assert.False(db.DatabaseConnection(DemoDatabase.Path_ + ".missing", "sa", "", false, true, 0x0FFB, 0, false, false, ""));

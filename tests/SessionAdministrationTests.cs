@@ -1,4 +1,4 @@
-// Jobs B1 (database session), B15 (administration), B16 (recalculation) and L1 (licence) against a
+// The database session, administration, recalculation and the licence check against a
 // fresh demo database, through the business objects' own public methods.
 using System;
 using System.Data;
@@ -22,7 +22,7 @@ namespace OA.Tests
         static long Count(DemoDatabase demo, string sql) { return Convert.ToInt64(demo.Scalar(sql)); }
 
         [Fact]
-        public void B1_SessionConnectsLogsClosesReopensAndRefusesWrongPassword()
+        public void SessionConnectsLogsClosesReopensAndRefusesWrongPassword()
         {
             using (var demo = new DemoDatabase())
             {
@@ -80,7 +80,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B1_PermissionsOfTablesAndViewsBindTheUsersSession()
+        public void PermissionsOfTablesAndViewsBindTheUsersSession()
         {
             using (var demo = new DemoDatabase())
             {
@@ -170,7 +170,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B16_RecalculatePrimeCostTakesABackdatedReceiptFirst()
+        public void RecalculatePrimeCostTakesABackdatedReceiptFirst()
         {
             using (var demo = new DemoDatabase())
             {
@@ -207,7 +207,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B15_CommentsDiaryDocumentsTableBrowsMacroCodeAndTools()
+        public void CommentsDiaryDocumentsTableBrowsMacroCodeAndTools()
         {
             using (var demo = new DemoDatabase())
             {
@@ -353,7 +353,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B15_ToolsMoveATransactionUpAndDownWithinItsDay()
+        public void ToolsMoveATransactionUpAndDownWithinItsDay()
         {
             using (var demo = new DemoDatabase())
             {
@@ -376,7 +376,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B15_UsersOperPeriodsParametersLogMenuAndMacros()
+        public void UsersOperPeriodsParametersLogMenuAndMacros()
         {
             using (var demo = new DemoDatabase())
             {
@@ -462,7 +462,7 @@ namespace OA.Tests
             }
         }
         [Fact]
-        public void B1_EvaluationCopyRefusesADatabaseOverItsLimits()
+        public void EvaluationCopyRefusesADatabaseOverItsLimits()
         {
             using (var demo = new DemoDatabase())
             {
@@ -478,7 +478,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B15_UsersRefuseTheAdministratorsDepartmentAMismatchedPasswordAndSelfDeletion()
+        public void UsersRefuseTheAdministratorsDepartmentAMismatchedPasswordAndSelfDeletion()
         {
             using (var demo = new DemoDatabase())
             {
@@ -500,7 +500,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B15_OperationPeriodOfAUserBindsItsDatesAndItsChanges()
+        public void OperationPeriodOfAUserBindsItsDatesAndItsChanges()
         {
             using (var demo = new DemoDatabase())
             {
@@ -525,7 +525,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B15_CommentsListRefreshTakesItsFilterWithinTheUsersComments()
+        public void CommentsListRefreshTakesItsFilterWithinTheUsersComments()
         {
             using (var demo = new DemoDatabase())
             {
@@ -547,7 +547,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B16_RecalculateEquivalentsRefusesConfirmedDocumentsAndRecalculatesTheOthers()
+        public void RecalculateEquivalentsRefusesConfirmedDocumentsAndRecalculatesTheOthers()
         {
             using (var demo = new DemoDatabase())
             {
@@ -589,7 +589,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void L1_WithoutADongleTheLocalAndNetworkLicenceChecksRefuse()
+        public void WithoutADongleTheLocalAndNetworkLicenceChecksRefuse()
         {
             string error;
             Assert.True(new DataBase().HASP_Detect(true, ""));

@@ -1,5 +1,5 @@
-// Jobs B12 (staff and payroll), B13 (fixed assets) and B14 (cost accounting): each class through its
-// own public methods against a fresh demo database, and the rules these jobs rest on.
+// Staff and payroll, fixed assets and cost accounting: each class through its
+// own public methods against a fresh demo database, and the rules these rest on.
 using System;
 using System.Data;
 using GalmeBex;
@@ -12,7 +12,7 @@ namespace OA.Tests
     public class StaffAssetsCostTests
     {
         [Fact]
-        public void B14_CostCentresGroupsAndUnits()
+        public void CostCentresGroupsAndUnits()
         {
             using (var demo = new DemoDatabase())
             {
@@ -75,7 +75,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B12_StaffDepartmentsEmployeesAndSalary()
+        public void StaffDepartmentsEmployeesAndSalary()
         {
             using (var demo = new DemoDatabase())
             {
@@ -229,7 +229,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B13_FixedAssetsFormulasAndVehicles()
+        public void FixedAssetsFormulasAndVehicles()
         {
             using (var demo = new DemoDatabase())
             {
@@ -303,7 +303,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B12_StaffAndPayrollRulesRefuse()
+        public void StaffAndPayrollRulesRefuse()
         {
             using (var demo = new DemoDatabase())
             {
@@ -376,7 +376,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B13_FixedAssetInventoryNumberAndItemLimitRefuse()
+        public void FixedAssetInventoryNumberAndItemLimitRefuse()
         {
             using (var demo = new DemoDatabase())
             {
@@ -402,7 +402,7 @@ namespace OA.Tests
         }
 
         [Fact]
-        public void B14_CostCentreNameParentAndChildrenRulesRefuse()
+        public void CostCentreNameParentAndChildrenRulesRefuse()
         {
             using (var demo = new DemoDatabase())
             {
