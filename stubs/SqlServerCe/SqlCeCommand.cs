@@ -125,8 +125,7 @@ namespace System.Data.SqlServerCe
 
         public object Clone()
         {
-            var p = (SqlCeParameter)MemberwiseClone();
-            return p;
+            return MemberwiseClone();
         }
 
         private static DbType InferType(object v)
