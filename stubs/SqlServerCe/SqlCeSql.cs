@@ -564,8 +564,7 @@ namespace System.Data.SqlServerCe
             {
                 DateTime? d = ToDate(args[2]);
                 if (!d.HasValue || args[1] == null || args[1] is DBNull) return DBNull.Value;
-                double n = Convert.ToDouble(args[1], CultureInfo.InvariantCulture);
-                int i = (int)Math.Truncate(n);
+                int i = (int)Math.Truncate(Convert.ToDouble(args[1], CultureInfo.InvariantCulture));
                 DateTime r;
                 switch (Part(args[0]))
                 {
