@@ -330,11 +330,11 @@ namespace System.Data.SqlServerCe
                     }
                     else if (call && k.Is("CAST"))
                     {
-                        int close = Close(t, q), type = Prev(t, close), asw = Prev(t, type);
-                        if (close < t.Count && type > q && t[type].Kind == K.Word && DateTypes.Contains(t[type].Text) && At(t, asw, "AS"))
+                        int close = Close(t, q), type = Prev(t, close), asWord = Prev(t, type);
+                        if (close < t.Count && type > q && t[type].Kind == K.Word && DateTypes.Contains(t[type].Text) && At(t, asWord, "AS"))
                         {
                             k.Text = "CE_DATETIME";
-                            for (int j = asw; j < close; j++) t[j].Text = "";
+                            for (int j = asWord; j < close; j++) t[j].Text = "";
                         }
                     }
                     else if (k.Is("INFORMATION_SCHEMA") && AtSym(t, q, "."))
@@ -564,19 +564,19 @@ namespace System.Data.SqlServerCe
             {
                 DateTime? d = ToDate(args[2]);
                 if (!d.HasValue || args[1] == null || args[1] is DBNull) return DBNull.Value;
-                int i = (int)Math.Truncate(Convert.ToDouble(args[1], CultureInfo.InvariantCulture));
+                int number = (int)Math.Truncate(Convert.ToDouble(args[1], CultureInfo.InvariantCulture));
                 DateTime r;
                 switch (Part(args[0]))
                 {
-                    case "year": r = d.Value.AddYears(i); break;
-                    case "quarter": r = d.Value.AddMonths(3 * i); break;
-                    case "month": r = d.Value.AddMonths(i); break;
-                    case "week": r = d.Value.AddDays(7 * i); break;
-                    case "hour": r = d.Value.AddHours(i); break;
-                    case "minute": r = d.Value.AddMinutes(i); break;
-                    case "second": r = d.Value.AddSeconds(i); break;
-                    case "millisecond": r = d.Value.AddMilliseconds(i); break;
-                    default: r = d.Value.AddDays(i); break;
+                    case "year": r = d.Value.AddYears(number); break;
+                    case "quarter": r = d.Value.AddMonths(3 * number); break;
+                    case "month": r = d.Value.AddMonths(number); break;
+                    case "week": r = d.Value.AddDays(7 * number); break;
+                    case "hour": r = d.Value.AddHours(number); break;
+                    case "minute": r = d.Value.AddMinutes(number); break;
+                    case "second": r = d.Value.AddSeconds(number); break;
+                    case "millisecond": r = d.Value.AddMilliseconds(number); break;
+                    default: r = d.Value.AddDays(number); break;
                 }
                 return FormatDate(r);
             }
