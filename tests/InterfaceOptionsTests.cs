@@ -97,29 +97,29 @@ namespace OA.Tests
                 Strip.Items.AddRange(new ToolStripItem[] { new ToolStripStatusLabel("db"), new ToolStripStatusLabel("sa"), Bar, Status });
                 Host.Controls.Add(Strip);
                 Host.Show();
-                DORVOTRO_Interface Host_ = new DORVOTRO_Interface { MainForm = Host, MainFormStatusBar = Strip, ProgressBar = Bar, StatusBarLabel = Status };
+                DORVOTRO_Interface HostInterface = new DORVOTRO_Interface { MainForm = Host, MainFormStatusBar = Strip, ProgressBar = Bar, StatusBarLabel = Status };
 
-                Host_.ProgressStart(10, "Working");
-                Host_.Progress(); Host_.Progress();
+                HostInterface.ProgressStart(10, "Working");
+                HostInterface.Progress(); HostInterface.Progress();
                 Assert.Equal(new object[] { 2, 10, "Working", true }, new object[] { Bar.Value, Bar.Maximum, Status.Text, Bar.Visible });
-                Host_.Progress(7);
-                Host_.SetStatusBarLabel("Saved");
+                HostInterface.Progress(7);
+                HostInterface.SetStatusBarLabel("Saved");
                 Assert.Equal(new object[] { 7, "Saved" }, new object[] { Bar.Value, Status.Text });
-                Host_.ProgressFinish();
+                HostInterface.ProgressFinish();
                 Assert.Equal(new object[] { 0, "", false }, new object[] { Bar.Value, Status.Text, Bar.Visible });
 
-                Host_.ProgressStartEx(4, "Ex");
-                Host_.ProgressEx = 3;
-                Assert.Equal(new object[] { 3, "Ex" }, new object[] { Host_.ProgressEx, Status.Text });
-                Host_.ProgressFinishEx();
+                HostInterface.ProgressStartEx(4, "Ex");
+                HostInterface.ProgressEx = 3;
+                Assert.Equal(new object[] { 3, "Ex" }, new object[] { HostInterface.ProgressEx, Status.Text });
+                HostInterface.ProgressFinishEx();
                 Assert.False(Bar.Visible);
 
                 Strip.Visible = false;   // no status strip: the progress window shows the progress
-                Host_.ProgressStart(3, "In the window");
-                Host_.Progress();
+                HostInterface.ProgressStart(3, "In the window");
+                HostInterface.Progress();
                 FormProgress Window = Application.OpenForms.OfType<FormProgress>().Single();
                 Assert.Equal(new object[] { "In the window", 1, 3 }, new object[] { Window.label1.Text, Window.progressBar1.Value, Window.progressBar1.Maximum });
-                Host_.ProgressFinish();
+                HostInterface.ProgressFinish();
                 Assert.Empty(Application.OpenForms.OfType<FormProgress>());
             }
         }
