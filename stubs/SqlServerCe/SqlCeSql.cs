@@ -166,15 +166,15 @@ namespace System.Data.SqlServerCe
 
         // ---- the rewriter -----------------------------------------------------------------
 
-        private enum K { Space, Str, Ident, Word, Num, Param, Sym }
+        private enum TokenKind { Space, Str, Ident, Word, Num, Param, Sym }
 
         private sealed class Tok
         {
-            public K Kind;
+            public TokenKind Kind;
             public string Text;
-            public Tok(K kind, string text) { Kind = kind; Text = text; }
-            public bool Is(string word) { return Kind == K.Word && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase); }
-            public bool IsSym(string s) { return Kind == K.Sym && Text == s; }
+            public Tok(TokenKind kind, string text) { Kind = kind; Text = text; }
+            public bool Is(string word) { return Kind == TokenKind.Word && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase); }
+            public bool IsSym(string s) { return Kind == TokenKind.Sym && Text == s; }
             public override string ToString() { return Text; }
         }
 
@@ -189,18 +189,18 @@ namespace System.Data.SqlServerCe
                 if (char.IsWhiteSpace(c))
                 {
                     while (i < n && char.IsWhiteSpace(sql[i])) i++;
-                    list.Add(new Tok(K.Space, sql.Substring(start, i - start)));
+                    list.Add(new Tok(TokenKind.Space, sql.Substring(start, i - start)));
                 }
                 else if (c == '-' && i + 1 < n && sql[i + 1] == '-')
                 {
                     while (i < n && sql[i] != '\n') i++;
-                    list.Add(new Tok(K.Space, " "));
+                    list.Add(new Tok(TokenKind.Space, " "));
                 }
                 else if (c == '/' && i + 1 < n && sql[i + 1] == '*')
                 {
                     int end = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
                     i = end < 0 ? n : end + 2;
-                    list.Add(new Tok(K.Space, " "));
+                    list.Add(new Tok(TokenKind.Space, " "));
                 }
                 else if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\'' && (i == 0 || !IsWordChar(sql[i - 1]))))
                 {
@@ -212,26 +212,26 @@ namespace System.Data.SqlServerCe
                         if (sql[i] == '\'') { if (i + 1 < n && sql[i + 1] == '\'') i += 2; else { i++; break; } }
                         else i++;
                     }
-                    list.Add(new Tok(K.Str, sql.Substring(q, i - q)));
+                    list.Add(new Tok(TokenKind.Str, sql.Substring(q, i - q)));
                 }
                 else if (c == '[')
                 {
                     int end = sql.IndexOf(']', i + 1);
                     while (end >= 0 && end + 1 < n && sql[end + 1] == ']') end = sql.IndexOf(']', end + 2);
                     i = end < 0 ? n : end + 1;
-                    list.Add(new Tok(K.Ident, sql.Substring(start, i - start)));
+                    list.Add(new Tok(TokenKind.Ident, sql.Substring(start, i - start)));
                 }
                 else if (c == '"')
                 {
                     int end = sql.IndexOf('"', i + 1);
                     i = end < 0 ? n : end + 1;
-                    list.Add(new Tok(K.Ident, sql.Substring(start, i - start)));
+                    list.Add(new Tok(TokenKind.Ident, sql.Substring(start, i - start)));
                 }
                 else if (c == '@')
                 {
                     i++;
                     while (i < n && (IsWordChar(sql[i]) || sql[i] == '@')) i++;
-                    list.Add(new Tok(K.Param, sql.Substring(start, i - start)));
+                    list.Add(new Tok(TokenKind.Param, sql.Substring(start, i - start)));
                 }
                 else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
                 {
@@ -244,19 +244,19 @@ namespace System.Data.SqlServerCe
                         if (i + 1 < n && (sql[i] == 'e' || sql[i] == 'E') && (char.IsDigit(sql[i + 1]) || ((sql[i + 1] == '-' || sql[i + 1] == '+') && i + 2 < n && char.IsDigit(sql[i + 2]))))
                             for (i += 2; i < n && char.IsDigit(sql[i]); ) i++;
                     }
-                    list.Add(new Tok(K.Num, sql.Substring(start, i - start)));
-                    if (i < n && IsWordChar(sql[i])) list.Add(new Tok(K.Space, " "));
+                    list.Add(new Tok(TokenKind.Num, sql.Substring(start, i - start)));
+                    if (i < n && IsWordChar(sql[i])) list.Add(new Tok(TokenKind.Space, " "));
                 }
                 else if (IsWordChar(c))
                 {
                     while (i < n && IsWordChar(sql[i])) i++;
-                    list.Add(new Tok(K.Word, sql.Substring(start, i - start)));
+                    list.Add(new Tok(TokenKind.Word, sql.Substring(start, i - start)));
                 }
                 else
                 {
                     string two = i + 1 < n ? sql.Substring(i, 2) : "";
                     if (two == "<>" || two == "!=" || two == "<=" || two == ">=" || two == "||") i += 2; else i++;
-                    list.Add(new Tok(K.Sym, sql.Substring(start, i - start)));
+                    list.Add(new Tok(TokenKind.Sym, sql.Substring(start, i - start)));
                 }
             }
             return list;
@@ -265,8 +265,8 @@ namespace System.Data.SqlServerCe
         private static bool IsWordChar(char c) { return char.IsLetterOrDigit(c) || c == '_' || c == '#' || c == '$'; }
 
         // The next (or previous) token that is not white space.
-        private static int Next(List<Tok> t, int i) { i++; while (i < t.Count && t[i].Kind == K.Space) i++; return i; }
-        private static int Prev(List<Tok> t, int i) { i--; while (i >= 0 && t[i].Kind == K.Space) i--; return i; }
+        private static int Next(List<Tok> t, int i) { i++; while (i < t.Count && t[i].Kind == TokenKind.Space) i++; return i; }
+        private static int Prev(List<Tok> t, int i) { i--; while (i >= 0 && t[i].Kind == TokenKind.Space) i--; return i; }
         private static bool At(List<Tok> t, int i, string word) { return i >= 0 && i < t.Count && t[i].Is(word); }
         private static bool AtSym(List<Tok> t, int i, string sym) { return i >= 0 && i < t.Count && t[i].IsSym(sym); }
 
@@ -294,31 +294,31 @@ namespace System.Data.SqlServerCe
             for (int i = 0; i < t.Count; i++)
             {
                 Tok k = t[i];
-                if (k.Kind == K.Str)
+                if (k.Kind == TokenKind.Str)
                 {
                     DateTime d;
                     string inner = k.Text.Length >= 2 ? k.Text.Substring(1, k.Text.Length - 2) : "";
                     if (IsDateText(inner, out d)) k.Text = "'" + FormatDate(d) + "'";
                     // bit compared with 'TRUE' / 'FALSE'
                     int p = Prev(t, i);
-                    if (p >= 0 && t[p].Kind == K.Sym && Compare.Contains(t[p].Text))
+                    if (p >= 0 && t[p].Kind == TokenKind.Sym && Compare.Contains(t[p].Text))
                     {
                         if (inner.Equals("true", StringComparison.OrdinalIgnoreCase)) k.Text = "1";
                         else if (inner.Equals("false", StringComparison.OrdinalIgnoreCase)) k.Text = "0";
                     }
                 }
-                else if (k.Kind == K.Param && k.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase))
+                else if (k.Kind == TokenKind.Param && k.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase))
                 {
-                    k.Kind = K.Word; k.Text = "last_insert_rowid()";
+                    k.Kind = TokenKind.Word; k.Text = "last_insert_rowid()";
                 }
                 else if (k.IsSym("+"))
                 {
                     // string concatenation: + next to a text literal
                     int p = Prev(t, i), q = Next(t, i);
-                    if ((p >= 0 && t[p].Kind == K.Str && t[p].Text.StartsWith("'")) || (q < t.Count && t[q].Kind == K.Str && t[q].Text.StartsWith("'")))
+                    if ((p >= 0 && t[p].Kind == TokenKind.Str && t[p].Text.StartsWith("'")) || (q < t.Count && t[q].Kind == TokenKind.Str && t[q].Text.StartsWith("'")))
                         k.Text = "||";
                 }
-                else if (k.Kind == K.Word)
+                else if (k.Kind == TokenKind.Word)
                 {
                     int q = Next(t, i);
                     bool call = AtSym(t, q, "(");
@@ -326,12 +326,12 @@ namespace System.Data.SqlServerCe
                     else if (call && (k.Is("DATEADD") || k.Is("DATEDIFF") || k.Is("DATEPART")))
                     {
                         int a = Next(t, q);
-                        if (a < t.Count && t[a].Kind == K.Word) { t[a].Kind = K.Str; t[a].Text = "'" + t[a].Text + "'"; }
+                        if (a < t.Count && t[a].Kind == TokenKind.Word) { t[a].Kind = TokenKind.Str; t[a].Text = "'" + t[a].Text + "'"; }
                     }
                     else if (call && k.Is("CAST"))
                     {
                         int close = Close(t, q), type = Prev(t, close), asWord = Prev(t, type);
-                        if (close < t.Count && type > q && t[type].Kind == K.Word && DateTypes.Contains(t[type].Text) && At(t, asWord, "AS"))
+                        if (close < t.Count && type > q && t[type].Kind == TokenKind.Word && DateTypes.Contains(t[type].Text) && At(t, asWord, "AS"))
                         {
                             k.Text = "CE_DATETIME";
                             for (int j = asWord; j < close; j++) t[j].Text = "";
@@ -340,9 +340,9 @@ namespace System.Data.SqlServerCe
                     else if (k.Is("INFORMATION_SCHEMA") && AtSym(t, q, "."))
                     {
                         int v = Next(t, q);
-                        if (v < t.Count && (t[v].Kind == K.Word || t[v].Kind == K.Ident))
+                        if (v < t.Count && (t[v].Kind == TokenKind.Word || t[v].Kind == TokenKind.Ident))
                         {
-                            k.Kind = K.Ident;
+                            k.Kind = TokenKind.Ident;
                             k.Text = "temp.[INFORMATION_SCHEMA_" + t[v].Text.Trim('[', ']', '"').ToUpperInvariant() + "]";
                             for (int j = i + 1; j <= v; j++) t[j].Text = "";
                         }
@@ -387,7 +387,7 @@ namespace System.Data.SqlServerCe
                 else if (t[j].IsSym(")")) { if (depth == 0) { end = j; break; } depth--; }
                 else if (depth == 0 && (t[j].IsSym(";") || t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT"))) { end = j; break; }
             }
-            t.Insert(end, new Tok(K.Word, " LIMIT " + count + " "));
+            t.Insert(end, new Tok(TokenKind.Word, " LIMIT " + count + " "));
         }
 
         // A JOIN B JOIN C ON c2 ON c1 (the ONs closing the inner joins first) -> A JOIN (B JOIN C ON c2) ON c1.
@@ -485,7 +485,7 @@ namespace System.Data.SqlServerCe
                 if (t[j].IsSym("(")) depth++;
                 else if (t[j].IsSym(")")) depth--;
                 if (depth == 0 && t[j].IsSym(",")) { parts.Add(sb.ToString()); sb.Clear(); continue; }
-                if (t[j].Kind != K.Space) any = true;
+                if (t[j].Kind != TokenKind.Space) any = true;
                 sb.Append(t[j].Text);
             }
             if (any || parts.Count > 0) parts.Add(sb.ToString());
