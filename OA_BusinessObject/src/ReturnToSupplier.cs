@@ -2372,7 +2372,6 @@ namespace OA_BusinessObject
             //------Arrays-------
             DataRow NewRow;
             DataRow[] Rows;
-            int Index_B = 0;
             double TempDebitQuantity = 0;
             double TempCreditQuantity = 0;
             double TempCreditAmount = 0;
