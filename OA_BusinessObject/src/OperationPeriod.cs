@@ -270,18 +270,17 @@ namespace OA_BusinessObject
 			int index = MyDORVOTRO_Tools.FindInDataTable(OperPeriod, "OA_UsersID", ActiveDatabase.OA_UsersID.ToString(), 0);
 			if (index != -1)
 				CheckPeriod(index, false);
+
+			//if it is still open search for departments
+			if (index == -1 || OperPeriod.Rows[index]["Type"].ToString().Trim() == "")
 			{
-				//if it is still open search for departments
-				if (index == -1 || OperPeriod.Rows[index]["Type"].ToString().Trim() == "")
+				string[] DepartmentIDs = ActiveDatabase.DepartmentAncestryIDs.Split(',');
+				for (int i = 0; i < DepartmentIDs.Length; i++)
 				{
-					string[] DepartmentIDs = ActiveDatabase.DepartmentAncestryIDs.Split(',');
-					for (int i = 0; i < DepartmentIDs.Length; i++)
+					index = MyDORVOTRO_Tools.FindInDataTable(OperPeriod, "OA_DepartmentsID", DepartmentIDs[i], 0);
+					if (index != -1)
 					{
-						index = MyDORVOTRO_Tools.FindInDataTable(OperPeriod, "OA_DepartmentsID", DepartmentIDs[i], 0);
-						if (index != -1)
-						{
-							CheckPeriod(index, true);
-						}
+						CheckPeriod(index, true);
 					}
 				}
 			}
