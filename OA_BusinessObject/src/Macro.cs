@@ -53,7 +53,7 @@ namespace OA_BusinessObject
             ActiveDatabase = pActiveDataBase;
             Name = pName;
 
-            return GetProperties(ActionTypeENUM.ActionType_Update, "");
+            return GetProperties(ActionTypeENUM.ActionType_Update, Password);
         }
 
         private bool GetProperties(ActionTypeENUM pUpdateAction, string Password = "")
@@ -91,9 +91,7 @@ namespace OA_BusinessObject
                 return false;
             }
 
-            SetProperties(Password);
-
-            return true;
+            return SetProperties(Password);
         }
 
         private void ClearPublicVariables()
@@ -126,6 +124,7 @@ namespace OA_BusinessObject
                     MemoryStream memoryStream = new MemoryStream(dataBuffer);
 
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
+                    binaryFormatter.Binder = new MacroCodeBinder();
 
                     DataSet tmpDataSetFromBinary = new DataSet();
 
@@ -277,7 +276,7 @@ namespace OA_BusinessObject
 
             if (Password.Trim() != "")
             {
-                PasswordP = VisualisationP;
+                PasswordP = Password;
             }
 
 
@@ -333,6 +332,20 @@ namespace OA_BusinessObject
             get
             {
                 return _IsDefault;
+            }
+        }
+
+        /// <summary>
+        /// Lets stored macro code bring back only the data set that Update writes, with the two
+        /// types the data set stores beside it; any other type is refused.
+        /// </summary>
+        sealed class MacroCodeBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in new[] { typeof(DataSet), typeof(SerializationFormat), typeof(Version) })
+                    if (type.FullName == typeName) return type;
+                throw new System.Runtime.Serialization.SerializationException(typeName);
             }
         }
     }
