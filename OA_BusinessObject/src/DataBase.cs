@@ -1175,7 +1175,7 @@ namespace OA_BusinessObject
         }
         public void SetViewPermissionForStruct(int UpdateAction, DORVOTRO_Tools.SaveDataToDatabasestruct[] MySaveDataToDatabase)
         {
-            for (int i = 0; i < MySaveDataToDatabase.Length-1; i++)
+            for (int i = 0; i < MySaveDataToDatabase.Length; i++)
             {
                 string PermissionStr = GetViewPermission(MySaveDataToDatabase[i].ViewForPermission, "", UpdateAction);
                 if (PermissionStr != "")
@@ -1192,7 +1192,7 @@ namespace OA_BusinessObject
         {
             if (ViewPermissions.Rows.Count == 0)
             {
-                if (Current_WHERE.Length >= 6)
+                if (Current_WHERE.TrimStart().Length >= 6)
                 {
                     if (Current_WHERE.TrimStart().Substring(0, 6).ToUpper() != "WHERE ")
                     {
@@ -1207,23 +1207,27 @@ namespace OA_BusinessObject
             }
             if (_UserIsAdministrator)
             {
-                if (Current_WHERE.Length >= 6)
+                if (Current_WHERE.TrimStart().Length >= 6)
                 {
                     if (Current_WHERE.TrimStart().Substring(0, 6).ToUpper() != "WHERE ")
                     {
                         return "WHERE " + Current_WHERE;
                     }
                 }
-                return "";
+                else
+                    if (Current_WHERE.Trim().Length != 0)
+                    return "WHERE " + Current_WHERE;
+
+                return Current_WHERE;
             }
             XmlDocument MyXmlDocument = new XmlDocument();
             MyXmlDocument.XmlResolver = null;
             string ExistingCondition = Current_WHERE;
-            if (Current_WHERE.Length > 5)
+            if (Current_WHERE.TrimStart().Length > 5)
             {
                 if (Current_WHERE.TrimStart().Substring(0, 6).ToUpper() == "WHERE ")
                 {
-                    ExistingCondition = Current_WHERE.Substring(6);
+                    ExistingCondition = Current_WHERE.TrimStart().Substring(6);
                 }
             }
             string WHERE_String = "";
@@ -1275,7 +1279,8 @@ namespace OA_BusinessObject
             }
             catch
             {
-                return Current_WHERE;
+                // A permission that can't be read lets no row through.
+                return "WHERE 1=0";
             }
 
         }//End of GetViewPermission
