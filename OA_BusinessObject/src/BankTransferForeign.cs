@@ -764,7 +764,7 @@ namespace OA_BusinessObject
             if (!SetProperties()) return false;
 
             // Checks
-            if (!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_)) return false;
+            if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_)) return false;
             if (!CheckProperties(ActionTypeENUM.ActionType_Update)) return false;
 
             // Begin transaction

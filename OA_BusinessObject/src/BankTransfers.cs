@@ -741,7 +741,7 @@ namespace OA_BusinessObject
                     {
                         return false;
                     }
-                    if(!ActiveDatabase.IsActionEnable(ActionTypeENUM.ActionType_Update,ViewName, TableName, DataTable_))
+                    if(!ActiveDatabase.IsActionEnable(UpdateAction,ViewName, TableName, DataTable_))
                     {
                         return false;
                     }

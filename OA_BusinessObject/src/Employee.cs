@@ -698,9 +698,9 @@ namespace OA_BusinessObject
 
             // Залишки переносяться (залежно від налаштувань типу рах.) якщо їх ще не перенесла зарплата
             SalaryResultMonthInArchive = 0;
-            // Looks for the first month after CurrentMonth + 1 that already has archived salary
+            // Looks for the first month after CurrentMonth that already has archived salary
             // results for this employee and year. A result of 0 means no such month was found.
-            SalaryResultMonthInArchive = MyDORVOTRO_Tools.GetIntValue(MyDORVOTRO_Tools.GetValue(@"SELECT Top(1) [Month] FROM [OA_SalaryResults] WHERE OA_EmployeeID = " + ID+" AND Year = '" + CurrentYear.ToString() + "' AND Month > " + (CurrentMonth + 1) + " ORDER BY [Month]",
+            SalaryResultMonthInArchive = MyDORVOTRO_Tools.GetIntValue(MyDORVOTRO_Tools.GetValue(@"SELECT Top(1) [Month] FROM [OA_SalaryResults] WHERE OA_EmployeeID = " + ID+" AND Year = '" + CurrentYear.ToString() + "' AND Month > " + CurrentMonth + " ORDER BY [Month]",
                                                                             ActiveDatabase.DBCeConnection,
                                                                             ActiveDatabase.DBConnection,
                                                                             ActiveDatabase.CommandTimeout,
@@ -783,7 +783,7 @@ namespace OA_BusinessObject
             if (!SetProperties())
                 return false;
 
-            if (!ActiveDatabase.IsActionEnable(GalmeBex.ActionTypeENUM.ActionType_Update, ViewName, TableName, DataTable_))
+            if (!ActiveDatabase.IsActionEnable(UpdateAction, ViewName, TableName, DataTable_))
                 return false;
             if (!CheckProperties(UpdateAction))
                 return false;
