@@ -344,10 +344,12 @@ namespace OA_BusinessObject
             // The parent query selects the row whose ID equals the ParentID of the current record.
             // With _ID = 12 and ParentID = 3, it reads as WHERE OA_CostCentreID IN (SELECT
             // ParentID FROM OA_CostCentre WHERE OA_CostCentreID=12) and returns row 3. When
-            // loading by name, _ID has already been reset to 0 at this point, so the subquery
-            // looks for ID 0.
+            // loading by name, the subquery finds the record by its name.
             MySaveDataToDatabase[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT ParentID FROM " + TableName;
-            MySaveDataToDatabase[1].WHERE_String = MySaveDataToDatabase[1].WHERE_String + " WHERE " + IDFieldName + "=" + _ID + ")"; 
+            if (GetValueByID)
+                MySaveDataToDatabase[1].WHERE_String = MySaveDataToDatabase[1].WHERE_String + " WHERE " + IDFieldName + "=" + _ID + ")"; 
+            else
+                MySaveDataToDatabase[1].WHERE_String = MySaveDataToDatabase[1].WHERE_String + " WHERE [Name]=N'" + CostCentreName.Replace("'", "''") + "')";
             // --- CostCentreGroup
             MySaveDataToDatabase[2].TableIsNotForUpdate = true;
             MySaveDataToDatabase[2].TableName = "ViewOA_CostCentre";

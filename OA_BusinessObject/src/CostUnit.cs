@@ -185,9 +185,12 @@ namespace OA_BusinessObject
             MySaveDataToDatabase[1].ID_FieldName = IDFieldName;
             MySaveDataToDatabase[1].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT ParentID FROM " + TableName;
             // With _ID = 7 the parent query reads: WHERE OA_CostUnitID IN (SELECT ParentID FROM
-            // OA_CostUnit WHERE OA_CostUnitID=7). It depends on _ID, so a lookup by name, where
-            // _ID was cleared to 0, finds no parent here.
-            MySaveDataToDatabase[1].WHERE_String = MySaveDataToDatabase[1].WHERE_String + " WHERE " + IDFieldName + "=" + _ID + ")";
+            // OA_CostUnit WHERE OA_CostUnitID=7). A lookup by name finds the record by name here
+            // too.
+            if (GetValueByID)
+                MySaveDataToDatabase[1].WHERE_String = MySaveDataToDatabase[1].WHERE_String + " WHERE " + IDFieldName + "=" + _ID + ")";
+            else
+                MySaveDataToDatabase[1].WHERE_String = MySaveDataToDatabase[1].WHERE_String + " WHERE [Name]=N'" + CostUnitName.Trim().Replace("'", "''") + "')";
 
             if (MyDORVOTRO_Tools.ReadDataFromDatabase(1, MySaveDataToDatabase, WorkingDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.oCeTrans, ActiveDatabase.DBConnection, ActiveDatabase.oTrans, ActiveDatabase.CommandTimeout) == false)
             {

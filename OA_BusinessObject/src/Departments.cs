@@ -562,7 +562,7 @@ public class Departments
                 return false;
             }
         }
-        else if (DepartmentParentID == 0)
+        else if (DepartmentParentID == 0 && (UpdateAction != ActionTypeENUM.ActionType_Update || PreviousParentID != 0))
         {
             // This query uses ConnectionTimeout, while the other queries use CommandTimeout.
             string MaxID = MyDORVOTRO_Tools.GetValue("SELECT COUNT(*) FROM [OA_Departments]", ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.ConnectionTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);

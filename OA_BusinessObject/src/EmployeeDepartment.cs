@@ -226,7 +226,10 @@ namespace OA_BusinessObject
             else
             {
                 MySaveDataToDatabase[3].WHERE_String = "WHERE " + IDFieldName + " IN (SELECT ParentID FROM " + TableName;
-                MySaveDataToDatabase[3].WHERE_String += " WHERE " + IDFieldName + "=" + _ID + ")";
+                if (GetValueByID)
+                    MySaveDataToDatabase[3].WHERE_String += " WHERE " + IDFieldName + "=" + _ID + ")";
+                else
+                    MySaveDataToDatabase[3].WHERE_String += " WHERE [Name]=N'" + Name.Replace("'", "''") + "')";
             }
             MySaveDataToDatabase[3].TableIsNotForUpdate = true;
 
