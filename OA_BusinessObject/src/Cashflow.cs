@@ -631,7 +631,7 @@ namespace OA_BusinessObject
 			// only.
 			CopyCashFlowCategoriesForCreditAmountsExpended(ref ListDataTable);    //Sets 2 for all CashFlowCategories - in order to be able to calculate sums of credit values the level is raised by 1
 
-			AddCashFowRow(ref ListDataTable, ListDataTable.Rows[0], 0, 0, 0, 0, false, "Start");           // Start
+			AddCashFowRow(ref ListDataTable, ListDataTable.Rows.Count > 0 ? ListDataTable.Rows[0] : ListDataTable.NewRow(), 0, 0, 0, 0, false, "Start");           // Start
 			AddCashFowRow(ref ListDataTable, ListDataTable.Rows[0], 0, 0, 0, 1, false, "Debit turns");      //Debit turns
 			AddCashFowRow(ref ListDataTable, ListDataTable.Rows[0], 0, 0, 1, 3, true, "No category turns"); //Debit turns with no category
 			AddCashFowRow(ref ListDataTable, ListDataTable.Rows[0], 0, 0, 0, 4, false, "Credit turns");     //Credit turns
@@ -645,7 +645,7 @@ namespace OA_BusinessObject
 		private void AddAdditionalRows(ref DataTable ListDataTable)
 		{
 			SetSortTypeCashFlowCategories(ref ListDataTable);
-			AddCashFowRow(ref ListDataTable, ListDataTable.Rows[0], 0, 0, 0, 0, false, "Start");           // Start
+			AddCashFowRow(ref ListDataTable, ListDataTable.Rows.Count > 0 ? ListDataTable.Rows[0] : ListDataTable.NewRow(), 0, 0, 0, 0, false, "Start");           // Start
 			AddCashFowRow(ref ListDataTable, ListDataTable.Rows[0], 0, 0, 0, 2, true, "No category turns"); //Turns with no category
 			AddCashFowRow(ref ListDataTable, ListDataTable.Rows[0], 0, 0, 0, 3, false, "Final");    //Final
 		}
@@ -884,21 +884,21 @@ namespace OA_BusinessObject
 					mot = MyDORVOTRO_Tools.GetIntValue(DR_Entries["TransactionMonth"].ToString());
 					// The column name is built as year, a dot, and the month with two digits
 					// (month 4 gives "Y.04"). It must match the Descriptions made by the period
-					// split. Each category and month arrives as one grouped row, so the amount is
-					// assigned.
-					ListDataTableOrdered[yea.ToString() + "." + mot.ToString("00")] = MyDORVOTRO_Tools.GetDoubleValue(DR_Entries["Amount"].ToString(), 8);
+					// split. Groups of unknown categories share the no-category row, so amounts
+					// are added, not assigned.
+					ListDataTableOrdered[yea.ToString() + "." + mot.ToString("00")] = MyDORVOTRO_Tools.GetDoubleValue(ListDataTableOrdered[yea.ToString() + "." + mot.ToString("00")].ToString(), 8) + MyDORVOTRO_Tools.GetDoubleValue(DR_Entries["Amount"].ToString(), 8);
 					break;
 
 				case "Quarter":
 					yea = MyDORVOTRO_Tools.GetIntValue(DR_Entries["TransactionYear"].ToString());
 					mot = MyDORVOTRO_Tools.GetIntValue(DR_Entries["TransactionQuarter"].ToString());
 					// Quarter columns have no padding: quarter 2 gives "Y.2".
-					ListDataTableOrdered[yea.ToString() + "." + mot.ToString()] = MyDORVOTRO_Tools.GetDoubleValue(DR_Entries["Amount"].ToString(), 8);
+					ListDataTableOrdered[yea.ToString() + "." + mot.ToString()] = MyDORVOTRO_Tools.GetDoubleValue(ListDataTableOrdered[yea.ToString() + "." + mot.ToString()].ToString(), 8) + MyDORVOTRO_Tools.GetDoubleValue(DR_Entries["Amount"].ToString(), 8);
 					break;
 
 				case "Year":
 					yea = MyDORVOTRO_Tools.GetIntValue(DR_Entries["TransactionYear"].ToString());
-					ListDataTableOrdered[yea.ToString()] = MyDORVOTRO_Tools.GetDoubleValue(DR_Entries["Amount"].ToString(), 8);
+					ListDataTableOrdered[yea.ToString()] = MyDORVOTRO_Tools.GetDoubleValue(ListDataTableOrdered[yea.ToString()].ToString(), 8) + MyDORVOTRO_Tools.GetDoubleValue(DR_Entries["Amount"].ToString(), 8);
 					break;
 
 				default:

@@ -495,9 +495,9 @@ namespace OA_BusinessObject
             if (MyDORVOTRO_Tools.GetStringValue(pDPCCstruct.CurrenciesIDs) != "")
                 sReturnString += @" AND [ViewOA_Rates].[OA_CurrenciesID] IN (" + pDPCCstruct.CurrenciesIDs + ")";
 
-            if (Filter_String.Length > 5 && Filter_String.TrimStart().Substring(0, 6).ToUpper() == "WHERE ")
+            if (Filter_String.TrimStart().Length > 5 && Filter_String.TrimStart().Substring(0, 6).ToUpper() == "WHERE ")
             {
-                sReturnString += " AND (" + Filter_String.Substring(6).Trim() + ")";
+                sReturnString += " AND (" + Filter_String.TrimStart().Substring(6).Trim() + ")";
                 return sReturnString;
             }
             else
