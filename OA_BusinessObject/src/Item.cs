@@ -1147,7 +1147,7 @@ namespace OA_BusinessObject
             {
                 if (this.OA_StockUnitsIDChanged)
                 {
-                        MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_Entries] SET [OA_StockUnitsID] =" + _OA_StockUnitsID.ToString()+
+                        if (!MyDORVOTRO_Tools.RunSQLCommand("UPDATE [OA_Entries] SET [OA_StockUnitsID] =" + _OA_StockUnitsID.ToString()+
                         "WHERE [OA_AccountsID] IN (SELECT [OA_AccountsID] FROM [OA_Accounts] WHERE [OA_ItemsID]="+ _ID.ToString()+") AND [OA_StockUnitsID]="+PrevOA_StockUnitsID.ToString(),
                         ActiveDatabase.DBCeConnection,
                         ActiveDatabase.DBConnection,
@@ -1158,7 +1158,12 @@ namespace OA_BusinessObject
                         ActiveDatabase.OA_UsersID,
                         this.GetType().Name,
                         "OA_Entries",
-                        0);
+                        0))
+                        {
+                            MyDORVOTRO_Tools.DB_RollbackTransaction(IsExternalDBTransaction, ActiveDatabase.isDBCompactEdition, ref ActiveDatabase.oCeTrans, ref ActiveDatabase.oTrans);
+                            ActiveDatabase.ErrorAdd(MyDORVOTRO_Tools.ErrorNumber, "Error!", RecordVisualizer() + MyDORVOTRO_Tools.ErrorDescription, MyDORVOTRO_Tools.ErrorCommand, ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "Update", "DORVOTRO_Administrate", 0);
+                            return false;
+                        }
                 }
             }
 

@@ -637,7 +637,7 @@ using GalmeBex;
                 // otherwise still select the column that was just dropped.
                 if (!MyDORVOTRO_Tools.RunSQLCommand
                 (
-                    "DELETE FROM [OA_ViewFields] WHERE Field = '" + Name.Replace("'", "''") + "' AND OA_ViewsID = " + ViewCodeStr,
+                    "DELETE FROM [OA_ViewFields] WHERE Field = N'" + Name.Replace("'", "''") + "' AND OA_ViewsID = " + ViewCodeStr,
                     ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout,
                     ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans
 

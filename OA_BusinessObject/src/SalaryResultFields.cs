@@ -468,7 +468,7 @@ namespace OA_BusinessObject
             EKID = MyDORVOTRO_Tools.GetValue("SELECT [OA_ViewsID] FROM [OA_Views] WHERE ViewName = 'ViewOA_SalaryResults'",
                 ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout
                 , ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
-            if (!MyDORVOTRO_Tools.RunSQLCommand("DELETE FROM [OA_ViewFields] WHERE Field = '" + Name.Replace("'", "''") + "' AND OA_ViewsID = " + EKID,
+            if (!MyDORVOTRO_Tools.RunSQLCommand("DELETE FROM [OA_ViewFields] WHERE Field = N'" + Name.Replace("'", "''") + "' AND OA_ViewsID = " + EKID,
                 ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout,
                 ActiveDatabase.MakeActionLog, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans))
             {
