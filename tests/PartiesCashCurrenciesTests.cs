@@ -283,6 +283,7 @@ namespace OA.Tests
                 Assert.Equal("GEL,USD", Names(currencies, "Currency", "Currency IN ('GEL','USD')"));
                 dpcc.DiapazonStartDate = DateTime.Today.AddDays(-1); dpcc.DiapazonEndDate = DateTime.Today.AddDays(1);
                 Assert.Equal(2, rates.GetDataTable(db, dpcc).Select("Currency='USD'").Length);
+                Assert.Single(rates.GetDataTable(db, dpcc, 0, "  WHERE [Currency]='USD' AND [Rate]>3").Rows);
 
                 Assert.True(rates.Delete(rates.ID, db), Errors(db));
                 Assert.Equal("United States dollar:1", demo.Scalar("SELECT Name || ':' || (SELECT COUNT(*) FROM OA_Rates WHERE OA_CurrenciesID=" + usd.ID + ") FROM OA_Currencies WHERE Currency='USD'"));

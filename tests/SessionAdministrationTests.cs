@@ -97,15 +97,51 @@ namespace OA.Tests
                 Assert.True(macros.AddNew(0, db), Errors(db));
                 macros.Name = "Month end";
                 Assert.True(macros.Update(), Errors(db));
+                DebitorCreditor person = new DebitorCreditor();
+                person.AddNew(db);
+                person.Code = "01001001";
+                person.Name = "John Smith";
+                Assert.True(person.Update(), Errors(db));
+                EmployeeDepartment staff = new EmployeeDepartment();
+                Assert.True(staff.AddNew(0, db), Errors(db));
+                staff.Name = "Sales";
+                DataTable titles = staff.GetDataTableEmployeePositionTitle();
+                titles.Rows.Add(titles.NewRow());
+                titles.Rows[0]["Name"] = "Manager";
+                Assert.True(staff.Update(), Errors(db));
+                CashflowCategories category = new CashflowCategories();
+                Assert.True(category.AddNew(0, db), Errors(db));
+                category.CashflowComment = "Receipts";
+                Assert.True(category.Update(), Errors(db));
+                CashflowAccounts cash = new CashflowAccounts();
+                Assert.True(cash.AddNew(db), Errors(db));
+                cash.OA_AccountsID = 1;
+                Assert.True(cash.Update(), Errors(db));
+                for (int day = 10; day <= 12; day++)   // the 10th opens the books, before the report's period
+                {
+                    Transaction t = new Transaction();
+                    Assert.True(t.AddNew(db, true), Errors(db));
+                    t.TransactionDate = new DateTime(2026, 3, day);
+                    t.EntriesListView.Rows[0]["Account"] = "1110";
+                    if (day == 11) t.EntriesListView.Rows[0]["Cash flow"] = "{Rec}";
+                    t.EntriesListView.Rows.Add(t.EntriesListView.NewRow());
+                    t.EntriesListView.Rows[1]["Account"] = "1210";
+                    t.EntriesListView.Rows[1]["Credit amount"] = 50;
+                    Assert.True(t.Update(true, true), Errors(db));
+                }
                 db = Connect();
                 Permissions permissions = new Permissions();
                 DataTable list = new DataTable(), fields = new DataTable();
                 Assert.True(permissions.ListFillData(db, ref list, ref fields), Errors(db));
                 permissions.Get(0, clerk, db);
                 Assert.True(permissions.SetTabelReadPermission(RowOf(permissions.TableListDataTable, "TABLE_NAME", "OA_Items")), Errors(db));
+                Assert.True(permissions.SetTabelInsertPermission(RowOf(permissions.TableListDataTable, "TABLE_NAME", "OA_Employee")), Errors(db));
                 Assert.True(permissions.SetTabelInsertCondition(RowOf(permissions.TableListDataTable, "TABLE_NAME", "OA_Comments"), "<MainInfo SQL_WHERESring=\"[Comment] LIKE 'Note%'\" />"), Errors(db));
                 int view = RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Currencies");
                 permissions.ViewListDataTable.Rows[view]["XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Currency]='GEL'\" />";
+                permissions.ViewListDataTable.Rows[RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Banks")]["XML_WHERE"] = "<Filter />";
+                permissions.ViewListDataTable.Rows[RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_CashflowCategories")]["XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Abridgment] NOT LIKE '{%'\" />";
+                permissions.ViewListDataTable.Rows[RowOf(permissions.ViewListDataTable, "ViewName", "ViewOA_Comments")]["Update condition XML_WHERE"] = "<MainInfo SQL_WHERESring=\"[Comment] LIKE 'Note%'\" />";
                 Assert.True(permissions.UpdateViewPermission(), Errors(db));
                 Assert.True(permissions.SetTaskPemission(RowOf(permissions.TaskListDataTable, "MenuText", "Journal")), Errors(db));
                 Assert.True(permissions.UpdateTaskPermission(), Errors(db));
@@ -119,6 +155,16 @@ namespace OA.Tests
                 Assert.Equal(51019, session.ErrorNumber(0));
                 Assert.True(session.IsTableReadable("OA_Accounts"));
                 Assert.Equal("WHERE ([Currency]='GEL') AND (Name<>'')", session.GetViewPermission("ViewOA_Currencies", "Name<>''"));
+                DPCC period = new DPCC();
+                period.ClearStruc();
+                DPCCstruct p = period.Structure;
+                p.DiapazonStartDate = new DateTime(2026, 3, 11);
+                p.Date = p.DiapazonEndDate = new DateTime(2026, 3, 31);
+                p.DiapazonSplitPeriod = SplitPeiodTypeENUM.Month;
+                period.Structure = p;
+                DataRow none = new Cashflow().GetDataTable(session, period, 1).Select("Comment='No category turns'")[0];
+                Assert.Equal("100:100", none["2026.03"] + ":" + none["Total"]);   // with every category hidden, all the month's turns stand under no category
+                Assert.Equal("WHERE 1=0", session.GetViewPermission("ViewOA_Banks", "Name<>''"));   // a permission without its condition lets no row through
                 Assert.False(session.IsActionEnable(ActionTypeENUM.ActionType_Addnew, "ViewOA_Items", "OA_Items"));
                 Comments comment = new Comments();
                 Assert.True(comment.AddNew(session), Errors(session));
@@ -128,9 +174,21 @@ namespace OA.Tests
                 comment.Comment = "Note: cash desk";
                 Assert.True(comment.Update(), Errors(session));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Comments"));
+                Comments saved = new Comments();
+                Assert.True(saved.Get(comment.ID, session), Errors(session));
+                saved.Comment = "Secret";
+                Assert.False(saved.Update());   // the view's update condition binds a one-table save too
+                Employee emp = new Employee();   // edit rights without add rights refuse a new employee
+                Assert.True(emp.AddNew(session), Errors(session));
+                emp.IdentityNumber = "01001001"; emp.Department = "Sales"; emp.PositionTitle = "Manager";
+                Assert.False(emp.Update());
+                Assert.Equal(0L, Count(demo, "SELECT COUNT(*) FROM OA_Employee"));
                 Assert.Equal("Reports", session.TaskMenu.Rows[0]["MenuText"]);
                 Assert.Equal(1, session.TaskMenu.Rows.Count);
                 Assert.Equal(0, new Macros().GetDataTable(session).Rows.Count);
+                demo.Scalar("INSERT INTO OA_ViewPermissions (OA_UsersID,ViewName,XML_WHERE) VALUES (" + db.OA_UsersID + ",'ViewOA_Banks','')");
+                Assert.Equal("WHERE Name<>''", Connect().GetViewPermission("ViewOA_Currencies", "WHERE Name<>''"));   // an administrator keeps the caller's filter
+                demo.Scalar("DELETE FROM OA_ViewPermissions WHERE OA_UsersID=" + db.OA_UsersID);
                 Assert.True(permissions.RestoreTablePermissions() && permissions.RestoreViewPermissions() && permissions.RestoreTaskPermissions() && permissions.RestoreMacroPermissions(), Errors(db));
                 Assert.Equal(0L, Count(demo, "SELECT (SELECT COUNT(*) FROM OA_TablePermissions)+(SELECT COUNT(*) FROM OA_ViewPermissions)+(SELECT COUNT(*) FROM OA_MenuDesable)+(SELECT COUNT(*) FROM OA_MacroDesable)"));
             }
@@ -280,6 +338,12 @@ namespace OA.Tests
                 Assert.True(macro.Update(), Errors(db));
                 Assert.True(macro.Get("Month end", db), Errors(db));
                 Assert.Equal("RUN", macro.MacroCode.Rows[0]["Command line"]);
+                Assert.True(macro.Update("secret"), Errors(db));   // protected: another program needs the password
+                Macro viewer = new Macro { Visualisation = "viewer" };
+                Assert.False(viewer.Get("Month end", db));
+                Assert.True(viewer.Get("Month end", db, "secret"), Errors(db));
+                Assert.Equal("RUN", viewer.MacroCode.Rows[0]["Command line"]);
+                db.ErrorClear();
 
                 Tools tools = new Tools();
                 tools.SetSetting("Tests", "Key", "Value", db);

@@ -41,6 +41,8 @@ namespace OA.Tests
                 Assert.True(centre.Update(), Errors(db));
                 Assert.Equal("0100:1:1", demo.Scalar("SELECT Zip || ':' || Level || ':' || Leaf FROM OA_CostCentre WHERE OA_CostCentreID=" + shop));
                 Assert.Equal(0L, Convert.ToInt64(demo.Scalar("SELECT Leaf FROM OA_CostCentre WHERE OA_CostCentreID=1")));
+                Assert.True(centre.Get("Shop 1", db), Errors(db));   // by name, the parent is read too
+                Assert.Equal("Main warehouse", centre.ParentCostCentre);
                 // Moved to the top, the shop leaves the warehouse a leaf again.
                 Assert.True(centre.Get(shop, db), Errors(db));
                 centre.CostCentreParentID = 0;
@@ -84,6 +86,8 @@ namespace OA.Tests
                 Assert.True(dep.AddNew(1, db), Errors(db));
                 dep.DepartmentName = "Accounting";
                 Assert.True(dep.Update(), Errors(db));
+                Assert.True(dep.Get("Administrators", db), Errors(db));   // the root keeps its place
+                Assert.True(dep.Update(), Errors(db));
                 Assert.True(dep.Get("Accounting", db), Errors(db));
                 Assert.Equal("Administrators", dep.ParentDepartment);
                 dep.DepartmentComment = "books";
@@ -106,6 +110,14 @@ namespace OA.Tests
                 Assert.Equal("shop floor", demo.Scalar("SELECT Comment FROM OA_EmployeeDepartment WHERE Name='Sales'"));
                 Assert.Single(staff.GetDataTable(db, 0, "[Name]='Sales'").Rows);
                 Assert.Equal("Manager", new EmployeePositions().GetDataTable(db, 0, "[OA_EmployeeDepartmentID]=" + staff.ID).Rows[0]["Name"]);
+                EmployeeDepartment floor = new EmployeeDepartment();
+                Assert.True(floor.AddNew(staff.ID, db), Errors(db));
+                floor.Name = "Floor";
+                Assert.True(floor.Update(), Errors(db));
+                Assert.True(floor.Get("Floor", db), Errors(db));   // by name, the parent is read too
+                Assert.True(floor.Update(), Errors(db));
+                Assert.Equal((long)staff.ID, Convert.ToInt64(demo.Scalar("SELECT ParentID FROM OA_EmployeeDepartment WHERE Name='Floor'")));
+                Assert.True(floor.Delete(floor.ID, db), Errors(db));
 
                 DebitorCreditor person = new DebitorCreditor();
                 person.AddNew(db);
@@ -130,6 +142,14 @@ namespace OA.Tests
                 Assert.True(twin.Update(), Errors(db));
                 Assert.Equal("Manager:12", demo.Scalar("SELECT P.Name || ':' || (SELECT COUNT(*) FROM OA_SalaryAccrueds A WHERE A.OA_EmployeeID=E.OA_EmployeeID) FROM OA_Employee E JOIN OA_EmployeePositionTitle P USING (OA_EmployeePositionTitleID) WHERE E.OA_EmployeeID=" + twin.ID));
                 Assert.True(twin.Delete(twin.ID, db), Errors(db));
+                // A repeatable amount is not carried into a month whose salary is already archived.
+                demo.Scalar("INSERT INTO OA_SalaryAccruedFields (Name,Declaration,RepeatableField) VALUES ('J','Bonus',1)");
+                demo.Scalar("UPDATE OA_SalaryAccrueds SET J=Month*10 WHERE Month<3 AND OA_EmployeeID=" + emp.ID);
+                demo.Scalar("INSERT INTO OA_SalaryResults (OA_EmployeeID,Year,Month,OA_MacrosID,ReportNumber) VALUES (" + emp.ID + ",2026,2,0,'1')");
+                Assert.True(emp.Get(emp.ID, db), Errors(db));
+                Assert.True(emp.Update(), Errors(db));
+                Assert.Equal("10.0,20.0", demo.Scalar("SELECT group_concat(J) FROM (SELECT J FROM OA_SalaryAccrueds WHERE J IS NOT NULL AND OA_EmployeeID=" + emp.ID + " ORDER BY Month)"));
+                demo.Scalar("DELETE FROM OA_SalaryResults; DELETE FROM OA_SalaryAccruedFields");
 
                 Salary salary = new Salary();
                 Assert.True(salary.GetSalaryCalculateProperties(db), Errors(db));
