@@ -1190,22 +1190,8 @@ namespace OA_BusinessObject
          }//End of SetViewPermissionForStruct
         public string GetViewPermission(string ViewName, string Current_WHERE = "", int UpdateAction = -1)
         {
-            if (ViewPermissions.Rows.Count == 0)
-            {
-                if (Current_WHERE.TrimStart().Length >= 6)
-                {
-                    if (Current_WHERE.TrimStart().Substring(0, 6).ToUpper() != "WHERE ")
-                    {
-                        return "WHERE " + Current_WHERE;
-                    }
-                }
-                else
-                    if (Current_WHERE.Trim().Length != 0)
-                    return "WHERE " + Current_WHERE;
-
-                return Current_WHERE;
-            }
-            if (_UserIsAdministrator)
+            // Without permission rows, or for an administrator, only the caller's own condition applies.
+            if (ViewPermissions.Rows.Count == 0 || _UserIsAdministrator)
             {
                 if (Current_WHERE.TrimStart().Length >= 6)
                 {
