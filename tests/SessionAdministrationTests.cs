@@ -335,9 +335,11 @@ namespace OA.Tests
                 Assert.True(macro.Get("Month end", db), Errors(db));
                 macro.MacroCode.Rows.Add();
                 macro.MacroCode.Rows[0]["Command line"] = "RUN";
+                macro.MacroCode.Rows.Add();
+                macro.MacroCode.Rows[1]["SequenceNumber"] = 1;
                 Assert.True(macro.Update(), Errors(db));
                 Assert.True(macro.Get("Month end", db), Errors(db));
-                Assert.Equal("RUN", macro.MacroCode.Rows[0]["Command line"]);
+                Assert.Equal("RUN:2", macro.MacroCode.Rows[0]["Command line"] + ":" + macro.MacroCode.Rows.Count);
                 Assert.True(macro.Update("secret"), Errors(db));   // protected: another program needs the password
                 Macro viewer = new Macro { Visualisation = "viewer" };
                 Assert.False(viewer.Get("Month end", db));

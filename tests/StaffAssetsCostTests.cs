@@ -130,12 +130,14 @@ namespace OA.Tests
                 emp.Department = "Sales";
                 emp.PositionTitle = "Manager";
                 Assert.True(emp.Update(), Errors(db));
+                // The employee's phone; another party has the same number, listed first.
+                demo.Scalar("INSERT INTO OA_DebitorCreditor (Code,Name) VALUES ('01001002','Jane Roe'); INSERT INTO OA_DebitorCreditorPhones (OA_DebitorCreditorID,Phone) SELECT OA_DebitorCreditorID,'555' FROM OA_DebitorCreditor WHERE Code IN ('01001001','01001002') ORDER BY Code DESC; UPDATE OA_Employee SET OA_DebitorCreditorPhonesID=(SELECT MAX(OA_DebitorCreditorPhonesID) FROM OA_DebitorCreditorPhones)");
                 Assert.True(emp.Get(emp.ID, db), Errors(db));
                 Assert.Equal("John Smith:Sales:Manager", emp.LegalName + ":" + emp.Department + ":" + emp.PositionTitle);
                 Assert.Equal("12:21.0", demo.Scalar("SELECT COUNT(*) || ':' || SUM(COALESCE(AA,0)) FROM OA_SalaryAccrueds WHERE Year=2026 AND OA_EmployeeID=" + emp.ID));
                 emp.Comment = "hired";
                 Assert.True(emp.Update(), Errors(db));
-                Assert.Equal("hired", demo.Scalar("SELECT Comment FROM OA_Employee WHERE OA_EmployeeID=" + emp.ID));
+                Assert.Equal("hired:01001001", demo.Scalar("SELECT E.Comment || ':' || D.Code FROM OA_Employee E JOIN OA_DebitorCreditorPhones P USING (OA_DebitorCreditorPhonesID) JOIN OA_DebitorCreditor D ON D.OA_DebitorCreditorID=P.OA_DebitorCreditorID WHERE E.OA_EmployeeID=" + emp.ID));
                 Assert.Single(emp.GetDataTable(db, 0, "[OA_EmployeeID]=" + emp.ID).Rows);
                 Employee twin = new Employee();
                 Assert.True(twin.Duplicate(db, emp.ID), Errors(db));
@@ -273,8 +275,10 @@ namespace OA.Tests
                 asset.DepreciationCost = 12000;
                 asset.OA_CostCentreID = 1;
                 Assert.True(asset.Update(), Errors(db));
+                demo.Scalar("INSERT INTO OA_DebitorCreditor (Code,Name) VALUES ('01001001','John Smith'); UPDATE OA_Items SET OA_DebitorCreditorID=last_insert_rowid() WHERE InventoryNumber='INV-1'");
                 Assert.True(asset.GetByInventoryNumber("INV-1", db), Errors(db));
                 Assert.Equal("Truck:" + asset.ID + ":Main warehouse", asset.Name + ":" + asset.Code + ":" + asset.CostCentre);
+                Assert.Equal("John Smith:01001001", asset.ResponsiblePerson + ":" + asset.ResponsiblePersonIdentityNumber);
                 Assert.Equal("200:12000", asset.Calculate_E() + ":" + asset.Calculate_S());
                 FixedAssets copy = new FixedAssets();
                 Assert.True(copy.Duplicate(db, asset.ID), Errors(db));

@@ -384,16 +384,13 @@ namespace OA_BusinessObject
             Address = DataView_.Rows[0]["Address"].ToString().Trim();
             _City = DataView_.Rows[0]["City"].ToString().Trim();
             _Country = DataView_.Rows[0]["Country"].ToString().Trim();
-            // Phone, IDCardNumber and BankAccount go through their setters. Each setter looks up
-            // its linked ID again, so the ID read above is reset and replaced by the lookup
-            // result.
-            Phone = DataView_.Rows[0]["Phone"].ToString().Trim();
+            _Phone = DataView_.Rows[0]["Phone"].ToString().Trim();
             _Department = DataView_.Rows[0]["Department"].ToString().Trim();
             _PositionTitle = DataView_.Rows[0]["Position title"].ToString().Trim();
-            IDCardNumber = DataView_.Rows[0]["ID card number"].ToString().Trim();
+            _IDCardNumber = DataView_.Rows[0]["ID card number"].ToString().Trim();
             IDCardDate = DataView_.Rows[0]["ID card date"].ToString().Trim();
             IDCardIssuedBy = DataView_.Rows[0]["ID card issued by"].ToString().Trim();
-            BankAccount = DataView_.Rows[0]["Bank account"].ToString().Trim();
+            _BankAccount = DataView_.Rows[0]["Bank account"].ToString().Trim();
             BankCode = DataView_.Rows[0]["Bank code"].ToString().Trim();
             BankName = DataView_.Rows[0]["Bank name"].ToString().Trim();
 

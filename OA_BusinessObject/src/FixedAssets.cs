@@ -351,6 +351,7 @@ namespace OA_BusinessObject
             TotalWearByPurchaseDocument = MyDORVOTRO_Tools.GetDoubleValue(DataView.Rows[0]["Total wear by purchase document"].ToString().Trim(), 8);
             _ResponsiblePerson = DataView.Rows[0]["Responsible person"].ToString().Trim();
             _OA_DebitorCreditorID = MyDORVOTRO_Tools.GetIntValue(DataView.Rows[0]["OA_DebitorCreditorID"].ToString().Trim());
+            _ResponsiblePersonIdentityNumber = MyDORVOTRO_Tools.GetValue("Code", "OA_DebitorCreditor", "[OA_DebitorCreditorID]=" + _OA_DebitorCreditorID, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
             ClosedByDesintegration = MyDORVOTRO_Tools.GetBooleanValue(DataView.Rows[0]["Closed by desintegration"].ToString().Trim());
             ClosedByIntegration = MyDORVOTRO_Tools.GetBooleanValue(DataView.Rows[0]["Closed by integration"].ToString().Trim());
             VATType = (VATTypeItemENUM)MyDORVOTRO_Tools.GetIntValue(DataView.Rows[0]["VAT type"].ToString());
@@ -466,6 +467,7 @@ namespace OA_BusinessObject
             WrittenOff = false;        
             TotalWearByPurchaseDocument = 0;             
             _ResponsiblePerson = "";
+            _ResponsiblePersonIdentityNumber = "";
             _OA_DebitorCreditorID = 0;            
             SalePrice = 0;
             _OA_CurrenciesID = 0;

@@ -219,7 +219,7 @@ namespace OA_BusinessObject
             }
             else
             {
-                for (int i = 0; i < MacroCode.Rows.Count; i++) //clear table
+                for (int i = MacroCode.Rows.Count - 1; i >= 0; i--) //clear table
                 {
                     MacroCode.Rows[i].Delete();
                 }
