@@ -217,6 +217,9 @@ namespace OA.Tests
                 items.Rows.Add();
                 items.Rows[0]["OA_ItemsID"] = item;
                 items.Rows[0]["Quantity"] = 4;
+                items.Rows.Add();
+                items.Rows[1]["OA_ItemsID"] = item;
+                items.Rows[1].Delete();   // a line removed again before the save
                 Assert.True(op.CreateTransactionEntries(), Errors(db));
                 Assert.True(op.Update(), Errors(db));
                 int id = op.ID;
@@ -367,9 +370,11 @@ namespace OA.Tests
                 Assert.True(read.Get(id, db), Errors(db));
                 Assert.Equal("Sale 2", read.DocumentComment + " " + read.GetDataTableItems().Rows.Count);
                 Assert.Equal(op.BuyerID, read.BuyerID);
-                // A line removed on the screen stays in the table as deleted; resetting the prices passes it by.
+                // A line removed on the screen leaves the table; resetting the prices and the save go on without it.
                 read.GetDataTableItems().Rows[1].Delete();
                 read.ResetPrices(0, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                Assert.True(read.CreateTransactionEntries() && read.Update(), Errors(db));
+                Assert.Equal("6 10", Stock(db, item1) + " " + Stock(db, item2));
 
                 Assert.True(read.Delete(id, db), Errors(db));
                 Assert.Equal("10 10", Stock(db, item1) + " " + Stock(db, item2));
@@ -439,6 +444,16 @@ namespace OA.Tests
                 order.BeforeOrdersOfTransferResetPrices += (sender, e) => reason = e.SalePriceChangingReason;
                 order.ResetPrices(0, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
                 Assert.Equal(SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType, reason);
+                order.BeforeOrdersOfTransferResetPrices += (sender, e) => e.Cancel = true;
+                demo.Scalar("INSERT INTO OA_SalePriceTypes (Description) VALUES ('Wholesale')");
+                order.SalePriceType = "Wholesale";   // cancelled: the type stays as it was
+                Assert.Equal("0:", order.OA_SalePriceTypesID + ":" + order.SalePriceType);
+                items.Rows.Add();
+                items.Rows[1]["OA_ItemsID"] = item;
+                items.AcceptChanges();   // as a saved order's lines
+                items.Rows[1].Delete();
+                order.Fill_ItemsDataTable("OA_ManagerialEntriesID");
+                Assert.Single(order.ItemsDataTable.Rows);
                 Assert.False(order.Update());
                 Assert.Equal("51214", LastError(db));
                 Assert.Equal(0, order.GetDataTable(db).Rows.Count);

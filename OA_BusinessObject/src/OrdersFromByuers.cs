@@ -817,17 +817,22 @@ namespace OA_BusinessObject
                 DataTable hDataTable = new DataTable();
                 MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_SalePriceTypesID],[Description] FROM [OA_SalePriceTypes] WHERE [OA_SalePriceTypesID]=" + value,
                     hDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
+                int NewOA_SalePriceTypesID;
+                string NewSalePriceType;
                 if (hDataTable.Rows.Count > 0)
                 {
-                    _OA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(hDataTable.Rows[0]["OA_SalePriceTypesID"].ToString());
-                    _SalePriceType = MyDORVOTRO_Tools.GetStringValue(hDataTable.Rows[0]["Description"].ToString());
+                    NewOA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(hDataTable.Rows[0]["OA_SalePriceTypesID"].ToString());
+                    NewSalePriceType = MyDORVOTRO_Tools.GetStringValue(hDataTable.Rows[0]["Description"].ToString());
                 }
                 else
                 {
-                    _OA_SalePriceTypesID = 0;
-                    _SalePriceType = "";
+                    NewOA_SalePriceTypesID = 0;
+                    NewSalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                ResetPrices(NewOA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                // A cancelled reset leaves the price type as it was.
+                if (_OA_SalePriceTypesID == NewOA_SalePriceTypesID)
+                    _SalePriceType = NewSalePriceType;
             }
         }
 
@@ -843,17 +848,22 @@ namespace OA_BusinessObject
                 DataTable hDataTable = new DataTable();
                 MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_SalePriceTypesID],[Description] FROM [OA_SalePriceTypes] WHERE [Description]=N'" + value.Replace("'", "''") + "'",
                     hDataTable, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
+                int NewOA_SalePriceTypesID;
+                string NewSalePriceType;
                 if (hDataTable.Rows.Count > 0)
                 {
-                    _OA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(hDataTable.Rows[0]["OA_SalePriceTypesID"].ToString());
-                    _SalePriceType = MyDORVOTRO_Tools.GetStringValue(hDataTable.Rows[0]["Description"].ToString());
+                    NewOA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(hDataTable.Rows[0]["OA_SalePriceTypesID"].ToString());
+                    NewSalePriceType = MyDORVOTRO_Tools.GetStringValue(hDataTable.Rows[0]["Description"].ToString());
                 }
                 else
                 {
-                    _OA_SalePriceTypesID = 0;
-                    _SalePriceType = "";
+                    NewOA_SalePriceTypesID = 0;
+                    NewSalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                ResetPrices(NewOA_SalePriceTypesID, GalmeBex.SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                // A cancelled reset leaves the price type as it was.
+                if (_OA_SalePriceTypesID == NewOA_SalePriceTypesID)
+                    _SalePriceType = NewSalePriceType;
             }
         }
 

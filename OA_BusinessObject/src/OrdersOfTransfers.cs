@@ -55,6 +55,7 @@ namespace OA_BusinessObject
 
         private void OnRowDelete(object sender, DataRowChangeEventArgs args)
         {
+            ItemsView.AcceptChanges();
         }
 
         /// <summary>
@@ -503,17 +504,22 @@ namespace OA_BusinessObject
             {
                 DataTable DT = new DataTable();
                 MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_SalePriceTypesID],[Description] FROM [OA_SalePriceTypes] WHERE [OA_SalePriceTypesID]=" + value, DT, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
+                int NewOA_SalePriceTypesID;
+                string NewSalePriceType;
                 if (DT.Rows.Count > 0)
                 {
-                    _OA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(DT.Rows[0]["OA_SalePriceTypesID"].ToString());
-                    _SalePriceType = MyDORVOTRO_Tools.GetStringValue(DT.Rows[0]["Description"].ToString());
+                    NewOA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(DT.Rows[0]["OA_SalePriceTypesID"].ToString());
+                    NewSalePriceType = MyDORVOTRO_Tools.GetStringValue(DT.Rows[0]["Description"].ToString());
                 }
                 else
                 {
-                    _OA_SalePriceTypesID = 0;
-                    _SalePriceType = "";
+                    NewOA_SalePriceTypesID = 0;
+                    NewSalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                ResetPrices(NewOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                // A cancelled reset leaves the price type as it was.
+                if (_OA_SalePriceTypesID == NewOA_SalePriceTypesID)
+                    _SalePriceType = NewSalePriceType;
             }
         }
         public string SalePriceType
@@ -525,17 +531,22 @@ namespace OA_BusinessObject
                 // A null description is treated as an empty one. When no match is found, the price
                 // type becomes 0 and prices are still reset.
                 MyDORVOTRO_Tools.FillDataTableFromDatabase("SELECT [OA_SalePriceTypesID],[Description] FROM [OA_SalePriceTypes] WHERE [Description]=N'" + (value ?? "").Replace("'", "''") + "'", DT, ActiveDatabase.DBCeConnection, ActiveDatabase.DBConnection, ActiveDatabase.CommandTimeout, ActiveDatabase.oCeTrans, ActiveDatabase.oTrans);
+                int NewOA_SalePriceTypesID;
+                string NewSalePriceType;
                 if (DT.Rows.Count > 0)
                 {
-                    _OA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(DT.Rows[0]["OA_SalePriceTypesID"].ToString());
-                    _SalePriceType = MyDORVOTRO_Tools.GetStringValue(DT.Rows[0]["Description"].ToString());
+                    NewOA_SalePriceTypesID = MyDORVOTRO_Tools.GetIntValue(DT.Rows[0]["OA_SalePriceTypesID"].ToString());
+                    NewSalePriceType = MyDORVOTRO_Tools.GetStringValue(DT.Rows[0]["Description"].ToString());
                 }
                 else
                 {
-                    _OA_SalePriceTypesID = 0;
-                    _SalePriceType = "";
+                    NewOA_SalePriceTypesID = 0;
+                    NewSalePriceType = "";
                 }
-                ResetPrices(_OA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                ResetPrices(NewOA_SalePriceTypesID, SalePriceChangingReasonENUM.ResetSalePriceReason_SalePriceType);
+                // A cancelled reset leaves the price type as it was.
+                if (_OA_SalePriceTypesID == NewOA_SalePriceTypesID)
+                    _SalePriceType = NewSalePriceType;
             }
         }
 

@@ -171,6 +171,7 @@ namespace OA_BusinessObject
         private void OnRowDelete(object sender, DataRowChangeEventArgs args)
         {
             RiseTotalsEvent();
+            ItemsView.AcceptChanges();
         }
         private int GenerateVATRate(int OwnerVATType, int ItemVATType, int DebitorCreditorVATType)
         {

@@ -938,7 +938,7 @@ namespace OA_BusinessObject
 //=========Events==============================================//
         private void OnRowDelete(object sender, System.Data.DataRowChangeEventArgs args)
         {
-
+			ItemsView.AcceptChanges();
         }
 
 //----------------------------------------------------------------------		
