@@ -33,6 +33,8 @@ namespace OA.Tests
                 Assert.Equal("GEL", db.RegisterCurrency);
                 Assert.Equal("1", db.ReplaceSystemVariables("[*UsersID*]"));
                 Assert.Equal(1L, Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='LogIn' AND OA_UsersID=1"));
+                Assert.True(db.CheckDBConnection(DemoDatabase.Path_), Errors(db));   // a check leaves the session as it is
+                Assert.Equal("Open:0", db.DBCeConnection.State + ":" + Count(demo, "SELECT COUNT(*) FROM OA_Log WHERE Action='LogOut'"));
 
                 Assert.True(db.CloseDatabase());
                 Assert.Equal(ConnectionState.Closed, db.DBCeConnection.State);
@@ -49,6 +51,10 @@ namespace OA.Tests
                 DataBase refused = new DataBase();
                 Assert.False(refused.DatabaseConnection(DemoDatabase.Path_, "sa", "wrong", false, true, 0x0FFB, 0, false, false, ""));
                 Assert.Equal(51017, refused.ErrorNumber(0));
+                demo.Scalar("INSERT INTO OA_Users (UserName,OA_DepartmentsID,Disable) VALUES ('nodepartment',NULL,0)");
+                DataBase nodepartment = new DataBase();
+                Assert.False(nodepartment.DatabaseConnection(DemoDatabase.Path_, "nodepartment", "", false, true, 0x0FFB, 0, false, false, ""));
+                Assert.Equal(51016, nodepartment.ErrorNumber(0));
             }
         }
 

@@ -124,7 +124,7 @@ namespace OA_BusinessObject
 
             //Setting the properties.
 
-            SetProperties();
+            if (!SetProperties()) return false;
 
             MyDORVOTRO_Tools.GetParentAncestryIDs(ref _DepartmentAncestryIDs, "OA_Departments", "OA_DepartmentsID", _OA_DepartmentsID.ToString(), DBConnection, null, CommandTimeout);
             MyDORVOTRO_Tools.GetProgeny(ref _DepartmentProgenyIDs, "OA_Departments", "OA_DepartmentsID", _OA_DepartmentsID.ToString(), DBConnection, null, CommandTimeout);
@@ -175,7 +175,7 @@ namespace OA_BusinessObject
            
             //Setting the properties.
 
-            SetProperties();
+            if (!SetProperties()) return false;
 
             MyDORVOTRO_Tools.GetParentAncestryIDs(ref _DepartmentAncestryIDs, "OA_Departments", "OA_DepartmentsID", _OA_DepartmentsID.ToString(), DBCeConnection, null, CommandTimeout);
             MyDORVOTRO_Tools.GetProgeny(ref _DepartmentProgenyIDs, "OA_Departments", "OA_DepartmentsID", _OA_DepartmentsID.ToString(), DBCeConnection, null, CommandTimeout);
@@ -513,6 +513,7 @@ namespace OA_BusinessObject
             catch
             {
                 ErrorDescroption = "Incorrect assignment user info";
+                ErrorAdd(51016, "", ErrorDescroption, "", ErrorTypeENUM.ErrorType_Error, Path.GetFileName(Assembly.GetExecutingAssembly().Location), this.GetType().Name, "SetProperties", "DORVOTRO_UC");
                 return false;
             }
             return true;
@@ -531,20 +532,22 @@ namespace OA_BusinessObject
         }//End of CheckDBConnection
         bool lDatabaseConnection(ref SqlConnection pDBConnection, string SQLServer, bool UseWindowsAuthentication, string DatabaseUserName, string DatabaseUserPassword, string pDatabaseName, int ConnectionTimeout)
         {
-            if (DBConnection.State == ConnectionState.Open)
+            // A check opens a connection of its own and leaves the live one and its flags alone.
+            bool IsLiveConnection = ReferenceEquals(pDBConnection, DBConnection);
+            if (IsLiveConnection && DBConnection.State == ConnectionState.Open)
                 if (MakeActionLog) MakeLog("LogOut", OA_UsersID);
 
             if (MyDORVOTRO_Tools.DatabaseConnection(ref pDBConnection, SQLServer, UseWindowsAuthentication, DatabaseUserName, DatabaseUserPassword, pDatabaseName + OwnerApp, ConnectionTimeout))
             {
-                _isDBCompactEdition = false;
-                _isInitialDatabase = false;
+                if (IsLiveConnection) _isDBCompactEdition = false;
+                if (IsLiveConnection) _isInitialDatabase = false;
                 _LicenseType = MyDORVOTRO_Tools.LicenseType;
                 _LicenseManufacturing = MyDORVOTRO_Tools.LicenseManufacturing;
                 _LicenseProgramming = MyDORVOTRO_Tools.LicenseProgramming;
                 _LicenseManagerialAccounting = MyDORVOTRO_Tools.LicenseManagerialAccounting;
                 _LicenseCreateTablesAndViews = MyDORVOTRO_Tools.LicenseCreateTablesAndViews;
                 _HASPDate = MyDORVOTRO_Tools.HASPDate;
-                if (DBCeConnection != null)
+                if (IsLiveConnection && DBCeConnection != null)
                     if (DBCeConnection.State == ConnectionState.Open)
                     {
                         if (MakeActionLog) MakeLog("LogOut", OA_UsersID, "", "", "", true, false);
@@ -562,14 +565,16 @@ namespace OA_BusinessObject
 
         bool lDatabaseConnection(ref SqlCeConnection pDBCeConnection, string pDatabaseName,int MaxDatabaseSize = 4091 , int MaxBufferSize = 0)
         {
-            if (DBCeConnection.State == ConnectionState.Open)
+            // A check opens a connection of its own and leaves the live one and its flags alone.
+            bool IsLiveConnection = ReferenceEquals(pDBCeConnection, DBCeConnection);
+            if (IsLiveConnection && DBCeConnection.State == ConnectionState.Open)
                 if (MakeActionLog) MakeLog("LogOut", OA_UsersID, "", "", "", true, false);
 
             if (MyDORVOTRO_Tools.DatabaseConnection(ref pDBCeConnection, pDatabaseName + OwnerApp, MaxDatabaseSize , MaxBufferSize ))
             {
-                _isDBCompactEdition = true;
-                _isInitialDatabase = false;
-                if (pDatabaseName.IndexOf("InitDatabase") != -1)
+                if (IsLiveConnection) _isDBCompactEdition = true;
+                if (IsLiveConnection) _isInitialDatabase = false;
+                if (IsLiveConnection && pDatabaseName.IndexOf("InitDatabase") != -1)
                 {
                     _isInitialDatabase = true;
                 }
@@ -580,7 +585,7 @@ namespace OA_BusinessObject
                 _LicenseManagerialAccounting = MyDORVOTRO_Tools.LicenseManagerialAccounting;
                 _LicenseCreateTablesAndViews = MyDORVOTRO_Tools.LicenseCreateTablesAndViews;
                 _HASPDate = MyDORVOTRO_Tools.HASPDate;
-                if (DBConnection != null)
+                if (IsLiveConnection && DBConnection != null)
                     if (DBConnection.State == ConnectionState.Open)
                     {
                         if (MakeActionLog) MakeLog("LogOut", OA_UsersID, "", "", "", false, true);
