@@ -539,8 +539,11 @@ namespace OA_BusinessObject
 
             if (MyDORVOTRO_Tools.DatabaseConnection(ref pDBConnection, SQLServer, UseWindowsAuthentication, DatabaseUserName, DatabaseUserPassword, pDatabaseName + OwnerApp, ConnectionTimeout))
             {
-                if (IsLiveConnection) _isDBCompactEdition = false;
-                if (IsLiveConnection) _isInitialDatabase = false;
+                if (IsLiveConnection)
+                {
+                    _isDBCompactEdition = false;
+                    _isInitialDatabase = false;
+                }
                 _LicenseType = MyDORVOTRO_Tools.LicenseType;
                 _LicenseManufacturing = MyDORVOTRO_Tools.LicenseManufacturing;
                 _LicenseProgramming = MyDORVOTRO_Tools.LicenseProgramming;
@@ -572,11 +575,14 @@ namespace OA_BusinessObject
 
             if (MyDORVOTRO_Tools.DatabaseConnection(ref pDBCeConnection, pDatabaseName + OwnerApp, MaxDatabaseSize , MaxBufferSize ))
             {
-                if (IsLiveConnection) _isDBCompactEdition = true;
-                if (IsLiveConnection) _isInitialDatabase = false;
-                if (IsLiveConnection && pDatabaseName.IndexOf("InitDatabase") != -1)
+                if (IsLiveConnection)
                 {
-                    _isInitialDatabase = true;
+                    _isDBCompactEdition = true;
+                    _isInitialDatabase = false;
+                    if (pDatabaseName.IndexOf("InitDatabase") != -1)
+                    {
+                        _isInitialDatabase = true;
+                    }
                 }
 
                 _LicenseType = MyDORVOTRO_Tools.LicenseType;
